@@ -1,0 +1,310 @@
+using Kingdee.BOS.Core;
+using Kingdee.BOS.Core.DynamicForm;
+using Kingdee.BOS.Core.DynamicForm.PlugIn.Args;
+using Kingdee.BOS.Core.Metadata;
+using Kingdee.BOS.Core.Metadata.FormElement;
+using Kingdee.BOS.Core.Util;
+using Kingdee.BOS.JSON;
+using Kingdee.BOS.Mobile.PlugIn;
+using Kingdee.BOS.Resource;
+using Kingdee.BOS.Util;
+using System;
+using System.ComponentModel;
+using System.Linq;
+using System.Text;
+
+namespace Kingdee.BOS.Mobile.FormPlugIns.Business
+{
+    /// <summary>
+    /// Preview page for a signature: shows the saved image, opens the drawing page to add or change
+    /// it, deletes it, and returns path and data to the parent form.
+    /// </summary>
+    [HotUpdate]
+    [Description("移动通用手写签名")]
+    public class MobCHandwrittenSignEdit : AbstractMobilePlugin
+    {
+
+        private const string FTITLELABLEKEY = "FTITLELABLE";
+
+
+        private const string FTIPSLABLEKEY = "FTIPSLABLE";
+
+
+        private const string FTABMENUFIELDKEY = "FTABMENUFIELD";
+
+
+        private const string FSIGNFLOWLAYOUTKEY = "FSIGNFLOWLAYOUT";
+
+
+        private const string FADDFLOWLAYOUTKEY = "FADDFLOWLAYOUT";
+
+
+        private string _relativePath = string.Empty;
+
+
+        private string _signatureStr;
+
+
+        /// <summary>
+        /// Rebuilds a data URL from an image type and raw base64 when the stored data has no
+        /// prefix.
+        /// </summary>
+        private readonly string _dataImgFormat = "data:image/{0};base64,{1}";
+
+
+        private string _title = string.Empty;
+
+
+        /// <summary>
+        /// True only after a new drawing arrives in this session; saving writes a file only then,
+        /// so an unchanged signature keeps its old path.
+        /// </summary>
+        private bool _isAddSign;
+
+
+        #region 生命周期
+
+        public override void OnInitialize(InitializeEventArgs e)
+        {
+            base.OnInitialize(e);
+            this._title = ObjectUtils.Object2String(e.Paramter.GetCustomParameter("title"));
+            // The parent stores prior path and data in its session under "<key>_signImagePath" and
+            // "<key>_signImageData"; with no key or no parent the page starts empty.
+            string text = ObjectUtils.Object2String(e.Paramter.GetCustomParameter("signAppearance_key"));
+            if (!string.IsNullOrWhiteSpace(text) && base.View.ParentFormView != null)
+            {
+                this._relativePath = ObjectUtils.Object2String(base.View.ParentFormView.Session[text + "_signImagePath"]);
+                this._signatureStr = ObjectUtils.Object2String(base.View.ParentFormView.Session[text + "_signImageData"]);
+            }
+            this.LoadHtmlTemplate();
+        }
+        
+        public override void AfterBindData(EventArgs e)
+        {
+            base.AfterBindData(e);
+            if (!ObjectUtils.IsNullOrEmptyOrWhiteSpace(this._title))
+            {
+                Kingdee.BOS.Core.DynamicForm.PlugIn.ControlModel.Control control = base.View.GetControl("FTITLELABLE");
+                control.SetValue(this._title);
+            }
+            // Without an existing signature the drawing page opens at once instead of an empty
+            // preview.
+            this.SetSignatureLayoutShow(false);
+            if (ObjectUtils.IsNullOrEmptyOrWhiteSpace(this._signatureStr))
+            {
+                this.ShowAddSignatureForm();
+                return;
+            }
+            this.ShowSignatureInPage(this._signatureStr);
+        }
+        #endregion
+
+        #region 插件事件
+        public override void ButtonClick(Kingdee.BOS.Core.DynamicForm.PlugIn.Args.ButtonClickEventArgs e)
+        {
+            base.ButtonClick(e);
+            string key;
+            switch (key = e.Key)
+            {
+                case "FCHANGEBUTTON":
+                case "FADDBUTTON":
+                    {
+                        this.ShowAddSignatureForm();
+                        break;
+                    }
+                case "FMCANCEL":
+                    {
+                        this.CloseSignatureForm(true);
+                        break;
+                    }
+                case "FMOK":
+                    {
+                        this.SaveSignData();
+                        break;
+                    }
+                case "FDELBUTTON":
+                    {
+                        base.View.ShowMessage(ResManager.LoadKDString("确定要删除签名吗？", "00215424030041957", SubSystemType.MOBILE, new object[0]), Kingdee.BOS.Core.DynamicForm.MessageBoxOptions.YesNo, new Action<Kingdee.BOS.Core.DynamicForm.MessageBoxResult>(this.IsDelSignatureCallBack), "", MessageBoxType.Notice);
+                        break;
+                    }
+            }
+        }
+        #endregion
+
+        /// <summary>
+        /// 加载移动端HTML文件
+        /// </summary>
+        private void LoadHtmlTemplate()
+        {
+            base.View.SetActivePageClassName("kd-mob-handwritten-sign");
+            base.View.SetControlCustomProperty(FTABMENUFIELDKEY, "className", "kd-mob-xwf-bottom-menu-wrap");
+            base.View.AddHtmlFragments("../mobile/template/mob/mob_handwrittenSign.html", "");
+        }
+
+        /// <summary>
+        /// 显示手写签名页面
+        /// </summary>
+        private void ShowAddSignatureForm()
+        {
+            // Reset first so a cancelled drawing does not let a previous flag trigger a save.
+            this._isAddSign = false;
+            DynamicFormShowParameter dynamicFormShowParameter = new DynamicFormShowParameter();
+            dynamicFormShowParameter.FormId = "MOB_CAddHandwrittenSign";
+            base.View.ShowForm(dynamicFormShowParameter, new Action<FormResult>(this.AddSignatureCallBack));
+        }
+
+        /// <summary>
+        /// 手写签名页面返回后回调
+        /// </summary>
+        /// <param name="formResult"></param>
+        private void AddSignatureCallBack(FormResult formResult)
+        {
+            // A closed drawing page gives no data; the current signature stays.
+            if (formResult == null || formResult.ReturnData == null)
+            {
+                return;
+            }
+            string text = Convert.ToString(formResult.ReturnData);
+            StringBuilder stringBuilder = new StringBuilder();
+            string text2;
+            if (ImageUtil.IsHtmlBase64Image(text))
+            {
+                // Splits "data:image/png;base64,XXXX" after the comma: the prefix is kept for
+                // display and only the base64 part is compressed and stored. Example: a
+                // 30-character prefix yields num = 31.
+                int num = text.IndexOf(',') + 1;
+                int num2 = text.Length - num;
+                if (num2 > 0 && num > 0 && num + num2 <= text.Length)
+                {
+                    text2 = StringUtils.SubStr(text, num, num2, "");
+                    string value = StringUtils.SubStr(text, 0, num, "");
+                    stringBuilder.Append(value);
+                }
+                else
+                {
+                    text2 = text;
+                }
+            }
+            else
+            {
+                text2 = text;
+            }
+            // _signatureStr holds raw base64 without a prefix, which SaveSignData decodes
+            // directly.
+            this._signatureStr = ImageUtil.CompressImage(text2, 400, 0, CompressImageType.None, 70, 32);
+            stringBuilder.Append(this._signatureStr);
+            // Must run after _signatureStr is set, since visibility depends on it being non-empty.
+            this.SetSignatureLayoutShow(true);
+            this.ShowSignatureInPage(stringBuilder.ToString());
+            this._isAddSign = true;
+        }
+
+        /// <summary>
+        /// 页面展示签名图片
+        /// </summary>
+        /// <param name="signatureStr">签名base64</param>
+        private void ShowSignatureInPage(string signatureStr)
+        {
+            string text;
+            if (ImageUtil.IsHtmlBase64Image(signatureStr))
+            {
+                text = signatureStr;
+            }
+            else
+            {
+                // The image type is taken from the extension of the stored path, e.g. "temp/x.png"
+                // gives "png"; with no usable extension "jpg" is assumed.
+                string text2 = null;
+                if (!ObjectUtils.IsNullOrEmptyOrWhiteSpace(this._relativePath) && this._relativePath.LastIndexOf(".") >= 0)
+                {
+                    int num = this._relativePath.LastIndexOf(".") + 1;
+                    int num2 = this._relativePath.Length - num;
+                    if (num > 0 && num2 > 0 && num + num2 <= this._relativePath.Length)
+                    {
+                        text2 = StringUtils.SubStr(this._relativePath, num, num2, "");
+                    }
+                }
+                if (ObjectUtils.IsNullOrEmptyOrWhiteSpace(text2))
+                {
+                    text2 = "jpg";
+                }
+                text = string.Format(this._dataImgFormat, text2, signatureStr);
+            }
+            JSONObject jSONObject = new JSONObject();
+            jSONObject["kdid"] = "FSIGNIMGLAYOUT";
+            jSONObject["signature"] = text;
+            base.View.InvokeMobileClientJsMethod("mob_handwrittenSign.showSignature", jSONObject);
+        }
+
+        /// <summary>
+        /// 保存签名数据
+        /// </summary>
+        private void SaveSignData()
+        {
+            if (!ObjectUtils.IsNullOrEmptyOrWhiteSpace(this._signatureStr) && this._isAddSign)
+            {
+                // The file is always named .png whatever type the drawing was encoded as.
+                byte[] array = System.Convert.FromBase64String(this._signatureStr);
+                string text = Guid.NewGuid().ToString() + ".png";
+                this._relativePath = KeyConst.TEMPFILEPATH + "/" + text;
+                ESignatureUtil.SaveImageToPath(array, this._relativePath);
+            }
+            // Runs even when nothing new was drawn, so the parent still receives the current path
+            // and data, possibly empty after a delete.
+            this.CloseSignatureForm(false);
+        }
+
+        /// <summary>
+        /// 关闭手机签名
+        /// </summary>
+        /// <param name="isCancel"></param>
+        private void CloseSignatureForm(bool isCancel = false)
+        {
+            // Cancel closes without returning anything, leaving the parent's values unchanged.
+            if (base.View.ParentFormView != null && !isCancel)
+            {
+                JSONObject jSONObject = new JSONObject();
+                jSONObject["signImagePath"] = this._relativePath;
+                jSONObject["signImageData"] = this._signatureStr;
+                base.View.ReturnToParentWindow(jSONObject);
+            }
+            base.View.Close();
+        }
+
+        /// <summary>
+        /// 确认删除签名
+        /// </summary>
+        /// <param name="result"></param>
+        private void IsDelSignatureCallBack(MessageBoxResult result)
+        {
+            if (result == MessageBoxResult.Yes)
+            {
+                // The file is deleted right after confirmation, before the user saves; cancelling
+                // the page afterwards does not restore it.
+                ESignatureUtil.DeleteImageFromPath(this._relativePath);
+                this._relativePath = string.Empty;
+                this._signatureStr = string.Empty;
+                this.SetSignatureLayoutShow(true);
+            }
+        }
+
+        /// <summary>
+        /// 控制页面组件显示
+        /// </summary>
+        /// <param name="updateView"></param>
+        private void SetSignatureLayoutShow(bool updateView = false)
+        {
+            // The signature layout shows only with data, the add layout only without; updateView
+            // pushes the change to the client when called after binding.
+            bool flag = ObjectUtils.IsNullOrEmptyOrWhiteSpace(this._signatureStr);
+            base.View.GetControl("FSIGNFLOWLAYOUT").Visible = !flag;
+            base.View.GetControl("FADDFLOWLAYOUT").Visible = flag;
+            if (!updateView)
+            {
+                return;
+            }
+            base.View.UpdateView("FSIGNFLOWLAYOUT");
+            base.View.UpdateView("FADDFLOWLAYOUT");
+        }
+    }
+}

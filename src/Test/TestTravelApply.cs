@@ -1,0 +1,105 @@
+using Kingdee.BOS.Core.List.PlugIn.Args;
+using Kingdee.BOS.Mobile.Metadata;
+using Kingdee.BOS.Mobile.PlugIn;
+using Kingdee.BOS.Orm.DataEntity;
+using System;
+using System.Collections.Generic;
+using Kingdee.BOS.Core.Metadata;
+using Kingdee.BOS.DataEntity.Serialization;
+using Kingdee.BOS.List.Query;
+using Kingdee.BOS.Log;
+using Kingdee.BOS.Mobile.Query;
+using Kingdee.BOS.Orm;
+using Kingdee.BOS.Util;
+
+namespace Kingdee.BOS.Mobile.FormPlugIns.Test
+{
+    public class TestTravelApply : AbstractMobileListPlugin
+    {
+        /// <summary>
+        /// Maps each weekday to the label shown in FLblWeek; it must hold all seven days, or the
+        /// lookup in OnFormatRowConditions throws for a missing day.
+        /// </summary>
+        Dictionary<DayOfWeek, string> dir = new Dictionary<DayOfWeek, string>();
+       
+        public override void AfterBindData(EventArgs e)
+        {
+            base.AfterBindData(e);
+            // Cleared first so that binding data again does not make Add throw on duplicate keys.
+            dir.Clear();
+            dir.Add(DayOfWeek.Monday, "周一");
+            dir.Add(DayOfWeek.Tuesday, "周二");
+            dir.Add(DayOfWeek.Wednesday, "周三");
+            dir.Add(DayOfWeek.Thursday, "周四");
+            dir.Add(DayOfWeek.Friday, "周五");
+            dir.Add(DayOfWeek.Saturday, "周六");
+            dir.Add(DayOfWeek.Sunday, "周日");
+        }
+       
+
+        public override void OnFormatRowConditions(ListFormatConditionArgs args)
+        {
+            base.OnFormatRowConditions(args);
+
+            // Assumes every row is a DynamicObjectDataRow; any other row type makes this cast
+            // throw.
+            DynamicObject dynamicObject = ((DynamicObjectDataRow)args.DataRow).DynamicObject;
+            // 根据字段值设置前景色
+            int fidentityid = Convert.ToInt32(dynamicObject["fidentityid"]);
+
+            // A null FDATE converts to DateTime.MinValue and still formats; text that cannot be
+            // parsed as a date throws.
+            DateTime fdate = Convert.ToDateTime(dynamicObject["FDATE"]);
+            // Month and day without zero padding, e.g. 5 March gives "3.5".
+            string date = fdate.Month + "." + fdate.Day;
+            args.FormatConditions.Add(new MobileFormatCondition()
+            {
+                Key = "FLblDate",
+                Value = date
+            });
+            //周一 周二 周三 周四 周五 周六 周日
+            DayOfWeek week = fdate.DayOfWeek;
+            string getweek = dir[week];
+            args.FormatConditions.Add(new MobileFormatCondition
+            {
+                Key = "FLblWeek",
+                Value = getweek
+            });
+         
+            // Only status "C" takes the red/YesBtn branch; every other status, including an empty
+            // one, gets green/NoBtn. A null status throws on ToString.
+            if (dynamicObject["FDOCUMENTSTATUS"].ToString()== "C")
+            {
+                args.FormatConditions.Add(new MobileFormatCondition
+                {
+                    Key = "FMobileListField3",
+                    ForeColor = "255,255,0,0"
+                });
+                args.FormatConditions.Add(new MobileFormatCondition
+                {
+                    Key = "FFlowLayout111",
+                    ImageKey = "YesBtn.png",
+                });
+            }
+            else
+            {
+                args.FormatConditions.Add(new MobileFormatCondition
+                {
+                    Key = "FMobileListField3",
+                    ForeColor = "255,32,167,0"
+                });
+                args.FormatConditions.Add(new MobileFormatCondition
+                {
+                    Key = "FFlowLayout111",
+                    ImageKey = "NoBtn.png",
+                });
+            }
+        }
+
+
+
+
+    }
+
+   
+}
