@@ -1,0 +1,100 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Text.RegularExpressions;
+using System.Web;
+using HostStandIn;
+using Kingdee.BOS.Core.DynamicForm;
+using Kingdee.BOS.Mobile;
+using Kingdee.BOS.Mobile.PlugIn;
+using Newtonsoft.Json.Linq;
+
+namespace Example
+{
+    /// <summary>Does the host's part: opens forms with their plug-ins and plays a user's steps.</summary>
+    public class Runner
+    {
+        private int _printed;
+
+        public Runner(JObject data = null)
+        {
+            // The web host: a request on localhost whose physical application path is a temporary folder.
+            this.WebRoot = Path.Combine(Path.GetTempPath(), "formplugins-" + Guid.NewGuid().ToString("N").Substring(0, 8)) + Path.DirectorySeparatorChar;
+            Directory.CreateDirectory(this.WebRoot);
+            AppDomain.CurrentDomain.SetData(".appPath", this.WebRoot);
+            AppDomain.CurrentDomain.SetData(".appVPath", "/");
+            HttpContext.Current = new HttpContext(new HttpRequest("", "http://localhost/", ""), new HttpResponse(new StringWriter()));
+            this.Host = new Host();
+            if (data != null) this.Host.Load(data);
+            // Plug-in classes live in the project's assembly.
+            typeof(Kingdee.BOS.Mobile.FormPlugIns.CoreConsoleEdit).ToString();
+        }
+
+        public Host Host { get; private set; }
+
+        public string WebRoot { get; private set; }
+
+        public List<string> Log => this.Host.Log;
+
+        /// <summary>Runs one step and returns the new lines of the log.</summary>
+        public List<string> Step(string line)
+        {
+            Host.Current = this.Host;
+            var m = Regex.Match(line.Trim(), @"^(\S+)\s*(.*)$");
+            var verb = m.Groups[1].Value.ToLowerInvariant();
+            var rest = m.Groups[2].Value.Trim();
+            switch (verb)
+            {
+                case "open":
+                    {
+                        var parts = Regex.Matches(rest, @"(\S+?=""[^""]*""|\S+)").Cast<Match>().Select(x => x.Value).ToList();
+                        var type = Host.FindType(parts[1]);
+                        FormShowParameter parameter = typeof(Kingdee.BOS.Core.List.PlugIn.AbstractListPlugIn).IsAssignableFrom(type) ? (FormShowParameter)new MobileListShowParameter() : new MobileShowParameter();
+                        parameter.FormId = parts[0];
+                        foreach (var p in parts.Skip(2))
+                        {
+                            var i = p.IndexOf('=');
+                            parameter.CustomParams[p.Substring(0, i)] = p.Substring(i + 1).Trim('"');
+                        }
+                        this.Host.Log.Add("open " + parameter.FormId + " " + type.Name);
+                        this.Host.Open(parameter, type, this.Host.Top);
+                        break;
+                    }
+                case "set":
+                    {
+                        var parts = Regex.Match(rest, @"^(\S+)\s+(.*?)(?:\s+(\d+))?$");
+                        this.Host.Top.UserEdit(parts.Groups[1].Value, Value(parts.Groups[2].Value), parts.Groups[3].Success ? int.Parse(parts.Groups[3].Value) : -1);
+                        break;
+                    }
+                case "event":
+                    {
+                        var parts = Regex.Match(rest, @"^(\S+)\s*(.*)$");
+                        var json = parts.Groups[2].Value.Trim();
+                        this.Host.Raise(parts.Groups[1].Value, json == "" ? new JObject() : JToken.Parse(json));
+                        break;
+                    }
+                case "return":
+                    this.Host.Answer(rest == "" ? JValue.CreateNull() : JToken.Parse(rest));
+                    break;
+                case "close":
+                    this.Host.Top.Close();
+                    break;
+                case "show":
+                    this.Host.Log.Add("data " + Host.ToJson(this.Host.Top.Model.DataObject));
+                    break;
+                default:
+                    throw new ArgumentException("Unknown step: " + line);
+            }
+            var lines = this.Host.Log.Skip(_printed).ToList();
+            _printed = this.Host.Log.Count;
+            return lines;
+        }
+
+        private static object Value(string text)
+        {
+            try { return Store.FromJson(JToken.Parse(text)); }
+            catch (Newtonsoft.Json.JsonReaderException) { return text; }
+        }
+    }
+}

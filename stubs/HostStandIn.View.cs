@@ -1,0 +1,265 @@
+// Stand-in for the host platform (not the real thing): the form view, which keeps the log of what a
+// user would see, and the model, which holds the form's data object.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using Kingdee.BOS;
+using Kingdee.BOS.Core.DynamicForm;
+using Kingdee.BOS.Core.DynamicForm.PlugIn;
+using Kingdee.BOS.Core.DynamicForm.PlugIn.Args;
+using Kingdee.BOS.Core.DynamicForm.PlugIn.ControlModel;
+using Kingdee.BOS.Core.Metadata;
+using Kingdee.BOS.Core.Metadata.EntityElement;
+using Kingdee.BOS.Core.Metadata.FieldElement;
+using Kingdee.BOS.Mobile.PlugIn;
+using Kingdee.BOS.Orm.DataEntity;
+using Newtonsoft.Json.Linq;
+
+namespace HostStandIn
+{
+    public class FormView : IMobileView
+    {
+        protected Host Host { get; private set; }
+        private readonly Dictionary<string, Control> _controls = new Dictionary<string, Control>(StringComparer.OrdinalIgnoreCase);
+        private Action<FormResult> _callback;
+        private FormResult _result;
+
+        public List<AbstractDynamicFormPlugIn> PlugIns { get; private set; } = new List<AbstractDynamicFormPlugIn>();
+        public FormMetadata Metadata { get; private set; }
+        public Context Context => this.Host.Context;
+        public IDynamicFormModel Model { get; protected set; }
+        public string PageId { get; private set; }
+        public IDynamicFormView ParentFormView { get; private set; }
+        public FormShowParameter OpenParameter { get; private set; }
+        public BusinessInfo BusinessInfo => this.Metadata.BusinessInfo;
+        public LayoutInfo LayoutInfo => this.Metadata.GetLayoutInfo();
+        public bool IsClosed { get; private set; }
+
+        internal void Init(Host host, FormMetadata meta, FormShowParameter parameter, FormView parent, Action<FormResult> callback)
+        {
+            this.Host = host;
+            this.Metadata = meta;
+            this.OpenParameter = parameter;
+            this.ParentFormView = parent;
+            this.PageId = parameter.PageId ?? host.NextPageId();
+            parameter.PageId = this.PageId;
+            _callback = callback;
+            this.Model = this.CreateModel();
+        }
+
+        protected virtual IDynamicFormModel CreateModel() => new Model(this);
+
+        internal void AddPlugIn(AbstractDynamicFormPlugIn plugin)
+        {
+            plugin.View = this;
+            this.PlugIns.Add(plugin);
+        }
+
+        /// <summary>The platform's opening events, in order.</summary>
+        internal virtual void RunOpeningEvents()
+        {
+            var pre = new PreOpenFormEventArgs { Context = this.Context, OpenParameter = this.OpenParameter };
+            this.Fire(p => p.PreOpenForm(pre));
+            if (pre.Cancel) { this.Close(); return; }
+            this.Fire(p => p.OnInitialize(new InitializeEventArgs { Paramter = this.OpenParameter }));
+            var biz = new BizDataEventArgs();
+            this.Fire(p => p.CreateNewData(biz));
+            var model = this.Model as Model;
+            if (biz.BizDataObject != null && model != null) model.DataObject = biz.BizDataObject;
+            this.Fire(p => p.AfterCreateNewData(EventArgs.Empty));
+            this.Fire(p => p.AfterCreateModelData(EventArgs.Empty));
+            this.Fire(p => p.OnLoad(EventArgs.Empty));
+            this.Bind();
+        }
+
+        protected void Bind()
+        {
+            this.Fire(p => p.BeforeBindData(EventArgs.Empty));
+            this.Fire(p => p.AfterBindData(EventArgs.Empty));
+        }
+
+        internal void Fire(Action<AbstractDynamicFormPlugIn> call)
+        {
+            foreach (var p in this.PlugIns.ToList())
+                if (!this.IsClosed || p == null) call(p);
+        }
+
+        /// <summary>Calls an event method of the plug-ins with its arguments read from JSON.</summary>
+        public void Raise(string method, JToken json)
+        {
+            foreach (var plugin in this.PlugIns.ToList())
+            {
+                var m = plugin.GetType().GetMethods(BindingFlags.Instance | BindingFlags.Public).FirstOrDefault(x => x.Name == method && x.GetParameters().Length == 1)
+                    ?? throw new ArgumentException("No event method " + method);
+                var args = Host.BuildArgs(method, m.GetParameters()[0].ParameterType, json);
+                try
+                {
+                    m.Invoke(plugin, new[] { args });
+                }
+                catch (TargetInvocationException e)
+                {
+                    System.Runtime.ExceptionServices.ExceptionDispatchInfo.Capture(e.InnerException).Throw();
+                }
+            }
+        }
+
+        /// <summary>A user's edit of a field: BeforeUpdateValue first, a cancel stops it.</summary>
+        public void UserEdit(string key, object value, int row)
+        {
+            var before = new BeforeUpdateValueEventArgs { Key = key, Value = value, Row = row };
+            this.Fire(p => p.BeforeUpdateValue(before));
+            if (before.Cancel) { Host.Write("edit cancelled " + key); return; }
+            this.Model.SetValue(key, before.Value, row);
+        }
+
+        public T GetControl<T>(string key) where T : Control, new()
+        {
+            Control c;
+            if (!_controls.TryGetValue(key, out c) || !(c is T))
+            {
+                c = new T { Key = key, View = this };
+                _controls[key] = c;
+            }
+            return (T)c;
+        }
+
+        public Control GetControl(string key) => this.GetControl<Control>(key);
+
+        public void ShowForm(FormShowParameter parameter) => this.ShowForm(parameter, null);
+
+        public void ShowForm(FormShowParameter parameter, Action<FormResult> callback)
+        {
+            var custom = parameter.CustomParams.Count > 0 ? " " + HostStandIn.Host.ToJson(parameter.CustomParams) : "";
+            HostStandIn.Host.Write("showform " + parameter.FormId + " (" + parameter.GetType().Name + ")" + custom);
+            if (this.Host.Plugins.ContainsKey(parameter.FormId ?? ""))
+            {
+                this.Host.Open(parameter, null, this, callback);
+            }
+            else if (callback != null)
+            {
+                this.Host.Waiting.Add(json => callback(new FormResult(Store.FromJson(json))));
+            }
+        }
+
+        public void ReturnToParentWindow(FormResult result)
+        {
+            HostStandIn.Host.Write("return " + HostStandIn.Host.ToJson(result?.ReturnData));
+            _result = result;
+        }
+
+        public void Close()
+        {
+            if (this.IsClosed) return;
+            this.IsClosed = true;
+            HostStandIn.Host.Write("close " + this.OpenParameter.FormId);
+            this.Host.OpenForms.Remove(this);
+            _callback?.Invoke(_result ?? new FormResult(null));
+        }
+
+        public void Refresh()
+        {
+            HostStandIn.Host.Write("refresh " + this.OpenParameter.FormId);
+            this.Bind();
+        }
+
+        public void UpdateView() => HostStandIn.Host.Write("updateview");
+
+        public void UpdateView(string key) => HostStandIn.Host.Write("updateview " + key);
+
+        public void UpdateView(string key, int row) => HostStandIn.Host.Write("updateview " + key + "[" + row + "]");
+
+        public void ShowMessage(string message) => HostStandIn.Host.Write("message: " + message);
+
+        public void ShowErrMessage(string message) => HostStandIn.Host.Write("error: " + message);
+
+        public void ShowWarnningMessage(string message) => HostStandIn.Host.Write("warning: " + message);
+
+        public void AddAction(string action, object value) => HostStandIn.Host.Write("action " + action + " " + HostStandIn.Host.ToJson(value));
+
+        public void ShowWorkflowRouterPath(string procInstId, string title) => HostStandIn.Host.Write("workflowpath " + procInstId + " " + title);
+
+        public void LocateMobileClient(string type, bool withAddress) => HostStandIn.Host.Write("locate " + type + " " + withAddress.ToString().ToLowerInvariant());
+
+        public void CodeScan() => HostStandIn.Host.Write("codescan");
+
+        public void ShowSelectPicWindow(string key, string mode) => HostStandIn.Host.Write("selectpic " + key + " " + mode);
+    }
+
+    /// <summary>Holds the form's data object; SetValue from code raises DataChanged when the value changes, except between BeginIniti and EndIniti.</summary>
+    public class Model : IDynamicFormModel
+    {
+        private readonly FormView _view;
+        private int _initi;
+
+        public Model(FormView view)
+        {
+            _view = view;
+            this.DataObject = new DynamicObject(new Kingdee.BOS.Orm.Metadata.DataEntity.DynamicObjectType(view.Metadata.Id));
+        }
+
+        public DynamicObject DataObject { get; set; }
+
+        public BusinessInfo BusinessInfo => _view.BusinessInfo;
+
+        public DynamicObjectCollection Rows(Entity entity)
+        {
+            var name = entity.EntryName ?? entity.Key;
+            var coll = this.DataObject[name] as DynamicObjectCollection;
+            if (coll == null) this.DataObject[name] = coll = new DynamicObjectCollection(null, this.DataObject);
+            return coll;
+        }
+
+        private DynamicObject Target(Field field, int row, bool create)
+        {
+            if (!(field.Entity is EntryEntity)) return this.DataObject;
+            var rows = this.Rows(field.Entity);
+            if (row < 0) row = 0;
+            while (create && rows.Count <= row) rows.Add(new DynamicObject());
+            return row < rows.Count ? rows[row] : null;
+        }
+
+        public object GetValue(string key) => this.GetValue(key, -1);
+
+        public object GetValue(string key, int row)
+        {
+            var field = this.BusinessInfo.GetOrAddField(key, row >= 0);
+            return this.Target(field, row, false)?[field.PropertyName];
+        }
+
+        public void SetValue(string key, object value) => this.SetValue(key, value, -1);
+
+        public void SetValue(string key, object value, int row)
+        {
+            var field = this.BusinessInfo.GetOrAddField(key, row >= 0);
+            var target = this.Target(field, row, true);
+            var old = target[field.PropertyName];
+            target[field.PropertyName] = value;
+            HostStandIn.Host.Write("value " + key + (row >= 0 ? "[" + row + "]" : "") + " = " + HostStandIn.Host.ToJson(value));
+            if (_initi == 0 && !Equals(Convert.ToString(old), Convert.ToString(value)) || _initi == 0 && (old == null) != (value == null))
+                _view.Fire(p => p.DataChanged(new DataChangedEventArgs { Field = field, NewValue = value, OldValue = old, Row = row }));
+        }
+
+        /// <summary>Sets a base data field to the stored record of that id (or a bare record holding the id).</summary>
+        public void SetItemValueByID(string key, object id, int row = -1)
+        {
+            var field = this.BusinessInfo.GetOrAddField(key, row >= 0);
+            var form = (field as BaseDataField)?.LookUpObjectFormId ?? key;
+            var record = HostStandIn.Host.Current.Store.Find(form, id) ?? new DynamicObject { ["Id"] = id };
+            this.Target(field, row, true)[field.PropertyName + "_Id"] = id;
+            this.SetValue(key, record, row);
+        }
+
+        public int GetEntryRowCount(string entityKey) => this.Rows(this.BusinessInfo.GetOrAddEntity(entityKey)).Count;
+
+        public void CreateNewEntryRow(string entityKey)
+        {
+            this.Rows(this.BusinessInfo.GetOrAddEntity(entityKey)).Add(new DynamicObject());
+            HostStandIn.Host.Write("newrow " + entityKey);
+        }
+
+        public void BeginIniti() => _initi++;
+
+        public void EndIniti() => _initi = Math.Max(0, _initi - 1);
+    }
+}

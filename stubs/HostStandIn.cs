@@ -1,0 +1,520 @@
+// Stand-in for the host platform (not the real thing): the in-memory store, the log of what a user
+// would see, the form descriptions and the opening of forms with their plug-ins.
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.Linq;
+using System.Reflection;
+using System.Text.RegularExpressions;
+using Kingdee.BOS;
+using Kingdee.BOS.Core.DynamicForm;
+using Kingdee.BOS.Core.DynamicForm.PlugIn;
+using Kingdee.BOS.Core.DynamicForm.PlugIn.Args;
+using Kingdee.BOS.Core.Metadata;
+using Kingdee.BOS.Core.Metadata.EntityElement;
+using Kingdee.BOS.Core.Metadata.FieldElement;
+using Kingdee.BOS.Orm.DataEntity;
+using Kingdee.BOS.Orm.Metadata.DataEntity;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+
+namespace HostStandIn
+{
+    /// <summary>The host: context, store, form descriptions, plug-in bindings and the log.</summary>
+    public class Host
+    {
+        [ThreadStatic] private static Host _current;
+
+        public static Host Current
+        {
+            get { return _current ?? (_current = new Host()); }
+            set { _current = value; }
+        }
+
+        public Context Context { get; set; }
+        public Store Store { get; private set; } = new Store();
+        public List<string> Log { get; private set; } = new List<string>();
+        public Dictionary<string, JObject> Forms { get; private set; } = new Dictionary<string, JObject>(StringComparer.OrdinalIgnoreCase);
+        public Dictionary<string, Type> Plugins { get; private set; } = new Dictionary<string, Type>(StringComparer.OrdinalIgnoreCase);
+        /// <summary>Open forms, the newest last.</summary>
+        public List<FormView> OpenForms { get; private set; } = new List<FormView>();
+        /// <summary>Message boxes waiting for an answer, the newest last.</summary>
+        public List<Action<JToken>> Waiting { get; private set; } = new List<Action<JToken>>();
+        private readonly Dictionary<string, FormMetadata> _metadata = new Dictionary<string, FormMetadata>(StringComparer.OrdinalIgnoreCase);
+        private int _pageSeq;
+
+        public Host()
+        {
+            this.Context = new Context();
+            _current = this;
+        }
+
+        public static void Write(string line) => Current.Log.Add(line);
+
+        public static string ToJson(object value) => JsonConvert.SerializeObject(Store.ToPlain(value));
+
+        public FormView Top => this.OpenForms.LastOrDefault();
+
+        /// <summary>Reads a data file: context, store, forms and plug-ins.</summary>
+        public void Load(JObject data)
+        {
+            var ctx = data["context"] as JObject;
+            if (ctx != null)
+            {
+                this.Context.UserId = (long?)ctx["userId"] ?? this.Context.UserId;
+                this.Context.UserName = (string)ctx["userName"] ?? this.Context.UserName;
+                this.Context.DataCenterName = (string)ctx["dataCenterName"] ?? this.Context.DataCenterName;
+                this.Context.DBId = (string)ctx["dbId"] ?? this.Context.DBId;
+                if (ctx["locale"] != null) this.Context.UserLocale = new CultureInfo((string)ctx["locale"]);
+                this.Context.CurrentOrganizationInfo.ID = (long?)ctx["orgId"] ?? this.Context.CurrentOrganizationInfo.ID;
+                this.Context.CurrentOrganizationInfo.Name = (string)ctx["orgName"] ?? this.Context.CurrentOrganizationInfo.Name;
+            }
+            foreach (var table in (data["store"] as JObject ?? new JObject()).Properties())
+            {
+                foreach (var row in table.Value.OfType<JObject>())
+                    this.Store.Rows(table.Name).Add((DynamicObject)Store.FromJson(row));
+            }
+            foreach (var form in (data["forms"] as JObject ?? new JObject()).Properties())
+                this.Forms[form.Name] = (JObject)form.Value;
+            foreach (var plugin in (data["plugins"] as JObject ?? new JObject()).Properties())
+                this.Bind(form: plugin.Name, typeName: (string)plugin.Value);
+        }
+
+        public void Bind(string form, string typeName) => this.Plugins[form] = FindType(typeName);
+
+        public static Type FindType(string name)
+        {
+            var all = AppDomain.CurrentDomain.GetAssemblies().SelectMany(a => { try { return a.GetTypes(); } catch (ReflectionTypeLoadException e) { return e.Types.Where(t => t != null).ToArray(); } });
+            return all.FirstOrDefault(t => t.FullName == name) ?? all.FirstOrDefault(t => t.Name == name && typeof(AbstractDynamicFormPlugIn).IsAssignableFrom(t))
+                ?? throw new ArgumentException("No plug-in class " + name);
+        }
+
+        /// <summary>The metadata of a form, built from its description (an empty form when none is given).</summary>
+        public FormMetadata GetMetadata(string formId)
+        {
+            FormMetadata meta;
+            if (formId == null) formId = "";
+            if (!_metadata.TryGetValue(formId, out meta))
+            {
+                JObject desc;
+                this.Forms.TryGetValue(formId, out desc);
+                meta = FormMetadata.Build(formId, desc ?? new JObject());
+                _metadata[formId] = meta;
+            }
+            return meta;
+        }
+
+        public string NextPageId() => "page" + (++_pageSeq);
+
+        /// <summary>Opens a form with a plug-in, running the platform's opening events in order.</summary>
+        public FormView Open(FormShowParameter parameter, Type pluginType = null, FormView parent = null, Action<FormResult> callback = null)
+        {
+            Type bound;
+            if (pluginType == null && this.Plugins.TryGetValue(parameter.FormId ?? "", out bound)) pluginType = bound;
+            var meta = this.GetMetadata(parameter.FormId);
+            FormView view;
+            if (parameter is Kingdee.BOS.Core.List.ListShowParameter || (pluginType != null && typeof(Kingdee.BOS.Core.List.PlugIn.AbstractListPlugIn).IsAssignableFrom(pluginType)))
+                view = new Kingdee.BOS.Mobile.PlugIn.MobileListView();
+            else if (parameter is Kingdee.BOS.Mobile.PlugIn.MobileBillShowParameter || parameter is Kingdee.BOS.Core.Bill.BillShowParameter)
+                view = new Kingdee.BOS.Mobile.Bill.MobileBillView();
+            else
+                view = new FormView();
+            view.Init(this, meta, parameter, parent, callback);
+            if (pluginType != null)
+            {
+                var plugin = (AbstractDynamicFormPlugIn)Activator.CreateInstance(pluginType);
+                view.AddPlugIn(plugin);
+            }
+            this.OpenForms.Add(view);
+            view.RunOpeningEvents();
+            return view;
+        }
+
+        /// <summary>Calls an event method of the top form's plug-ins with arguments read from JSON.</summary>
+        public void Raise(string method, JToken json) => this.Top.Raise(method, json);
+
+        /// <summary>Answers the newest message box or form that waits for an answer.</summary>
+        public void Answer(JToken json)
+        {
+            if (this.Waiting.Count == 0) throw new InvalidOperationException("Nothing waits for an answer.");
+            var answer = this.Waiting[this.Waiting.Count - 1];
+            this.Waiting.RemoveAt(this.Waiting.Count - 1);
+            answer(json);
+        }
+
+        private static readonly string[] ClientControlEvents = { "ButtonClick", "AfterButtonClick", "LabelClick", "AfterMobileUpload", "MobileDeleteFile" };
+
+        /// <summary>Builds the event arguments of a plug-in method from JSON, as the client would send them.</summary>
+        public static object BuildArgs(string method, Type type, JToken json)
+        {
+            if (type == typeof(string)) return json?.Type == JTokenType.String ? (string)json : json?.ToString(Formatting.None);
+            if (typeof(JToken).IsAssignableFrom(type) || type.Namespace == "Kingdee.BOS.JSON") return Store.ConvertJson(json, type);
+            if (type == typeof(EventArgs)) return EventArgs.Empty;
+            var ctor = type.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null);
+            var args = ctor != null ? ctor.Invoke(null) : System.Runtime.Serialization.FormatterServices.GetUninitializedObject(type);
+            foreach (var prop in (json as JObject ?? new JObject()).Properties())
+            {
+                var value = prop.Value;
+                if (ClientControlEvents.Contains(method) && prop.Name.Equals("Key", StringComparison.OrdinalIgnoreCase) && value.Type == JTokenType.String)
+                    value = ((string)value).ToUpperInvariant();
+                SetMember(args, prop.Name, value);
+            }
+            return args;
+        }
+
+        public static void SetMember(object target, string name, JToken value)
+        {
+            var flags = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.IgnoreCase;
+            for (var t = target.GetType(); t != null; t = t.BaseType)
+            {
+                var p = t.GetProperty(name, flags | BindingFlags.DeclaredOnly);
+                if (p != null)
+                {
+                    var v = Store.ConvertJson(value, p.PropertyType);
+                    if (p.CanWrite) { p.SetValue(target, v); return; }
+                    var backing = t.GetField("<" + p.Name + ">k__BackingField", BindingFlags.Instance | BindingFlags.NonPublic);
+                    if (backing != null) { backing.SetValue(target, v); return; }
+                }
+                var f = t.GetField(name, flags | BindingFlags.DeclaredOnly) ?? t.GetField("_" + name, flags | BindingFlags.DeclaredOnly);
+                if (f != null) { f.SetValue(target, Store.ConvertJson(value, f.FieldType)); return; }
+            }
+            throw new ArgumentException("No member " + name + " on " + target.GetType().Name);
+        }
+    }
+
+    /// <summary>The in-memory store: rows per form id or table name.</summary>
+    public class Store
+    {
+        private readonly Dictionary<string, List<DynamicObject>> _tables = new Dictionary<string, List<DynamicObject>>(StringComparer.OrdinalIgnoreCase);
+
+        public List<DynamicObject> Rows(string name)
+        {
+            List<DynamicObject> rows;
+            if (!_tables.TryGetValue(name ?? "", out rows)) _tables[name ?? ""] = rows = new List<DynamicObject>();
+            return rows;
+        }
+
+        public bool Has(string name) => _tables.ContainsKey(name ?? "");
+
+        /// <summary>Stores a row; a new row (no id) gets the next id.</summary>
+        public DynamicObject Save(string name, DynamicObject row)
+        {
+            var rows = this.Rows(name);
+            var pk = row[0];
+            if (pk == null || pk.ToString() == "" || pk.ToString() == "0")
+            {
+                long next = 100001;
+                foreach (var r in rows)
+                {
+                    long id;
+                    if (r[0] != null && long.TryParse(r[0].ToString(), out id) && id >= next) next = id + 1;
+                }
+                row[0] = pk is string ? (object)next.ToString() : next;
+                rows.Add(row);
+            }
+            else
+            {
+                var i = rows.FindIndex(r => Same(r[0], pk));
+                if (i >= 0) rows[i] = row; else rows.Add(row);
+            }
+            return row;
+        }
+
+        public int Delete(string name, IEnumerable<object> ids)
+        {
+            var set = ids.Select(i => Convert.ToString(i, CultureInfo.InvariantCulture)).ToList();
+            return this.Rows(name).RemoveAll(r => set.Contains(Convert.ToString(r[0], CultureInfo.InvariantCulture)));
+        }
+
+        public DynamicObject Find(string name, object id) => this.Rows(name).FirstOrDefault(r => Same(r[0], id));
+
+        public List<DynamicObject> Query(string name, string filter, IDictionary<string, object> parameters = null)
+            => this.Rows(name).Where(r => Filter.Match(r, filter, parameters)).ToList();
+
+        public static bool Same(object a, object b) => string.Equals(Convert.ToString(Key(a), CultureInfo.InvariantCulture), Convert.ToString(Key(b), CultureInfo.InvariantCulture), StringComparison.OrdinalIgnoreCase);
+
+        private static object Key(object v) => v is DynamicObject ? ((DynamicObject)v)[0] : v;
+
+        /// <summary>Converts a JSON value to the store's values: objects to DynamicObject (all-digit keys: LocaleValue), arrays to collections.</summary>
+        public static object FromJson(JToken token)
+        {
+            switch (token?.Type)
+            {
+                case null:
+                case JTokenType.Null:
+                case JTokenType.Undefined:
+                    return null;
+                case JTokenType.Object:
+                    var o = (JObject)token;
+                    if (o.Count > 0 && o.Properties().All(p => p.Name.All(char.IsDigit)))
+                    {
+                        var lv = new LocaleValue();
+                        foreach (var p in o.Properties()) lv[int.Parse(p.Name)] = (string)p.Value;
+                        return lv;
+                    }
+                    var obj = new DynamicObject();
+                    foreach (var p in o.Properties()) obj[p.Name] = FromJson(p.Value);
+                    return obj;
+                case JTokenType.Array:
+                    var coll = new DynamicObjectCollection();
+                    foreach (var item in token)
+                    {
+                        var v = FromJson(item);
+                        coll.Add(v as DynamicObject ?? new DynamicObject { ["Value"] = v });
+                    }
+                    return coll;
+                case JTokenType.Integer:
+                    var l = (long)token;
+                    return l >= int.MinValue && l <= int.MaxValue ? (object)(int)l : l;
+                case JTokenType.Float:
+                    return (decimal)token;
+                case JTokenType.Boolean:
+                    return (bool)token;
+                case JTokenType.Date:
+                    return (DateTime)token;
+                default:
+                    return (string)token;
+            }
+        }
+
+        /// <summary>Converts JSON to a given .NET type (event arguments, parameters).</summary>
+        public static object ConvertJson(JToken value, Type type)
+        {
+            if (value == null || value.Type == JTokenType.Null) return type.IsValueType ? Activator.CreateInstance(type) : null;
+            if (type == typeof(object)) return FromJson(value);
+            if (type == typeof(DynamicObject) || type == typeof(DynamicObjectCollection)) return FromJson(value);
+            if (type.Namespace == "Kingdee.BOS.JSON") return Kingdee.BOS.JSON.JSONConvert.FromToken(value, type);
+            if (typeof(JToken).IsAssignableFrom(type)) return value;
+            if (type == typeof(string) && value.Type != JTokenType.String) return value.ToString(Formatting.None);
+            return value.ToObject(type);
+        }
+
+        /// <summary>Turns store values into plain values for JSON output.</summary>
+        public static object ToPlain(object value, int depth = 0)
+        {
+            if (depth > 8) return "...";
+            if (value is DynamicObject)
+            {
+                var d = (DynamicObject)value;
+                var dict = new Dictionary<string, object>();
+                foreach (var k in d.Keys) dict[k] = ToPlain(d[k], depth + 1);
+                return dict;
+            }
+            if (value is LocaleValue) return value.ToString();
+            if (value is string || value is JToken) return value;
+            if (value is System.Collections.IDictionary)
+            {
+                var dict = new Dictionary<string, object>();
+                foreach (System.Collections.DictionaryEntry e in (System.Collections.IDictionary)value) dict[Convert.ToString(e.Key)] = ToPlain(e.Value, depth + 1);
+                return dict;
+            }
+            if (value is System.Collections.IEnumerable && !(value is byte[])) return ((System.Collections.IEnumerable)value).Cast<object>().Select(v => ToPlain(v, depth + 1)).ToList();
+            if (value is DynamicObjectType) return ((DynamicObjectType)value).Name;
+            return value;
+        }
+    }
+
+    /// <summary>Applies the simple comparisons of a filter or a WHERE clause; a clause it can't read is logged and not applied.</summary>
+    public static class Filter
+    {
+        private static readonly Regex Clause = new Regex(@"^\s*(?:[A-Za-z_][\w]*\.)?\[?([A-Za-z_][\w]*)\]?\s*(=|<>|!=|<=|>=|<|>|\s+not\s+in|\s+in|\s+like)\s*(.+?)\s*$", RegexOptions.IgnoreCase | RegexOptions.Singleline);
+
+        public static bool Match(DynamicObject row, string filter, IDictionary<string, object> parameters = null)
+        {
+            if (string.IsNullOrWhiteSpace(filter)) return true;
+            foreach (var clause in SplitAnd(Unwrap(filter)))
+            {
+                bool result;
+                if (!TryClause(row, Unwrap(clause), parameters, out result))
+                {
+                    Host.Write("filter not applied: " + clause.Trim());
+                    continue;
+                }
+                if (!result) return false;
+            }
+            return true;
+        }
+
+        private static string Unwrap(string s)
+        {
+            s = s.Trim();
+            while (s.StartsWith("(") && s.EndsWith(")") && Balanced(s.Substring(1, s.Length - 2))) s = s.Substring(1, s.Length - 2).Trim();
+            return s;
+        }
+
+        private static bool Balanced(string s)
+        {
+            int depth = 0; bool quote = false;
+            foreach (var c in s)
+            {
+                if (c == '\'') quote = !quote;
+                else if (!quote && c == '(') depth++;
+                else if (!quote && c == ')' && --depth < 0) return false;
+            }
+            return depth == 0;
+        }
+
+        private static IEnumerable<string> SplitAnd(string s)
+        {
+            int depth = 0, start = 0; bool quote = false;
+            for (int i = 0; i < s.Length; i++)
+            {
+                var c = s[i];
+                if (c == '\'') quote = !quote;
+                else if (!quote && c == '(') depth++;
+                else if (!quote && c == ')') depth--;
+                else if (!quote && depth == 0 && i + 5 <= s.Length && string.Compare(s, i, " and ", 0, 5, StringComparison.OrdinalIgnoreCase) == 0)
+                {
+                    yield return s.Substring(start, i - start);
+                    start = i + 5;
+                    i += 4;
+                }
+            }
+            yield return s.Substring(start);
+        }
+
+        private static bool TryClause(DynamicObject row, string clause, IDictionary<string, object> parameters, out bool result)
+        {
+            result = true;
+            if (Regex.IsMatch(clause, @"\s(or|exists|select)\s", RegexOptions.IgnoreCase)) return false;
+            var m = Clause.Match(clause);
+            if (!m.Success) return false;
+            var field = m.Groups[1].Value;
+            var op = m.Groups[2].Value.Trim().ToLowerInvariant();
+            var literal = m.Groups[3].Value.Trim();
+            var actual = Value(row, field);
+            if (op == "in" || op == "not in")
+            {
+                if (!literal.StartsWith("(") || !literal.EndsWith(")")) return false;
+                var items = literal.Substring(1, literal.Length - 2).Split(',').Select(x => Literal(x.Trim(), parameters)).ToList();
+                var found = items.Any(x => Compare(actual, x) == 0);
+                result = op == "in" ? found : !found;
+                return true;
+            }
+            var expected = Literal(literal, parameters);
+            if (expected is Unreadable) return false;
+            if (op == "like")
+            {
+                var pattern = "^" + Regex.Escape(Convert.ToString(expected)).Replace("%", ".*").Replace("_", ".") + "$";
+                result = Regex.IsMatch(Text(actual), pattern, RegexOptions.IgnoreCase);
+                return true;
+            }
+            var cmp = Compare(actual, expected);
+            switch (op)
+            {
+                case "=": result = cmp == 0; break;
+                case "<>": case "!=": result = cmp != 0; break;
+                case "<": result = cmp < 0; break;
+                case "<=": result = cmp <= 0; break;
+                case ">": result = cmp > 0; break;
+                case ">=": result = cmp >= 0; break;
+            }
+            return true;
+        }
+
+        private class Unreadable { }
+
+        private static object Value(DynamicObject row, string field)
+        {
+            var v = row[field];
+            if (v == null && field.EndsWith("_Id", StringComparison.OrdinalIgnoreCase)) v = row[field.Substring(0, field.Length - 3)];
+            if (v == null && !row.Contains(field) && field.EndsWith("Id", StringComparison.OrdinalIgnoreCase) && row.Contains(field + "_Id")) v = row[field + "_Id"];
+            return v is DynamicObject ? ((DynamicObject)v)[0] : v;
+        }
+
+        private static object Literal(string s, IDictionary<string, object> parameters)
+        {
+            var ts = Regex.Match(s, @"^\{\s*ts\s*'([^']*)'\s*\}$", RegexOptions.IgnoreCase);
+            if (ts.Success) return DateTime.Parse(ts.Groups[1].Value, CultureInfo.InvariantCulture);
+            if (s.StartsWith("N'") && s.EndsWith("'")) s = s.Substring(1);
+            if (s.Length >= 2 && s.StartsWith("'") && s.EndsWith("'")) return s.Substring(1, s.Length - 2).Replace("''", "'");
+            if (s.StartsWith("@"))
+            {
+                object p;
+                if (parameters != null && (parameters.TryGetValue(s, out p) || parameters.TryGetValue(s.Substring(1), out p))) return p;
+                return new Unreadable();
+            }
+            decimal d;
+            if (decimal.TryParse(s, NumberStyles.Any, CultureInfo.InvariantCulture, out d)) return d;
+            return new Unreadable();
+        }
+
+        private static string Text(object v)
+        {
+            if (v is bool) return (bool)v ? "1" : "0";
+            if (v is DateTime) return ((DateTime)v).ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture);
+            return Convert.ToString(v, CultureInfo.InvariantCulture) ?? "";
+        }
+
+        public static int Compare(object a, object b)
+        {
+            if (a is DateTime || b is DateTime)
+            {
+                DateTime x, y;
+                if (TryDate(a, out x) && TryDate(b, out y)) return x.CompareTo(y);
+            }
+            decimal da, db;
+            var sa = Text(a); var sb = Text(b);
+            if (decimal.TryParse(sa, NumberStyles.Any, CultureInfo.InvariantCulture, out da) && decimal.TryParse(sb, NumberStyles.Any, CultureInfo.InvariantCulture, out db)) return da.CompareTo(db);
+            return string.Compare(sa, sb, StringComparison.OrdinalIgnoreCase);
+        }
+
+        private static bool TryDate(object v, out DateTime d)
+        {
+            if (v is DateTime) { d = (DateTime)v; return true; }
+            return DateTime.TryParse(Convert.ToString(v, CultureInfo.InvariantCulture), CultureInfo.InvariantCulture, DateTimeStyles.None, out d);
+        }
+    }
+
+    /// <summary>Runs simple SQL on the store: the table after FROM (or UPDATE / DELETE / INSERT INTO), with its WHERE clause.</summary>
+    public static class Sql
+    {
+        public static List<DynamicObject> Select(string sql, IDictionary<string, object> parameters = null)
+        {
+            var m = Regex.Match(sql, @"\bfrom\s+([\w#]+)(?:\s+(?:as\s+)?(?!where\b|order\b|group\b|inner\b|left\b|join\b)\w+)?(.*)$", RegexOptions.IgnoreCase | RegexOptions.Singleline);
+            if (!m.Success) { Host.Write("sql not run: " + sql); return new List<DynamicObject>(); }
+            var rest = m.Groups[2].Value;
+            var where = Regex.Match(rest, @"\bwhere\b(.*?)(\border\s+by\b.*|\bgroup\s+by\b.*)?$", RegexOptions.IgnoreCase | RegexOptions.Singleline);
+            if (Regex.IsMatch(rest.Split(new[] { " where ", " WHERE " }, StringSplitOptions.None)[0], @"\bjoin\b", RegexOptions.IgnoreCase))
+                Host.Write("sql join not applied: " + sql.Trim());
+            return Host.Current.Store.Query(m.Groups[1].Value, where.Success ? where.Groups[1].Value : null, parameters);
+        }
+
+        public static int Execute(string sql, IDictionary<string, object> parameters = null)
+        {
+            var store = Host.Current.Store;
+            var del = Regex.Match(sql, @"^\s*delete\s+(?:from\s+)?([\w#]+)(?:\s+where\b(.*))?$", RegexOptions.IgnoreCase | RegexOptions.Singleline);
+            if (del.Success)
+                return store.Rows(del.Groups[1].Value).RemoveAll(r => Filter.Match(r, del.Groups[2].Value, parameters));
+            var upd = Regex.Match(sql, @"^\s*update\s+([\w#]+)\s+set\s+(.*?)(?:\s+where\b(.*))?$", RegexOptions.IgnoreCase | RegexOptions.Singleline);
+            if (upd.Success)
+            {
+                var rows = store.Query(upd.Groups[1].Value, upd.Groups[3].Value, parameters);
+                foreach (var pair in upd.Groups[2].Value.Split(','))
+                {
+                    var kv = pair.Split('=');
+                    var value = kv[1].Trim();
+                    object v = value.StartsWith("@") ? (parameters != null && parameters.ContainsKey(value) ? parameters[value] : parameters?[value.Substring(1)]) : (object)value.Trim('\'');
+                    foreach (var r in rows) r[kv[0].Trim()] = v;
+                }
+                return rows.Count;
+            }
+            var ins = Regex.Match(sql, @"^\s*insert\s+into\s+([\w#]+)\s*\(([^)]*)\)\s*values\s*\((.*)\)\s*$", RegexOptions.IgnoreCase | RegexOptions.Singleline);
+            if (ins.Success)
+            {
+                var row = new DynamicObject();
+                var cols = ins.Groups[2].Value.Split(',');
+                var vals = ins.Groups[3].Value.Split(',');
+                for (int i = 0; i < cols.Length && i < vals.Length; i++)
+                {
+                    var value = vals[i].Trim();
+                    row[cols[i].Trim()] = value.StartsWith("@") && parameters != null ? (parameters.ContainsKey(value) ? parameters[value] : parameters[value.Substring(1)]) : (object)value.Trim('\'');
+                }
+                store.Rows(ins.Groups[1].Value).Add(row);
+                return 1;
+            }
+            Host.Write("sql not run: " + sql.Trim());
+            return 0;
+        }
+    }
+}

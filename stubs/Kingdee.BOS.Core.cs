@@ -1,0 +1,247 @@
+// Stand-in for the host platform's form core (not the real thing): views, models, plug-in bases,
+// event arguments, show parameters and controls.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Kingdee.BOS.Core.DynamicForm.PlugIn;
+using Kingdee.BOS.Core.Metadata;
+using Kingdee.BOS.Core.Metadata.EntityElement;
+using Kingdee.BOS.Core.Metadata.FieldElement;
+using Kingdee.BOS.Orm.DataEntity;
+using HostStandIn;
+using Kingdee.BOS.Core.DynamicForm.PlugIn.ControlModel;
+
+namespace Kingdee.BOS.Core.DynamicForm
+{
+    public interface IDynamicFormView
+    {
+        Context Context { get; }
+        IDynamicFormModel Model { get; }
+        string PageId { get; }
+        IDynamicFormView ParentFormView { get; }
+        FormShowParameter OpenParameter { get; }
+        BusinessInfo BusinessInfo { get; }
+        LayoutInfo LayoutInfo { get; }
+        T GetControl<T>(string key) where T : Control, new();
+        Control GetControl(string key);
+        void ShowForm(FormShowParameter parameter);
+        void ShowForm(FormShowParameter parameter, Action<FormResult> callback);
+        void ReturnToParentWindow(FormResult result);
+        void Close();
+        void Refresh();
+        void UpdateView();
+        void UpdateView(string key);
+        void UpdateView(string key, int row);
+        void ShowMessage(string message);
+        void ShowErrMessage(string message);
+        void ShowWarnningMessage(string message);
+        void AddAction(string action, object value);
+    }
+
+    public interface IDynamicFormModel
+    {
+        DynamicObject DataObject { get; }
+        BusinessInfo BusinessInfo { get; }
+        object GetValue(string key);
+        object GetValue(string key, int row);
+        void SetValue(string key, object value);
+        void SetValue(string key, object value, int row);
+        void SetItemValueByID(string key, object id, int row = -1);
+        int GetEntryRowCount(string entityKey);
+        void CreateNewEntryRow(string entityKey);
+        void BeginIniti();
+        void EndIniti();
+    }
+
+    public class FormShowParameter
+    {
+        public string FormId { get; set; }
+        public string PageId { get; set; }
+        public string ParentPageId { get; set; }
+        public bool SyncCallBackAction { get; set; } = true;
+        public Dictionary<string, object> CustomParams { get; private set; } = new Dictionary<string, object>();
+        public Dictionary<string, object> CustomComplexParams { get; private set; } = new Dictionary<string, object>();
+
+        public object GetCustomParameter(string key)
+        {
+            object v;
+            return this.CustomParams.TryGetValue(key, out v) ? v : null;
+        }
+    }
+
+    public class DynamicFormShowParameter : FormShowParameter { }
+
+    public class FormResult
+    {
+        public FormResult() { }
+
+        public FormResult(object returnData) { this.ReturnData = returnData; }
+
+        public object ReturnData { get; set; }
+    }
+}
+
+namespace Kingdee.BOS.Core.List
+{
+    public class ListShowParameter : Kingdee.BOS.Core.DynamicForm.DynamicFormShowParameter { }
+}
+
+namespace Kingdee.BOS.Core.Bill
+{
+    public class BillShowParameter : Kingdee.BOS.Core.DynamicForm.DynamicFormShowParameter { }
+}
+
+namespace Kingdee.BOS.Core.DynamicForm.PlugIn
+{
+    using Kingdee.BOS.Core.DynamicForm.PlugIn.Args;
+
+    /// <summary>Base of every form plug-in: the host calls its event methods.</summary>
+    public abstract class AbstractDynamicFormPlugIn
+    {
+        public IDynamicFormView View { get; set; }
+        public IDynamicFormModel Model => this.View?.Model;
+        public Context Context => this.View?.Context;
+
+        public virtual void PreOpenForm(PreOpenFormEventArgs e) { }
+        public virtual void OnInitialize(InitializeEventArgs e) { }
+        public virtual void CreateNewData(BizDataEventArgs e) { }
+        public virtual void AfterCreateNewData(EventArgs e) { }
+        public virtual void AfterCreateModelData(EventArgs e) { }
+        public virtual void OnLoad(EventArgs e) { }
+        public virtual void BeforeBindData(EventArgs e) { }
+        public virtual void AfterBindData(EventArgs e) { }
+        public virtual void BeforeUpdateValue(BeforeUpdateValueEventArgs e) { }
+        public virtual void DataChanged(DataChangedEventArgs e) { }
+        public virtual void ButtonClick(ButtonClickEventArgs e) { }
+        public virtual void AfterButtonClick(AfterButtonClickEventArgs e) { }
+        public virtual void BarItemClick(BarItemClickEventArgs e) { }
+        public virtual void ToolBarItemClick(BarItemClickEventArgs e) { }
+        public virtual void EntityRowClick(EntityRowClickEventArgs e) { }
+        public virtual void EntityRowDoubleClick(EntityRowClickEventArgs e) { }
+        public virtual void BeforeF7Select(BeforeF7SelectEventArgs e) { }
+        public virtual void AfterF7Select(AfterF7SelectEventArgs e) { }
+        public virtual void OnSetBaseDataUseOrg(SetBaseDataUseOrgEventArgs e) { }
+        public virtual void BeforeClosed(BeforeClosedEventArgs e) { }
+    }
+}
+
+namespace Kingdee.BOS.Core.DynamicForm.PlugIn.Args
+{
+    public class InitializeEventArgs : EventArgs
+    {
+        public object Paramter { get; set; }
+    }
+
+    public class PreOpenFormEventArgs : EventArgs
+    {
+        public Context Context { get; set; }
+        public FormShowParameter OpenParameter { get; set; }
+        public bool Cancel { get; set; }
+    }
+
+    public class BizDataEventArgs : EventArgs
+    {
+        public DynamicObject BizDataObject { get; set; }
+    }
+
+    public class BeforeUpdateValueEventArgs : EventArgs
+    {
+        public string Key { get; set; }
+        public object Value { get; set; }
+        public int Row { get; set; }
+        public bool Cancel { get; set; }
+    }
+
+    public class DataChangedEventArgs : EventArgs
+    {
+        public Field Field { get; set; }
+        public string Key => this.Field?.Key;
+        public object NewValue { get; set; }
+        public object OldValue { get; set; }
+        public int Row { get; set; }
+    }
+
+    public class ButtonClickEventArgs : EventArgs
+    {
+        public string Key { get; set; }
+        public string MenuKey { get; set; }
+        public bool Cancel { get; set; }
+    }
+
+    public class AfterButtonClickEventArgs : EventArgs
+    {
+        public string Key { get; set; }
+        public string MenuKey { get; set; }
+    }
+
+    public class BarItemClickEventArgs : EventArgs
+    {
+        public string BarItemKey { get; set; }
+        public string MenuId { get => this.BarItemKey; set => this.BarItemKey = value; }
+        public bool Cancel { get; set; }
+    }
+
+    public class EntityRowClickEventArgs : EventArgs
+    {
+        public string Key { get; set; }
+        public int Row { get; set; }
+    }
+
+    public class BeforeF7SelectEventArgs : EventArgs
+    {
+        public string FieldKey { get; set; }
+        public int Row { get; set; }
+        public bool Cancel { get; set; }
+        public ListShowParameterFilter ListFilterParameter { get; set; } = new ListShowParameterFilter();
+    }
+
+    public class ListShowParameterFilter
+    {
+        public string Filter { get; set; }
+    }
+
+    public class AfterF7SelectEventArgs : EventArgs
+    {
+        public string FieldKey { get; set; }
+        public int Row { get; set; }
+        public bool Cancel { get; set; }
+        public List<DynamicObject> SelectRows { get; set; }
+    }
+
+    public class SetBaseDataUseOrgEventArgs : EventArgs
+    {
+        public string FieldKey { get; set; }
+    }
+
+    public class BeforeClosedEventArgs : EventArgs
+    {
+        public bool Cancel { get; set; }
+    }
+}
+
+namespace Kingdee.BOS.Core.DynamicForm.PlugIn.ControlModel
+{
+    /// <summary>A control of the view: what code sets on it goes into the log.</summary>
+    public class Control
+    {
+        public string Key { get; set; }
+        public IDynamicFormView View { get; set; }
+
+        protected void Write(string what, object value) => Host.Write(this.Key + "." + what + " " + Host.ToJson(value));
+
+        public virtual void SetCustomPropertyValue(string property, object value) => this.Write(property, value);
+
+        public virtual void SetVisible(bool visible) => this.Write("visible", visible);
+
+        public virtual bool Enabled { set => this.Write("enabled", value); }
+
+        public virtual bool Visible { set => this.Write("visible", value); }
+
+        public virtual string Text { set => this.Write("text", value); }
+    }
+
+    public class ListView : Control
+    {
+        public void SetItems<T>(List<T> items) => this.Write("items", items);
+    }
+}

@@ -1,0 +1,158 @@
+// Stand-in for the host platform's ORM data entities (not the real thing): a plain property bag.
+using System;
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using System.Linq;
+using Kingdee.BOS.Orm.DataEntity;
+using Kingdee.BOS.Orm.Metadata.DataEntity;
+
+namespace Kingdee.BOS.Orm.DataEntity
+{
+    /// <summary>A property bag: names ignore case, FName and Name reach the same value, [0] is the primary key.</summary>
+    public class DynamicObject
+    {
+        private readonly Dictionary<string, object> _values = new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase);
+
+        public DynamicObject() : this(null) { }
+
+        public DynamicObject(DynamicObjectType dt)
+        {
+            this.DynamicObjectType = dt ?? new DynamicObjectType("DynamicObject");
+            foreach (var p in this.DynamicObjectType.Properties)
+            {
+                if (p is DynamicCollectionProperty)
+                    _values[p.Name] = new DynamicObjectCollection(((DynamicCollectionProperty)p).ItemType, this);
+            }
+        }
+
+        public DynamicObjectType DynamicObjectType { get; private set; }
+
+        public DynamicObject Parent { get; set; }
+
+        public IEnumerable<string> Keys => _values.Keys;
+
+        internal string ResolveKey(string name)
+        {
+            if (name == null) return null;
+            if (_values.ContainsKey(name)) return name;
+            if (name.Length > 1 && (name[0] == 'F' || name[0] == 'f') && _values.ContainsKey(name.Substring(1))) return name.Substring(1);
+            if (_values.ContainsKey("F" + name)) return "F" + name;
+            return null;
+        }
+
+        public bool Contains(string name) => ResolveKey(name) != null;
+
+        public object this[string name]
+        {
+            get
+            {
+                var key = ResolveKey(name);
+                return key == null ? null : _values[key];
+            }
+            set { _values[ResolveKey(name) ?? name] = value; }
+        }
+
+        public object this[DynamicProperty property]
+        {
+            get { return this[property.Name]; }
+            set { this[property.Name] = value; }
+        }
+
+        public object this[int index]
+        {
+            get { return this[this.DynamicObjectType.PrimaryKeyName]; }
+            set { this[this.DynamicObjectType.PrimaryKeyName] = value; }
+        }
+
+        public override string ToString() => Newtonsoft.Json.JsonConvert.SerializeObject(HostStandIn.Store.ToPlain(this));
+    }
+
+    public class DynamicObjectCollection : Collection<DynamicObject>
+    {
+        public DynamicObjectCollection() : this(null, null) { }
+
+        public DynamicObjectCollection(DynamicObjectType dt, object parent = null)
+        {
+            this.DynamicCollectionItemPropertyType = dt ?? new DynamicObjectType("Entry");
+            this.Parent = parent;
+        }
+
+        public DynamicObjectType DynamicCollectionItemPropertyType { get; private set; }
+
+        public object Parent { get; set; }
+
+        public void AddRange(IEnumerable<DynamicObject> items)
+        {
+            foreach (var item in items) this.Add(item);
+        }
+
+        protected override void InsertItem(int index, DynamicObject item)
+        {
+            if (this.Parent is DynamicObject) item.Parent = (DynamicObject)this.Parent;
+            base.InsertItem(index, item);
+        }
+    }
+}
+
+namespace Kingdee.BOS.Orm.Metadata.DataEntity
+{
+    public class DynamicObjectType
+    {
+        public DynamicObjectType(string name)
+        {
+            this.Name = name;
+            this.Properties = new DynamicPropertyCollection();
+        }
+
+        public string Name { get; set; }
+
+        public string PrimaryKeyName { get; set; } = "Id";
+
+        public DynamicPropertyCollection Properties { get; private set; }
+
+        public DynamicProperty PrimaryKey => this.Properties.FirstOrDefault(p => string.Equals(p.Name, this.PrimaryKeyName, StringComparison.OrdinalIgnoreCase)) ?? new DynamicProperty(this.PrimaryKeyName, typeof(object));
+
+        public DynamicProperty RegisterSimpleProperty(string name, Type type)
+        {
+            var p = new DynamicProperty(name, type);
+            this.Properties.Add(p);
+            return p;
+        }
+    }
+
+    public class DynamicProperty
+    {
+        public DynamicProperty(string name, Type type)
+        {
+            this.Name = name;
+            this.PropertyType = type;
+        }
+
+        public string Name { get; set; }
+
+        public Type PropertyType { get; set; }
+
+        public object GetValue(DynamicObject obj) => obj[this.Name];
+
+        public void SetValue(DynamicObject obj, object value) => obj[this.Name] = value;
+    }
+
+    public class DynamicCollectionProperty : DynamicProperty
+    {
+        public DynamicCollectionProperty(string name, DynamicObjectType itemType) : base(name, typeof(DynamicObjectCollection))
+        {
+            this.ItemType = itemType;
+        }
+
+        public DynamicObjectType ItemType { get; private set; }
+    }
+
+    public class DynamicPropertyCollection : KeyedCollection<string, DynamicProperty>
+    {
+        public DynamicPropertyCollection() : base(StringComparer.OrdinalIgnoreCase) { }
+
+        protected override string GetKeyForItem(DynamicProperty item) => item.Name;
+
+        public bool ContainsKey(string key) => this.Contains(key);
+    }
+}

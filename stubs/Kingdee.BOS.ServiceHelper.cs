@@ -1,0 +1,232 @@
+// Stand-in for the host platform's service helpers (not the real thing): they read and write the
+// in-memory store that the caller fills.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Kingdee.BOS.Core.Metadata;
+using Kingdee.BOS.Core.Permission;
+using Kingdee.BOS.JSON;
+using Kingdee.BOS.Orm.DataEntity;
+using Kingdee.BOS.Orm.Metadata.DataEntity;
+using HostStandIn;
+
+namespace Kingdee.BOS.ServiceHelper
+{
+    public static class BusinessDataServiceHelper
+    {
+        /// <summary>The stored rows of a form that pass the filter.</summary>
+        public static DynamicObject[] Load(Context ctx, string formId, DynamicObjectType type, OQLFilter filter)
+            => Host.Current.Store.Query(formId, filter?.FilterString).ToArray();
+    }
+
+    public static class QueryServiceHelper
+    {
+        public static DynamicObjectCollection GetDynamicObjectCollection(Context ctx, QueryBuilderParemeter para, List<SqlParam> paramList = null)
+        {
+            var coll = new DynamicObjectCollection();
+            coll.AddRange(Host.Current.Store.Query(para.FormId, para.FilterClauseWihtKey, SqlParam.ToDictionary(paramList)));
+            return coll;
+        }
+    }
+
+    public static class DBServiceHelper
+    {
+        /// <summary>Runs the SQL on the table after FROM, with its WHERE clause.</summary>
+        public static DynamicObjectCollection ExecuteDynamicObject(Context ctx, string sql, List<SqlParam> paramList = null)
+        {
+            var coll = new DynamicObjectCollection();
+            coll.AddRange(Sql.Select(sql, SqlParam.ToDictionary(paramList)));
+            return coll;
+        }
+    }
+
+    public static class MetaDataServiceHelper
+    {
+        public static FormMetadata GetFormMetaData(Context ctx, string formId) => Host.Current.GetMetadata(formId);
+
+        public static FormMetadata Load(Context ctx, string formId, bool isDetail = true) => Host.Current.GetMetadata(formId);
+    }
+
+    public static class PermissionServiceHelper
+    {
+        /// <summary>The user's organisations: the rows of ORG_Organization.</summary>
+        public static List<Organization> GetUserOrg(Context ctx)
+            => Host.Current.Store.Rows("ORG_Organization").Select(r => new Organization
+            {
+                Id = Convert.ToInt64(r[0]),
+                Number = Convert.ToString(r["Number"]),
+                Name = Convert.ToString(r["Name"]),
+                AcctOrgType = Convert.ToString(r["AcctOrgType"]),
+                FunctionIds = Convert.ToString(r["OrgFunctions"] ?? "").Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries).Select(long.Parse).ToList(),
+            }).ToList();
+    }
+
+    public static class UserParamterServiceHelper
+    {
+        /// <summary>Stores a user parameter as a row of UserParameter (UserId, Key, Value).</summary>
+        public static void Save(Context ctx, string key, long userId, string value, string subKey = "", bool isShare = false)
+        {
+            var rows = Host.Current.Store.Rows("UserParameter");
+            var row = rows.FirstOrDefault(r => Convert.ToInt64(r["UserId"]) == userId && Convert.ToString(r["Key"]) == key);
+            if (row == null) rows.Add(row = new DynamicObject { ["UserId"] = userId, ["Key"] = key });
+            row["Value"] = value;
+        }
+    }
+
+    public class SqlParam
+    {
+        public SqlParam(string name, object dbType, object value)
+        {
+            this.Name = name;
+            this.Value = value;
+        }
+
+        public string Name { get; set; }
+        public object Value { get; set; }
+
+        internal static Dictionary<string, object> ToDictionary(IEnumerable<SqlParam> list)
+            => (list ?? Enumerable.Empty<SqlParam>()).ToDictionary(p => p.Name.StartsWith("@") ? p.Name : "@" + p.Name, p => p.Value, StringComparer.OrdinalIgnoreCase);
+    }
+}
+
+namespace Kingdee.BOS.ServiceHelper.YunZhiJia
+{
+    public static class YunZhiJiaAccessServiceHelper
+    {
+        /// <summary>Outside server: the call is logged; the image keys come from YZJ_PersonImg rows (UserId, ImageKey), or nothing.</summary>
+        public static JSONObject GetPersonImgsByUserIds(Context ctx, List<int> userIds, object option)
+        {
+            Host.Write("yunzhijia GetPersonImgsByUserIds " + string.Join(",", userIds));
+            var rows = Host.Current.Store.Rows("YZJ_PersonImg").Where(r => userIds.Contains(Convert.ToInt32(r["UserId"]))).ToList();
+            if (rows.Count == 0) return null;
+            var result = new JSONObject();
+            foreach (var r in rows) result[Convert.ToString(r["UserId"])] = r["ImageKey"];
+            return result;
+        }
+    }
+}
+
+namespace Kingdee.BOS.Core.Permission
+{
+    public class Organization
+    {
+        public long Id { get; set; }
+        public string Number { get; set; }
+        public string Name { get; set; }
+        public List<long> FunctionIds { get; set; }
+        public string AcctOrgType { get; set; }
+    }
+}
+
+namespace Kingdee.BOS.JSON
+{
+    public class JSONObject : Dictionary<string, object>
+    {
+        public object Get(string key)
+        {
+            object v;
+            return this.TryGetValue(key, out v) ? v : null;
+        }
+
+        public void Put(string key, object value) => this[key] = value;
+
+        public string GetString(string key) => Convert.ToString(this.Get(key));
+
+        public override string ToString() => Host.ToJson(this);
+    }
+
+    public class JSONArray : List<object>
+    {
+        public override string ToString() => Host.ToJson(this);
+    }
+
+    public static class JSONConvert
+    {
+        internal static object FromToken(Newtonsoft.Json.Linq.JToken token, Type type)
+        {
+            if (token is Newtonsoft.Json.Linq.JObject)
+            {
+                var o = new JSONObject();
+                foreach (var p in ((Newtonsoft.Json.Linq.JObject)token).Properties()) o[p.Name] = Value(p.Value);
+                return o;
+            }
+            if (token is Newtonsoft.Json.Linq.JArray)
+            {
+                var a = new JSONArray();
+                foreach (var item in token) a.Add(Value(item));
+                return a;
+            }
+            return ((Newtonsoft.Json.Linq.JValue)token).Value;
+        }
+
+        private static object Value(Newtonsoft.Json.Linq.JToken t) => t is Newtonsoft.Json.Linq.JValue ? ((Newtonsoft.Json.Linq.JValue)t).Value : FromToken(t, null);
+    }
+}
+
+namespace Kingdee.BOS.Mobile.ServiceHelper
+{
+    public class UserCommonFunction
+    {
+        public string FunctionId { get; set; }
+        public string FunctionName { get; set; }
+        public string AppIcon { get; set; }
+        public string FormId { get; set; }
+        public string ShowType { get; set; }
+        public bool IsAdd { get; set; }
+        public bool IsSysPreSet { get; set; }
+    }
+
+    public class AllowObjectPermissionAction
+    {
+        public string Id { get; set; }
+        public string InvName { get; set; }
+    }
+
+    public static class MobileServiceHelper
+    {
+        /// <summary>The form the user chose as common-function console: MOB_UserCoreConsole row (UserId, FormId).</summary>
+        public static string GetMobileUserCoreConsole(Context ctx)
+            => Convert.ToString(Host.Current.Store.Rows("MOB_UserCoreConsole").FirstOrDefault(r => Convert.ToInt64(r["UserId"]) == ctx.UserId)?["FormId"]);
+
+        /// <summary>Permitted object actions: AllowObjectPermission rows (Id, InvName, IsPad).</summary>
+        public static List<AllowObjectPermissionAction> GetAllowObjectPermissionActions(Context ctx, bool isPad)
+            => Host.Current.Store.Rows("AllowObjectPermission").Where(r => Convert.ToBoolean(r["IsPad"] ?? false) == isPad)
+                .Select(r => new AllowObjectPermissionAction { Id = Convert.ToString(r["Id"]), InvName = Convert.ToString(r["InvName"]) }).ToList();
+
+        public static List<UserCommonFunction> GetUserCommonFunction(Context ctx) => CommonFunctions(false);
+
+        public static List<UserCommonFunction> GetUserCommonFunctionForPad(Context ctx) => CommonFunctions(true);
+
+        /// <summary>Common functions: MOB_UserCommonFunction rows (FunctionId, FunctionName, AppIcon, FormId, ShowType, IsAdd, IsSysPreSet, IsPad).</summary>
+        private static List<UserCommonFunction> CommonFunctions(bool isPad)
+            => Host.Current.Store.Rows("MOB_UserCommonFunction").Where(r => Convert.ToBoolean(r["IsPad"] ?? false) == isPad).Select(r => new UserCommonFunction
+            {
+                FunctionId = Convert.ToString(r["FunctionId"]),
+                FunctionName = Convert.ToString(r["FunctionName"]),
+                AppIcon = Convert.ToString(r["AppIcon"]),
+                FormId = Convert.ToString(r["FormId"]),
+                ShowType = Convert.ToString(r["ShowType"]),
+                IsAdd = Convert.ToBoolean(r["IsAdd"] ?? false),
+                IsSysPreSet = Convert.ToBoolean(r["IsSysPreSet"] ?? false),
+            }).ToList();
+
+        /// <summary>Saves the IsAdd flag of each function.</summary>
+        public static void SaveUserCommonFunction(Context ctx, UserCommonFunction[] functions)
+        {
+            foreach (var f in functions)
+            {
+                var row = Host.Current.Store.Rows("MOB_UserCommonFunction").FirstOrDefault(r => Convert.ToString(r["FunctionId"]) == f.FunctionId);
+                if (row != null) row["IsAdd"] = f.IsAdd;
+            }
+            Host.Write("saved common functions " + string.Join(",", functions.Where(f => f.IsAdd).Select(f => f.FunctionId)));
+        }
+
+        /// <summary>Takes a function off the user's common functions.</summary>
+        public static void DeleteUserCommonFunction(Context ctx, string functionId)
+        {
+            foreach (var row in Host.Current.Store.Rows("MOB_UserCommonFunction").Where(r => Convert.ToString(r["FunctionId"]) == functionId))
+                row["IsAdd"] = row["IsSysPreSet"] = false;
+            Host.Write("deleted common function " + functionId);
+        }
+    }
+}

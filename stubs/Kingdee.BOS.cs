@@ -1,0 +1,86 @@
+// Stand-in for the host platform's base types (not the real thing): context, locale values, resources, utilities.
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.Linq;
+
+namespace Kingdee.BOS
+{
+    /// <summary>The session: user, organisation, data centre and locale, filled by the caller.</summary>
+    public class Context
+    {
+        public long UserId { get; set; } = 100;
+        public string UserName { get; set; } = "demo";
+        public string DataCenterName { get; set; } = "Demo";
+        public string DBId { get; set; } = "demo";
+        public CultureInfo UserLocale { get; set; } = new CultureInfo("zh-CN");
+        public string DisplayVersion { get; set; } = "1.0";
+        public OrganizationInfo CurrentOrganizationInfo { get; set; } = new OrganizationInfo { ID = 1, Name = "Org", FunctionIds = new List<long>() };
+    }
+
+    public class OrganizationInfo
+    {
+        public long ID { get; set; }
+        public string Name { get; set; }
+        public List<long> FunctionIds { get; set; }
+        public string AcctOrgType { get; set; }
+    }
+
+    /// <summary>A text in several locales, keyed by locale id (2052 the default).</summary>
+    public class LocaleValue : Dictionary<int, string>, IComparable
+    {
+        public LocaleValue() { }
+
+        public LocaleValue(string value, int lcid = 2052) { this[lcid] = value; }
+
+        public override string ToString() => this.ContainsKey(2052) ? this[2052] : this.Values.FirstOrDefault() ?? "";
+
+        public int CompareTo(object obj) => string.CompareOrdinal(this.ToString(), obj?.ToString());
+
+        public static explicit operator string(LocaleValue value) => value?.ToString();
+    }
+
+    public class KDException : Exception
+    {
+        public KDException(string code, string message) : base(message) { this.Code = code; }
+
+        public string Code { get; private set; }
+    }
+
+    public enum SubSystemType
+    {
+        BOS,
+        BASE,
+        MOB,
+        MOBILE,
+        SL,
+        SCM,
+    }
+}
+
+namespace Kingdee.BOS.Resource
+{
+    public static class ResManager
+    {
+        /// <summary>Returns its text (formatted with its arguments).</summary>
+        public static string LoadKDString(string text, string id, SubSystemType subSystem, params object[] args)
+            => args == null || args.Length == 0 ? text : string.Format(text, args);
+    }
+}
+
+namespace Kingdee.BOS.Util
+{
+    public static class StringUtils
+    {
+        public static bool EqualsIgnoreCase(this string a, string b) => string.Equals(a, b, StringComparison.OrdinalIgnoreCase);
+    }
+
+    public static class ObjectUtils
+    {
+        public static bool IsNullOrEmptyOrWhiteSpace(object value) => value == null || string.IsNullOrWhiteSpace(value.ToString());
+
+        public static bool IsNullOrEmpty(object value) => value == null || value.ToString() == "";
+
+        public static string Object2String(object value) => value?.ToString() ?? "";
+    }
+}
