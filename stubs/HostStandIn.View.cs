@@ -86,13 +86,14 @@ namespace HostStandIn
         }
 
         /// <summary>Calls an event method of the plug-ins with its arguments read from JSON.</summary>
-        public void Raise(string method, JToken json)
+        public object Raise(string method, JToken json)
         {
+            object args = null;
             foreach (var plugin in this.PlugIns.ToList())
             {
                 var m = plugin.GetType().GetMethods(BindingFlags.Instance | BindingFlags.Public).FirstOrDefault(x => x.Name == method && x.GetParameters().Length == 1)
                     ?? throw new ArgumentException("No event method " + method);
-                var args = Host.BuildArgs(method, m.GetParameters()[0].ParameterType, json);
+                args = args ?? Host.BuildArgs(method, m.GetParameters()[0].ParameterType, json);
                 try
                 {
                     m.Invoke(plugin, new[] { args });
@@ -102,6 +103,9 @@ namespace HostStandIn
                     System.Runtime.ExceptionServices.ExceptionDispatchInfo.Capture(e.InnerException).Throw();
                 }
             }
+            var cancel = args?.GetType().GetProperty("Cancel");
+            if (cancel != null && cancel.PropertyType == typeof(bool) && (bool)cancel.GetValue(args)) HostStandIn.Host.Write("cancelled " + method);
+            return args;
         }
 
         /// <summary>A user's edit of a field: BeforeUpdateValue first, a cancel stops it.</summary>

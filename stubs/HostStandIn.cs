@@ -131,7 +131,7 @@ namespace HostStandIn
         }
 
         /// <summary>Calls an event method of the top form's plug-ins with arguments read from JSON.</summary>
-        public void Raise(string method, JToken json) => this.Top.Raise(method, json);
+        public object Raise(string method, JToken json) => this.Top.Raise(method, json);
 
         /// <summary>Answers the newest message box or form that waits for an answer.</summary>
         public void Answer(JToken json)
