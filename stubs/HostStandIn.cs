@@ -246,6 +246,7 @@ namespace HostStandIn
                     return null;
                 case JTokenType.Object:
                     var o = (JObject)token;
+                    if (o.Count == 1 && o["base64"] != null) return Convert.FromBase64String((string)o["base64"]);
                     if (o.Count > 0 && o.Properties().All(p => p.Name.All(char.IsDigit)))
                     {
                         var lv = new LocaleValue();

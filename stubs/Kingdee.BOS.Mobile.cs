@@ -89,7 +89,7 @@ namespace Kingdee.BOS.Mobile.Metadata.ControlElement
 {
     public class MetroView : Control
     {
-        public void SetItems(List<MetroViewItem> items) => this.Write("items", items);
+        public void SetItems<T>(List<T> items) => this.Write("items", items);
     }
 
     public class MetroViewItem

@@ -14,9 +14,25 @@ namespace Kingdee.BOS.ServiceHelper
 {
     public static class BusinessDataServiceHelper
     {
-        /// <summary>The stored rows of a form that pass the filter.</summary>
-        public static DynamicObject[] Load(Context ctx, string formId, DynamicObjectType type, OQLFilter filter)
+        /// <summary>The stored rows of a form that pass the filter; the third argument (the object type or the selected fields) doesn't narrow them.</summary>
+        public static DynamicObject[] Load(Context ctx, string formId, object typeOrSelector, OQLFilter filter)
             => Host.Current.Store.Query(formId, filter?.FilterString).ToArray();
+    }
+
+    public static class SystemParameterServiceHelper
+    {
+        /// <summary>A system parameter object: the first stored row of the parameter form (e.g. BOS_XunTongConfig), or an empty one.</summary>
+        public static DynamicObject Load(Context ctx, long orgId, long acctBookId, string formId, long userId = 0, bool isCache = false)
+            => Host.Current.Store.Rows(formId).FirstOrDefault() ?? new DynamicObject();
+
+        /// <summary>Stores a system parameter object as the parameter form's only row.</summary>
+        public static void Save(Context ctx, BusinessInfo info, DynamicObject obj, long orgId, long acctBookId, bool isCache = false, long userId = 0, string extra = "")
+        {
+            var rows = Host.Current.Store.Rows(info.FormId);
+            rows.Clear();
+            rows.Add(obj);
+            Host.Write("saved parameter " + info.FormId);
+        }
     }
 
     public static class QueryServiceHelper

@@ -84,3 +84,34 @@ namespace Kingdee.BOS.Util
         public static string Object2String(object value) => value?.ToString() ?? "";
     }
 }
+
+namespace Kingdee.BOS.Core
+{
+    public static class KeyConst
+    {
+        /// <summary>The temporary folder under the web host's physical path that files travel through.</summary>
+        public const string TEMPFILEPATH = "FileUpLoadServices/UploadFiles";
+        public const string EMPTYTIP = "emptytip";
+    }
+}
+
+namespace Kingdee.BOS.Log
+{
+    /// <summary>The platform's log: lines go into the host's log.</summary>
+    public static class Logger
+    {
+        public static void Debug(string category, string message) => HostStandIn.Host.Write("log debug " + category + " " + message);
+
+        public static void Error(string category, string message, Exception ex) => HostStandIn.Host.Write("log error " + category + " " + message);
+    }
+}
+
+namespace Kingdee.BOS.Mobile.Metadata.ControlDataEntity
+{
+    public class GridItem
+    {
+        public string FKey { get; set; }
+        public LocaleValue FCaption { get; set; }
+        public string FIcon { get; set; }
+    }
+}

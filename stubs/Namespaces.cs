@@ -1,5 +1,4 @@
 // Stand-in for the host platform (not the real thing): namespaces that the files import and use nothing from.
-namespace Kingdee.BOS.Core { internal class NamespaceMarker { } }
 namespace Kingdee.BOS.Core.Metadata.ConvertElement.ServiceArgs { internal class NamespaceMarker { } }
 namespace Kingdee.BOS.Core.Metadata.ControlElement { internal class NamespaceMarker { } }
 namespace Kingdee.BOS.Core.SqlBuilder { internal class NamespaceMarker { } }
@@ -8,7 +7,6 @@ namespace Kingdee.BOS.The3rdParty.MiPush.Options { internal class NamespaceMarke
 namespace Kingdee.BOS.Workflow.Models { internal class NamespaceMarker { } }
 namespace Kingdee.BOS.Mobile.PlugIn.ViewModel { internal class NamespaceMarker { } }
 namespace Kingdee.BOS.Business.Bill.Args { internal class NamespaceMarker { } }
-namespace Kingdee.BOS.Mobile.Metadata.ControlDataEntity { internal class NamespaceMarker { } }
 namespace Kingdee.BOS.Mobile.Report.ChartDataModel { internal class NamespaceMarker { } }
 namespace Kingdee.BOS.Business.PlugIn { internal class NamespaceMarker { } }
 namespace Kingdee.BOS.Contracts.Report { internal class NamespaceMarker { } }
