@@ -188,6 +188,22 @@ namespace HostStandIn
         public void CodeScan() => HostStandIn.Host.Write("codescan");
 
         public void ShowSelectPicWindow(string key, string mode) => HostStandIn.Host.Write("selectpic " + key + " " + mode);
+
+        public BusinessInfo BillBusinessInfo => this.BusinessInfo;
+
+        public void ShowMessage(string message, MessageBoxType type) => HostStandIn.Host.Write("message: " + message);
+
+        /// <summary>A message box with a callback: answered by the newest `return` ("OK", "Yes", ...).</summary>
+        public void ShowMessage(string message, MessageBoxOptions options, Action<MessageBoxResult> callback, string title = "", MessageBoxType type = MessageBoxType.Notice)
+        {
+            HostStandIn.Host.Write("message: " + message);
+            if (callback != null) this.Host.Waiting.Add(json => callback((MessageBoxResult)Enum.Parse(typeof(MessageBoxResult), (string)json ?? "None", true)));
+        }
+
+        public void ShowErrMessage(string message, string title, MessageBoxType type = MessageBoxType.Notice)
+            => HostStandIn.Host.Write("error: " + message + (string.IsNullOrEmpty(title) ? "" : " (" + title + ")"));
+
+        public void DownLoadFile(string url, string extension) => HostStandIn.Host.Write("download " + url);
     }
 
     /// <summary>Holds the form's data object; SetValue from code raises DataChanged when the value changes, except between BeginIniti and EndIniti.</summary>
@@ -265,5 +281,34 @@ namespace HostStandIn
         public void BeginIniti() => _initi++;
 
         public void EndIniti() => _initi = Math.Max(0, _initi - 1);
+
+        public object GetPKValue() => this.DataObject[0];
+
+        public object GetEntryPKValue(string entityKey, int row) => this.GetEntityDataObject(this.BusinessInfo.GetOrAddEntity(entityKey), row)?[0];
+
+        public DynamicObject GetEntityDataObject(Entity entity, int row)
+        {
+            var rows = this.Rows(entity);
+            return row >= 0 && row < rows.Count ? rows[row] : null;
+        }
+
+        /// <summary>The user's function permissions: FuncPermission rows (UserId, PermissionItemId) grant an item on every record.</summary>
+        public List<Kingdee.BOS.Core.Permission.PermissionAuthResult> FuncPermissionAuth(string[] pkIds, string permissionItemId)
+        {
+            var ctx = _view.Context;
+            var passed = HostStandIn.Host.Current.Store.Rows("FuncPermission").Any(r => Convert.ToInt64(r["UserId"]) == ctx.UserId && Convert.ToString(r["PermissionItemId"]) == permissionItemId);
+            return pkIds.Select(id => new Kingdee.BOS.Core.Permission.PermissionAuthResult { Id = id, Passed = passed }).ToList();
+        }
+
+        public void BatchCreateNewEntryRow(string entityKey, int count)
+        {
+            for (int i = 0; i < count; i++) this.CreateNewEntryRow(entityKey);
+        }
+
+        public void DeleteEntryData(string entityKey)
+        {
+            this.Rows(this.BusinessInfo.GetOrAddEntity(entityKey)).Clear();
+            HostStandIn.Host.Write("clearrows " + entityKey);
+        }
     }
 }

@@ -23,15 +23,20 @@ namespace Kingdee.BOS.Core.Metadata
         /// <summary>Builds a form from its description: {caption, fields:[{key,type,entity,property}], entities:[{key,type}]}.</summary>
         public static FormMetadata Build(string formId, JObject desc)
         {
-            var info = new BusinessInfo { FormId = formId };
-            info.Entitys.Add(new HeadEntity { Key = (string)desc["headKey"] ?? "FBillHead", EntryName = "" });
+            var info = new BusinessInfo { FormId = formId, BillNoFieldKey = (string)desc["billNo"] ?? "FBillNo" };
+            info.Entitys.Add(new HeadEntity { Key = (string)desc["headKey"] ?? "FBillHead", EntryName = "", TableName = (string)desc["table"], EntryPkFieldName = (string)desc["pk"] });
+            var appearances = new List<EntityAppearance>();
             foreach (var e in (desc["entities"] as JArray ?? new JArray()).OfType<JObject>())
             {
                 var type = (string)e["type"] ?? "entry";
                 Entity entity = type == "subhead" ? (Entity)new SubHeadEntity() : new EntryEntity();
                 entity.Key = (string)e["key"];
                 entity.EntryName = (string)e["property"] ?? entity.Key.Substring(1);
+                entity.TableName = (string)e["table"];
+                entity.EntryPkFieldName = (string)e["pk"];
                 info.Entitys.Add(entity);
+                appearances.Add(e["source"] == null ? new EntityAppearance { Key = entity.Key }
+                    : new Kingdee.BOS.Mobile.Metadata.EnitiyElement.MobileProxyEntryEntityAppearance { Key = entity.Key, SourceEntryEntityAppearance = new EntityAppearance { Key = (string)e["source"] } });
             }
             foreach (var f in (desc["fields"] as JArray ?? new JArray()).OfType<JObject>())
             {
@@ -45,7 +50,7 @@ namespace Kingdee.BOS.Core.Metadata
                 info.Fields.Add(field);
             }
             var meta = new FormMetadata { Id = formId, BusinessInfo = info };
-            meta._layout = new LayoutInfo(new FormAppearance { Caption = new LocaleValue((string)desc["caption"] ?? formId) });
+            meta._layout = new LayoutInfo(new FormAppearance { Caption = new LocaleValue((string)desc["caption"] ?? formId) }, appearances);
             return meta;
         }
     }
@@ -60,7 +65,8 @@ namespace Kingdee.BOS.Core.Metadata
 
         public Field GetField(string key) => key == null ? null : this.Fields.FirstOrDefault(f => string.Equals(f.Key, key, StringComparison.OrdinalIgnoreCase));
 
-        public List<Entity> Entrys => this.Entitys.Where(e => e is EntryEntity).ToList();
+        /// <summary>All entities, the header first.</summary>
+        public List<Entity> Entrys => this.Entitys;
 
         /// <summary>The field of a key; a key the description leaves out is a header text field, or with a row on a form with one entry entity, a field of that entity.</summary>
         public Field GetOrAddField(string key, bool withRow)
@@ -68,7 +74,7 @@ namespace Kingdee.BOS.Core.Metadata
             var field = this.GetField(key);
             if (field != null) return field;
             field = new TextField { Key = key, PropertyName = key, Name = new LocaleValue(key) };
-            var entries = this.Entrys;
+            var entries = this.Entitys.Where(e => e is EntryEntity).ToList();
             field.Entity = withRow && entries.Count == 1 ? entries[0] : this.Entitys[0];
             field.Entity.Fields.Add(field);
             this.Fields.Add(field);
@@ -92,15 +98,30 @@ namespace Kingdee.BOS.Core.Metadata
             foreach (var f in this.Entitys[0].Fields) dt.RegisterSimpleProperty(f.PropertyName, typeof(object));
             return dt;
         }
+
+        public string BillNoFieldKey { get; set; }
+
+        private Form _form;
+
+        public Form GetForm() => _form ?? (_form = new Form { Id = this.FormId });
+
+        public Field GetBillNoField() => this.GetOrAddField(this.BillNoFieldKey, false);
     }
 
     public class LayoutInfo
     {
         private readonly FormAppearance _form;
+        private readonly List<EntityAppearance> _entities;
 
-        public LayoutInfo(FormAppearance form) { _form = form; }
+        public LayoutInfo(FormAppearance form, List<EntityAppearance> entities = null)
+        {
+            _form = form;
+            _entities = entities ?? new List<EntityAppearance>();
+        }
 
         public FormAppearance GetFormAppearance() => _form;
+
+        public EntityAppearance GetEntityAppearance(string key) => _entities.FirstOrDefault(e => string.Equals(e.Key, key, StringComparison.OrdinalIgnoreCase));
     }
 
     public class OQLFilter : List<OQLFilterHeadEntityItem>
@@ -151,6 +172,35 @@ namespace Kingdee.BOS.Core.Metadata.FormElement
     {
         public LocaleValue Caption { get; set; }
     }
+
+    public class Form
+    {
+        public string Id { get; set; }
+        public bool IsBaseDataTypeControl { get; set; }
+        public DynamicProperty MasterIdDynamicProperty { get; set; }
+        public string CreateOrgFieldKey { get; set; }
+        public string UseOrgFieldKey { get; set; }
+        public AttachmentMenuControlInfo AttachmentMenuControlInfo { get; set; }
+    }
+
+    /// <summary>Attachment menus locked by the value of a bill's status field.</summary>
+    public class AttachmentMenuControlInfo
+    {
+        public string ControlField { get; set; }
+        public List<AttachmentControlStatusItem> ControlStatusItems { get; set; } = new List<AttachmentControlStatusItem>();
+    }
+
+    public class AttachmentControlStatusItem
+    {
+        public string StatusValue { get; set; }
+        public List<LockedListMenuItem> LockedListMenuItem { get; set; }
+    }
+
+    public class LockedListMenuItem
+    {
+        public string MenuKey { get; set; }
+        public bool IsLocked { get; set; }
+    }
 }
 
 namespace Kingdee.BOS.Core.Metadata.EntityElement
@@ -160,13 +210,31 @@ namespace Kingdee.BOS.Core.Metadata.EntityElement
         public string Key { get; set; }
         public string EntryName { get; set; }
         public List<Field> Fields { get; private set; } = new List<Field>();
+        public string TableName { get; set; }
+        public string EntryPkFieldName { get; set; }
+        public virtual EntityType EntityType => EntityType.Entity;
     }
 
     public class HeadEntity : Entity { }
 
     public class SubHeadEntity : Entity { }
 
-    public class EntryEntity : Entity { }
+    public class EntryEntity : Entity
+    {
+        public override EntityType EntityType => EntityType.EntityType_Entry;
+    }
+
+    public enum EntityType
+    {
+        Entity,
+        EntityType_Entry,
+        EntityType_SubEntry,
+    }
+
+    public class EntityAppearance
+    {
+        public string Key { get; set; }
+    }
 }
 
 namespace Kingdee.BOS.Core.Metadata.FieldElement
@@ -186,12 +254,16 @@ namespace Kingdee.BOS.Core.Metadata.FieldElement
             switch ((type ?? "Text").ToLowerInvariant())
             {
                 case "basedata": return new BaseDataField();
+                case "attachmentcount": return new AttachmentCountField();
                 default: return new TextField();
             }
         }
     }
 
     public class TextField : Field { }
+
+    /// <summary>A bill's count of attachments, a column of its table.</summary>
+    public class AttachmentCountField : Field { }
 
     public class BaseDataField : Field
     {

@@ -36,6 +36,10 @@ namespace Kingdee.BOS.Core.DynamicForm
         void ShowErrMessage(string message);
         void ShowWarnningMessage(string message);
         void AddAction(string action, object value);
+        BusinessInfo BillBusinessInfo { get; }
+        void ShowMessage(string message, MessageBoxType type);
+        void ShowMessage(string message, MessageBoxOptions options, Action<MessageBoxResult> callback, string title = "", MessageBoxType type = MessageBoxType.Notice);
+        void ShowErrMessage(string message, string title, MessageBoxType type = MessageBoxType.Notice);
     }
 
     public interface IDynamicFormModel
@@ -51,6 +55,12 @@ namespace Kingdee.BOS.Core.DynamicForm
         void CreateNewEntryRow(string entityKey);
         void BeginIniti();
         void EndIniti();
+        object GetPKValue();
+        object GetEntryPKValue(string entityKey, int row);
+        DynamicObject GetEntityDataObject(Entity entity, int row);
+        List<Kingdee.BOS.Core.Permission.PermissionAuthResult> FuncPermissionAuth(string[] pkIds, string permissionItemId);
+        void BatchCreateNewEntryRow(string entityKey, int count);
+        void DeleteEntryData(string entityKey);
     }
 
     public class FormShowParameter
@@ -61,6 +71,7 @@ namespace Kingdee.BOS.Core.DynamicForm
         public bool SyncCallBackAction { get; set; } = true;
         public Dictionary<string, object> CustomParams { get; private set; } = new Dictionary<string, object>();
         public Dictionary<string, object> CustomComplexParams { get; private set; } = new Dictionary<string, object>();
+        public OperationStatus Status { get; set; }
 
         public object GetCustomParameter(string key)
         {
@@ -70,6 +81,38 @@ namespace Kingdee.BOS.Core.DynamicForm
     }
 
     public class DynamicFormShowParameter : FormShowParameter { }
+
+    public enum OperationStatus
+    {
+        ADDNEW,
+        EDIT,
+        VIEW,
+    }
+
+    public enum MessageBoxType
+    {
+        Notice,
+        Advise,
+        Error,
+    }
+
+    public enum MessageBoxOptions
+    {
+        OK,
+        OKCancel,
+        YesNo,
+        YesNoCancel,
+        Cancel,
+    }
+
+    public enum MessageBoxResult
+    {
+        None,
+        OK,
+        Cancel,
+        Yes,
+        No,
+    }
 
     public class FormResult
     {
@@ -89,6 +132,8 @@ namespace Kingdee.BOS.Core.List
 namespace Kingdee.BOS.Core.Bill
 {
     public class BillShowParameter : Kingdee.BOS.Core.DynamicForm.DynamicFormShowParameter { }
+
+    public interface IBillView : Kingdee.BOS.Core.DynamicForm.IDynamicFormView { }
 }
 
 namespace Kingdee.BOS.Core.DynamicForm.PlugIn
@@ -238,6 +283,8 @@ namespace Kingdee.BOS.Core.DynamicForm.PlugIn.ControlModel
         public virtual bool Visible { set => this.Write("visible", value); }
 
         public virtual string Text { set => this.Write("text", value); }
+
+        public virtual void SetValue(object value) => this.Write("value", value);
     }
 
     public class ListView : Control

@@ -24,6 +24,7 @@ namespace Kingdee.BOS.Mobile.PlugIn
         void LocateMobileClient(string type, bool withAddress);
         void CodeScan();
         void ShowSelectPicWindow(string key, string mode);
+        void DownLoadFile(string url, string extension);
     }
 
     public class MobileBillShowParameter : MobileShowParameter { }
@@ -39,6 +40,9 @@ namespace Kingdee.BOS.Mobile.PlugIn
         public virtual void LabelClick(LabelClickEventArgs e) { }
         public virtual void AfterMobileClientLocated(MobileClientLocatedEventArgs e) { }
         public virtual void AfterCodeScan(string e) { }
+        public virtual void AfterMobileUpload(MobileUploadEventArgs e) { }
+        public virtual void MobileDeleteFile(MobileDeleteFileEventArgs e) { }
+        public virtual void OnMobilePageActive(MobilePageActiveEventArgs e) { }
     }
 
     public class MetroViewItemClickEventArgs : EventArgs
@@ -59,7 +63,19 @@ namespace Kingdee.BOS.Mobile.PlugIn
 
 namespace Kingdee.BOS.Mobile.Bill
 {
-    public class MobileBillView : FormView { }
+    /// <summary>A mobile bill: its bill view and model are its own.</summary>
+    public interface IMobileBillView : Kingdee.BOS.Mobile.PlugIn.IMobileView
+    {
+        Kingdee.BOS.Core.Bill.IBillView BillView { get; }
+        IDynamicFormModel BillModel { get; }
+    }
+
+    public class MobileBillView : FormView, IMobileBillView, Kingdee.BOS.Core.Bill.IBillView
+    {
+        public Kingdee.BOS.Core.Bill.IBillView BillView => this;
+
+        public IDynamicFormModel BillModel => this.Model;
+    }
 }
 
 namespace Kingdee.BOS.Mobile.PlugIn.Args
@@ -75,6 +91,8 @@ namespace Kingdee.BOS.Mobile.PlugIn.Args
         public double Longitude { get; set; }
         public string Address { get; set; }
     }
+
+    public class MobilePageActiveEventArgs : EventArgs { }
 }
 
 namespace Kingdee.BOS.Mobile.PlugIn.ControlModel
@@ -82,6 +100,8 @@ namespace Kingdee.BOS.Mobile.PlugIn.ControlModel
     public class MobileListViewControl : Control
     {
         public void SetSelectRows(int[] rows) => this.Write("selectrows", rows);
+
+        public void setFormat(List<Kingdee.BOS.Mobile.Metadata.MobileFormatCondition> conditions) => this.Write("format", conditions);
     }
 }
 
@@ -118,4 +138,25 @@ namespace Kingdee.BOS.Mobile.Metadata.ControlElement
 namespace Kingdee.BOS.Core.List.PlugIn
 {
     public abstract class AbstractListPlugIn : AbstractDynamicFormPlugIn { }
+}
+
+namespace Kingdee.BOS.Mobile.Metadata
+{
+    /// <summary>A property of a control in one list row (1-based).</summary>
+    public class MobileFormatCondition
+    {
+        public string Key { get; set; }
+        public int Row { get; set; }
+        public bool Visible { get; set; } = true;
+        public string ImageKey { get; set; }
+    }
+}
+
+namespace Kingdee.BOS.Mobile.Metadata.EnitiyElement
+{
+    /// <summary>The layout of a mobile entry that shows an entry of the bill (its source).</summary>
+    public class MobileProxyEntryEntityAppearance : Kingdee.BOS.Core.Metadata.EntityElement.EntityAppearance
+    {
+        public Kingdee.BOS.Core.Metadata.EntityElement.EntityAppearance SourceEntryEntityAppearance { get; set; }
+    }
 }

@@ -49,7 +49,13 @@ namespace Kingdee.BOS.Orm.DataEntity
                 var key = ResolveKey(name);
                 return key == null ? null : _values[key];
             }
-            set { _values[ResolveKey(name) ?? name] = value; }
+            set
+            {
+                var key = ResolveKey(name) ?? name;
+                _values[key] = value;
+                // A row's type holds the properties it has been given.
+                if (!this.DynamicObjectType.Properties.Contains(key) && !this.DynamicObjectType.Properties.Contains(name)) this.DynamicObjectType.RegisterSimpleProperty(key, typeof(object));
+            }
         }
 
         public object this[DynamicProperty property]
@@ -65,6 +71,13 @@ namespace Kingdee.BOS.Orm.DataEntity
         }
 
         public override string ToString() => Newtonsoft.Json.JsonConvert.SerializeObject(HostStandIn.Store.ToPlain(this));
+
+        public bool TryGetValue(string name, out object value)
+        {
+            var key = ResolveKey(name);
+            value = key == null ? null : _values[key];
+            return key != null;
+        }
     }
 
     public class DynamicObjectCollection : Collection<DynamicObject>

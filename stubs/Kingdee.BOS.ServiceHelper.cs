@@ -17,7 +17,22 @@ namespace Kingdee.BOS.ServiceHelper
         /// <summary>The stored rows of a form that pass the filter; the third argument (the object type or the selected fields) doesn't narrow them.</summary>
         public static DynamicObject[] Load(Context ctx, string formId, object typeOrSelector, OQLFilter filter)
             => Host.Current.Store.Query(formId, filter?.FilterString).ToArray();
+
+        /// <summary>The stored row of that id, in the table named by the type.</summary>
+        public static DynamicObject LoadSingle(Context ctx, object pkValue, DynamicObjectType type) => Host.Current.Store.Find(type.Name, pkValue);
+
+        /// <summary>Stores the rows in the table named by their type (a new row gets the next id).</summary>
+        public static DynamicObject[] Save(Context ctx, DynamicObject[] dataObjects)
+            => dataObjects.Select(o => Host.Current.Store.Save(o.DynamicObjectType.Name, o)).ToArray();
+
+        public static void Delete(Context ctx, object[] pkValues, DynamicObjectType type) => Host.Current.Store.Delete(type.Name, pkValues);
     }
+
+    public static class TimeServiceHelper
+    {
+        public static DateTime GetSystemDateTime(Context ctx) => DateTime.Now;
+    }
+
 
     public static class SystemParameterServiceHelper
     {
@@ -33,6 +48,10 @@ namespace Kingdee.BOS.ServiceHelper
             rows.Add(obj);
             Host.Write("saved parameter " + info.FormId);
         }
+
+        /// <summary>The bills' global parameters: BillGlobalParameter rows (FormId, ...).</summary>
+        public static DynamicObject[] LoadBillGlobalParameter(Context ctx, string[] formIds)
+            => Host.Current.Store.Rows("BillGlobalParameter").Where(r => formIds.Contains(Convert.ToString(r["FormId"]))).ToArray();
     }
 
     public static class QueryServiceHelper
@@ -54,6 +73,9 @@ namespace Kingdee.BOS.ServiceHelper
             coll.AddRange(Sql.Select(sql, SqlParam.ToDictionary(paramList)));
             return coll;
         }
+
+        /// <summary>Runs an update, insert or delete on the store.</summary>
+        public static int Execute(Context ctx, string sql, List<SqlParam> paramList = null) => Sql.Execute(sql, SqlParam.ToDictionary(paramList));
     }
 
     public static class MetaDataServiceHelper
@@ -132,6 +154,12 @@ namespace Kingdee.BOS.Core.Permission
         public List<long> FunctionIds { get; set; }
         public string AcctOrgType { get; set; }
     }
+
+    public class PermissionAuthResult
+    {
+        public string Id { get; set; }
+        public bool Passed { get; set; }
+    }
 }
 
 namespace Kingdee.BOS.JSON
@@ -149,6 +177,8 @@ namespace Kingdee.BOS.JSON
         public string GetString(string key) => Convert.ToString(this.Get(key));
 
         public override string ToString() => Host.ToJson(this);
+
+        public string ToJSONString() => Host.ToJson(this);
     }
 
     public class JSONArray : List<object>
@@ -243,6 +273,18 @@ namespace Kingdee.BOS.Mobile.ServiceHelper
             foreach (var row in Host.Current.Store.Rows("MOB_UserCommonFunction").Where(r => Convert.ToString(r["FunctionId"]) == functionId))
                 row["IsAdd"] = row["IsSysPreSet"] = false;
             Host.Write("deleted common function " + functionId);
+        }
+
+        /// <summary>Whether the client is a new one: the MOB_Parameter row IsNewClient (true when none).</summary>
+        public static bool IsNewClient() => Parameter("IsNewClient") ?? true;
+
+        /// <summary>Whether attachments follow the user's permissions: the MOB_Parameter row IsCheckMobAttachmentPermission (false when none).</summary>
+        public static bool IsCheckMobAttachmentPermission(Context ctx) => Parameter("IsCheckMobAttachmentPermission") ?? false;
+
+        private static bool? Parameter(string key)
+        {
+            var row = Host.Current.Store.Rows("MOB_Parameter").FirstOrDefault(r => Convert.ToString(r["Key"]) == key);
+            return row == null ? (bool?)null : Convert.ToBoolean(row["Value"]);
         }
     }
 }

@@ -56,6 +56,11 @@ namespace Kingdee.BOS
         SL,
         SCM,
     }
+
+    public enum KDDbType
+    {
+        String,
+    }
 }
 
 namespace Kingdee.BOS.Resource
@@ -73,6 +78,15 @@ namespace Kingdee.BOS.Util
     public static class StringUtils
     {
         public static bool EqualsIgnoreCase(this string a, string b) => string.Equals(a, b, StringComparison.OrdinalIgnoreCase);
+
+        public static byte[] GetUtf8Bytes(this string s) => System.Text.Encoding.UTF8.GetBytes(s);
+
+        public static string ToBase64(this byte[] bytes) => Convert.ToBase64String(bytes);
+    }
+
+    public static class ListUtils
+    {
+        public static bool IsEmpty<T>(IEnumerable<T> list) => list == null || !list.Any();
     }
 
     public static class ObjectUtils
@@ -82,6 +96,8 @@ namespace Kingdee.BOS.Util
         public static bool IsNullOrEmpty(object value) => value == null || value.ToString() == "";
 
         public static string Object2String(object value) => value?.ToString() ?? "";
+
+        public static string GetString(object value) => value?.ToString() ?? "";
     }
 }
 

@@ -16,3 +16,8 @@ namespace Kingdee.BOS.Core.Upgrade.Upgrade_V80 { internal class NamespaceMarker 
 namespace Kingdee.BOS.Logging { internal class NamespaceMarker { } }
 namespace Kingdee.BOS.Orm.Metadata { internal class NamespaceMarker { } }
 namespace Kingdee.BOS.Mobile.Metadata { internal class NamespaceMarker { } }
+namespace Kingdee.BOS.Core.Metadata.FormatConditionElement { internal class NamespaceMarker { } }
+namespace Kingdee.BOS.Core.List.PlugIn.Args { internal class NamespaceMarker { } }
+namespace Kingdee.BOS.DataEntity { internal class NamespaceMarker { } }
+namespace Kingdee.BOS.Orm.QueryOption { internal class NamespaceMarker { } }
+namespace Kingdee.BOS.Business.PlugIn.Args { internal class NamespaceMarker { } }

@@ -54,7 +54,8 @@ namespace Kingdee.BOS.Mobile.FormPlugIns.Test
             Model.BeginIniti();
 
             // Creates the four rows that indexes 0 to 3 below write into; writing a fifth index
-            // needs a larger count here.
+            // needs a larger count here. The rows of an earlier fill are removed first.
+            View.Model.DeleteEntryData("FMobileListViewEntity");
             View.Model.BatchCreateNewEntryRow("FMobileListViewEntity", 4);
 
             #region 客户活动
