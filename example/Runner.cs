@@ -21,10 +21,10 @@ namespace Example
         {
             // The web host: a request on localhost whose physical application path is a temporary folder.
             this.WebRoot = Path.Combine(Path.GetTempPath(), "formplugins-" + Guid.NewGuid().ToString("N").Substring(0, 8)) + Path.DirectorySeparatorChar;
-            Directory.CreateDirectory(this.WebRoot);
+            Directory.CreateDirectory(Path.Combine(this.WebRoot, Kingdee.BOS.Core.KeyConst.TEMPFILEPATH));
             AppDomain.CurrentDomain.SetData(".appPath", this.WebRoot);
             AppDomain.CurrentDomain.SetData(".appVPath", "/");
-            HttpContext.Current = new HttpContext(new HttpRequest("", "http://localhost/", ""), new HttpResponse(new StringWriter()));
+            HttpContext.Current = new HttpContext(new WebRequest(this.WebRoot));
             this.Host = new Host();
             if (data != null) this.Host.Load(data);
             // Plug-in classes live in the project's assembly.
@@ -89,6 +89,18 @@ namespace Example
             var lines = this.Host.Log.Skip(_printed).ToList();
             _printed = this.Host.Log.Count;
             return lines;
+        }
+
+        /// <summary>A request on http://localhost/ whose application lies in the given folder.</summary>
+        private class WebRequest : System.Web.Hosting.SimpleWorkerRequest
+        {
+            private readonly string _root;
+
+            public WebRequest(string root) : base("/", root, "default.aspx", "", new StringWriter()) { _root = root; }
+
+            public override string GetServerName() => "localhost";
+
+            public override string MapPath(string path) => Path.Combine(_root, path.TrimStart('~', '/'));
         }
 
         private static object Value(string text)

@@ -135,7 +135,8 @@ namespace HostStandIn
         public void ShowForm(FormShowParameter parameter, Action<FormResult> callback)
         {
             var custom = parameter.CustomParams.Count > 0 ? " " + HostStandIn.Host.ToJson(parameter.CustomParams) : "";
-            HostStandIn.Host.Write("showform " + parameter.FormId + " (" + parameter.GetType().Name + ")" + custom);
+            var style = parameter.OpenStyle.ShowType != ShowType.Default ? " " + parameter.OpenStyle.ShowType : "";
+            HostStandIn.Host.Write("showform " + parameter.FormId + " (" + parameter.GetType().Name + ")" + style + custom);
             if (this.Host.Plugins.ContainsKey(parameter.FormId ?? ""))
             {
                 this.Host.Open(parameter, null, this, callback);

@@ -32,6 +32,7 @@ namespace HostStandIn
         }
 
         public Context Context { get; set; }
+        public KDConfiguration Configuration { get; private set; } = new KDConfiguration();
         public Store Store { get; private set; } = new Store();
         public List<string> Log { get; private set; } = new List<string>();
         public Dictionary<string, JObject> Forms { get; private set; } = new Dictionary<string, JObject>(StringComparer.OrdinalIgnoreCase);
@@ -51,7 +52,15 @@ namespace HostStandIn
 
         public static void Write(string line) => Current.Log.Add(line);
 
-        public static string ToJson(object value) => JsonConvert.SerializeObject(Store.ToPlain(value));
+        public static string ToJson(object value) => JsonConvert.SerializeObject(Store.ToPlain(value), new LocaleValueConverter());
+
+        /// <summary>Writes a locale value as its text.</summary>
+        private class LocaleValueConverter : JsonConverter<LocaleValue>
+        {
+            public override void WriteJson(JsonWriter writer, LocaleValue value, JsonSerializer serializer) => writer.WriteValue(value.ToString());
+
+            public override LocaleValue ReadJson(JsonReader reader, Type objectType, LocaleValue existingValue, bool hasExistingValue, JsonSerializer serializer) => new LocaleValue((string)reader.Value);
+        }
 
         public FormView Top => this.OpenForms.LastOrDefault();
 
@@ -69,6 +78,7 @@ namespace HostStandIn
                 this.Context.CurrentOrganizationInfo.ID = (long?)ctx["orgId"] ?? this.Context.CurrentOrganizationInfo.ID;
                 this.Context.CurrentOrganizationInfo.Name = (string)ctx["orgName"] ?? this.Context.CurrentOrganizationInfo.Name;
             }
+            if (data["config"] != null) Newtonsoft.Json.JsonConvert.PopulateObject(data["config"].ToString(), this.Configuration);
             foreach (var table in (data["store"] as JObject ?? new JObject()).Properties())
             {
                 foreach (var row in table.Value.OfType<JObject>())

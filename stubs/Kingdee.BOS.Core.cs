@@ -72,6 +72,7 @@ namespace Kingdee.BOS.Core.DynamicForm
         public Dictionary<string, object> CustomParams { get; private set; } = new Dictionary<string, object>();
         public Dictionary<string, object> CustomComplexParams { get; private set; } = new Dictionary<string, object>();
         public OperationStatus Status { get; set; }
+        public OpenStyle OpenStyle { get; private set; } = new OpenStyle();
 
         public object GetCustomParameter(string key)
         {
@@ -114,6 +115,19 @@ namespace Kingdee.BOS.Core.DynamicForm
         No,
     }
 
+    public class OpenStyle
+    {
+        public ShowType ShowType { get; set; } = ShowType.Default;
+    }
+
+    public enum ShowType
+    {
+        Default,
+        Modal,
+        Floating,
+        NonModal,
+    }
+
     public class FormResult
     {
         public FormResult() { }
@@ -134,6 +148,11 @@ namespace Kingdee.BOS.Core.Bill
     public class BillShowParameter : Kingdee.BOS.Core.DynamicForm.DynamicFormShowParameter { }
 
     public interface IBillView : Kingdee.BOS.Core.DynamicForm.IDynamicFormView { }
+}
+
+namespace Kingdee.BOS.Core.Bill.PlugIn
+{
+    public abstract class AbstractBillPlugIn : Kingdee.BOS.Core.DynamicForm.PlugIn.AbstractDynamicFormPlugIn { }
 }
 
 namespace Kingdee.BOS.Core.DynamicForm.PlugIn
@@ -243,6 +262,7 @@ namespace Kingdee.BOS.Core.DynamicForm.PlugIn.Args
     public class ListShowParameterFilter
     {
         public string Filter { get; set; }
+        public string OrderBy { get; set; }
     }
 
     public class AfterF7SelectEventArgs : EventArgs

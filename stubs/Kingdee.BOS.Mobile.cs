@@ -11,7 +11,12 @@ using HostStandIn;
 
 namespace Kingdee.BOS.Mobile
 {
-    public class MobileShowParameter : DynamicFormShowParameter { }
+    public class MobileShowParameter : DynamicFormShowParameter
+    {
+        public int Width { get; set; }
+        public int Height { get; set; }
+        public string OffsetStyle { get; set; }
+    }
 
     public class MobileListShowParameter : Kingdee.BOS.Core.List.ListShowParameter { }
 }

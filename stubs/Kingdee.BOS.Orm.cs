@@ -167,5 +167,8 @@ namespace Kingdee.BOS.Orm.Metadata.DataEntity
         protected override string GetKeyForItem(DynamicProperty item) => item.Name;
 
         public bool ContainsKey(string key) => this.Contains(key);
+
+        /// <summary>A property of that name, FName and Name alike.</summary>
+        public new bool Contains(string key) => base.Contains(key) || key.Length > 1 && (key[0] == 'F' || key[0] == 'f') && base.Contains(key.Substring(1)) || base.Contains("F" + key);
     }
 }

@@ -59,8 +59,23 @@ namespace Kingdee.BOS.ServiceHelper
         public static DynamicObjectCollection GetDynamicObjectCollection(Context ctx, QueryBuilderParemeter para, List<SqlParam> paramList = null)
         {
             var coll = new DynamicObjectCollection();
-            coll.AddRange(Host.Current.Store.Query(para.FormId, para.FilterClauseWihtKey, SqlParam.ToDictionary(paramList)));
+            coll.AddRange(Host.Current.Store.Query(para.FormId, para.FilterClauseWihtKey, SqlParam.ToDictionary(paramList)).Select(r => Project(r, para.SelectItems)));
             return coll;
+        }
+
+        /// <summary>A query row holds the selected fields in order ([0] the first); "A.B" reads B of the record in A, as column A_B.</summary>
+        private static DynamicObject Project(DynamicObject row, List<SelectorItemInfo> items)
+        {
+            if (items == null || items.Count == 0) return row;
+            var type = new DynamicObjectType(row.DynamicObjectType.Name) { PrimaryKeyName = items[0].Key.Replace('.', '_') };
+            var result = new DynamicObject(type);
+            foreach (var item in items)
+            {
+                object value = row;
+                foreach (var part in item.Key.Split('.')) value = (value as DynamicObject)?[part];
+                result[item.Key.Replace('.', '_')] = value;
+            }
+            return result;
         }
     }
 
@@ -286,5 +301,14 @@ namespace Kingdee.BOS.Mobile.ServiceHelper
             var row = Host.Current.Store.Rows("MOB_Parameter").FirstOrDefault(r => Convert.ToString(r["Key"]) == key);
             return row == null ? (bool?)null : Convert.ToBoolean(row["Value"]);
         }
+    }
+}
+
+namespace Kingdee.BOS.ServiceHelper.CollaborativeCloud
+{
+    public static class CollaborativeCloudServiceHelper
+    {
+        /// <summary>Adapts a text to the collaborative cloud's naming; the stand-in keeps it as it is.</summary>
+        public static string AdaptCollaborativeCloud(Context ctx, string text) => text;
     }
 }

@@ -18,6 +18,14 @@ namespace Kingdee.BOS
         public OrganizationInfo CurrentOrganizationInfo { get; set; } = new OrganizationInfo { ID = 1, Name = "Org", FunctionIds = new List<long>() };
     }
 
+    /// <summary>The host's configuration; the example's data file may set it ("config").</summary>
+    public class KDConfiguration
+    {
+        public static KDConfiguration Current => HostStandIn.Host.Current.Configuration;
+
+        public string KingdeeMobileBosUrl { get; set; } = "http://localhost/mobile/";
+    }
+
     public class OrganizationInfo
     {
         public long ID { get; set; }

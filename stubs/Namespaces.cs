@@ -10,7 +10,6 @@ namespace Kingdee.BOS.Business.Bill.Args { internal class NamespaceMarker { } }
 namespace Kingdee.BOS.Mobile.Report.ChartDataModel { internal class NamespaceMarker { } }
 namespace Kingdee.BOS.Business.PlugIn { internal class NamespaceMarker { } }
 namespace Kingdee.BOS.Contracts.Report { internal class NamespaceMarker { } }
-namespace Kingdee.BOS.Core.Bill.PlugIn { internal class NamespaceMarker { } }
 namespace Kingdee.BOS.Core.Bill.PlugIn.Args { internal class NamespaceMarker { } }
 namespace Kingdee.BOS.Core.Upgrade.Upgrade_V80 { internal class NamespaceMarker { } }
 namespace Kingdee.BOS.Logging { internal class NamespaceMarker { } }
@@ -21,3 +20,7 @@ namespace Kingdee.BOS.Core.List.PlugIn.Args { internal class NamespaceMarker { }
 namespace Kingdee.BOS.DataEntity { internal class NamespaceMarker { } }
 namespace Kingdee.BOS.Orm.QueryOption { internal class NamespaceMarker { } }
 namespace Kingdee.BOS.Business.PlugIn.Args { internal class NamespaceMarker { } }
+namespace Kingdee.BOS.BusinessEntity.Mobile { internal class NamespaceMarker { } }
+namespace Kingdee.BOS.Mobile.FormPlugIn.PrintControl { internal class NamespaceMarker { } }
+namespace Kingdee.BOS.Core.Cache { internal class NamespaceMarker { } }
+namespace Kingdee.BOS.Mobile.Metadata.MobMetaCrudeData { internal class NamespaceMarker { } }

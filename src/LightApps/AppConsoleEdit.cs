@@ -5,7 +5,6 @@ using Kingdee.BOS.Core.Metadata;
 using Kingdee.BOS.JSON;
 using Kingdee.BOS.Log;
 using Kingdee.BOS.Mobile.FormPlugIn.PrintControl;
-using Kingdee.BOS.Mobile.FormPlugIns.MobileAnalysis;
 using Kingdee.BOS.Mobile.Metadata;
 using Kingdee.BOS.Mobile.Metadata.ControlDataEntity;
 using Kingdee.BOS.Mobile.Metadata.ControlElement;
@@ -21,6 +20,7 @@ using System.ComponentModel;
 using System.IO;
 using System.Linq;
 using System.Web;
+using File = System.IO.File;
 
 namespace Kingdee.BOS.Mobile.FormPlugIns.LightApps
 {
@@ -58,10 +58,9 @@ namespace Kingdee.BOS.Mobile.FormPlugIns.LightApps
                 if (app != null && app["FMainForm_Id"] != null)
                 {
                     DynamicFormShowParameter param = null;
-                    // The form type comes from this console's own model field, not from the
-                    // clicked app; "2" opens a list, anything else, null included, opens a detail
-                    // form.
-                    if (this.Model.GetValue("FFormType") != null && Convert.ToString(this.Model.GetValue("FFormType")) == "2")
+                    // The form type is read from the clicked app; "2" opens a list, anything else,
+                    // null included, opens a detail form.
+                    if (app["FFormType"] != null && Convert.ToString(app["FFormType"]) == "2")
                     {
                         param = new MobileListShowParameter();
                     }

@@ -8,7 +8,6 @@ using Kingdee.BOS.Core.Metadata;
 using Kingdee.BOS.JSON;
 using Kingdee.BOS.Log;
 using Kingdee.BOS.Mobile.FormPlugIn.PrintControl;
-using Kingdee.BOS.Mobile.FormPlugIns.MobileAnalysis;
 using Kingdee.BOS.Mobile.Metadata;
 using Kingdee.BOS.Mobile.Metadata.ControlDataEntity;
 using Kingdee.BOS.Mobile.Metadata.ControlElement;
@@ -27,6 +26,7 @@ using System.Data;
 using System.IO;
 using System.Linq;
 using System.Web;
+using File = System.IO.File;
 
 namespace Kingdee.BOS.Mobile.FormPlugIns.LightApps
 {
