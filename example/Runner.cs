@@ -55,7 +55,8 @@ namespace Example
                         foreach (var p in parts.Skip(2))
                         {
                             var i = p.IndexOf('=');
-                            parameter.CustomParams[p.Substring(0, i)] = p.Substring(i + 1).Trim('"');
+                            var value = p.Substring(i + 1).Trim('"');
+                            parameter.CustomParams[p.Substring(0, i)] = value.StartsWith("{") ? Host.Typed(JToken.Parse(value)) : value;
                         }
                         this.Host.Log.Add("open " + parameter.FormId + " " + type.Name);
                         this.Host.Open(parameter, type, this.Host.Top);

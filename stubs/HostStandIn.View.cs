@@ -136,7 +136,7 @@ namespace HostStandIn
         {
             var custom = parameter.CustomParams.Count > 0 ? " " + HostStandIn.Host.ToJson(parameter.CustomParams) : "";
             var style = parameter.OpenStyle.ShowType != ShowType.Default ? " " + parameter.OpenStyle.ShowType : "";
-            HostStandIn.Host.Write("showform " + parameter.FormId + " (" + parameter.GetType().Name + ")" + style + custom);
+            HostStandIn.Host.Write("showform " + parameter.FormId + " (" + parameter.GetType().Name + ")" + style + custom + (parameter.PKey != null ? " pkey=" + parameter.PKey : ""));
             if (this.Host.Plugins.ContainsKey(parameter.FormId ?? ""))
             {
                 this.Host.Open(parameter, null, this, callback);
@@ -205,6 +205,25 @@ namespace HostStandIn
             => HostStandIn.Host.Write("error: " + message + (string.IsNullOrEmpty(title) ? "" : " (" + title + ")"));
 
         public void DownLoadFile(string url, string extension) => HostStandIn.Host.Write("download " + url);
+
+        /// <summary>Values a form keeps for its child forms; a top-level form starts with the data file's session.</summary>
+        public Dictionary<string, object> Session => _session ?? (_session = this.ParentFormView == null ? new Dictionary<string, object>(this.Host.Session) : new Dictionary<string, object>());
+
+        private Dictionary<string, object> _session;
+
+        private readonly Dictionary<string, IEntryState> _entryStates = new Dictionary<string, IEntryState>(StringComparer.OrdinalIgnoreCase);
+
+        public IEntryState GetEntryState(string entityKey)
+        {
+            IEntryState state;
+            if (!_entryStates.TryGetValue(entityKey, out state)) _entryStates[entityKey] = state = new EntryState();
+            return state;
+        }
+
+        private class EntryState : IEntryState
+        {
+            public int CurrentPageIndex { get; set; }
+        }
     }
 
     /// <summary>Holds the form's data object; SetValue from code raises DataChanged when the value changes, except between BeginIniti and EndIniti.</summary>

@@ -37,6 +37,8 @@ namespace HostStandIn
         public List<string> Log { get; private set; } = new List<string>();
         public Dictionary<string, JObject> Forms { get; private set; } = new Dictionary<string, JObject>(StringComparer.OrdinalIgnoreCase);
         public Dictionary<string, Type> Plugins { get; private set; } = new Dictionary<string, Type>(StringComparer.OrdinalIgnoreCase);
+        /// <summary>Session values the data file gives, as a batch operation of the platform would leave them.</summary>
+        public Dictionary<string, object> Session { get; private set; } = new Dictionary<string, object>();
         /// <summary>Open forms, the newest last.</summary>
         public List<FormView> OpenForms { get; private set; } = new List<FormView>();
         /// <summary>Message boxes waiting for an answer, the newest last.</summary>
@@ -88,9 +90,22 @@ namespace HostStandIn
                 this.Forms[form.Name] = (JObject)form.Value;
             foreach (var plugin in (data["plugins"] as JObject ?? new JObject()).Properties())
                 this.Bind(form: plugin.Name, typeName: (string)plugin.Value);
+            foreach (var value in (data["session"] as JObject ?? new JObject()).Properties())
+                this.Session[value.Name] = Typed(value.Value);
         }
 
         public void Bind(string form, string typeName) => this.Plugins[form] = FindType(typeName);
+
+        /// <summary>A value of a platform type written as {"type": "TypeName", "value": json}; any other JSON as the store reads it.</summary>
+        public static object Typed(JToken json)
+        {
+            var o = json as JObject;
+            if (o == null || o.Count != 2 || o["type"] == null || o["value"] == null) return Store.FromJson(json);
+            var name = (string)o["type"];
+            var all = AppDomain.CurrentDomain.GetAssemblies().SelectMany(a => { try { return a.GetTypes(); } catch (ReflectionTypeLoadException e) { return e.Types.Where(t => t != null).ToArray(); } });
+            var type = all.FirstOrDefault(t => t.FullName == name || t.Name == name) ?? throw new ArgumentException("No type " + name);
+            return o["value"].ToObject(type);
+        }
 
         public static Type FindType(string name)
         {

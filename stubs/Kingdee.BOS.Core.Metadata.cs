@@ -46,6 +46,13 @@ namespace Kingdee.BOS.Core.Metadata
                 field.Name = new LocaleValue((string)f["name"] ?? field.Key);
                 field.Entity = info.GetEntity((string)f["entity"]) ?? info.Entitys[0];
                 if (field is BaseDataField) ((BaseDataField)field).LookUpObjectFormId = (string)f["lookup"];
+                if (field is ComboField)
+                {
+                    var items = new DynamicObjectCollection();
+                    foreach (var item in (f["items"] as JArray ?? new JArray()).OfType<JObject>())
+                        items.Add(new DynamicObject { ["Value"] = (string)item["value"], ["Caption"] = new LocaleValue((string)item["caption"]) });
+                    ((ComboField)field).EnumObject = new DynamicObject { ["Items"] = items };
+                }
                 field.Entity.Fields.Add(field);
                 info.Fields.Add(field);
             }
@@ -139,6 +146,7 @@ namespace Kingdee.BOS.Core.Metadata
     public class OQLFilterHeadEntityItem
     {
         public string FilterString { get; set; }
+        public string EntityKey { get; set; }
     }
 
     public class QueryBuilderParemeter
@@ -213,6 +221,10 @@ namespace Kingdee.BOS.Core.Metadata.EntityElement
         public string TableName { get; set; }
         public string EntryPkFieldName { get; set; }
         public virtual EntityType EntityType => EntityType.Entity;
+
+        private DynamicObjectType _dynamicObjectType;
+
+        public DynamicObjectType DynamicObjectType => _dynamicObjectType ?? (_dynamicObjectType = new DynamicObjectType(this.EntryName ?? this.Key));
     }
 
     public class HeadEntity : Entity { }
@@ -255,6 +267,7 @@ namespace Kingdee.BOS.Core.Metadata.FieldElement
             {
                 case "basedata": return new BaseDataField();
                 case "attachmentcount": return new AttachmentCountField();
+                case "combo": return new ComboField();
                 default: return new TextField();
             }
         }
@@ -268,5 +281,11 @@ namespace Kingdee.BOS.Core.Metadata.FieldElement
     public class BaseDataField : Field
     {
         public string LookUpObjectFormId { get; set; }
+    }
+
+    /// <summary>A combo field; EnumObject["Items"] holds its items (Value, Caption).</summary>
+    public class ComboField : Field
+    {
+        public DynamicObject EnumObject { get; set; }
     }
 }

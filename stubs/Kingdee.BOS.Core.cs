@@ -40,6 +40,8 @@ namespace Kingdee.BOS.Core.DynamicForm
         void ShowMessage(string message, MessageBoxType type);
         void ShowMessage(string message, MessageBoxOptions options, Action<MessageBoxResult> callback, string title = "", MessageBoxType type = MessageBoxType.Notice);
         void ShowErrMessage(string message, string title, MessageBoxType type = MessageBoxType.Notice);
+        Dictionary<string, object> Session { get; }
+        IEntryState GetEntryState(string entityKey);
     }
 
     public interface IDynamicFormModel
@@ -79,6 +81,8 @@ namespace Kingdee.BOS.Core.DynamicForm
             object v;
             return this.CustomParams.TryGetValue(key, out v) ? v : null;
         }
+
+        public string PKey { get; set; }
     }
 
     public class DynamicFormShowParameter : FormShowParameter { }
@@ -136,6 +140,22 @@ namespace Kingdee.BOS.Core.DynamicForm
 
         public object ReturnData { get; set; }
     }
+
+    /// <summary>The paging state of an entry on the client.</summary>
+    public interface IEntryState
+    {
+        int CurrentPageIndex { get; set; }
+    }
+
+    /// <summary>The result of an operation on one data object.</summary>
+    public class OperateResult
+    {
+        public string Name { get; set; }
+        public bool SuccessStatus { get; set; }
+        public string Message { get; set; }
+    }
+
+    public class OperateResultCollection : List<OperateResult> { }
 }
 
 namespace Kingdee.BOS.Core.List
@@ -193,7 +213,7 @@ namespace Kingdee.BOS.Core.DynamicForm.PlugIn.Args
 {
     public class InitializeEventArgs : EventArgs
     {
-        public object Paramter { get; set; }
+        public FormShowParameter Paramter { get; set; }
     }
 
     public class PreOpenFormEventArgs : EventArgs
@@ -282,6 +302,21 @@ namespace Kingdee.BOS.Core.DynamicForm.PlugIn.Args
     {
         public bool Cancel { get; set; }
     }
+
+    /// <summary>A click on a calendar: the day tapped, or the month or week shown (StartDate to EndDate).</summary>
+    public class CalendarViewClickEventArgs : EventArgs
+    {
+        public CalendarViewClickEventArgs(string key, string calendarDate)
+        {
+            this.Key = key;
+            this.CalendarDate = calendarDate;
+        }
+
+        public string Key { get; set; }
+        public string CalendarDate { get; set; }
+        public DateTime StartDate { get; set; }
+        public DateTime EndDate { get; set; }
+    }
 }
 
 namespace Kingdee.BOS.Core.DynamicForm.PlugIn.ControlModel
@@ -305,10 +340,17 @@ namespace Kingdee.BOS.Core.DynamicForm.PlugIn.ControlModel
         public virtual string Text { set => this.Write("text", value); }
 
         public virtual void SetValue(object value) => this.Write("value", value);
+
+        public virtual void SetEnabled(string key, bool enabled) => this.Write("enabled", enabled);
     }
 
     public class ListView : Control
     {
         public void SetItems<T>(List<T> items) => this.Write("items", items);
     }
+}
+
+namespace Kingdee.BOS.Core.Bill.PlugIn.Args
+{
+    public class LoadDataEventArgs : EventArgs { }
 }

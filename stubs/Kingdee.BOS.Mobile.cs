@@ -6,6 +6,7 @@ using System.Linq;
 using Kingdee.BOS.Core.DynamicForm;
 using Kingdee.BOS.Core.DynamicForm.PlugIn;
 using Kingdee.BOS.Core.DynamicForm.PlugIn.ControlModel;
+using Kingdee.BOS.Core.DynamicForm.PlugIn.Args;
 using Kingdee.BOS.Mobile.PlugIn.Args;
 using HostStandIn;
 
@@ -48,6 +49,8 @@ namespace Kingdee.BOS.Mobile.PlugIn
         public virtual void AfterMobileUpload(MobileUploadEventArgs e) { }
         public virtual void MobileDeleteFile(MobileDeleteFileEventArgs e) { }
         public virtual void OnMobilePageActive(MobilePageActiveEventArgs e) { }
+        public virtual void CalendarViewButtonClick(CalendarViewClickEventArgs e) { }
+        public virtual void CalendarViewCellClick(CalendarViewClickEventArgs e) { }
     }
 
     public class MetroViewItemClickEventArgs : EventArgs
@@ -64,6 +67,12 @@ namespace Kingdee.BOS.Mobile.PlugIn
     }
 
     public class MobileListView : FormView { }
+
+    /// <summary>Base of the mobile bill plug-ins.</summary>
+    public abstract class AbstractMobileBillPlugin : AbstractMobilePlugin
+    {
+        public virtual void LoadData(Kingdee.BOS.Core.Bill.PlugIn.Args.LoadDataEventArgs e) { }
+    }
 }
 
 namespace Kingdee.BOS.Mobile.Bill
@@ -107,6 +116,29 @@ namespace Kingdee.BOS.Mobile.PlugIn.ControlModel
         public void SetSelectRows(int[] rows) => this.Write("selectrows", rows);
 
         public void setFormat(List<Kingdee.BOS.Mobile.Metadata.MobileFormatCondition> conditions) => this.Write("format", conditions);
+
+        public void setSelection(int row) => this.Write("selection", row);
+    }
+
+    /// <summary>A calendar: works out the month or week around a day; markers and value go to the client.</summary>
+    public class CalendarView : Control
+    {
+        public void SetStartAndEndOfMonth(CalendarViewClickEventArgs e)
+        {
+            var day = DateTime.Parse(e.CalendarDate, System.Globalization.CultureInfo.InvariantCulture).Date;
+            e.StartDate = day.AddDays(1 - day.Day);
+            e.EndDate = e.StartDate.AddMonths(1).AddDays(-1);
+        }
+
+        /// <summary>Weeks run from Monday to Sunday.</summary>
+        public void SetStartAndEndOfWeek(CalendarViewClickEventArgs e)
+        {
+            var day = DateTime.Parse(e.CalendarDate, System.Globalization.CultureInfo.InvariantCulture).Date;
+            e.StartDate = day.AddDays(-(((int)day.DayOfWeek + 6) % 7));
+            e.EndDate = e.StartDate.AddDays(6);
+        }
+
+        public void AddMarkers(List<string> dates) => this.Write("markers", dates);
     }
 }
 
@@ -154,6 +186,7 @@ namespace Kingdee.BOS.Mobile.Metadata
         public int Row { get; set; }
         public bool Visible { get; set; } = true;
         public string ImageKey { get; set; }
+        public string ForeColor { get; set; }
     }
 }
 

@@ -31,6 +31,8 @@ namespace Kingdee.BOS.ServiceHelper
     public static class TimeServiceHelper
     {
         public static DateTime GetSystemDateTime(Context ctx) => DateTime.Now;
+
+        public static DateTime GetUserDateTime(Context ctx) => DateTime.Now;
     }
 
 

@@ -99,7 +99,7 @@ namespace Kingdee.BOS.Util
 
     public static class ObjectUtils
     {
-        public static bool IsNullOrEmptyOrWhiteSpace(object value) => value == null || string.IsNullOrWhiteSpace(value.ToString());
+        public static bool IsNullOrEmptyOrWhiteSpace(this object value) => value == null || string.IsNullOrWhiteSpace(value.ToString());
 
         public static bool IsNullOrEmpty(object value) => value == null || value.ToString() == "";
 

@@ -24,3 +24,13 @@ namespace Kingdee.BOS.BusinessEntity.Mobile { internal class NamespaceMarker { }
 namespace Kingdee.BOS.Mobile.FormPlugIn.PrintControl { internal class NamespaceMarker { } }
 namespace Kingdee.BOS.Core.Cache { internal class NamespaceMarker { } }
 namespace Kingdee.BOS.Mobile.Metadata.MobMetaCrudeData { internal class NamespaceMarker { } }
+namespace Kingdee.BOS.Core.Enums { internal class NamespaceMarker { } }
+namespace Kingdee.BOS.Core.Interaction { internal class NamespaceMarker { } }
+namespace Kingdee.BOS.Core.Const { internal class NamespaceMarker { } }
+namespace Kingdee.BOS.Orm.Metadata.EntityElement { internal class NamespaceMarker { } }
+namespace Kingdee.BOS.Core.Metadata.MobileElement { internal class NamespaceMarker { } }
+namespace Kingdee.BOS.DataEntity.Serialization { internal class NamespaceMarker { } }
+namespace Kingdee.BOS.Core.List.FunctionService.PlugIn.Args { internal class NamespaceMarker { } }
+namespace Kingdee.BOS.Core.OptimisticConcurrency { internal class NamespaceMarker { } }
+namespace Kingdee.BOS.BusinessEntity { internal class NamespaceMarker { } }
+namespace Kingdee.BOS.Mobile.PlugIn.Web { internal class NamespaceMarker { } }
