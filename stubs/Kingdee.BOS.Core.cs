@@ -132,6 +132,19 @@ namespace Kingdee.BOS.Core.DynamicForm
         NonModal,
     }
 
+    /// <summary>The result of an operation (save, delete ...).</summary>
+    public interface IOperationResult
+    {
+        bool IsSuccess { get; set; }
+        List<DynamicObject> SuccessDataEnity { get; }
+    }
+
+    public class OperationResult : IOperationResult
+    {
+        public bool IsSuccess { get; set; } = true;
+        public List<DynamicObject> SuccessDataEnity { get; private set; } = new List<DynamicObject>();
+    }
+
     public class FormResult
     {
         public FormResult() { }
