@@ -37,6 +37,8 @@ namespace Kingdee.BOS.Mobile.FormPlugIns
             this.View.GetControl(e.Key).SetCustomPropertyValue("backcolor", "83,169,252");
             this.View.GetControl(lastButtonKey).SetCustomPropertyValue("forecolor", "83,169,252");
             this.View.GetControl(lastButtonKey).SetCustomPropertyValue("backcolor", "238, 242, 252");
+            // The old key is kept so that the reset button is redrawn below.
+            string previousButtonKey = lastButtonKey;
             lastButtonKey = e.Key;
             switch (e.Key)
             {
@@ -64,10 +66,9 @@ namespace Kingdee.BOS.Mobile.FormPlugIns
                     }
             }
 
-            // lastButtonKey already equals e.Key here, so the previous button is not redrawn by
-            // these calls.
+            // Both the newly highlighted button and the reset one are redrawn.
             this.View.UpdateView(e.Key);
-            this.View.UpdateView(lastButtonKey);
+            this.View.UpdateView(previousButtonKey);
             this.View.UpdateView("FPieChartField");
         }
         private string lastButtonKey = string.Empty;

@@ -27,7 +27,8 @@ namespace Kingdee.BOS.Mobile.FormPlugIns
 
         public override void TableFieldRowClick(TableFieldRowClickEventArgs e)
         {
-
+            GetSaleData();
+            SetChartData(e.Row);
         }
 
 
@@ -94,7 +95,7 @@ namespace Kingdee.BOS.Mobile.FormPlugIns
 
         public override void ButtonClick(ButtonClickEventArgs e)
         {
-            if (e.Key == "FYear")
+            if (e.Key.ToUpperInvariant() == "FYEAR")
             {
                 // The year is set before the reload so the table query picks up the new value.
                 string year = DateTime.Now.Year.ToString();

@@ -76,6 +76,7 @@ namespace HostStandIn
         protected void Bind()
         {
             this.Fire(p => p.BeforeBindData(EventArgs.Empty));
+            this.LoadReports();
             this.Fire(p => p.AfterBindData(EventArgs.Empty));
         }
 
@@ -143,7 +144,7 @@ namespace HostStandIn
             }
             else if (callback != null)
             {
-                this.Host.Waiting.Add(json => callback(new FormResult(Store.FromJson(json))));
+                this.Host.Waiting.Add(json => callback(new FormResult(json is JContainer ? Kingdee.BOS.JSON.JSONConvert.FromToken(json, null) : Store.FromJson(json))));
             }
         }
 
@@ -224,6 +225,33 @@ namespace HostStandIn
         {
             public int CurrentPageIndex { get; set; }
         }
+
+        /// <summary>Loads the report table fields that the form description names ("reports": {key: SQL}).</summary>
+        private void LoadReports()
+        {
+            JObject desc;
+            this.Host.Forms.TryGetValue(this.OpenParameter.FormId ?? "", out desc);
+            foreach (var report in (desc?["reports"] as JObject ?? new JObject()).Properties())
+                this.ReLoadReportData(report.Name);
+        }
+
+        /// <summary>Runs a report table field's SQL (BeforeLoadReportData may add to it) and puts its rows in the field as table JSON, each row a list of {column: value} cells.</summary>
+        public void ReLoadReportData(string key)
+        {
+            JObject desc;
+            this.Host.Forms.TryGetValue(this.OpenParameter.FormId ?? "", out desc);
+            var e = new BeforeLoadReportDataEventArgs { Key = key, SQL = (string)desc?["reports"]?[key] };
+            this.Fire(p => (p as AbstractMobilePlugin)?.BeforeLoadReportData(e));
+            HostStandIn.Host.Write("report " + key + ": " + e.SQL);
+            var select = System.Text.RegularExpressions.Regex.Match(e.SQL ?? "", @"^\s*select\s+(.*?)\s+from\b", System.Text.RegularExpressions.RegexOptions.IgnoreCase | System.Text.RegularExpressions.RegexOptions.Singleline);
+            var columns = select.Groups[1].Value.Split(',').Select(c => c.Trim().Split(' ', '.').Last()).ToList();
+            var rows = new JArray();
+            foreach (var r in Sql.Select(e.SQL ?? ""))
+                rows.Add(new JArray((columns.Contains("*") ? r.Keys.ToList() : columns).Select(c => new JObject { [c] = r[c] == null ? JValue.CreateNull() : JToken.FromObject(Store.ToPlain(r[c])) })));
+            this.Model.BeginIniti();
+            this.Model.SetValue(key, new JObject { ["rows"] = rows }.ToString(Newtonsoft.Json.Formatting.None));
+            this.Model.EndIniti();
+        }
     }
 
     /// <summary>Holds the form's data object; SetValue from code raises DataChanged when the value changes, except between BeginIniti and EndIniti.</summary>
@@ -236,6 +264,8 @@ namespace HostStandIn
         {
             _view = view;
             this.DataObject = new DynamicObject(new Kingdee.BOS.Orm.Metadata.DataEntity.DynamicObjectType(view.Metadata.Id));
+            foreach (var entity in view.Metadata.BusinessInfo.Entrys)
+                for (int i = 0; i < entity.NewRows; i++) this.Rows(entity).Add(new DynamicObject());
         }
 
         public DynamicObject DataObject { get; set; }

@@ -34,6 +34,7 @@ namespace Kingdee.BOS.Core.Metadata
                 entity.EntryName = (string)e["property"] ?? entity.Key.Substring(1);
                 entity.TableName = (string)e["table"];
                 entity.EntryPkFieldName = (string)e["pk"];
+                entity.NewRows = (int?)e["rows"] ?? 0;
                 info.Entitys.Add(entity);
                 appearances.Add(e["source"] == null ? new EntityAppearance { Key = entity.Key }
                     : new Kingdee.BOS.Mobile.Metadata.EnitiyElement.MobileProxyEntryEntityAppearance { Key = entity.Key, SourceEntryEntityAppearance = new EntityAppearance { Key = (string)e["source"] } });
@@ -172,6 +173,21 @@ namespace Kingdee.BOS.Core.Metadata
         public string text { get; set; }
         public string icon { get; set; }
     }
+
+    /// <summary>An item of a combo field, kept in a data object.</summary>
+    public class EnumItem
+    {
+        public static readonly DynamicObjectType EnumItemType = new DynamicObjectType("EnumItem");
+
+        public EnumItem() : this(new DynamicObject(EnumItemType)) { }
+
+        public EnumItem(DynamicObject dataEntity) { this.DataEntity = dataEntity; }
+
+        public DynamicObject DataEntity { get; private set; }
+        public string EnumId { get => (string)this.DataEntity["EnumId"]; set => this.DataEntity["EnumId"] = value; }
+        public string Value { get => (string)this.DataEntity["Value"]; set => this.DataEntity["Value"] = value; }
+        public LocaleValue Caption { get => (LocaleValue)this.DataEntity["Caption"]; set => this.DataEntity["Caption"] = value; }
+    }
 }
 
 namespace Kingdee.BOS.Core.Metadata.FormElement
@@ -225,6 +241,9 @@ namespace Kingdee.BOS.Core.Metadata.EntityElement
         private DynamicObjectType _dynamicObjectType;
 
         public DynamicObjectType DynamicObjectType => _dynamicObjectType ?? (_dynamicObjectType = new DynamicObjectType(this.EntryName ?? this.Key));
+
+        /// <summary>How many empty rows a new data object gets (an entry entity's "rows" in the description).</summary>
+        public int NewRows { get; set; }
     }
 
     public class HeadEntity : Entity { }

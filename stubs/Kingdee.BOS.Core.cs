@@ -330,6 +330,25 @@ namespace Kingdee.BOS.Core.DynamicForm.PlugIn.Args
         public DateTime StartDate { get; set; }
         public DateTime EndDate { get; set; }
     }
+
+    public class TabItemSelectedChangeEventArgs : EventArgs
+    {
+        public string Key { get; set; }
+        public int TabIndex { get; set; }
+    }
+
+    public class TableFieldRowClickEventArgs : EventArgs
+    {
+        public string Key { get; set; }
+        public int Row { get; set; }
+    }
+
+    /// <summary>Before a report table field loads its rows: SQL is the report's query, which a plug-in may add to.</summary>
+    public class BeforeLoadReportDataEventArgs : EventArgs
+    {
+        public string Key { get; set; }
+        public string SQL { get; set; }
+    }
 }
 
 namespace Kingdee.BOS.Core.DynamicForm.PlugIn.ControlModel
@@ -355,6 +374,17 @@ namespace Kingdee.BOS.Core.DynamicForm.PlugIn.ControlModel
         public virtual void SetValue(object value) => this.Write("value", value);
 
         public virtual void SetEnabled(string key, bool enabled) => this.Write("enabled", enabled);
+
+        private Kingdee.BOS.Core.Metadata.ControlElement.ControlAppearance _appearance;
+
+        /// <summary>The control's look; what code sets on it goes into the log.</summary>
+        public Kingdee.BOS.Core.Metadata.ControlElement.ControlAppearance ControlAppearance
+            => _appearance ?? (_appearance = new Kingdee.BOS.Core.Metadata.ControlElement.ControlAppearance { Key = this.Key });
+    }
+
+    public class ComboFieldEditor : Control
+    {
+        public void SetComboItems(List<EnumItem> items) => this.Write("items", items.Select(i => new { i.Value, Caption = Convert.ToString(i.Caption) }));
     }
 
     public class ListView : Control
@@ -366,4 +396,16 @@ namespace Kingdee.BOS.Core.DynamicForm.PlugIn.ControlModel
 namespace Kingdee.BOS.Core.Bill.PlugIn.Args
 {
     public class LoadDataEventArgs : EventArgs { }
+}
+
+namespace Kingdee.BOS.Core.Metadata.ControlElement
+{
+    public class ControlAppearance
+    {
+        public string Key { get; set; }
+
+        public string BackColor { set => Host.Write(this.Key + ".backcolor " + Host.ToJson(value)); }
+
+        public string TextColor { set => Host.Write(this.Key + ".textcolor " + Host.ToJson(value)); }
+    }
 }

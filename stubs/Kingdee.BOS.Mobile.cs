@@ -31,6 +31,7 @@ namespace Kingdee.BOS.Mobile.PlugIn
         void CodeScan();
         void ShowSelectPicWindow(string key, string mode);
         void DownLoadFile(string url, string extension);
+        void ReLoadReportData(string key);
     }
 
     public class MobileBillShowParameter : MobileShowParameter { }
@@ -51,6 +52,17 @@ namespace Kingdee.BOS.Mobile.PlugIn
         public virtual void OnMobilePageActive(MobilePageActiveEventArgs e) { }
         public virtual void CalendarViewButtonClick(CalendarViewClickEventArgs e) { }
         public virtual void CalendarViewCellClick(CalendarViewClickEventArgs e) { }
+        public virtual void ChartFieldClick(ChartFieldClickEventArgs e) { }
+        public virtual void TabItemSelectedChange(TabItemSelectedChangeEventArgs e) { }
+        public virtual void TableFieldRowClick(TableFieldRowClickEventArgs e) { }
+        public virtual void BeforeLoadReportData(BeforeLoadReportDataEventArgs e) { }
+    }
+
+    /// <summary>A tap on a chart field: Value holds what the client sends (dataIndex, dataName, ...).</summary>
+    public class ChartFieldClickEventArgs : EventArgs
+    {
+        public string Key { get; set; }
+        public Kingdee.BOS.JSON.JSONObject Value { get; set; }
     }
 
     public class MetroViewItemClickEventArgs : EventArgs

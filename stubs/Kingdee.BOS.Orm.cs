@@ -66,9 +66,13 @@ namespace Kingdee.BOS.Orm.DataEntity
 
         public object this[int index]
         {
-            get { return this[this.DynamicObjectType.PrimaryKeyName]; }
-            set { this[this.DynamicObjectType.PrimaryKeyName] = value; }
+            get { return this[this.PropertyAt(index)]; }
+            set { this[this.PropertyAt(index)] = value; }
         }
+
+        /// <summary>[0] is the primary key; a later index is the type's property at that place (a query's column).</summary>
+        private string PropertyAt(int index)
+            => index > 0 && index < this.DynamicObjectType.Properties.Count ? this.DynamicObjectType.Properties[index].Name : this.DynamicObjectType.PrimaryKeyName;
 
         public override string ToString() => Newtonsoft.Json.JsonConvert.SerializeObject(HostStandIn.Store.ToPlain(this));
 

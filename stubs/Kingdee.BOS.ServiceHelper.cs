@@ -26,6 +26,8 @@ namespace Kingdee.BOS.ServiceHelper
             => dataObjects.Select(o => Host.Current.Store.Save(o.DynamicObjectType.Name, o)).ToArray();
 
         public static void Delete(Context ctx, object[] pkValues, DynamicObjectType type) => Host.Current.Store.Delete(type.Name, pkValues);
+
+        public static DynamicObject[] Load(Context ctx, string formId) => Load(ctx, formId, null, null);
     }
 
     public static class TimeServiceHelper
@@ -196,6 +198,14 @@ namespace Kingdee.BOS.JSON
         public override string ToString() => Host.ToJson(this);
 
         public string ToJSONString() => Host.ToJson(this);
+        public static JSONObject Parse(string json) => (JSONObject)JSONConvert.FromToken(Newtonsoft.Json.Linq.JObject.Parse(json), typeof(JSONObject));
+
+        /// <summary>The value of a key converted to T, or the default when the key is missing.</summary>
+        public T GetValue<T>(string key, T defaultValue)
+        {
+            var v = this.Get(key);
+            return v == null ? defaultValue : (T)Convert.ChangeType(v, typeof(T), System.Globalization.CultureInfo.InvariantCulture);
+        }
     }
 
     public class JSONArray : List<object>

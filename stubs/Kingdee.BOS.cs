@@ -14,6 +14,8 @@ namespace Kingdee.BOS
         public string DataCenterName { get; set; } = "Demo";
         public string DBId { get; set; } = "demo";
         public CultureInfo UserLocale { get; set; } = new CultureInfo("zh-CN");
+        /// <summary>The user's region (number and currency formats): that of the user's locale.</summary>
+        public CultureInfo Region => this.UserLocale;
         public string DisplayVersion { get; set; } = "1.0";
         public OrganizationInfo CurrentOrganizationInfo { get; set; } = new OrganizationInfo { ID = 1, Name = "Org", FunctionIds = new List<long>() };
     }

@@ -34,3 +34,10 @@ namespace Kingdee.BOS.Core.List.FunctionService.PlugIn.Args { internal class Nam
 namespace Kingdee.BOS.Core.OptimisticConcurrency { internal class NamespaceMarker { } }
 namespace Kingdee.BOS.BusinessEntity { internal class NamespaceMarker { } }
 namespace Kingdee.BOS.Mobile.PlugIn.Web { internal class NamespaceMarker { } }
+namespace Kingdee.BOS.Core.EntityElement { internal class NamespaceMarker { } }
+namespace Kingdee.BOS.Core.Metadata.QingAnalysis { internal class NamespaceMarker { } }
+namespace Kingdee.BOS.Core.Metadata.QingAnalysis.Element { internal class NamespaceMarker { } }
+namespace Kingdee.BOS.Core.Metadata.QingAnalysis.Enum { internal class NamespaceMarker { } }
+namespace Kingdee.BOS.Orm.Enum { internal class NamespaceMarker { } }
+namespace Kingdee.BOS.ServiceFacade { internal class NamespaceMarker { } }
+namespace Kingdee.BOS.BusinessEntity.Report { internal class NamespaceMarker { } }

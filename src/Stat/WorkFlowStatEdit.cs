@@ -18,10 +18,10 @@ namespace Kingdee.BOS.Mobile.FormPlugIns.Stat
     public class WorkFlowStatEdit : AbstractMobilePlugin
     {
         /// <summary>
-        /// Selected statistics period; starts at DAY to match the first tab and is changed only by
+        /// Selected statistics period; starts at day to match the first tab and is changed only by
         /// TabItemSelectedChange.
         /// </summary>
-        StatTimeType _statTimeType = StatTimeType.DAY;
+        StatTimeType _statTimeType = StatTimeType.day;
         /// <summary>
         /// Every average cost is divided by this before display, e.g. 150 / 60 = 2.5 when shown to
         /// one decimal.
@@ -44,17 +44,17 @@ namespace Kingdee.BOS.Mobile.FormPlugIns.Stat
             {
                 case 0:
                     
-                    _statTimeType = StatTimeType.DAY;              
+                    _statTimeType = StatTimeType.day;              
                     DoBindData();                 
                     break;
                 case 1:
                     
-                    _statTimeType = StatTimeType.WEEK;
+                    _statTimeType = StatTimeType.week;
                     DoBindData();
                     break;
                 case 2:
                    
-                    _statTimeType = StatTimeType.MONTH;                   
+                    _statTimeType = StatTimeType.month;                   
                     DoBindData();                    
                     break;
                     

@@ -170,9 +170,9 @@ namespace Kingdee.BOS.Mobile.FormPlugIns.Stat
                 this.View.GetControl("FProcName").SetCustomPropertyValue("visible", true);
                 var value = e.Value as JSON.JSONObject;
                 var index = Convert.ToInt32(value["dataIndex"]);
-                // dataIndex is used directly as an index into _colMaxCost, which assumes it
-                // follows the source order even though the axis lists were reversed.
-                var userName = _colMaxCost[index][0].ToString();
+                // dataIndex follows the axis lists, which were built reversed, so it is counted
+                // from the end of _colMaxCost.
+                var userName = _colMaxCost[_colMaxCost.Count - 1 - index][0].ToString();
                 this.Model.SetValue("FProcName", userName);
 
             }
