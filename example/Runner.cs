@@ -49,7 +49,8 @@ namespace Example
                 case "open":
                     {
                         var parts = Regex.Matches(rest, @"(\S+?=""[^""]*""|\S+)").Cast<Match>().Select(x => x.Value).ToList();
-                        var type = Host.FindType(parts[1]);
+                        // "-" opens the form with no plug-in, e.g. as the parent a picker answers.
+                        var type = parts[1] == "-" ? null : Host.FindType(parts[1]);
                         FormShowParameter parameter = typeof(Kingdee.BOS.Core.List.PlugIn.AbstractListPlugIn).IsAssignableFrom(type) ? (FormShowParameter)new MobileListShowParameter() : new MobileShowParameter();
                         parameter.FormId = parts[0];
                         foreach (var p in parts.Skip(2))
@@ -58,7 +59,7 @@ namespace Example
                             var value = p.Substring(i + 1).Trim('"');
                             parameter.CustomParams[p.Substring(0, i)] = value.StartsWith("{") ? Host.Typed(JToken.Parse(value)) : value;
                         }
-                        this.Host.Log.Add("open " + parameter.FormId + " " + type.Name);
+                        this.Host.Log.Add("open " + parameter.FormId + " " + (type?.Name ?? "-"));
                         this.Host.Open(parameter, type, this.Host.Top);
                         break;
                     }

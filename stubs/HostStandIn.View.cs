@@ -12,6 +12,7 @@ using Kingdee.BOS.Core.DynamicForm.PlugIn.ControlModel;
 using Kingdee.BOS.Core.Metadata;
 using Kingdee.BOS.Core.Metadata.EntityElement;
 using Kingdee.BOS.Core.Metadata.FieldElement;
+using Kingdee.BOS.Mobile;
 using Kingdee.BOS.Mobile.PlugIn;
 using Kingdee.BOS.Orm.DataEntity;
 using Newtonsoft.Json.Linq;
@@ -252,6 +253,14 @@ namespace HostStandIn
             this.Model.SetValue(key, new JObject { ["rows"] = rows }.ToString(Newtonsoft.Json.Formatting.None));
             this.Model.EndIniti();
         }
+
+        public void InvokeMobileClientJsMethod(string method, object data) => HostStandIn.Host.Write("js " + method + " " + HostStandIn.Host.ToJson(data));
+
+        public void SetActivePageClassName(string className) => HostStandIn.Host.Write("pageclass " + className);
+
+        public void AddHtmlFragments(string path, string data) => HostStandIn.Host.Write("html " + path);
+
+        public void ReturnToParentWindow(object returnData) => this.ReturnToParentWindow(new FormResult(returnData));
     }
 
     /// <summary>Holds the form's data object; SetValue from code raises DataChanged when the value changes, except between BeginIniti and EndIniti.</summary>

@@ -87,7 +87,11 @@ namespace HostStandIn
                     this.Store.Rows(table.Name).Add((DynamicObject)Store.FromJson(row));
             }
             foreach (var form in (data["forms"] as JObject ?? new JObject()).Properties())
+            {
                 this.Forms[form.Name] = (JObject)form.Value;
+                // A form's table (for SQL) holds the same rows as the form id.
+                if (form.Value["table"] != null) this.Store.Alias((string)form.Value["table"], form.Name);
+            }
             foreach (var plugin in (data["plugins"] as JObject ?? new JObject()).Properties())
                 this.Bind(form: plugin.Name, typeName: (string)plugin.Value);
             foreach (var value in (data["session"] as JObject ?? new JObject()).Properties())
@@ -182,7 +186,11 @@ namespace HostStandIn
                 var value = prop.Value;
                 if (ClientControlEvents.Contains(method) && prop.Name.Equals("Key", StringComparison.OrdinalIgnoreCase) && value.Type == JTokenType.String)
                     value = ((string)value).ToUpperInvariant();
-                SetMember(args, prop.Name, value);
+                // A client request's data arrives as the platform's JSON objects.
+                if (method == "AfterMobileClientRequest" && prop.Name.Equals("Value", StringComparison.OrdinalIgnoreCase) && value is JContainer)
+                    ((MobileClientRequestEventArgs)args).Value = Kingdee.BOS.JSON.JSONConvert.FromToken(value, null);
+                else
+                    SetMember(args, prop.Name, value);
             }
             return args;
         }
@@ -212,9 +220,16 @@ namespace HostStandIn
     {
         private readonly Dictionary<string, List<DynamicObject>> _tables = new Dictionary<string, List<DynamicObject>>(StringComparer.OrdinalIgnoreCase);
 
+        private readonly Dictionary<string, string> _aliases = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
+
+        /// <summary>Makes a table name reach the rows of a form id.</summary>
+        public void Alias(string table, string name) => _aliases[table] = name;
+
         public List<DynamicObject> Rows(string name)
         {
             List<DynamicObject> rows;
+            string alias;
+            if (name != null && _aliases.TryGetValue(name, out alias)) name = alias;
             if (!_tables.TryGetValue(name ?? "", out rows)) _tables[name ?? ""] = rows = new List<DynamicObject>();
             return rows;
         }

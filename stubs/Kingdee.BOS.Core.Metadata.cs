@@ -57,6 +57,7 @@ namespace Kingdee.BOS.Core.Metadata
                 field.Entity.Fields.Add(field);
                 info.Fields.Add(field);
             }
+            info.GetForm().StrategyType = "Share".Equals((string)desc["strategyType"]) ? BosStrategyType.Share : BosStrategyType.Assign;
             var meta = new FormMetadata { Id = formId, BusinessInfo = info };
             meta._layout = new LayoutInfo(new FormAppearance { Caption = new LocaleValue((string)desc["caption"] ?? formId) }, appearances);
             return meta;
@@ -167,6 +168,13 @@ namespace Kingdee.BOS.Core.Metadata
         public static List<SelectorItemInfo> CreateItems(string keys) => keys.Split(',').Select(k => new SelectorItemInfo(k.Trim())).ToList();
     }
 
+    /// <summary>How a base data form is shared among organisations (the description's strategyType).</summary>
+    public enum BosStrategyType
+    {
+        Assign,
+        Share,
+    }
+
     public class ListViewGroupItem
     {
         public string id { get; set; }
@@ -205,6 +213,7 @@ namespace Kingdee.BOS.Core.Metadata.FormElement
         public string CreateOrgFieldKey { get; set; }
         public string UseOrgFieldKey { get; set; }
         public AttachmentMenuControlInfo AttachmentMenuControlInfo { get; set; }
+        public BosStrategyType StrategyType { get; set; }
     }
 
     /// <summary>Attachment menus locked by the value of a bill's status field.</summary>

@@ -42,6 +42,7 @@ namespace Kingdee.BOS.Core.DynamicForm
         void ShowErrMessage(string message, string title, MessageBoxType type = MessageBoxType.Notice);
         Dictionary<string, object> Session { get; }
         IEntryState GetEntryState(string entityKey);
+        void ReturnToParentWindow(object returnData);
     }
 
     public interface IDynamicFormModel
@@ -75,11 +76,20 @@ namespace Kingdee.BOS.Core.DynamicForm
         public Dictionary<string, object> CustomComplexParams { get; private set; } = new Dictionary<string, object>();
         public OperationStatus Status { get; set; }
         public OpenStyle OpenStyle { get; private set; } = new OpenStyle();
+        public string Caption { get; set; }
 
         public object GetCustomParameter(string key)
         {
             object v;
-            return this.CustomParams.TryGetValue(key, out v) ? v : null;
+            return this.CustomParams.TryGetValue(key, out v) || this.CustomComplexParams.TryGetValue(key, out v) ? v : null;
+        }
+
+        /// <summary>The custom parameters, the complex ones included.</summary>
+        public Dictionary<string, object> GetCustomParameters()
+        {
+            var all = new Dictionary<string, object>(this.CustomComplexParams);
+            foreach (var p in this.CustomParams) all[p.Key] = p.Value;
+            return all;
         }
 
         public string PKey { get; set; }
@@ -348,6 +358,13 @@ namespace Kingdee.BOS.Core.DynamicForm.PlugIn.Args
     {
         public string Key { get; set; }
         public string SQL { get; set; }
+    }
+
+    /// <summary>A request the client's page sends to the form: its key and value.</summary>
+    public class MobileClientRequestEventArgs : EventArgs
+    {
+        public string Key { get; set; }
+        public object Value { get; set; }
     }
 }
 

@@ -20,10 +20,7 @@ namespace Kingdee.BOS.Mobile
     }
 
     public class MobileListShowParameter : Kingdee.BOS.Core.List.ListShowParameter { }
-}
 
-namespace Kingdee.BOS.Mobile.PlugIn
-{
     public interface IMobileView : IDynamicFormView
     {
         void ShowWorkflowRouterPath(string procInstId, string title);
@@ -32,8 +29,14 @@ namespace Kingdee.BOS.Mobile.PlugIn
         void ShowSelectPicWindow(string key, string mode);
         void DownLoadFile(string url, string extension);
         void ReLoadReportData(string key);
+        void InvokeMobileClientJsMethod(string method, object data);
+        void SetActivePageClassName(string className);
+        void AddHtmlFragments(string path, string data);
     }
+}
 
+namespace Kingdee.BOS.Mobile.PlugIn
+{
     public class MobileBillShowParameter : MobileShowParameter { }
 
     /// <summary>Base of the mobile form plug-ins.</summary>
@@ -56,6 +59,7 @@ namespace Kingdee.BOS.Mobile.PlugIn
         public virtual void TabItemSelectedChange(TabItemSelectedChangeEventArgs e) { }
         public virtual void TableFieldRowClick(TableFieldRowClickEventArgs e) { }
         public virtual void BeforeLoadReportData(BeforeLoadReportDataEventArgs e) { }
+        public virtual void AfterMobileClientRequest(MobileClientRequestEventArgs e) { }
     }
 
     /// <summary>A tap on a chart field: Value holds what the client sends (dataIndex, dataName, ...).</summary>
@@ -90,7 +94,7 @@ namespace Kingdee.BOS.Mobile.PlugIn
 namespace Kingdee.BOS.Mobile.Bill
 {
     /// <summary>A mobile bill: its bill view and model are its own.</summary>
-    public interface IMobileBillView : Kingdee.BOS.Mobile.PlugIn.IMobileView
+    public interface IMobileBillView : Kingdee.BOS.Mobile.IMobileView
     {
         Kingdee.BOS.Core.Bill.IBillView BillView { get; }
         IDynamicFormModel BillModel { get; }

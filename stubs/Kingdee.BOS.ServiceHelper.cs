@@ -195,6 +195,17 @@ namespace Kingdee.BOS.JSON
 
         public string GetString(string key) => Convert.ToString(this.Get(key));
 
+        /// <summary>The value of a key as T; false (and the default) when it is missing or of another kind.</summary>
+        public bool TryGetValue<T>(string key, T defaultValue, out T value)
+        {
+            object v;
+            value = defaultValue;
+            if (!this.TryGetValue(key, out v) || v == null) return false;
+            if (v is T) { value = (T)v; return true; }
+            try { value = (T)Convert.ChangeType(v, typeof(T), System.Globalization.CultureInfo.InvariantCulture); return true; }
+            catch (Exception) { return false; }
+        }
+
         public override string ToString() => Host.ToJson(this);
 
         public string ToJSONString() => Host.ToJson(this);
@@ -292,6 +303,93 @@ namespace Kingdee.BOS.Mobile.ServiceHelper
                 if (row != null) row["IsAdd"] = f.IsAdd;
             }
             Host.Write("saved common functions " + string.Join(",", functions.Where(f => f.IsAdd).Select(f => f.FunctionId)));
+        }
+
+        /// <summary>Users (SEC_User rows: Id, UserAccount, Name) whose name or account holds the key; a key "1,2@UserSelectRecord" names the users; a page of limit rows.</summary>
+        public static DynamicObject[] SearchContacts(Context ctx, string searchKey, int pageIndex, int limit, int lcid, bool includeSelf)
+            => Page(Users(ctx, searchKey, includeSelf, null), pageIndex, limit);
+
+        /// <summary>As SearchContacts, among the users of a department (and its sub-departments) or of an organisation.</summary>
+        public static DynamicObject[] SearchContactsByDept(Context ctx, string searchKey, int pageIndex, int limit, int lcid, bool includeSelf, int orgId, int deptId)
+            => Page(Users(ctx, searchKey, includeSelf, UserIdsOf(orgId, deptId)), pageIndex, limit);
+
+        /// <summary>The users of a department and its sub-departments.</summary>
+        public static DynamicObject[] GetContactsByOrgDept(Context ctx, int orgId, int deptId, bool includeSelf)
+            => Users(ctx, null, includeSelf, UserIdsOf(orgId, deptId)).ToArray();
+
+        /// <summary>Posts, departments and employee names of users: SEC_UserPost rows (UserId, OrgId, DeptId, DeptName, PostName, EmpName).</summary>
+        public static DynamicObjectCollection GetSelectContactRelatedInfo(Context ctx, IList<string> userIds)
+            => Posts(userIds, p => true);
+
+        /// <summary>As GetSelectContactRelatedInfo, the posts in a department and its sub-departments.</summary>
+        public static DynamicObjectCollection GetSelectContactRelatedInfoByOrdDept(Context ctx, IList<string> userIds, int orgId, int deptId)
+        {
+            var depts = DeptTree(deptId);
+            return Posts(userIds, p => (orgId <= 0 || Convert.ToInt32(p["OrgId"]) == orgId) && (deptId <= 0 || depts.Contains(Convert.ToInt32(p["DeptId"]))));
+        }
+
+        /// <summary>Organisations (ORG_Organization) that have departments (BD_Department rows: DeptId, Name, Number, OrgId, ParentId).</summary>
+        public static DynamicObjectCollection GetOrganizationsThatExistDepartments(Context ctx)
+        {
+            var coll = new DynamicObjectCollection();
+            var depts = Host.Current.Store.Rows("BD_Department");
+            foreach (var org in Host.Current.Store.Rows("ORG_Organization").Where(o => depts.Any(d => Store.Same(d["OrgId"], o[0]))))
+                coll.Add(new DynamicObject { ["FORGID"] = org[0], ["FNAME"] = Convert.ToString(org["Name"]), ["FNUMBER"] = org["Number"] });
+            return coll;
+        }
+
+        /// <summary>The departments under a parent (0: the top ones) of an organisation (0: any).</summary>
+        public static DynamicObjectCollection GetDepartmentsByOrgId(Context ctx, int orgId, int parentId)
+        {
+            var coll = new DynamicObjectCollection();
+            coll.AddRange(Host.Current.Store.Rows("BD_Department").Where(d => (orgId <= 0 || Convert.ToInt32(d["OrgId"]) == orgId) && Convert.ToInt32(d["ParentId"] ?? 0) == parentId));
+            return coll;
+        }
+
+        private static List<DynamicObject> Users(Context ctx, string searchKey, bool includeSelf, ICollection<string> within)
+        {
+            var key = searchKey ?? "";
+            var named = key.EndsWith("@UserSelectRecord") ? key.Substring(0, key.Length - "@UserSelectRecord".Length).Split(',') : null;
+            return Host.Current.Store.Rows("SEC_User").Where(u =>
+            {
+                var id = Convert.ToString(u[0]);
+                if (!includeSelf && id == Convert.ToString(ctx.UserId)) return false;
+                if (within != null && !within.Contains(id)) return false;
+                if (named != null) return named.Contains(id);
+                return Convert.ToString(u["Name"]).IndexOf(key, StringComparison.OrdinalIgnoreCase) >= 0 || Convert.ToString(u["UserAccount"]).IndexOf(key, StringComparison.OrdinalIgnoreCase) >= 0;
+            }).ToList();
+        }
+
+        private static DynamicObject[] Page(List<DynamicObject> rows, int pageIndex, int limit) => rows.Skip(pageIndex * limit).Take(limit).ToArray();
+
+        private static HashSet<int> DeptTree(int deptId)
+        {
+            var tree = new HashSet<int> { deptId };
+            var depts = Host.Current.Store.Rows("BD_Department");
+            int count;
+            do
+            {
+                count = tree.Count;
+                foreach (var d in depts.Where(d => tree.Contains(Convert.ToInt32(d["ParentId"] ?? 0))).ToList()) tree.Add(Convert.ToInt32(d["DeptId"]));
+            } while (tree.Count > count);
+            return tree;
+        }
+
+        /// <summary>The ids of the users with a post in the department's tree, or in the organisation; null when neither is given.</summary>
+        private static ICollection<string> UserIdsOf(int orgId, int deptId)
+        {
+            if (orgId <= 0 && deptId <= 0) return null;
+            var depts = DeptTree(deptId);
+            return new HashSet<string>(Host.Current.Store.Rows("SEC_UserPost")
+                .Where(p => (orgId <= 0 || Convert.ToInt32(p["OrgId"]) == orgId) && (deptId <= 0 || depts.Contains(Convert.ToInt32(p["DeptId"]))))
+                .Select(p => Convert.ToString(p["UserId"])));
+        }
+
+        private static DynamicObjectCollection Posts(IList<string> userIds, Func<DynamicObject, bool> where)
+        {
+            var coll = new DynamicObjectCollection();
+            coll.AddRange(Host.Current.Store.Rows("SEC_UserPost").Where(p => userIds.Contains(Convert.ToString(p["UserId"])) && where(p)));
+            return coll;
         }
 
         /// <summary>Takes a function off the user's common functions.</summary>

@@ -18,6 +18,8 @@ namespace Kingdee.BOS
         public CultureInfo Region => this.UserLocale;
         public string DisplayVersion { get; set; } = "1.0";
         public OrganizationInfo CurrentOrganizationInfo { get; set; } = new OrganizationInfo { ID = 1, Name = "Org", FunctionIds = new List<long>() };
+        /// <summary>The client the user came in from ("XT" for YunZhiJia), empty by default.</summary>
+        public string EntryRole { get; set; }
     }
 
     /// <summary>The host's configuration; the example's data file may set it ("config").</summary>
@@ -70,6 +72,8 @@ namespace Kingdee.BOS
     public enum KDDbType
     {
         String,
+        Int32,
+        Int64,
     }
 }
 
@@ -80,6 +84,8 @@ namespace Kingdee.BOS.Resource
         /// <summary>Returns its text (formatted with its arguments).</summary>
         public static string LoadKDString(string text, string id, SubSystemType subSystem, params object[] args)
             => args == null || args.Length == 0 ? text : string.Format(text, args);
+
+        public static string LoadKDString(string text, string id) => text;
     }
 }
 
@@ -92,11 +98,13 @@ namespace Kingdee.BOS.Util
         public static byte[] GetUtf8Bytes(this string s) => System.Text.Encoding.UTF8.GetBytes(s);
 
         public static string ToBase64(this byte[] bytes) => Convert.ToBase64String(bytes);
+
+        public static bool IsEmpty(this string value) => string.IsNullOrEmpty(value);
     }
 
     public static class ListUtils
     {
-        public static bool IsEmpty<T>(IEnumerable<T> list) => list == null || !list.Any();
+        public static bool IsEmpty<T>(this IEnumerable<T> list) => list == null || !list.Any();
     }
 
     public static class ObjectUtils
@@ -129,6 +137,11 @@ namespace Kingdee.BOS.Log
         public static void Debug(string category, string message) => HostStandIn.Host.Write("log debug " + category + " " + message);
 
         public static void Error(string category, string message, Exception ex) => HostStandIn.Host.Write("log error " + category + " " + message);
+    }
+
+    public static class LoggerWithContext
+    {
+        public static void Error(Context ctx, string category, string message, Exception ex) => HostStandIn.Host.Write("log error " + category + " " + message);
     }
 }
 

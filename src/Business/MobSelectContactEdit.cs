@@ -10,7 +10,7 @@ using Kingdee.BOS.Orm.DataEntity;
 using Kingdee.BOS.Orm.Metadata.DataEntity;
 using Kingdee.BOS.ServiceHelper;
 using Kingdee.BOS.Util;
-using Kingdee.BOS.Workflow.Models.EnumStatus;
+using static Kingdee.BOS.Workflow.Models.EnumStatus;
 using Kingdee.BOS.Workflow.Models.Mobile;
 using Kingdee.BOS.Workflow.ServiceHelper;
 using System;
@@ -403,7 +403,7 @@ namespace Kingdee.BOS.Mobile.FormPlugIns.Business
                         Submit();
                     }
                 }
-            }, _isMultiSelect, _excludeUsers);
+            }, _isMultiSelect, _excludeUsers, IncludeSelf);
         }
 
         protected virtual void ChangeSelectUser(string userId, bool isSelected)

@@ -749,11 +749,13 @@ namespace Kingdee.BOS.Mobile.FormPlugIns.Business
         /// <param name="action"></param>
         /// <param name="isMultiSelect"></param>
         /// <param name="excludeUses"></param>
-        public void ShowOrgStructureForm(Action<FormResult> action = null, bool isMultiSelect = false, List<string> excludeUses = null)
+        public void ShowOrgStructureForm(Action<FormResult> action = null, bool isMultiSelect = false, List<string> excludeUses = null, bool includeSelf = true)
         {
             var param = new MobileShowParameter { FormId = "MOB_SelectUserByOrgStructure" };
             param.CustomComplexParams["selectedUser"] = this._selectedUserDict;
             param.CustomComplexParams["isMultiSelect"] = isMultiSelect;
+            // The picker's IncludeSelf goes on, so the organisation chart leaves the current user out as the picker does.
+            param.CustomComplexParams["IncludeSelf"] = includeSelf;
             // The exclude list is only sent when it has entries, so an empty list behaves the same
             // as passing none.
             if (!excludeUses.IsEmpty())
