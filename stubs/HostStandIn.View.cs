@@ -64,6 +64,7 @@ namespace HostStandIn
             this.Fire(p => p.PreOpenForm(pre));
             if (pre.Cancel) { this.Close(); return; }
             this.Fire(p => p.OnInitialize(new InitializeEventArgs { Paramter = this.OpenParameter }));
+            this.BuildControls();
             var biz = new BizDataEventArgs();
             this.Fire(p => p.CreateNewData(biz));
             var model = this.Model as Model;
@@ -261,6 +262,19 @@ namespace HostStandIn
         public void AddHtmlFragments(string path, string data) => HostStandIn.Host.Write("html " + path);
 
         public void ReturnToParentWindow(object returnData) => this.ReturnToParentWindow(new FormResult(returnData));
+
+        /// <summary>Builds a control for each field of the form through the builder plug-ins, and sends it to the client.</summary>
+        private void BuildControls()
+        {
+            var builders = this.PlugIns.OfType<AbstractDynamicWebFormBuilderPlugIn>().ToList();
+            if (builders.Count == 0) return;
+            foreach (var field in this.BusinessInfo.Fields.ToList())
+            {
+                var args = new CreateControlEventArgs { ControlAppearance = new Kingdee.BOS.Core.Metadata.ControlElement.ControlAppearance { Key = field.Key }, Control = new Kingdee.BOS.JSON.JSONObject { ["key"] = field.Key, ["item"] = new Kingdee.BOS.JSON.JSONObject() } };
+                foreach (var builder in builders) builder.CreateControl(args);
+                HostStandIn.Host.Write("control " + field.Key + " " + HostStandIn.Host.ToJson(args.Control));
+            }
+        }
     }
 
     /// <summary>Holds the form's data object; SetValue from code raises DataChanged when the value changes, except between BeginIniti and EndIniti.</summary>
@@ -299,6 +313,8 @@ namespace HostStandIn
         }
 
         public object GetValue(string key) => this.GetValue(key, -1);
+
+        public object GetValue(Field field) => this.GetValue(field.Key, -1);
 
         public object GetValue(string key, int row)
         {

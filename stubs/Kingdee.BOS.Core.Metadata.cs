@@ -46,6 +46,7 @@ namespace Kingdee.BOS.Core.Metadata
                 field.PropertyName = (string)f["property"] ?? (field.Key.StartsWith("F") ? field.Key.Substring(1) : field.Key);
                 field.Name = new LocaleValue((string)f["name"] ?? field.Key);
                 field.Entity = info.GetEntity((string)f["entity"]) ?? info.Entitys[0];
+                field.MustInput = (bool?)f["mustInput"] ?? false;
                 if (field is BaseDataField) ((BaseDataField)field).LookUpObjectFormId = (string)f["lookup"];
                 if (field is ComboField)
                 {
@@ -71,6 +72,8 @@ namespace Kingdee.BOS.Core.Metadata
         public List<Field> Fields { get; private set; } = new List<Field>();
 
         public Entity GetEntity(string key) => key == null ? null : this.Entitys.FirstOrDefault(e => string.Equals(e.Key, key, StringComparison.OrdinalIgnoreCase));
+
+        public List<Field> GetFieldList() => this.Fields;
 
         public Field GetField(string key) => key == null ? null : this.Fields.FirstOrDefault(f => string.Equals(f.Key, key, StringComparison.OrdinalIgnoreCase));
 
@@ -287,6 +290,9 @@ namespace Kingdee.BOS.Core.Metadata.FieldElement
         public LocaleValue Name { get; set; }
         public Entity Entity { get; set; }
         public string EntityKey => this.Entity?.Key;
+        public bool MustInput { get; set; }
+
+        public bool IsMustInput() => this.MustInput;
 
         /// <summary>A field of the type the description names (Text when none).</summary>
         public static Field Create(string type)

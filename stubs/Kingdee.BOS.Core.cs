@@ -51,6 +51,7 @@ namespace Kingdee.BOS.Core.DynamicForm
         BusinessInfo BusinessInfo { get; }
         object GetValue(string key);
         object GetValue(string key, int row);
+        object GetValue(Field field);
         void SetValue(string key, object value);
         void SetValue(string key, object value, int row);
         void SetItemValueByID(string key, object id, int row = -1);
@@ -147,12 +148,14 @@ namespace Kingdee.BOS.Core.DynamicForm
     {
         bool IsSuccess { get; set; }
         List<DynamicObject> SuccessDataEnity { get; }
+        OperateResultCollection OperateResult { get; }
     }
 
     public class OperationResult : IOperationResult
     {
         public bool IsSuccess { get; set; } = true;
         public List<DynamicObject> SuccessDataEnity { get; private set; } = new List<DynamicObject>();
+        public OperateResultCollection OperateResult { get; private set; } = new OperateResultCollection();
     }
 
     public class FormResult
@@ -424,5 +427,26 @@ namespace Kingdee.BOS.Core.Metadata.ControlElement
         public string BackColor { set => Host.Write(this.Key + ".backcolor " + Host.ToJson(value)); }
 
         public string TextColor { set => Host.Write(this.Key + ".textcolor " + Host.ToJson(value)); }
+    }
+}
+
+namespace Kingdee.BOS.Core.DynamicForm.PlugIn
+{
+    using Kingdee.BOS.Core.DynamicForm.PlugIn.Args;
+
+    /// <summary>Base of the plug-ins that take part in building a form's controls.</summary>
+    public abstract class AbstractDynamicWebFormBuilderPlugIn : AbstractDynamicFormPlugIn
+    {
+        public virtual void CreateControl(CreateControlEventArgs e) { }
+    }
+}
+
+namespace Kingdee.BOS.Core.DynamicForm.PlugIn.Args
+{
+    /// <summary>A control being built: its appearance and the JSON the client receives.</summary>
+    public class CreateControlEventArgs : EventArgs
+    {
+        public Kingdee.BOS.Core.Metadata.ControlElement.ControlAppearance ControlAppearance { get; set; }
+        public Kingdee.BOS.JSON.JSONObject Control { get; set; }
     }
 }

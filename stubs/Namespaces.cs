@@ -41,3 +41,5 @@ namespace Kingdee.BOS.Core.Metadata.QingAnalysis.Enum { internal class Namespace
 namespace Kingdee.BOS.Orm.Enum { internal class NamespaceMarker { } }
 namespace Kingdee.BOS.ServiceFacade { internal class NamespaceMarker { } }
 namespace Kingdee.BOS.BusinessEntity.Report { internal class NamespaceMarker { } }
+namespace Kingdee.BOS.Contracts.Mobile { internal class NamespaceMarker { } }
+namespace Kingdee.BOS.Core.DynamicForm.PlugIn.MobileControl.Args { internal class NamespaceMarker { } }

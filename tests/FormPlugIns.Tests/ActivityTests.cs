@@ -16,6 +16,49 @@ namespace FormPlugIns.Tests
           'plugins': { 'BOS_MOB_CalendarWeek': 'MobileCalendarWeekEdit' }
         }").Replace('\'', '"');
 
+        private const string ActivityForm = @"{ 'forms': { 'BOS_MOB_ActivityEdit': { 'fields': [
+            { 'key': 'FActivityTitle', 'name': '主题', 'mustInput': true }, { 'key': 'FStartDate', 'mustInput': true }, { 'key': 'FStartTime' },
+            { 'key': 'FEndDate', 'mustInput': true }, { 'key': 'FEndTime' }, { 'key': 'FChkRemind' }, { 'key': 'FAheadTime' } ] } } }";
+
+        [Fact]
+        public void ActivityStepsItsReminderAndSavesThroughTheCrmService()
+        {
+            var runner = Play.With(ActivityForm.Replace('\'', '"'));
+            Assert.Contains("FAheadTime.value `1天`".Replace('`', '"'), runner.Steps("open BOS_MOB_ActivityEdit MobActivityEdit"));
+            Assert.Equal(new[] { "message: 未启用提醒，该按钮不可用；如需使用，请先勾选提醒！" }, runner.Steps("event AfterButtonClick {`Key`: `FBtnNext`}"));
+            Assert.Contains("FAheadTime.value `3天`".Replace('`', '"'), runner.Steps("set FChkRemind true", "event AfterButtonClick {`Key`: `FBtnNext`}", "event AfterButtonClick {`Key`: `FBtnNext`}"));
+            Assert.Contains("FAheadTime.value `2天`".Replace('`', '"'), runner.Steps("event AfterButtonClick {`Key`: `FBtnPre`}"));
+            Assert.Equal(new[] { "edit cancelled FAheadTime" }, runner.Steps("set FAheadTime abc"));
+            runner.Steps("set FActivityTitle 拜访", "set FStartDate 2024-03-08", "set FStartTime 09:00", "set FEndDate 2024-03-08", "set FEndTime 10:30");
+            Assert.Equal(new[] { "saved CRM_ACTIVITY 100001", "message: 保存成功!" }, runner.Steps("event AfterButtonClick {`Key`: `FBtnSave`}"));
+            var row = runner.Host.Store.Find("CRM_ACTIVITY", 100001);
+            Assert.Equal(new DateTime(2024, 3, 8, 9, 0, 0), row["FPlanStartTime"]);
+            Assert.Equal(2.0, row["FPreDays"]);
+            Assert.Equal(new[] { "saved CRM_ACTIVITY 100001", "message: 保存成功!" }, runner.Steps("event AfterButtonClick {`Key`: `FBtnSave`}"));
+            Assert.Single(runner.Host.Store.Rows("CRM_ACTIVITY"));
+        }
+
+        [Fact]
+        public void ActivityWithAnEmptyRequiredFieldOrARefusedSaveIsNotStored()
+        {
+            var runner = Play.With(ActivityForm.Replace('\'', '"'));
+            runner.Steps("open BOS_MOB_ActivityEdit MobActivityEdit", "set FActivityTitle 拜访", "set FStartDate 2024-03-08");
+            Assert.Equal(new[] { "error: 字段 FEndDate 必录！ (必录检查:)" }, runner.Steps("event AfterButtonClick {`Key`: `FBtnSave`}"));
+            runner.Steps("set FEndDate 2024-03-07");
+            Assert.Equal(new[] { "error: 保存失败：结束时间早于开始时间;" + Environment.NewLine }, runner.Steps("event AfterButtonClick {`Key`: `FBtnSave`}"));
+            Assert.Empty(runner.Host.Store.Rows("CRM_ACTIVITY"));
+        }
+
+        [Fact]
+        public void ActivityBuilderGivesTheDateControlsTheirEmptyTips()
+        {
+            var runner = Play.With(ActivityForm.Replace('\'', '"'));
+            var log = runner.Steps("open BOS_MOB_ActivityEdit MobActivityBuilderPlugIn");
+            Assert.Contains("control FStartDate {`key`:`FStartDate`,`item`:{`emptytip`:`开始时间`}}".Replace('`', '"'), log);
+            Assert.Contains("control FEndDate {`key`:`FEndDate`,`item`:{`emptytip`:`结束时间`}}".Replace('`', '"'), log);
+            Assert.Contains("control FStartTime {`key`:`FStartTime`,`item`:{}}".Replace('`', '"'), log);
+        }
+
         [Fact]
         public void CalendarMarksTheShownMonthAndOpensTheWeekOrANewActivity()
         {
