@@ -69,6 +69,9 @@ namespace HostStandIn
             this.Fire(p => p.CreateNewData(biz));
             var model = this.Model as Model;
             if (biz.BizDataObject != null && model != null) model.DataObject = biz.BizDataObject;
+            var pk = this.OpenParameter.PKey;
+            var stored = pk == null || model == null ? null : Kingdee.BOS.ServiceHelper.BusinessDataServiceHelper.LoadSingle(this.Context, pk, this.BusinessInfo);
+            if (stored != null) model.DataObject = stored;
             this.Fire(p => p.AfterCreateNewData(EventArgs.Empty));
             this.Fire(p => p.AfterCreateModelData(EventArgs.Empty));
             this.Fire(p => p.OnLoad(EventArgs.Empty));
@@ -159,6 +162,9 @@ namespace HostStandIn
         public void Close()
         {
             if (this.IsClosed) return;
+            var before = new BeforeClosedEventArgs();
+            this.Fire(p => p.BeforeClosed(before));
+            if (before.Cancel) return;
             this.IsClosed = true;
             HostStandIn.Host.Write("close " + this.OpenParameter.FormId);
             this.Host.OpenForms.Remove(this);
@@ -287,6 +293,7 @@ namespace HostStandIn
         {
             _view = view;
             this.DataObject = new DynamicObject(new Kingdee.BOS.Orm.Metadata.DataEntity.DynamicObjectType(view.Metadata.Id));
+            foreach (var entry in this.BusinessInfo.Entitys.OfType<EntryEntity>()) this.Rows(entry);
             foreach (var entity in view.Metadata.BusinessInfo.Entrys)
                 for (int i = 0; i < entity.NewRows; i++) this.Rows(entity).Add(new DynamicObject());
         }
@@ -384,6 +391,12 @@ namespace HostStandIn
         {
             this.Rows(this.BusinessInfo.GetOrAddEntity(entityKey)).Clear();
             HostStandIn.Host.Write("clearrows " + entityKey);
+        }
+
+        public void DeleteEntryRow(string entityKey, int row)
+        {
+            this.Rows(this.BusinessInfo.GetOrAddEntity(entityKey)).RemoveAt(row);
+            HostStandIn.Host.Write("deleterow " + entityKey + "[" + row + "]");
         }
     }
 }

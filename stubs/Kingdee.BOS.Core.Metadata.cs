@@ -55,6 +55,7 @@ namespace Kingdee.BOS.Core.Metadata
                         items.Add(new DynamicObject { ["Value"] = (string)item["value"], ["Caption"] = new LocaleValue((string)item["caption"]) });
                     ((ComboField)field).EnumObject = new DynamicObject { ["Items"] = items };
                 }
+                field.MustInput = (bool?)f["required"] ?? false;
                 field.Entity.Fields.Add(field);
                 info.Fields.Add(field);
             }
@@ -178,6 +179,16 @@ namespace Kingdee.BOS.Core.Metadata
         Share,
     }
 
+    public enum OperationStatus
+    {
+        ADDNEW,
+        EDIT,
+        VIEW,
+    }
+
+    /// <summary>A format the client applies to a control (of a list row).</summary>
+    public class FormatCondition { }
+
     public class ListViewGroupItem
     {
         public string id { get; set; }
@@ -294,6 +305,11 @@ namespace Kingdee.BOS.Core.Metadata.FieldElement
 
         public bool IsMustInput() => this.MustInput;
 
+        /// <summary>The description says the field must be filled before a save.</summary>
+        internal bool MustInput { get; set; }
+
+        public DynamicProperty DynamicProperty => new DynamicProperty(this.PropertyName, typeof(object));
+
         /// <summary>A field of the type the description names (Text when none).</summary>
         public static Field Create(string type)
         {
@@ -315,11 +331,19 @@ namespace Kingdee.BOS.Core.Metadata.FieldElement
     public class BaseDataField : Field
     {
         public string LookUpObjectFormId { get; set; }
+
+        /// <summary>The property holding the referenced record's id.</summary>
+        public DynamicProperty RefIDDynamicProperty => new DynamicProperty(this.PropertyName + "_Id", typeof(object));
     }
+
 
     /// <summary>A combo field; EnumObject["Items"] holds its items (Value, Caption).</summary>
     public class ComboField : Field
     {
         public DynamicObject EnumObject { get; set; }
+
+        /// <summary>The caption of the item with that value, or empty.</summary>
+        public string GetEnumItemName(object value)
+            => Convert.ToString((this.EnumObject?["Items"] as DynamicObjectCollection)?.FirstOrDefault(i => Convert.ToString(i["Value"]) == Convert.ToString(value))?["Caption"]);
     }
 }

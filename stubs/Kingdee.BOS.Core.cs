@@ -65,6 +65,7 @@ namespace Kingdee.BOS.Core.DynamicForm
         List<Kingdee.BOS.Core.Permission.PermissionAuthResult> FuncPermissionAuth(string[] pkIds, string permissionItemId);
         void BatchCreateNewEntryRow(string entityKey, int count);
         void DeleteEntryData(string entityKey);
+        void DeleteEntryRow(string entityKey, int row);
     }
 
     public class FormShowParameter
@@ -97,13 +98,6 @@ namespace Kingdee.BOS.Core.DynamicForm
     }
 
     public class DynamicFormShowParameter : FormShowParameter { }
-
-    public enum OperationStatus
-    {
-        ADDNEW,
-        EDIT,
-        VIEW,
-    }
 
     public enum MessageBoxType
     {
@@ -182,6 +176,7 @@ namespace Kingdee.BOS.Core.DynamicForm
     }
 
     public class OperateResultCollection : List<OperateResult> { }
+
 }
 
 namespace Kingdee.BOS.Core.List
@@ -194,11 +189,6 @@ namespace Kingdee.BOS.Core.Bill
     public class BillShowParameter : Kingdee.BOS.Core.DynamicForm.DynamicFormShowParameter { }
 
     public interface IBillView : Kingdee.BOS.Core.DynamicForm.IDynamicFormView { }
-}
-
-namespace Kingdee.BOS.Core.Bill.PlugIn
-{
-    public abstract class AbstractBillPlugIn : Kingdee.BOS.Core.DynamicForm.PlugIn.AbstractDynamicFormPlugIn { }
 }
 
 namespace Kingdee.BOS.Core.DynamicForm.PlugIn
@@ -407,15 +397,42 @@ namespace Kingdee.BOS.Core.DynamicForm.PlugIn.ControlModel
         public void SetComboItems(List<EnumItem> items) => this.Write("items", items.Select(i => new { i.Value, Caption = Convert.ToString(i.Caption) }));
     }
 
+    public class EntryGrid : Control
+    {
+        public void SelectRows(int[] rows) => this.Write("selectrows", rows);
+    }
+
     public class ListView : Control
     {
         public void SetItems<T>(List<T> items) => this.Write("items", items);
     }
 }
 
+namespace Kingdee.BOS.Core.Bill.PlugIn
+{
+    using Kingdee.BOS.Core.Bill.PlugIn.Args;
+
+    /// <summary>Base of the bill plug-ins: the host calls BeforeSave before it saves the data object.</summary>
+    public abstract class AbstractBillPlugIn : AbstractDynamicFormPlugIn
+    {
+        public virtual void BeforeSave(BeforeSaveEventArgs e) { }
+    }
+}
+
 namespace Kingdee.BOS.Core.Bill.PlugIn.Args
 {
     public class LoadDataEventArgs : EventArgs { }
+
+    public class BeforeSaveEventArgs : EventArgs
+    {
+        public bool Cancel { get; set; }
+    }
+}
+
+namespace Kingdee.BOS.Core.Base.PlugIn
+{
+    /// <summary>Base of the base data plug-ins.</summary>
+    public abstract class AbstractBasePlugIn : Kingdee.BOS.Core.Bill.PlugIn.AbstractBillPlugIn { }
 }
 
 namespace Kingdee.BOS.Core.Metadata.ControlElement

@@ -12,7 +12,14 @@ using HostStandIn;
 
 namespace Kingdee.BOS.Mobile
 {
-    public class MobileShowParameter : DynamicFormShowParameter
+    /// <summary>The parameter a mobile form is opened with: the key of the record it shows.</summary>
+    public class MobileOpenParameter : DynamicFormShowParameter
+    {
+        public object PkValue { get => this.PKey; set => this.PKey = value?.ToString(); }
+    }
+
+    /// <summary>Shows a mobile form; the host opens it with this parameter, so its PKey arrives as PkValue.</summary>
+    public class MobileShowParameter : MobileOpenParameter
     {
         public int Width { get; set; }
         public int Height { get; set; }
@@ -82,12 +89,31 @@ namespace Kingdee.BOS.Mobile.PlugIn
         public object Value { get; set; }
     }
 
-    public class MobileListView : FormView { }
-
     /// <summary>Base of the mobile bill plug-ins.</summary>
     public abstract class AbstractMobileBillPlugin : AbstractMobilePlugin
     {
         public virtual void LoadData(Kingdee.BOS.Core.Bill.PlugIn.Args.LoadDataEventArgs e) { }
+    }
+
+    public abstract class AbstractMobileListPlugin : Kingdee.BOS.Core.List.PlugIn.AbstractListPlugIn { }
+
+    /// <summary>A list: after the opening events it shows the stored rows of its form, each formatted by the plug-ins.</summary>
+    public class MobileListView : FormView, Kingdee.BOS.Core.List.IListView
+    {
+        public List<Kingdee.BOS.Core.List.ListSelectedRow> CurrentPageRowsInfo { get; private set; } = new List<Kingdee.BOS.Core.List.ListSelectedRow>();
+
+        internal override void RunOpeningEvents()
+        {
+            base.RunOpeningEvents();
+            var rows = Host.Current.Store.Rows(this.OpenParameter.FormId);
+            for (int i = 0; i < rows.Count; i++)
+            {
+                this.CurrentPageRowsInfo.Add(new Kingdee.BOS.Core.List.ListSelectedRow { PrimaryKeyValue = Convert.ToString(rows[i][0]) });
+                var args = new Kingdee.BOS.Core.List.PlugIn.Args.ListFormatConditionArgs { DataRow = new Kingdee.BOS.Core.List.PlugIn.Args.DynamicObjectDataRow(rows[i]) };
+                this.Fire(p => (p as Kingdee.BOS.Core.List.PlugIn.AbstractListPlugIn)?.OnFormatRowConditions(args));
+                if (args.FormatConditions.Count > 0) Host.Write("format[" + i + "] " + Host.ToJson(args.FormatConditions));
+            }
+        }
     }
 }
 
@@ -190,19 +216,56 @@ namespace Kingdee.BOS.Mobile.Metadata.ControlElement
 
 namespace Kingdee.BOS.Core.List.PlugIn
 {
-    public abstract class AbstractListPlugIn : AbstractDynamicFormPlugIn { }
+    public abstract class AbstractListPlugIn : AbstractDynamicFormPlugIn
+    {
+        public Kingdee.BOS.Core.List.IListView ListView => this.View as Kingdee.BOS.Core.List.IListView;
+
+        public virtual void OnFormatRowConditions(Kingdee.BOS.Core.List.PlugIn.Args.ListFormatConditionArgs args) { }
+    }
+}
+
+namespace Kingdee.BOS.Core.List
+{
+    public interface IListView : IDynamicFormView
+    {
+        List<ListSelectedRow> CurrentPageRowsInfo { get; }
+    }
+
+    public class ListSelectedRow
+    {
+        public string PrimaryKeyValue { get; set; }
+    }
+}
+
+namespace Kingdee.BOS.Core.List.PlugIn.Args
+{
+    public class ListFormatConditionArgs : EventArgs
+    {
+        public object DataRow { get; set; }
+        public List<Kingdee.BOS.Core.Metadata.FormatCondition> FormatConditions { get; private set; } = new List<Kingdee.BOS.Core.Metadata.FormatCondition>();
+    }
+
+    /// <summary>A list row holding a data object.</summary>
+    public class DynamicObjectDataRow
+    {
+        public DynamicObjectDataRow(Kingdee.BOS.Orm.DataEntity.DynamicObject obj) { this.DynamicObject = obj; }
+
+        public Kingdee.BOS.Orm.DataEntity.DynamicObject DynamicObject { get; private set; }
+    }
 }
 
 namespace Kingdee.BOS.Mobile.Metadata
 {
     /// <summary>A property of a control in one list row (1-based).</summary>
-    public class MobileFormatCondition
+    public class MobileFormatCondition : Kingdee.BOS.Core.Metadata.FormatCondition
     {
         public string Key { get; set; }
         public int Row { get; set; }
         public bool Visible { get; set; } = true;
         public string ImageKey { get; set; }
         public string ForeColor { get; set; }
+        [Newtonsoft.Json.JsonProperty(NullValueHandling = Newtonsoft.Json.NullValueHandling.Ignore)]
+        public string BackColor { get; set; }
     }
 }
 

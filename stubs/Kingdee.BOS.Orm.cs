@@ -53,6 +53,7 @@ namespace Kingdee.BOS.Orm.DataEntity
             {
                 var key = ResolveKey(name) ?? name;
                 _values[key] = value;
+                this.DataEntityState.DataEntityDirty = true;
                 // A row's type holds the properties it has been given.
                 if (!this.DynamicObjectType.Properties.Contains(key) && !this.DynamicObjectType.Properties.Contains(name)) this.DynamicObjectType.RegisterSimpleProperty(key, typeof(object));
             }
@@ -82,6 +83,16 @@ namespace Kingdee.BOS.Orm.DataEntity
             value = key == null ? null : _values[key];
             return key != null;
         }
+
+        /// <summary>Dirty once a value has been set on it.</summary>
+        public DataEntityState DataEntityState { get; private set; } = new DataEntityState();
+
+        internal void Put(string key, object value) => _values[key] = value;
+    }
+
+    public class DataEntityState
+    {
+        public bool DataEntityDirty { get; internal set; }
     }
 
     public class DynamicObjectCollection : Collection<DynamicObject>

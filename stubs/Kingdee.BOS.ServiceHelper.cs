@@ -3,27 +3,92 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using Kingdee.BOS.Core.DynamicForm;
 using Kingdee.BOS.Core.Metadata;
+using Kingdee.BOS.Core.Metadata.FieldElement;
 using Kingdee.BOS.Core.Permission;
 using Kingdee.BOS.JSON;
 using Kingdee.BOS.Orm.DataEntity;
 using Kingdee.BOS.Orm.Metadata.DataEntity;
+using Kingdee.BOS.Util;
 using HostStandIn;
 
 namespace Kingdee.BOS.ServiceHelper
 {
     public static class BusinessDataServiceHelper
     {
-        /// <summary>The stored rows of a form that pass the filter; the third argument (the object type or the selected fields) doesn't narrow them.</summary>
-        public static DynamicObject[] Load(Context ctx, string formId, object typeOrSelector, OQLFilter filter)
-            => Host.Current.Store.Query(formId, filter?.FilterString).ToArray();
+        /// <summary>The stored rows of a form that pass the filter (fresh copies, as a load gives); the third argument (the object type or the selected fields) doesn't narrow them.</summary>
+        public static DynamicObject[] Load(Context ctx, string formId, object typeOrSelector = null, OQLFilter filter = null)
+            => Host.Current.Store.Query(formId, filter?.FilterString).Select(r => Copy(formId, r)).ToArray();
 
-        /// <summary>The stored row of that id, in the table named by the type.</summary>
-        public static DynamicObject LoadSingle(Context ctx, object pkValue, DynamicObjectType type) => Host.Current.Store.Find(type.Name, pkValue);
+        /// <summary>The stored rows of the type's form with those ids.</summary>
+        public static DynamicObject[] Load(Context ctx, object[] ids, DynamicObjectType type)
+            => ids.Select(id => Host.Current.Store.Find(type.Name, id)).Where(r => r != null).Select(r => Copy(type.Name, r)).ToArray();
 
-        /// <summary>Stores the rows in the table named by their type (a new row gets the next id).</summary>
-        public static DynamicObject[] Save(Context ctx, DynamicObject[] dataObjects)
-            => dataObjects.Select(o => Host.Current.Store.Save(o.DynamicObjectType.Name, o)).ToArray();
+        public static DynamicObject LoadSingle(Context ctx, object pk, DynamicObjectType type, OQLFilter filter = null) => Single(type.Name, pk, filter);
+
+        public static DynamicObject LoadSingle(Context ctx, object pk, BusinessInfo info, OQLFilter filter = null) => Single(info.FormId, pk, filter);
+
+        private static DynamicObject Single(string formId, object pk, OQLFilter filter)
+        {
+            var row = Host.Current.Store.Find(formId, pk);
+            return row == null || !Filter.Match(row, filter?.FilterString) ? null : Copy(formId, row);
+        }
+
+        /// <summary>Saves objects, each into the table of its type's form.</summary>
+        public static DynamicObject[] Save(Context ctx, params DynamicObject[] dataObjects)
+            => dataObjects.GroupBy(o => o.DynamicObjectType.Name).SelectMany(g => SaveRows(ctx, g.Key, g.ToArray()).SuccessDataEnity).ToArray();
+
+        public static IOperationResult Save(Context ctx, BusinessInfo info, DynamicObject dataObject, object option = null, string operationNumber = "")
+            => SaveRows(ctx, info.FormId, new[] { dataObject });
+
+        public static IOperationResult Save(Context ctx, BusinessInfo info, DynamicObject[] dataObjects, object option = null, string operationNumber = "")
+            => SaveRows(ctx, info.FormId, dataObjects);
+
+        public static void Delete(Context ctx, BusinessInfo info, object[] ids)
+        {
+            Host.Current.Store.Delete(info.FormId, ids);
+            Host.Write("deleted " + info.FormId + " " + string.Join(",", ids));
+        }
+
+        /// <summary>Stores the objects: a field the description marks required must be filled, the modifier (a FModifierId field) is stamped.</summary>
+        private static IOperationResult SaveRows(Context ctx, string formId, DynamicObject[] objs)
+        {
+            var info = Host.Current.GetMetadata(formId).BusinessInfo;
+            var result = new OperationResult();
+            var saved = new List<DynamicObject>();
+            foreach (var obj in objs)
+            {
+                var missing = info.Fields.Where(f => f.MustInput && ObjectUtils.IsNullOrEmpty(obj[f.PropertyName]) && ObjectUtils.IsNullOrEmpty(obj[f.PropertyName + "_Id"])).Select(f => f.Name.ToString()).ToList();
+                if (missing.Count > 0)
+                {
+                    result.IsSuccess = false;
+                    result.OperateResult.Add(new OperateResult { Message = string.Join(",", missing) + "是必录项", SuccessStatus = false });
+                    continue;
+                }
+                var modifier = info.GetField("FModifierId");
+                if (modifier != null) obj[modifier.PropertyName + "_Id"] = ctx.UserId;
+                Host.Current.Store.Save(formId, obj);
+                saved.Add(obj);
+                result.OperateResult.Add(new OperateResult { Name = Convert.ToString(obj[0]), Message = "保存成功", SuccessStatus = true });
+            }
+            result.SuccessDataEnity.AddRange(saved);
+            Host.Write("saved " + formId + " " + string.Join(",", saved.Select(o => o[0])));
+            return result;
+        }
+
+        /// <summary>A fresh copy of a stored row: its type named by the form, its base data references filled from their forms.</summary>
+        private static DynamicObject Copy(string formId, DynamicObject row)
+        {
+            var copy = new DynamicObject(new DynamicObjectType(formId) { PrimaryKeyName = row.DynamicObjectType.PrimaryKeyName });
+            foreach (var key in row.Keys) copy.Put(key, row[key]);
+            foreach (var field in Host.Current.GetMetadata(formId).BusinessInfo.Fields.OfType<BaseDataField>())
+            {
+                var id = copy[field.PropertyName + "_Id"];
+                if (copy[field.PropertyName] == null && id != null && field.LookUpObjectFormId != null) copy[field.PropertyName] = Host.Current.Store.Find(field.LookUpObjectFormId, id);
+            }
+            return copy;
+        }
 
         public static void Delete(Context ctx, object[] pkValues, DynamicObjectType type) => Host.Current.Store.Delete(type.Name, pkValues);
 
@@ -95,11 +160,14 @@ namespace Kingdee.BOS.ServiceHelper
 
         /// <summary>Runs an update, insert or delete on the store.</summary>
         public static int Execute(Context ctx, string sql, List<SqlParam> paramList = null) => Sql.Execute(sql, SqlParam.ToDictionary(paramList));
+
+        public static DynamicObjectCollection ExecuteDynamicObject(Context ctx, string sql, object a, object b, System.Data.CommandType type, params SqlParam[] paramList)
+            => ExecuteDynamicObject(ctx, sql, paramList.ToList());
     }
 
     public static class MetaDataServiceHelper
     {
-        public static FormMetadata GetFormMetaData(Context ctx, string formId) => Host.Current.GetMetadata(formId);
+        public static FormMetadata GetFormMetaData(Context ctx, string formId, object option = null) => Host.Current.GetMetadata(formId);
 
         public static FormMetadata Load(Context ctx, string formId, bool isDetail = true) => Host.Current.GetMetadata(formId);
     }
@@ -127,6 +195,16 @@ namespace Kingdee.BOS.ServiceHelper
             var row = rows.FirstOrDefault(r => Convert.ToInt64(r["UserId"]) == userId && Convert.ToString(r["Key"]) == key);
             if (row == null) rows.Add(row = new DynamicObject { ["UserId"] = userId, ["Key"] = key });
             row["Value"] = value;
+        }
+    }
+
+    public static class UserXunTongServiceHelper
+    {
+        /// <summary>Outside server: the call is logged; the open id is the FOPENID of the user's T_SEC_XTuserMap row (FUSERID), or empty.</summary>
+        public static string GetXunTongOpenID(Context ctx, int userId)
+        {
+            Host.Write("xuntong GetXunTongOpenID " + userId);
+            return Convert.ToString(Host.Current.Store.Rows("T_SEC_XTuserMap").FirstOrDefault(r => Convert.ToInt64(r["FUSERID"]) == userId)?["FOPENID"]);
         }
     }
 

@@ -117,6 +117,13 @@ namespace Kingdee.BOS.Util
 
         public static string GetString(object value) => value?.ToString() ?? "";
     }
+
+    public static class PathUtils
+    {
+        /// <summary>A path under the web host's physical application path.</summary>
+        public static string GetPhysicalPath(string folder, string fileName)
+            => System.IO.Path.Combine(Convert.ToString(AppDomain.CurrentDomain.GetData(".appPath")) ?? "", folder, fileName);
+    }
 }
 
 namespace Kingdee.BOS.Core

@@ -10,7 +10,6 @@ namespace Kingdee.BOS.Business.Bill.Args { internal class NamespaceMarker { } }
 namespace Kingdee.BOS.Mobile.Report.ChartDataModel { internal class NamespaceMarker { } }
 namespace Kingdee.BOS.Business.PlugIn { internal class NamespaceMarker { } }
 namespace Kingdee.BOS.Contracts.Report { internal class NamespaceMarker { } }
-namespace Kingdee.BOS.Core.Bill.PlugIn.Args { internal class NamespaceMarker { } }
 namespace Kingdee.BOS.Core.Upgrade.Upgrade_V80 { internal class NamespaceMarker { } }
 namespace Kingdee.BOS.Logging { internal class NamespaceMarker { } }
 namespace Kingdee.BOS.Orm.Metadata { internal class NamespaceMarker { } }
@@ -43,3 +42,17 @@ namespace Kingdee.BOS.ServiceFacade { internal class NamespaceMarker { } }
 namespace Kingdee.BOS.BusinessEntity.Report { internal class NamespaceMarker { } }
 namespace Kingdee.BOS.Contracts.Mobile { internal class NamespaceMarker { } }
 namespace Kingdee.BOS.Core.DynamicForm.PlugIn.MobileControl.Args { internal class NamespaceMarker { } }
+namespace Kingdee.BOS.SqlBuilder { internal class NamespaceMarker { } }
+namespace Kingdee.BOS.DataEntity.Metadata { internal class NamespaceMarker { } }
+namespace Kingdee.BOS.Core.Metadata.MultiLanElement { internal class NamespaceMarker { } }
+namespace Kingdee.BOS.Core.Metadata.PrintConfigEntity { internal class NamespaceMarker { } }
+namespace Kingdee.BOS.Core.Metadata.QueryElement { internal class NamespaceMarker { } }
+namespace Kingdee.BOS.Core.Metadata.SchemaDesignElement { internal class NamespaceMarker { } }
+namespace Kingdee.BOS.Core.Metadata.TreeElement { internal class NamespaceMarker { } }
+namespace Kingdee.BOS.Core.Metadata.DataRuleElement { internal class NamespaceMarker { } }
+namespace Kingdee.BOS.Core.Metadata.DynamicForm { internal class NamespaceMarker { } }
+namespace Kingdee.BOS.Core.Metadata.ElementService { internal class NamespaceMarker { } }
+namespace Kingdee.BOS.Orm.Metadata.BusinessObject { internal class NamespaceMarker { } }
+namespace Kingdee.BOS.Core.Scheme { internal class NamespaceMarker { } }
+namespace Kingdee.BOS.Business.Contracts { internal class NamespaceMarker { } }
+namespace Kingdee.BOS.Mobile.App { internal class NamespaceMarker { } }

@@ -140,13 +140,8 @@ namespace Kingdee.BOS.Mobile.FormPlugIns.Shopping
                         {
                             srcObj["FCount"] = Convert.ToInt32(srcObj["FCount"]) - 1;
                             this.View.UpdateView(entity.Key);
-                            // Only the decrement copies the count into the mapped cart record
-                            // here. An increment changes only the row, and UpdateShoppingCartData
-                            // later copies dirty counts across on submit or close.
-                            if (rowDic.ContainsKey(srcObj))
-                            {
-                                rowDic[srcObj]["FCount"] = srcObj["FCount"];
-                            }
+                            // Like an increment, this changes only the row; UpdateShoppingCartData
+                            // copies changed counts into the cart records on submit or close.
                             UpdateSelectCountAndCosts();
                         }
                         break;

@@ -20,8 +20,8 @@ namespace Kingdee.BOS.Mobile.FormPlugIns.html5
         DynamicObject dy;
 
         /// <summary>
-        /// Fills the header texts and product rows from dy; if dy is null, only the visibility,
-        /// button state and deadline label are set.
+        /// Loads the inquiry (SRM_InquiryBill) of the opened key into dy and fills the header texts
+        /// and product rows from it; visibility, button state and deadline label are set always.
         /// </summary>
         public override void AfterCreateModelData(EventArgs e)
         {
@@ -34,6 +34,7 @@ namespace Kingdee.BOS.Mobile.FormPlugIns.html5
             submitBtn.SetCustomPropertyValue("disabled", false);
             // This cast throws if the form was not opened with a MobileOpenParameter.
             long rowId = Convert.ToInt64((this.View.OpenParameter as MobileOpenParameter).PkValue);
+            this.dy = BusinessDataServiceHelper.Load(this.Context, "SRM_InquiryBill", null, Kingdee.BOS.Core.Metadata.OQLFilter.CreateHeadEntityFilter(string.Format("FID={0}", rowId))).FirstOrDefault();
             if (this.dy != null)
             {
                 bool isNeedTx = Convert.ToBoolean(dy["IsNeedTaxPrice"]);
