@@ -55,7 +55,6 @@ namespace Kingdee.BOS.Core.Metadata
                         items.Add(new DynamicObject { ["Value"] = (string)item["value"], ["Caption"] = new LocaleValue((string)item["caption"]) });
                     ((ComboField)field).EnumObject = new DynamicObject { ["Items"] = items };
                 }
-                field.MustInput = (bool?)f["required"] ?? false;
                 field.Entity.Fields.Add(field);
                 info.Fields.Add(field);
             }
@@ -304,9 +303,6 @@ namespace Kingdee.BOS.Core.Metadata.FieldElement
         public bool MustInput { get; set; }
 
         public bool IsMustInput() => this.MustInput;
-
-        /// <summary>The description says the field must be filled before a save.</summary>
-        internal bool MustInput { get; set; }
 
         public DynamicProperty DynamicProperty => new DynamicProperty(this.PropertyName, typeof(object));
 
