@@ -20,7 +20,6 @@ using Newtonsoft.Json.Linq;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
-using System.Dynamic;
 using System.Linq;
 
 namespace Kingdee.BOS.Mobile.FormPlugIns

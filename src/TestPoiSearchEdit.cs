@@ -16,11 +16,10 @@ namespace Kingdee.BOS.Mobile.FormPlugIns
         {
             MobileShowParameter param = new MobileShowParameter();
             param.FormId = "Test_MOB_Map";
-            param.CustomParams.Add("MapAction","PoisSearch");
+            param.CustomParams.Add("MapAction","PoiSearch");
             // These fields are never assigned here, so both coordinates are sent as 0.
             param.CustomParams.Add("latitude", this._latitude.ToString());
-            // The key is spelled "longtude", and the map form must read that exact name.
-            param.CustomParams.Add("longtude", this._longitude.ToString());
+            param.CustomParams.Add("longitude", this._longitude.ToString());
             this.View.ShowForm(param);
         }
     }

@@ -14,6 +14,7 @@ using Kingdee.BOS.Core.Metadata.EntityElement;
 using Kingdee.BOS.Core.Metadata.FieldElement;
 using Kingdee.BOS.Mobile;
 using Kingdee.BOS.Mobile.PlugIn;
+using Kingdee.BOS.Mobile.Metadata.ControlDataEntity;
 using Kingdee.BOS.Orm.DataEntity;
 using Newtonsoft.Json.Linq;
 
@@ -195,6 +196,8 @@ namespace HostStandIn
 
         public void LocateMobileClient(string type, bool withAddress) => HostStandIn.Host.Write("locate " + type + " " + withAddress.ToString().ToLowerInvariant());
 
+        public void PoiSearch(LatLng latLng, string keyword) => HostStandIn.Host.Write("poisearch " + latLng.latitude + "," + latLng.longitude + " " + keyword);
+
         public void CodeScan() => HostStandIn.Host.Write("codescan");
 
         public void ShowSelectPicWindow(string key, string mode) => HostStandIn.Host.Write("selectpic " + key + " " + mode);
@@ -358,6 +361,12 @@ namespace HostStandIn
         {
             this.Rows(this.BusinessInfo.GetOrAddEntity(entityKey)).Add(new DynamicObject());
             HostStandIn.Host.Write("newrow " + entityKey);
+        }
+
+        public void InsertEntryRow(string entityKey, int row)
+        {
+            this.Rows(this.BusinessInfo.GetOrAddEntity(entityKey)).Insert(row, new DynamicObject());
+            HostStandIn.Host.Write("newrow " + entityKey + "[" + row + "]");
         }
 
         public void BeginIniti() => _initi++;

@@ -57,6 +57,7 @@ namespace Kingdee.BOS.Core.DynamicForm
         void SetItemValueByID(string key, object id, int row = -1);
         int GetEntryRowCount(string entityKey);
         void CreateNewEntryRow(string entityKey);
+        void InsertEntryRow(string entityKey, int row);
         void BeginIniti();
         void EndIniti();
         object GetPKValue();

@@ -8,6 +8,7 @@ using Kingdee.BOS.Core.DynamicForm.PlugIn;
 using Kingdee.BOS.Core.DynamicForm.PlugIn.ControlModel;
 using Kingdee.BOS.Core.DynamicForm.PlugIn.Args;
 using Kingdee.BOS.Mobile.PlugIn.Args;
+using Kingdee.BOS.Mobile.Metadata.ControlDataEntity;
 using HostStandIn;
 
 namespace Kingdee.BOS.Mobile
@@ -39,6 +40,7 @@ namespace Kingdee.BOS.Mobile
         void InvokeMobileClientJsMethod(string method, object data);
         void SetActivePageClassName(string className);
         void AddHtmlFragments(string path, string data);
+        void PoiSearch(LatLng latLng, string keyword);
     }
 }
 
@@ -57,6 +59,7 @@ namespace Kingdee.BOS.Mobile.PlugIn
         public virtual void LabelClick(LabelClickEventArgs e) { }
         public virtual void AfterMobileClientLocated(MobileClientLocatedEventArgs e) { }
         public virtual void AfterCodeScan(string e) { }
+        public virtual void AfterPoiSearch(Kingdee.BOS.JSON.JSONArray e) { }
         public virtual void AfterMobileUpload(MobileUploadEventArgs e) { }
         public virtual void MobileDeleteFile(MobileDeleteFileEventArgs e) { }
         public virtual void OnMobilePageActive(MobilePageActiveEventArgs e) { }
@@ -74,6 +77,15 @@ namespace Kingdee.BOS.Mobile.PlugIn
     {
         public string Key { get; set; }
         public Kingdee.BOS.JSON.JSONObject Value { get; set; }
+    }
+
+    public class MobileClientLocatedEventArgs : EventArgs
+    {
+        public double Latitude { get; set; }
+        public double Longitude { get; set; }
+        public string Desc { get; set; }
+        public string Addr { get; set; }
+        public string Address { get; set; }
     }
 
     public class MetroViewItemClickEventArgs : EventArgs
@@ -139,13 +151,6 @@ namespace Kingdee.BOS.Mobile.PlugIn.Args
     public class LabelClickEventArgs : EventArgs
     {
         public string Key { get; set; }
-    }
-
-    public class MobileClientLocatedEventArgs : EventArgs
-    {
-        public double Latitude { get; set; }
-        public double Longitude { get; set; }
-        public string Address { get; set; }
     }
 
     public class MobilePageActiveEventArgs : EventArgs { }
@@ -275,5 +280,45 @@ namespace Kingdee.BOS.Mobile.Metadata.EnitiyElement
     public class MobileProxyEntryEntityAppearance : Kingdee.BOS.Core.Metadata.EntityElement.EntityAppearance
     {
         public Kingdee.BOS.Core.Metadata.EntityElement.EntityAppearance SourceEntryEntityAppearance { get; set; }
+    }
+}
+
+namespace Kingdee.BOS.Mobile.Metadata.ControlDataEntity
+{
+    public class LatLng
+    {
+        public double latitude { get; set; }
+        public double longitude { get; set; }
+    }
+
+    public class MarkerOptions
+    {
+        public double latitude { get; set; }
+        public double longitude { get; set; }
+        public string title { get; set; }
+    }
+}
+
+namespace Kingdee.BOS.Mobile.PlugIn.ControlModel
+{
+    /// <summary>The map control: what the code draws on it goes into the log, for the client to show.</summary>
+    public class MobileMap : Control
+    {
+        public void MoveCamera(LatLng latLng) => this.Write("movecamera", latLng);
+
+        public void AddPolyline(MarkerOptions[] markers) => this.Write("polyline", markers);
+    }
+}
+
+namespace Kingdee.BOS.Mobile.Business
+{
+    /// <summary>A sign-in: where and when the user was.</summary>
+    public class SignInInfo
+    {
+        public double Latitude { get; set; }
+        public double Longitude { get; set; }
+        public string Address { get; set; }
+        public long UserId { get; set; }
+        public DateTime SignInTime { get; set; }
     }
 }

@@ -283,6 +283,7 @@ namespace Kingdee.BOS.JSON
             try { value = (T)Convert.ChangeType(v, typeof(T), System.Globalization.CultureInfo.InvariantCulture); return true; }
             catch (Exception) { return false; }
         }
+        public object GetValue(string key) => this.Get(key);
 
         public override string ToString() => Host.ToJson(this);
 
@@ -346,6 +347,23 @@ namespace Kingdee.BOS.Mobile.ServiceHelper
 
     public static class MobileServiceHelper
     {
+        /// <summary>Stores a sign-in as a MOB_SignInInfo row.</summary>
+        public static Kingdee.BOS.Core.DynamicForm.IOperationResult SaveSignInInfo(Context ctx, Kingdee.BOS.Mobile.Business.SignInInfo info)
+        {
+            var row = Host.Current.Store.Save("MOB_SignInInfo", new DynamicObject
+            {
+                ["FUserId"] = info.UserId,
+                ["FSignInTime"] = info.SignInTime,
+                ["FAddress"] = info.Address,
+                ["FLatitude"] = info.Latitude,
+                ["FLongitude"] = info.Longitude,
+            });
+            Host.Write("signed in " + info.Address + " (" + info.Latitude + "," + info.Longitude + ")");
+            var result = new Kingdee.BOS.Core.DynamicForm.OperationResult();
+            result.SuccessDataEnity.Add(row);
+            return result;
+        }
+
         /// <summary>The form the user chose as common-function console: MOB_UserCoreConsole row (UserId, FormId).</summary>
         public static string GetMobileUserCoreConsole(Context ctx)
             => Convert.ToString(Host.Current.Store.Rows("MOB_UserCoreConsole").FirstOrDefault(r => Convert.ToInt64(r["UserId"]) == ctx.UserId)?["FormId"]);
