@@ -46,7 +46,7 @@ namespace Kingdee.BOS.Core.Metadata
                 field.PropertyName = (string)f["property"] ?? (field.Key.StartsWith("F") ? field.Key.Substring(1) : field.Key);
                 field.Name = new LocaleValue((string)f["name"] ?? field.Key);
                 field.Entity = info.GetEntity((string)f["entity"]) ?? info.Entitys[0];
-                field.MustInput = (bool?)f["mustInput"] ?? false;
+                field.MustInput = ((bool?)f["mustInput"] ?? (bool?)f["required"] ?? false) ? 1 : 0;
                 if (field is BaseDataField) ((BaseDataField)field).LookUpObjectFormId = (string)f["lookup"];
                 if (field is ComboField)
                 {
@@ -300,9 +300,11 @@ namespace Kingdee.BOS.Core.Metadata.FieldElement
         public LocaleValue Name { get; set; }
         public Entity Entity { get; set; }
         public string EntityKey => this.Entity?.Key;
-        public bool MustInput { get; set; }
+        /// <summary>1 when the description says the field must be filled before a save.</summary>
+        public int MustInput { get; set; }
 
         public bool IsMustInput() => this.MustInput;
+        public bool IsMustInput() => this.MustInput != 0;
 
         public DynamicProperty DynamicProperty => new DynamicProperty(this.PropertyName, typeof(object));
 

@@ -59,7 +59,7 @@ namespace Kingdee.BOS.ServiceHelper
             var saved = new List<DynamicObject>();
             foreach (var obj in objs)
             {
-                var missing = info.Fields.Where(f => f.MustInput && ObjectUtils.IsNullOrEmpty(obj[f.PropertyName]) && ObjectUtils.IsNullOrEmpty(obj[f.PropertyName + "_Id"])).Select(f => f.Name.ToString()).ToList();
+                var missing = info.Fields.Where(f => f.IsMustInput() && ObjectUtils.IsNullOrEmpty(obj[f.PropertyName]) && ObjectUtils.IsNullOrEmpty(obj[f.PropertyName + "_Id"])).Select(f => f.Name.ToString()).ToList();
                 if (missing.Count > 0)
                 {
                     result.IsSuccess = false;

@@ -56,7 +56,6 @@ namespace Kingdee.BOS.Orm.Metadata.BusinessObject { internal class NamespaceMark
 namespace Kingdee.BOS.Core.Scheme { internal class NamespaceMarker { } }
 namespace Kingdee.BOS.Business.Contracts { internal class NamespaceMarker { } }
 namespace Kingdee.BOS.Mobile.App { internal class NamespaceMarker { } }
-namespace Kingdee.BOS.Mobile.App { internal class NamespaceMarker { } }
 namespace Kingdee.BOS.Mobile.Business.Message { internal class NamespaceMarker { } }
 namespace Kingdee.BOS.Business.PlugIn.Monitor { internal class NamespaceMarker { } }
 namespace Kingdee.BOS.Orm.Operational.SqlBuilder { internal class NamespaceMarker { } }
