@@ -303,7 +303,6 @@ namespace Kingdee.BOS.Core.Metadata.FieldElement
         /// <summary>1 when the description says the field must be filled before a save.</summary>
         public int MustInput { get; set; }
 
-        public bool IsMustInput() => this.MustInput;
         public bool IsMustInput() => this.MustInput != 0;
 
         public DynamicProperty DynamicProperty => new DynamicProperty(this.PropertyName, typeof(object));
