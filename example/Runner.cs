@@ -27,6 +27,13 @@ namespace Example
             HttpContext.Current = new HttpContext(new WebRequest(this.WebRoot));
             this.Host = new Host();
             if (data != null) this.Host.Load(data);
+            // Files already on the web host (e.g. those the client put in its temporary folder), by path under WebRoot.
+            foreach (var file in (data?["files"] as JObject ?? new JObject()).Properties())
+            {
+                var path = Path.Combine(this.WebRoot, file.Name);
+                Directory.CreateDirectory(Path.GetDirectoryName(path));
+                File.WriteAllText(path, (string)file.Value);
+            }
             // Plug-in classes live in the project's assembly.
             typeof(Kingdee.BOS.Mobile.FormPlugIns.CoreConsoleEdit).ToString();
         }
@@ -49,9 +56,12 @@ namespace Example
                 case "open":
                     {
                         var parts = Regex.Matches(rest, @"(\S+?=""[^""]*""|\S+)").Cast<Match>().Select(x => x.Value).ToList();
-                        // "-" opens the form with no plug-in, e.g. as the parent a picker answers.
+                        // "-" opens a form with no plug-in (e.g. as the parent a picker answers); a form described as a bill opens as a mobile bill.
                         var type = parts[1] == "-" ? null : Host.FindType(parts[1]);
-                        FormShowParameter parameter = typeof(Kingdee.BOS.Core.List.PlugIn.AbstractListPlugIn).IsAssignableFrom(type) ? (FormShowParameter)new MobileListShowParameter() : new MobileShowParameter();
+                        JObject desc;
+                        var bill = this.Host.Forms.TryGetValue(parts[0], out desc) && (bool?)desc["bill"] == true;
+                        FormShowParameter parameter = type != null && typeof(Kingdee.BOS.Core.List.PlugIn.AbstractListPlugIn).IsAssignableFrom(type) ? new MobileListShowParameter()
+                            : bill ? new MobileBillShowParameter() : (FormShowParameter)new MobileShowParameter();
                         parameter.FormId = parts[0];
                         foreach (var p in parts.Skip(2))
                         {

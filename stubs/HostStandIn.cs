@@ -418,6 +418,8 @@ namespace HostStandIn
         {
             result = true;
             if (Regex.IsMatch(clause, @"\s(or|exists|select)\s", RegexOptions.IgnoreCase)) return false;
+            var constant = Regex.Match(clause, @"^(\d+)\s*=\s*(\d+)$");
+            if (constant.Success) { result = constant.Groups[1].Value == constant.Groups[2].Value; return true; }
             var m = Clause.Match(clause);
             if (!m.Success) return false;
             var field = m.Groups[1].Value;

@@ -87,7 +87,11 @@ namespace Kingdee.BOS.Orm.DataEntity
         /// <summary>Dirty once a value has been set on it.</summary>
         public DataEntityState DataEntityState { get; private set; } = new DataEntityState();
 
-        internal void Put(string key, object value) => _values[key] = value;
+        internal void Put(string key, object value)
+        {
+            _values[key] = value;
+            if (!this.DynamicObjectType.Properties.Contains(key)) this.DynamicObjectType.RegisterSimpleProperty(key, typeof(object));
+        }
     }
 
     public class DataEntityState

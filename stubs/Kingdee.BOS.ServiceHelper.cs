@@ -68,6 +68,8 @@ namespace Kingdee.BOS.ServiceHelper
                 }
                 var modifier = info.GetField("FModifierId");
                 if (modifier != null) obj[modifier.PropertyName + "_Id"] = ctx.UserId;
+                // Stored as a database column holds it: a char as text.
+                foreach (var key in obj.Keys.ToList()) if (obj[key] is char) obj[key] = obj[key].ToString();
                 Host.Current.Store.Save(formId, obj);
                 saved.Add(obj);
                 result.OperateResult.Add(new OperateResult { Name = Convert.ToString(obj[0]), Message = "保存成功", SuccessStatus = true });
