@@ -270,6 +270,8 @@ namespace HostStandIn
 
         public void AddHtmlFragments(string path, string data) => HostStandIn.Host.Write("html " + path);
 
+        public void SetControlCustomProperty(string key, string property, object value) => this.GetControl(key).SetCustomPropertyValue(property, value);
+
         public void ReturnToParentWindow(object returnData) => this.ReturnToParentWindow(new FormResult(returnData));
 
         /// <summary>Builds a control for each field of the form through the builder plug-ins, and sends it to the client.</summary>

@@ -59,6 +59,8 @@ namespace Kingdee.BOS.Core.Metadata
                 info.Fields.Add(field);
             }
             info.GetForm().StrategyType = "Share".Equals((string)desc["strategyType"]) ? BosStrategyType.Share : BosStrategyType.Assign;
+            info.GetForm().Name = (string)desc["caption"] ?? formId;
+            info.GetForm().PkFieldName = (string)desc["pkField"] ?? "FID";
             var meta = new FormMetadata { Id = formId, BusinessInfo = info };
             meta._layout = new LayoutInfo(new FormAppearance { Caption = new LocaleValue((string)desc["caption"] ?? formId) }, appearances);
             return meta;
@@ -118,6 +120,15 @@ namespace Kingdee.BOS.Core.Metadata
         public Form GetForm() => _form ?? (_form = new Form { Id = this.FormId });
 
         public Field GetBillNoField() => this.GetOrAddField(this.BillNoFieldKey, false);
+
+        /// <summary>The same form narrowed to the given fields (all its entities stay).</summary>
+        public BusinessInfo GetSubBusinessInfo(List<string> fieldKeys)
+        {
+            var sub = new BusinessInfo { FormId = this.FormId, BillNoFieldKey = this.BillNoFieldKey, _form = this.GetForm() };
+            sub.Entitys.AddRange(this.Entitys);
+            sub.Fields.AddRange(this.Fields.Where(f => fieldKeys.Any(k => string.Equals(k, f.Key, StringComparison.OrdinalIgnoreCase))));
+            return sub;
+        }
     }
 
     public class LayoutInfo
@@ -227,6 +238,8 @@ namespace Kingdee.BOS.Core.Metadata.FormElement
         public string UseOrgFieldKey { get; set; }
         public AttachmentMenuControlInfo AttachmentMenuControlInfo { get; set; }
         public BosStrategyType StrategyType { get; set; }
+        public string Name { get; set; }
+        public string PkFieldName { get; set; }
     }
 
     /// <summary>Attachment menus locked by the value of a bill's status field.</summary>
@@ -266,6 +279,8 @@ namespace Kingdee.BOS.Core.Metadata.EntityElement
 
         /// <summary>How many empty rows a new data object gets (an entry entity's "rows" in the description).</summary>
         public int NewRows { get; set; }
+
+        public DynamicProperty DynamicProperty => new DynamicProperty(this.EntryName, typeof(DynamicObjectCollection));
     }
 
     public class HeadEntity : Entity { }
@@ -307,6 +322,8 @@ namespace Kingdee.BOS.Core.Metadata.FieldElement
 
         public DynamicProperty DynamicProperty => new DynamicProperty(this.PropertyName, typeof(object));
 
+        public bool IsVisible4StandardEdition(Context ctx) => true;
+
         /// <summary>A field of the type the description names (Text when none).</summary>
         public static Field Create(string type)
         {
@@ -315,6 +332,7 @@ namespace Kingdee.BOS.Core.Metadata.FieldElement
                 case "basedata": return new BaseDataField();
                 case "attachmentcount": return new AttachmentCountField();
                 case "combo": return new ComboField();
+                case "createdate": return new CreateDateField();
                 default: return new TextField();
             }
         }
@@ -333,6 +351,7 @@ namespace Kingdee.BOS.Core.Metadata.FieldElement
         public DynamicProperty RefIDDynamicProperty => new DynamicProperty(this.PropertyName + "_Id", typeof(object));
     }
 
+    public class CreateDateField : Field { }
 
     /// <summary>A combo field; EnumObject["Items"] holds its items (Value, Caption).</summary>
     public class ComboField : Field

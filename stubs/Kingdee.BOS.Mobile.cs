@@ -41,6 +41,7 @@ namespace Kingdee.BOS.Mobile
         void SetActivePageClassName(string className);
         void AddHtmlFragments(string path, string data);
         void PoiSearch(LatLng latLng, string keyword);
+        void SetControlCustomProperty(string key, string property, object value);
     }
 }
 

@@ -167,6 +167,8 @@ namespace Kingdee.BOS.Orm.Metadata.DataEntity
         public object GetValue(DynamicObject obj) => obj[this.Name];
 
         public void SetValue(DynamicObject obj, object value) => obj[this.Name] = value;
+
+        public T GetValue<T>(DynamicObject obj) => (T)obj[this.Name];
     }
 
     public class DynamicCollectionProperty : DynamicProperty

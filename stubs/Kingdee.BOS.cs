@@ -52,6 +52,10 @@ namespace Kingdee.BOS
         public static explicit operator string(LocaleValue value) => value?.ToString();
     }
 
+    /// <summary>Marks a plug-in the platform may reload while running.</summary>
+    [AttributeUsage(AttributeTargets.Class)]
+    public class HotUpdateAttribute : Attribute { }
+
     public class KDException : Exception
     {
         public KDException(string code, string message) : base(message) { this.Code = code; }
@@ -111,7 +115,7 @@ namespace Kingdee.BOS.Util
     {
         public static bool IsNullOrEmptyOrWhiteSpace(this object value) => value == null || string.IsNullOrWhiteSpace(value.ToString());
 
-        public static bool IsNullOrEmpty(object value) => value == null || value.ToString() == "";
+        public static bool IsNullOrEmpty(this object value) => value == null || value.ToString() == "";
 
         public static string Object2String(object value) => value?.ToString() ?? "";
 

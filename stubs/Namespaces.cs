@@ -62,3 +62,4 @@ namespace Kingdee.BOS.Orm.Operational.SqlBuilder { internal class NamespaceMarke
 namespace Kingdee.BOS.Orm.Operational.Paging { internal class NamespaceMarker { } }
 namespace Kingdee.BOS.Orm { internal class NamespaceMarker { } }
 namespace Kingdee.BOS.Metadata.EntityElement { internal class NamespaceMarker { } }
+namespace Kingdee.BOS.Core.Util { internal class NamespaceMarker { } }
