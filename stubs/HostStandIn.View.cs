@@ -61,10 +61,10 @@ namespace HostStandIn
         /// <summary>The platform's opening events, in order.</summary>
         internal virtual void RunOpeningEvents()
         {
-            var pre = new PreOpenFormEventArgs { Context = this.Context, OpenParameter = this.OpenParameter };
+            var pre = new PreOpenFormEventArgs { Context = this.Context, OpenParameter = this.OpenParameter, ParentView = this.ParentFormView ?? this };
             this.Fire(p => p.PreOpenForm(pre));
             if (pre.Cancel) { this.Close(); return; }
-            this.Fire(p => p.OnInitialize(new InitializeEventArgs { Paramter = this.OpenParameter }));
+            this.Fire(p => p.OnInitialize(new InitializeEventArgs { Paramter = this.OpenParameter as DynamicFormOpenParameter }));
             this.BuildControls();
             var biz = new BizDataEventArgs();
             this.Fire(p => p.CreateNewData(biz));
@@ -95,6 +95,7 @@ namespace HostStandIn
         /// <summary>Calls an event method of the plug-ins with its arguments read from JSON.</summary>
         public object Raise(string method, JToken json)
         {
+            if (this.ClientPart(method, json)) return null;
             object args = null;
             foreach (var plugin in this.PlugIns.ToList())
             {
@@ -112,6 +113,7 @@ namespace HostStandIn
             }
             var cancel = args?.GetType().GetProperty("Cancel");
             if (cancel != null && cancel.PropertyType == typeof(bool) && (bool)cancel.GetValue(args)) HostStandIn.Host.Write("cancelled " + method);
+            else this.AfterEvent(method, args);
             return args;
         }
 
@@ -286,6 +288,45 @@ namespace HostStandIn
                 HostStandIn.Host.Write("control " + field.Key + " " + HostStandIn.Host.ToJson(args.Control));
             }
         }
+
+        public IDynamicFormView GetView(string pageId) => this.Host.OpenForms.LastOrDefault(v => v.PageId == pageId);
+
+        /// <summary>
+        /// The client's part of an event, before the plug-ins get it: a row click selects the row of
+        /// that list control (a second click clears it); CreateNewEntryRow and DeleteEntryRow
+        /// {Key, Row} are the user's grid buttons, done by the host (true: no plug-in method).
+        /// </summary>
+        protected virtual bool ClientPart(string method, JToken json)
+        {
+            var key = (string)(json as JObject)?["Key"];
+            var row = (int?)(json as JObject)?["Row"] ?? 0;
+            if (method == "EntityRowClick" && !string.IsNullOrEmpty(key))
+            {
+                this.GetControl<Kingdee.BOS.Mobile.PlugIn.ControlModel.MobileListViewControl>(key).ClickRow(row - 1, false);
+                ((Model)this.Model).CurrentRows[key] = row - 1;
+            }
+            if (method == "CreateNewEntryRow") this.Model.CreateNewEntryRow(key);
+            if (method == "DeleteEntryRow")
+            {
+                var before = new BeforeDeleteRowEventArgs { EntityKey = key, Row = row };
+                this.Fire(p => p.BeforeDeleteRow(before));
+                if (before.Cancel) { HostStandIn.Host.Write("cancelled " + method); return true; }
+                var data = ((Model)this.Model).Rows(this.BusinessInfo.GetOrAddEntity(key))[row];
+                this.Model.DeleteEntryRow(key, row);
+                this.Fire(p => p.AfterDeleteRow(new AfterDeleteRowEventArgs { EntityKey = key, Row = row, DataEntity = data }));
+            }
+            return method == "CreateNewEntryRow" || method == "DeleteEntryRow";
+        }
+
+        /// <summary>The host's part after an event: a lookup not cancelled shows the records its filter lets through.</summary>
+        protected virtual void AfterEvent(string method, object args)
+        {
+            var f7 = args as BeforeF7SelectEventArgs;
+            if (f7 == null) return;
+            var formId = (this.BusinessInfo.GetField(f7.FieldKey) as BaseDataField)?.LookUpObjectFormId ?? f7.FieldKey;
+            var rows = this.Host.Store.Query(formId, f7.ListFilterParameter?.Filter);
+            HostStandIn.Host.Write("lookup " + formId + " [" + string.Join(",", rows.Select(r => r[0])) + "]");
+        }
     }
 
     /// <summary>Holds the form's data object; SetValue from code raises DataChanged when the value changes, except between BeginIniti and EndIniti.</summary>
@@ -361,8 +402,13 @@ namespace HostStandIn
 
         public void CreateNewEntryRow(string entityKey)
         {
-            this.Rows(this.BusinessInfo.GetOrAddEntity(entityKey)).Add(new DynamicObject());
+            var entity = this.BusinessInfo.GetOrAddEntity(entityKey);
+            var rows = this.Rows(entity);
+            var data = new DynamicObject();
+            foreach (var f in entity.Fields.Where(f => f.DefaultValue != null)) data[f.PropertyName] = f.DefaultValue;
+            rows.Add(data);
             HostStandIn.Host.Write("newrow " + entityKey);
+            _view.Fire(p => p.AfterCreateNewEntryRow(new CreateNewEntryEventArgs { Entity = entity, Row = rows.Count - 1 }));
         }
 
         public void InsertEntryRow(string entityKey, int row)
@@ -408,6 +454,35 @@ namespace HostStandIn
         {
             this.Rows(this.BusinessInfo.GetOrAddEntity(entityKey)).RemoveAt(row);
             HostStandIn.Host.Write("deleterow " + entityKey + "[" + row + "]");
+        }
+
+        public DynamicObjectCollection GetEntityDataObject(Entity entity) => this.Rows(entity);
+
+        /// <summary>Sets a base data field to the stored record of that number (or a bare record holding the number).</summary>
+        public void SetItemValueByNumber(string key, string number, int row)
+        {
+            var field = this.BusinessInfo.GetOrAddField(key, row >= 0);
+            var form = (field as BaseDataField)?.LookUpObjectFormId ?? key;
+            var record = HostStandIn.Host.Current.Store.Rows(form).FirstOrDefault(r => Convert.ToString(r["Number"]) == number) ?? new DynamicObject { ["Number"] = number };
+            this.Target(field, row, true)[field.PropertyName + "_Id"] = record[0];
+            this.SetValue(key, record, row);
+        }
+
+        /// <summary>The row the user last clicked in each entity.</summary>
+        public Dictionary<string, int> CurrentRows { get; } = new Dictionary<string, int>(StringComparer.OrdinalIgnoreCase);
+
+        public int GetEntryCurrentRowIndex(string entityKey) => this.CurrentRows.TryGetValue(entityKey, out var row) ? row : 0;
+
+        public BusinessInfo BillBusinessInfo => this.BusinessInfo;
+
+        /// <summary>The user's types: UserType of the user's SEC_User row (0 when none).</summary>
+        public List<Kingdee.BOS.Core.Permission.UserType> UserTypes
+        {
+            get
+            {
+                var user = HostStandIn.Host.Current.Store.Find("SEC_User", _view.Context.UserId);
+                return new List<Kingdee.BOS.Core.Permission.UserType> { (Kingdee.BOS.Core.Permission.UserType)Convert.ToInt32(user?["UserType"] ?? 0) };
+            }
         }
     }
 }

@@ -145,7 +145,7 @@ namespace HostStandIn
             if (parameter is Kingdee.BOS.Core.List.ListShowParameter || (pluginType != null && typeof(Kingdee.BOS.Core.List.PlugIn.AbstractListPlugIn).IsAssignableFrom(pluginType)))
                 view = new Kingdee.BOS.Mobile.PlugIn.MobileListView();
             else if (parameter is Kingdee.BOS.Mobile.PlugIn.MobileBillShowParameter || parameter is Kingdee.BOS.Core.Bill.BillShowParameter)
-                view = new Kingdee.BOS.Mobile.Bill.MobileBillView();
+                view = new Kingdee.BOS.Mobile.MobileBillView();
             else
                 view = new FormView();
             view.Init(this, meta, parameter, parent, callback);
@@ -429,7 +429,10 @@ namespace HostStandIn
             if (op == "in" || op == "not in")
             {
                 if (!literal.StartsWith("(") || !literal.EndsWith(")")) return false;
-                var items = literal.Substring(1, literal.Length - 2).Split(',').Select(x => Literal(x.Trim(), parameters)).ToList();
+                var inner = literal.Substring(1, literal.Length - 2);
+                var sub = Regex.Match(inner, @"^\s*select\s+(?:distinct\s+)?(\w+)\s+from\s", RegexOptions.IgnoreCase);
+                var items = sub.Success ? Sql.Select(inner, parameters).Select(r => r[sub.Groups[1].Value]).ToList()
+                    : inner.Split(',').Select(x => Literal(x.Trim(), parameters)).ToList();
                 var found = items.Any(x => Compare(actual, x) == 0);
                 result = op == "in" ? found : !found;
                 return true;

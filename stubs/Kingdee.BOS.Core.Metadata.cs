@@ -63,6 +63,7 @@ namespace Kingdee.BOS.Core.Metadata
             info.GetForm().PkFieldName = (string)desc["pkField"] ?? "FID";
             var meta = new FormMetadata { Id = formId, BusinessInfo = info };
             meta._layout = new LayoutInfo(new FormAppearance { Caption = new LocaleValue((string)desc["caption"] ?? formId) }, appearances);
+            ListDescription.Read(meta, desc);
             return meta;
         }
     }
@@ -145,6 +146,11 @@ namespace Kingdee.BOS.Core.Metadata
         public FormAppearance GetFormAppearance() => _form;
 
         public EntityAppearance GetEntityAppearance(string key) => _entities.FirstOrDefault(e => string.Equals(e.Key, key, StringComparison.OrdinalIgnoreCase));
+
+        /// <summary>The layout of the controls the description names.</summary>
+        public Dictionary<string, Kingdee.BOS.Core.Metadata.ControlElement.ControlAppearance> Controls { get; } = new Dictionary<string, Kingdee.BOS.Core.Metadata.ControlElement.ControlAppearance>(StringComparer.OrdinalIgnoreCase);
+
+        public Kingdee.BOS.Core.Metadata.ControlElement.ControlAppearance GetAppearance(string key) => key != null && this.Controls.TryGetValue(key, out var a) ? a : null;
     }
 
     public class OQLFilter : List<OQLFilterHeadEntityItem>
@@ -240,6 +246,9 @@ namespace Kingdee.BOS.Core.Metadata.FormElement
         public BosStrategyType StrategyType { get; set; }
         public string Name { get; set; }
         public string PkFieldName { get; set; }
+        public string NumberFieldKey { get; set; }
+        public string NameFieldKey { get; set; }
+        public List<FormGroup> FormGroups { get; set; } = new List<FormGroup>();
     }
 
     /// <summary>Attachment menus locked by the value of a bill's status field.</summary>
@@ -321,6 +330,8 @@ namespace Kingdee.BOS.Core.Metadata.FieldElement
         public bool IsMustInput() => this.MustInput != 0;
 
         public DynamicProperty DynamicProperty => new DynamicProperty(this.PropertyName, typeof(object));
+        /// <summary>The value a new entry row starts with (the description's "default").</summary>
+        public object DefaultValue { get; set; }
 
         public bool IsVisible4StandardEdition(Context ctx) => true;
 
@@ -333,6 +344,9 @@ namespace Kingdee.BOS.Core.Metadata.FieldElement
                 case "attachmentcount": return new AttachmentCountField();
                 case "combo": return new ComboField();
                 case "createdate": return new CreateDateField();
+                case "group": return new GroupField();
+                case "billstatus": return new BillStatusField();
+                case "lot": return new LotField();
                 default: return new TextField();
             }
         }
@@ -349,6 +363,10 @@ namespace Kingdee.BOS.Core.Metadata.FieldElement
 
         /// <summary>The property holding the referenced record's id.</summary>
         public DynamicProperty RefIDDynamicProperty => new DynamicProperty(this.PropertyName + "_Id", typeof(object));
+        public LookUpObject LookUpObject => new LookUpObject { FormId = this.LookUpObjectFormId };
+
+        /// <summary>The number of the looked-up record: its Number property.</summary>
+        public NumberProperty NumberProperty { get; } = new NumberProperty { PropertyName = "Number" };
     }
 
     public class CreateDateField : Field { }

@@ -43,6 +43,7 @@ namespace Kingdee.BOS.Core.DynamicForm
         Dictionary<string, object> Session { get; }
         IEntryState GetEntryState(string entityKey);
         void ReturnToParentWindow(object returnData);
+        IDynamicFormView GetView(string pageId);
     }
 
     public interface IDynamicFormModel
@@ -67,6 +68,11 @@ namespace Kingdee.BOS.Core.DynamicForm
         void BatchCreateNewEntryRow(string entityKey, int count);
         void DeleteEntryData(string entityKey);
         void DeleteEntryRow(string entityKey, int row);
+        DynamicObjectCollection GetEntityDataObject(Entity entity);
+        void SetItemValueByNumber(string key, string number, int row);
+        int GetEntryCurrentRowIndex(string entityKey);
+        List<Kingdee.BOS.Core.Permission.UserType> UserTypes { get; }
+        BusinessInfo BillBusinessInfo { get; }
     }
 
     public class FormShowParameter
@@ -96,9 +102,19 @@ namespace Kingdee.BOS.Core.DynamicForm
         }
 
         public string PKey { get; set; }
+
+        public void SetCustomParameter(string key, object value) => this.CustomParams[key] = value;
+
+        public int Width { get; set; }
+        public int Height { get; set; }
+        public string OffsetStyle { get; set; }
     }
 
-    public class DynamicFormShowParameter : FormShowParameter { }
+    /// <summary>The form opened by the host: its show parameter as the view holds it.</summary>
+    public class DynamicFormOpenParameter : FormShowParameter { }
+
+
+    public class DynamicFormShowParameter : DynamicFormOpenParameter { }
 
     public enum MessageBoxType
     {
@@ -128,6 +144,7 @@ namespace Kingdee.BOS.Core.DynamicForm
     public class OpenStyle
     {
         public ShowType ShowType { get; set; } = ShowType.Default;
+        public string CacheId { get; set; }
     }
 
     public enum ShowType
@@ -136,6 +153,8 @@ namespace Kingdee.BOS.Core.DynamicForm
         Modal,
         Floating,
         NonModal,
+        InContainer,
+        AppRightMaxWidthModal,
     }
 
     /// <summary>The result of an operation (save, delete ...).</summary>
@@ -182,7 +201,11 @@ namespace Kingdee.BOS.Core.DynamicForm
 
 namespace Kingdee.BOS.Core.List
 {
-    public class ListShowParameter : Kingdee.BOS.Core.DynamicForm.DynamicFormShowParameter { }
+    public class ListShowParameter : ListOpenParameter
+    {
+        public int ListType { get; set; }
+        public Kingdee.BOS.Core.CommonFilter.ListRegularFilterParameter ListFilterParameter { get; set; } = new Kingdee.BOS.Core.CommonFilter.ListRegularFilterParameter();
+    }
 }
 
 namespace Kingdee.BOS.Core.Bill
@@ -223,6 +246,9 @@ namespace Kingdee.BOS.Core.DynamicForm.PlugIn
         public virtual void AfterF7Select(AfterF7SelectEventArgs e) { }
         public virtual void OnSetBaseDataUseOrg(SetBaseDataUseOrgEventArgs e) { }
         public virtual void BeforeClosed(BeforeClosedEventArgs e) { }
+        public virtual void AfterCreateNewEntryRow(CreateNewEntryEventArgs e) { }
+        public virtual void BeforeDeleteRow(BeforeDeleteRowEventArgs e) { }
+        public virtual void AfterDeleteRow(AfterDeleteRowEventArgs e) { }
     }
 }
 
@@ -230,7 +256,7 @@ namespace Kingdee.BOS.Core.DynamicForm.PlugIn.Args
 {
     public class InitializeEventArgs : EventArgs
     {
-        public FormShowParameter Paramter { get; set; }
+        public DynamicFormOpenParameter Paramter { get; set; }
     }
 
     public class PreOpenFormEventArgs : EventArgs
@@ -238,6 +264,7 @@ namespace Kingdee.BOS.Core.DynamicForm.PlugIn.Args
         public Context Context { get; set; }
         public FormShowParameter OpenParameter { get; set; }
         public bool Cancel { get; set; }
+        public IDynamicFormView ParentView { get; set; }
     }
 
     public class BizDataEventArgs : EventArgs
@@ -293,7 +320,7 @@ namespace Kingdee.BOS.Core.DynamicForm.PlugIn.Args
         public string FieldKey { get; set; }
         public int Row { get; set; }
         public bool Cancel { get; set; }
-        public ListShowParameterFilter ListFilterParameter { get; set; } = new ListShowParameterFilter();
+        public ListShowParameterFilter ListFilterParameter { get; set; } = new Kingdee.BOS.Core.CommonFilter.ListRegularFilterParameter();
     }
 
     public class ListShowParameterFilter
@@ -360,6 +387,26 @@ namespace Kingdee.BOS.Core.DynamicForm.PlugIn.Args
         public string Key { get; set; }
         public object Value { get; set; }
     }
+
+    public class CreateNewEntryEventArgs : EventArgs
+    {
+        public Entity Entity { get; set; }
+        public int Row { get; set; }
+    }
+
+    public class BeforeDeleteRowEventArgs : EventArgs
+    {
+        public string EntityKey { get; set; }
+        public int Row { get; set; }
+        public bool Cancel { get; set; }
+    }
+
+    public class AfterDeleteRowEventArgs : EventArgs
+    {
+        public string EntityKey { get; set; }
+        public int Row { get; set; }
+        public DynamicObject DataEntity { get; set; }
+    }
 }
 
 namespace Kingdee.BOS.Core.DynamicForm.PlugIn.ControlModel
@@ -390,7 +437,7 @@ namespace Kingdee.BOS.Core.DynamicForm.PlugIn.ControlModel
 
         /// <summary>The control's look; what code sets on it goes into the log.</summary>
         public Kingdee.BOS.Core.Metadata.ControlElement.ControlAppearance ControlAppearance
-            => _appearance ?? (_appearance = new Kingdee.BOS.Core.Metadata.ControlElement.ControlAppearance { Key = this.Key });
+            => _appearance ?? (_appearance = this.View?.LayoutInfo?.GetAppearance(this.Key) ?? new Kingdee.BOS.Core.Metadata.ControlElement.ControlAppearance { Key = this.Key });
     }
 
     public class ComboFieldEditor : Control

@@ -107,27 +107,6 @@ namespace Kingdee.BOS.Mobile.PlugIn
     {
         public virtual void LoadData(Kingdee.BOS.Core.Bill.PlugIn.Args.LoadDataEventArgs e) { }
     }
-
-    public abstract class AbstractMobileListPlugin : Kingdee.BOS.Core.List.PlugIn.AbstractListPlugIn { }
-
-    /// <summary>A list: after the opening events it shows the stored rows of its form, each formatted by the plug-ins.</summary>
-    public class MobileListView : FormView, Kingdee.BOS.Core.List.IListView
-    {
-        public List<Kingdee.BOS.Core.List.ListSelectedRow> CurrentPageRowsInfo { get; private set; } = new List<Kingdee.BOS.Core.List.ListSelectedRow>();
-
-        internal override void RunOpeningEvents()
-        {
-            base.RunOpeningEvents();
-            var rows = Host.Current.Store.Rows(this.OpenParameter.FormId);
-            for (int i = 0; i < rows.Count; i++)
-            {
-                this.CurrentPageRowsInfo.Add(new Kingdee.BOS.Core.List.ListSelectedRow { PrimaryKeyValue = Convert.ToString(rows[i][0]) });
-                var args = new Kingdee.BOS.Core.List.PlugIn.Args.ListFormatConditionArgs { DataRow = new Kingdee.BOS.Core.List.PlugIn.Args.DynamicObjectDataRow(rows[i]) };
-                this.Fire(p => (p as Kingdee.BOS.Core.List.PlugIn.AbstractListPlugIn)?.OnFormatRowConditions(args));
-                if (args.FormatConditions.Count > 0) Host.Write("format[" + i + "] " + Host.ToJson(args.FormatConditions));
-            }
-        }
-    }
 }
 
 namespace Kingdee.BOS.Mobile.Bill
@@ -138,8 +117,11 @@ namespace Kingdee.BOS.Mobile.Bill
         Kingdee.BOS.Core.Bill.IBillView BillView { get; }
         IDynamicFormModel BillModel { get; }
     }
+}
 
-    public class MobileBillView : FormView, IMobileBillView, Kingdee.BOS.Core.Bill.IBillView
+namespace Kingdee.BOS.Mobile
+{
+    public class MobileBillView : FormView, Kingdee.BOS.Mobile.Bill.IMobileBillView, Kingdee.BOS.Core.Bill.IBillView
     {
         public Kingdee.BOS.Core.Bill.IBillView BillView => this;
 
@@ -154,18 +136,51 @@ namespace Kingdee.BOS.Mobile.PlugIn.Args
         public string Key { get; set; }
     }
 
-    public class MobilePageActiveEventArgs : EventArgs { }
+    public class MobilePageActiveEventArgs : EventArgs
+    {
+        public ActiveMode PageActiveMode { get; set; }
+
+        public enum ActiveMode
+        {
+            Actived,
+            Destroyed,
+        }
+    }
 }
 
 namespace Kingdee.BOS.Mobile.PlugIn.ControlModel
 {
     public class MobileListViewControl : Control
     {
-        public void SetSelectRows(int[] rows) => this.Write("selectrows", rows);
+        private List<int> _selected = new List<int>();
+
+        public void SetSelectRows(int[] rows)
+        {
+            _selected = rows.ToList();
+            this.Write("selectrows", rows);
+        }
 
         public void setFormat(List<Kingdee.BOS.Mobile.Metadata.MobileFormatCondition> conditions) => this.Write("format", conditions);
 
         public void setSelection(int row) => this.Write("selection", row);
+
+        /// <summary>The selected rows (0-based).</summary>
+        public int[] GetSelectedRows() => _selected.ToArray();
+
+        /// <summary>The user's click on a row: a selected row is cleared; another is added (multi-select) or replaces the selection.</summary>
+        internal void ClickRow(int row, bool multi)
+        {
+            if (_selected.Contains(row)) _selected.Remove(row);
+            else if (multi) _selected.Add(row);
+            else _selected = new List<int> { row };
+        }
+
+        internal void ClearSelection() => _selected.Clear();
+
+        public void IsShowCheckBox(bool show) => this.Write("showcheckbox", show);
+
+        /// <summary>A property of a control in one row (1-based).</summary>
+        public void SetCustomPropertyValue(string key, string property, object value, int row) => this.Write(key + "." + property + "[" + row + "]", value);
     }
 
     /// <summary>A calendar: works out the month or week around a day; markers and value go to the client.</summary>
@@ -227,19 +242,6 @@ namespace Kingdee.BOS.Core.List.PlugIn
         public Kingdee.BOS.Core.List.IListView ListView => this.View as Kingdee.BOS.Core.List.IListView;
 
         public virtual void OnFormatRowConditions(Kingdee.BOS.Core.List.PlugIn.Args.ListFormatConditionArgs args) { }
-    }
-}
-
-namespace Kingdee.BOS.Core.List
-{
-    public interface IListView : IDynamicFormView
-    {
-        List<ListSelectedRow> CurrentPageRowsInfo { get; }
-    }
-
-    public class ListSelectedRow
-    {
-        public string PrimaryKeyValue { get; set; }
     }
 }
 

@@ -95,6 +95,14 @@ namespace Kingdee.BOS.ServiceHelper
         public static void Delete(Context ctx, object[] pkValues, DynamicObjectType type) => Host.Current.Store.Delete(type.Name, pkValues);
 
         public static DynamicObject[] Load(Context ctx, string formId) => Load(ctx, formId, null, null);
+        /// <summary>The form group types: BOS_FormGroup rows (Id, Number, Name) as FID, FNumber, FName.</summary>
+        public static System.Data.DataRowCollection GetFormGroups(Context ctx)
+        {
+            var table = new System.Data.DataTable();
+            foreach (var column in new[] { "FID", "FNumber", "FName" }) table.Columns.Add(column);
+            foreach (var r in Host.Current.Store.Rows("BOS_FormGroup")) table.Rows.Add(r[0], r["Number"], Convert.ToString(r["Name"]));
+            return table.Rows;
+        }
     }
 
     public static class TimeServiceHelper
@@ -186,6 +194,13 @@ namespace Kingdee.BOS.ServiceHelper
                 AcctOrgType = Convert.ToString(r["AcctOrgType"]),
                 FunctionIds = Convert.ToString(r["OrgFunctions"] ?? "").Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries).Select(long.Parse).ToList(),
             }).ToList();
+
+        /// <summary>The organisations the user administers: those of GetUserOrg named by the user's SEC_AdminOrg rows (UserId, OrgId).</summary>
+        public static List<Organization> GetUserAdminOrg(Context ctx)
+        {
+            var ids = Host.Current.Store.Rows("SEC_AdminOrg").Where(r => Convert.ToInt64(r["UserId"]) == ctx.UserId).Select(r => Convert.ToInt64(r["OrgId"])).ToList();
+            return GetUserOrg(ctx).Where(o => ids.Contains(o.Id)).ToList();
+        }
     }
 
     public static class UserParamterServiceHelper
@@ -508,6 +523,36 @@ namespace Kingdee.BOS.Mobile.ServiceHelper
         {
             var row = Host.Current.Store.Rows("MOB_Parameter").FirstOrDefault(r => Convert.ToString(r["Key"]) == key);
             return row == null ? (bool?)null : Convert.ToBoolean(row["Value"]);
+        }
+
+        /// <summary>The mappings of desktop lookup forms to mobile ones: MOB_CustF8List rows that pass the filter.</summary>
+        public static DynamicObjectCollection GetCustF8List(Context ctx, OQLFilter filter)
+        {
+            var rows = new DynamicObjectCollection();
+            rows.AddRange(Host.Current.Store.Query("MOB_CustF8List", filter?.FilterString));
+            return rows;
+        }
+
+        /// <summary>Stores the mapping rows (the lookups by number) and deletes the rows of those ids.</summary>
+        public static Kingdee.BOS.Core.DynamicForm.IOperationResult SaveCustF8List(Context ctx, DynamicObject[] rows, string[] deletedIds)
+        {
+            foreach (var r in rows)
+            {
+                Host.Current.Store.Save("MOB_CustF8List", new DynamicObject
+                {
+                    ["FID"] = r["ID"],
+                    ["FOBJECTTYPEID"] = (r["ObjectTypeId"] as DynamicObject)?["Number"],
+                    ["FMOBILEOBJECTTYPEID"] = (r["MobileObjectTypeId"] as DynamicObject)?["Number"],
+                    ["FMODIFIERID"] = r["ModifierId_Id"],
+                    ["FMODIFYDATE"] = r["ModifyDate"],
+                    ["FCLASSNAME"] = r["ClassName"],
+                    ["FISDEFAULT"] = r["IsDefault"],
+                    ["FISSYS"] = r["IsSys"],
+                });
+            }
+            Host.Current.Store.Delete("MOB_CustF8List", deletedIds);
+            Host.Write("saved mappings [" + string.Join(",", rows.Select(r => r["ID"])) + "] deleted [" + string.Join(",", deletedIds) + "]");
+            return new Kingdee.BOS.Core.DynamicForm.OperationResult { IsSuccess = true };
         }
     }
 }

@@ -71,6 +71,7 @@ namespace Kingdee.BOS
         MOBILE,
         SL,
         SCM,
+        WEB,
     }
 
     public enum KDDbType
@@ -104,6 +105,10 @@ namespace Kingdee.BOS.Util
         public static string ToBase64(this byte[] bytes) => Convert.ToBase64String(bytes);
 
         public static bool IsEmpty(this string value) => string.IsNullOrEmpty(value);
+
+        /// <summary>Joins two filters with the operator; an empty one is left out.</summary>
+        public static string JoinFilterString(string filter, string other, string op)
+            => string.IsNullOrWhiteSpace(filter) ? other : string.IsNullOrWhiteSpace(other) ? filter : filter + " " + op + " " + other;
     }
 
     public static class ListUtils

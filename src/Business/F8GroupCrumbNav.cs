@@ -207,7 +207,7 @@ namespace Kingdee.BOS.Mobile.FormPlugIns.Business
                     f8Service.GroupLink = (JSONArray)result.ReturnData;
                     JSONObject groupLink = (JSONObject)f8Service.GroupLink[0];
                     string gid = groupLink["id"].ToString();
-                    var currFormGroup = f8Service.FormGroups.FirstOrDefault(g => g["id"].Equals(gid)) as JSONObject;
+                    var currFormGroup = f8Service.FormGroups.FirstOrDefault(g => ((JSONObject)g)["id"].Equals(gid)) as JSONObject;
                     f8Service.CurrFormGroup = currFormGroup;
                     RefreshF8List();
                 }
@@ -226,11 +226,11 @@ namespace Kingdee.BOS.Mobile.FormPlugIns.Business
             // [dimension, A, B] filters on the dimension's field key, using B's id.
             if (GroupLink.Count > 1)
             {
-                selectGroupId = GroupLink[GroupLink.Count - 1]["id"].ToString();
+                selectGroupId = ((JSONObject)GroupLink[GroupLink.Count - 1])["id"].ToString();
                 if (selectGroupId != "0" && selectGroupId != "-1")
                 {
                     dictionary = new Dictionary<string, object>();
-                    var groupfieldKey = GroupLink[0]["id"].ToString();
+                    var groupfieldKey = ((JSONObject)GroupLink[0])["id"].ToString();
                     dictionary[groupfieldKey] = selectGroupId;
                 }
             }

@@ -404,7 +404,7 @@ namespace Kingdee.BOS.Mobile.FormPlugIns.Business
             {
                 // A drilled-into node is appended only once, so repeated double-clicks do not
                 // duplicate the crumb.
-                var exist = GroupLink.FirstOrDefault(g => g["id"].Equals(id));
+                var exist = GroupLink.FirstOrDefault(g => ((JSONObject)g)["id"].Equals(id));
                 if (exist ==null)
                 {
                     f8Service.AddGroupLink(id, name, nextId, isChildEntry);

@@ -19,6 +19,7 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Dynamic;
+using DynamicObject = Kingdee.BOS.Orm.DataEntity.DynamicObject;
 using System.Linq;
 
 namespace Kingdee.BOS.Mobile.FormPlugIns.Business
