@@ -87,7 +87,8 @@ namespace Kingdee.BOS.ServiceHelper
             foreach (var field in Host.Current.GetMetadata(formId).BusinessInfo.Fields.OfType<BaseDataField>())
             {
                 var id = copy[field.PropertyName + "_Id"];
-                if (copy[field.PropertyName] == null && id != null && field.LookUpObjectFormId != null) copy[field.PropertyName] = Host.Current.Store.Find(field.LookUpObjectFormId, id);
+                var found = copy[field.PropertyName] == null && id != null && field.LookUpObjectFormId != null ? Host.Current.Store.Find(field.LookUpObjectFormId, id) : null;
+                if (found != null) copy[field.PropertyName] = found;
             }
             return copy;
         }
