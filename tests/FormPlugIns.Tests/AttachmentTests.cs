@@ -120,5 +120,97 @@ namespace FormPlugIns.Tests
             Assert.Equal("7", saved["EntryInterID"]);
             Assert.Equal("1", runner.Host.Store.Rows("T_SOENTRY")[0]["FEntryAttCount"]);
         }
+    
+
+        private const string FileServer = "'FileServerSetting': [ { 'StorageType': 1 } ],";
+
+        private static string Value(System.Collections.Generic.List<string> log, string key) => log.Last(l => l.StartsWith("value " + key + " = "));
+
+        [Fact]
+        public void TestAccessoryUploadStoresEachFileInItsRowOrOnTheFileServerInChunks()
+        {
+            var runner = Runner(FileServer);
+            File.WriteAllBytes(Path.Combine(runner.WebRoot, "FileUpLoadServices/UploadFiles/big.bin"), new byte[3 * 1024 * 1024 + 1]);
+            runner.Steps("open Test_MOB_Accessory TestAccessoryUpload");
+            Assert.Contains("uploadbatch FFileUpdate", runner.Steps("event ButtonClick {`Key`: `FSubmit2DB`}"));
+            Assert.Equal("value FLog = \"\\nu2.pdf,上传成功\\n\"", Value(runner.Steps(Upload("FFileUpdate", "u2.pdf")), "FLog").Replace("\\r", ""));
+            var row = runner.Host.Store.Rows("BOS_Attachment").Last();
+            Assert.Equal("a report", System.Text.Encoding.UTF8.GetString((byte[])row["Attachment"]));
+            Assert.Equal("0", row["FileStorage"]);
+            Assert.Equal("D00001", row["InterID"]);
+
+            runner.Steps("event ButtonClick {`Key`: `FSubmit2FileServer`}");
+            var log = runner.Steps(Upload("FFileUpdate", "big.bin"));
+            Assert.Equal(new[] { "fileserver upload big.bin 3145728", "fileserver upload big.bin 1 last" }, log.Where(l => l.StartsWith("fileserver")));
+            row = runner.Host.Store.Rows("BOS_Attachment").Last();
+            Assert.Equal("1", row["FileStorage"]);
+            Assert.Equal(3145729, ((byte[])runner.Host.Store.Find("FileServerFile", row["FileId"])["Data"]).Length);
+        }
+
+        [Fact]
+        public void TestAccessoryUploadNeedsAFileServer()
+        {
+            var runner = Runner();
+            runner.Steps("open Test_MOB_Accessory TestAccessoryUpload");
+            Assert.Equal(new[] { "message: 未启用文件服务器，无法实现上传。" }, runner.Steps("event ButtonClick {`Key`: `FSubmit2FileServer`}"));
+        }
+
+        [Fact]
+        public void TestAccessoryDownloadFetchesTheBillsAttachmentsAndNamesTheFailures()
+        {
+            var runner = Runner(FileServer);
+            runner.Steps("open Test_MOB_Accessory TestAccessoryDownload");
+            var log = runner.Steps("event ButtonClick {`Key`: `FDownload`}");
+            Assert.Contains("FAccessoryField = \"{\\\"FormId\\\":\\\"Test_MOB_Accessory\\\",\\\"BillId\\\":\\\"Test001\\\",\\\"Data\\\":[{\\\"Name\\\":\\\"note.txt\\\",\\\"Type\\\":\\\".txt\\\"", Value(log, "FAccessoryField"));
+            Assert.Equal("value FLog = \"未能下载附件：lost.doc\\n\\nnote.txt,plan.doc,下载成功。\\n\"", Value(log, "FLog").Replace("\\r", ""));
+            Assert.Equal("plan", File.ReadAllText(Path.Combine(runner.WebRoot, "FileUpLoadServices/UploadFiles/a1_4_plan.doc")));
+        }
+
+        [Fact]
+        public void TestAccessoryEditShowsItsFilesAndTheBatchUpload()
+        {
+            var runner = Runner();
+            Assert.Contains("value FImage = \"{\\\"FormId\\\":\\\"Test_MOB_Accessory\\\",\\\"BillId\\\":\\\"Test001\\\",\\\"Data\\\":[{\\\"Name\\\":\\\"logo.jpg\\\",\\\"Type\\\":\\\"jpg\\\",\\\"IsEdit\\\":false}]}\"", runner.Steps("open Test_MOB_Accessory TestAccessoryEdit"));
+            Assert.Contains("uploadbatch FFileUpload", runner.Steps("event AfterButtonClick {`Key`: `FButton`}"));
+            var log = runner.Steps(Upload("FFileUpload", "a.doc", "b.doc"));
+            Assert.Equal("value FText = \"old-a.doc,old-b.doc,上传成功\"", Value(log, "FText"));
+            Assert.Contains("[{\\\"Name\\\":\\\"a.doc\\\",\\\"Type\\\":\\\".doc\\\",\\\"IsEdit\\\":false},{\\\"Name\\\":\\\"b.doc\\\"", Value(log, "FFile"));
+            log = runner.Steps(Upload("FFileUpload", "a.doc").Replace("`FileCount`: 1", "`FileCount`: 2"));
+            Assert.Equal("value FText = \"文件上传中断，数量不一致\"", Value(log, "FText"));
+        }
+
+        [Fact]
+        public void TestAccessoryYzjEditBindsItsControlsAndKeepsEveryUpload()
+        {
+            var runner = Runner();
+            var log = runner.Steps("open MOB_Yzj TestAccessoryYzjEdit");
+            Assert.Contains("FADDCAMERACTRL.uploadtype \"2\"", log);
+            Assert.Contains("action bindFileProxyEvent {\"selecter\":\"img[data-kdid='FADDFILE']\",\"target\":\"div[upload-bt-kdid='FADDFILECTRL']\",\"eventName\":\"tap\"}", log);
+            runner.Steps(Upload("FAddCameraCtrl", "c1.jpg"));
+            log = runner.Steps(Upload("FAddFileCtrl", "f1.pdf"));
+            Assert.Contains("[{\\\"Name\\\":\\\"c1.jpg\\\",\\\"Type\\\":\\\".jpg\\\",\\\"IsEdit\\\":false},{\\\"Name\\\":\\\"f1.pdf\\\",\\\"Type\\\":\\\".pdf\\\"", Value(log, "FFile"));
+        }
+
+        [Fact]
+        public void TestMobilelistAccessoryEditFillsFourRowsAndRefillsThem()
+        {
+            var runner = Runner();
+            runner.Steps("open MOB_ListAccessory TestMobilelistAccessoryEdit", "event AfterButtonClick {`Key`: `FButton`}");
+            var rows = (Kingdee.BOS.Orm.DataEntity.DynamicObjectCollection)runner.Host.Top.Model.DataObject["FMobileListViewEntity"];
+            Assert.Equal(new[] { "共有9张照片", "共有5张照片", "共有1张照片", "共有0张照片" }, rows.Select(r => (string)r["FText"]));
+            Assert.Equal(9, Newtonsoft.Json.Linq.JObject.Parse((string)rows[0]["FFileUpdate"])["Data"].Count());
+            Assert.Null(rows[3]["FFileUpdate"]);
+        }
+
+        [Fact]
+        public void TestMobileTradeGoodsEditShowsNinePictures()
+        {
+            var runner = Runner();
+            var log = runner.Steps("open MOB_TradeGoods TestMobileTradeGoodsEdit");
+            var value = Newtonsoft.Json.Linq.JObject.Parse((string)runner.Host.Top.Model.GetValue("FAccessoryField"));
+            Assert.Equal("Test001", (string)value["BillId"]);
+            Assert.Equal(Enumerable.Range(1, 9).Select(i => i + ".jpg"), value["Data"].Select(f => (string)f["Name"]));
+            Assert.Contains("updateview FAccessoryField", log);
+        }
     }
 }
