@@ -20,7 +20,7 @@ namespace Kingdee.BOS.Mobile.FormPlugIns
         {
             base.OnInitialize(e);
             string territory = Convert.ToString(e.Paramter.GetCustomParameter("SignDirection"));
-            _isVert = territory == Workflow.Models.EnumStatus.MobileSignDirection.SignVert.ToString();
+            _isVert = territory == Workflow.Models.EnumStatus.MobileSignDirection.Vertical.ToString();
             LoadHtmlTemplate();
         }
 

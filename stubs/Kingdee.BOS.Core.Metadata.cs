@@ -20,6 +20,8 @@ namespace Kingdee.BOS.Core.Metadata
 
         public LayoutInfo GetLayoutInfo() => _layout;
 
+        public List<LayoutInfo> GetLayoutInfos() => new List<LayoutInfo> { _layout };
+
         /// <summary>Builds a form from its description: {caption, fields:[{key,type,entity,property}], entities:[{key,type}]}.</summary>
         public static FormMetadata Build(string formId, JObject desc)
         {
@@ -64,6 +66,9 @@ namespace Kingdee.BOS.Core.Metadata
             var meta = new FormMetadata { Id = formId, BusinessInfo = info };
             meta._layout = new LayoutInfo(new FormAppearance { Caption = new LocaleValue((string)desc["caption"] ?? formId) }, appearances);
             ListDescription.Read(meta, desc);
+            // Sized appearances: [{key, width, height}], e.g. the form's "_Bill".
+            foreach (var a in (desc["appearances"] as JArray ?? new JArray()).OfType<JObject>())
+                meta._layout.Appearances.Add(new Appearance { Key = (string)a["key"], Width = (int?)a["width"] ?? 0, Height = (int?)a["height"] ?? 0 });
             return meta;
         }
     }
@@ -151,6 +156,15 @@ namespace Kingdee.BOS.Core.Metadata
         public Dictionary<string, Kingdee.BOS.Core.Metadata.ControlElement.ControlAppearance> Controls { get; } = new Dictionary<string, Kingdee.BOS.Core.Metadata.ControlElement.ControlAppearance>(StringComparer.OrdinalIgnoreCase);
 
         public Kingdee.BOS.Core.Metadata.ControlElement.ControlAppearance GetAppearance(string key) => key != null && this.Controls.TryGetValue(key, out var a) ? a : null;
+
+        public List<Appearance> Appearances { get; private set; } = new List<Appearance>();
+    }
+
+    public class Appearance
+    {
+        public string Key { get; set; }
+        public int Width { get; set; }
+        public int Height { get; set; }
     }
 
     public class OQLFilter : List<OQLFilterHeadEntityItem>
@@ -249,6 +263,7 @@ namespace Kingdee.BOS.Core.Metadata.FormElement
         public string NumberFieldKey { get; set; }
         public string NameFieldKey { get; set; }
         public List<FormGroup> FormGroups { get; set; } = new List<FormGroup>();
+        public string SubsysId { get; set; }
     }
 
     /// <summary>Attachment menus locked by the value of a bill's status field.</summary>

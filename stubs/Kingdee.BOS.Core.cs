@@ -155,6 +155,7 @@ namespace Kingdee.BOS.Core.DynamicForm
         NonModal,
         InContainer,
         AppRightMaxWidthModal,
+        Popup,
     }
 
     /// <summary>The result of an operation (save, delete ...).</summary>

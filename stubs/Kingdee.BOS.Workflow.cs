@@ -18,6 +18,13 @@ namespace Kingdee.BOS.Workflow.Models
             Forward,
             Notification,
         }
+
+        /// <summary>How the drawing page of a hand-written signature is laid out.</summary>
+        public enum MobileSignDirection
+        {
+            Horizontal,
+            Vertical,
+        }
     }
 }
 

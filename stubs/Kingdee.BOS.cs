@@ -109,7 +109,14 @@ namespace Kingdee.BOS.Util
         /// <summary>Joins two filters with the operator; an empty one is left out.</summary>
         public static string JoinFilterString(string filter, string other, string op)
             => string.IsNullOrWhiteSpace(filter) ? other : string.IsNullOrWhiteSpace(other) ? filter : filter + " " + op + " " + other;
+
+        public static string SubStr(this string value, int start, int length, string defaultValue = "")
+            => value == null || start < 0 || length < 0 || start + length > value.Length ? defaultValue : value.Substring(start, length);
     }
+
+    /// <summary>Marks a plug-in that the platform may reload while running.</summary>
+    [AttributeUsage(AttributeTargets.Class)]
+    public class HotUpdateAttribute : Attribute { }
 
     public static class ListUtils
     {
