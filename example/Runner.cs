@@ -67,8 +67,8 @@ namespace Example
                         {
                             var i = p.IndexOf('=');
                             var value = p.Substring(i + 1).Trim('"');
-                            // PKey=id opens the form on that record.
-                            if (p.Substring(0, i) == "PKey") { parameter.PKey = value; continue; }
+                            // PKey=id opens the form on that record, for edit.
+                            if (p.Substring(0, i) == "PKey") { parameter.PKey = value; parameter.Status = Kingdee.BOS.Core.Metadata.OperationStatus.EDIT; continue; }
                             parameter.CustomParams[p.Substring(0, i)] = value.StartsWith("{") ? Host.Typed(JToken.Parse(value)) : value;
                         }
                         this.Host.Log.Add("open " + parameter.FormId + " " + (type?.Name ?? "-"));

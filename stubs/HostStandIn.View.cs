@@ -70,7 +70,8 @@ namespace HostStandIn
             this.Fire(p => p.CreateNewData(biz));
             var model = this.Model as Model;
             if (biz.BizDataObject != null && model != null) model.DataObject = biz.BizDataObject;
-            var pk = this.OpenParameter.PKey;
+            // A record's key: the one it was shown with, or the one a bill plug-in set on opening.
+            var pk = (object)this.OpenParameter.PKey ?? (this.OpenParameter as Kingdee.BOS.Core.Bill.BillOpenParameter)?.PkValue;
             var stored = pk == null || model == null ? null : Kingdee.BOS.ServiceHelper.BusinessDataServiceHelper.LoadSingle(this.Context, pk, this.BusinessInfo);
             if (stored != null) model.DataObject = stored;
             this.Fire(p => p.AfterCreateNewData(EventArgs.Empty));
@@ -81,6 +82,8 @@ namespace HostStandIn
 
         protected void Bind()
         {
+            var model = this.Model as Model;
+            if (model != null) model.Replaced = false;
             this.Fire(p => p.BeforeBindData(EventArgs.Empty));
             this.LoadReports();
             this.Fire(p => p.AfterBindData(EventArgs.Empty));
@@ -180,7 +183,12 @@ namespace HostStandIn
             this.Bind();
         }
 
-        public void UpdateView() => HostStandIn.Host.Write("updateview");
+        /// <summary>Redraws the form; after its data object was replaced, that means binding the new data.</summary>
+        public void UpdateView()
+        {
+            HostStandIn.Host.Write("updateview");
+            if ((this.Model as Model)?.Replaced == true) this.Bind();
+        }
 
         public void UpdateView(string key) => HostStandIn.Host.Write("updateview " + key);
 
@@ -274,6 +282,10 @@ namespace HostStandIn
 
         public void SetControlCustomProperty(string key, string property, object value) => this.GetControl(key).SetCustomPropertyValue(property, value);
 
+        public void SendDynamicFormAction(IDynamicFormView view) => HostStandIn.Host.Write("sendactions " + view.OpenParameter.FormId);
+
+        public void SetFormTitle(string title) => HostStandIn.Host.Write("title " + title);
+
         public void ReturnToParentWindow(object returnData) => this.ReturnToParentWindow(new FormResult(returnData));
 
         /// <summary>Builds a control for each field of the form through the builder plug-ins, and sends it to the client.</summary>
@@ -303,7 +315,8 @@ namespace HostStandIn
             if (method == "EntityRowClick" && !string.IsNullOrEmpty(key))
             {
                 this.GetControl<Kingdee.BOS.Mobile.PlugIn.ControlModel.MobileListViewControl>(key).ClickRow(row - 1, false);
-                ((Model)this.Model).CurrentRows[key] = row - 1;
+                // The mobile client counts list rows from 1, a bill's grid from 0.
+                ((Model)this.Model).CurrentRows[key] = this.PlugIns.Any(p => p is Kingdee.BOS.Core.Bill.PlugIn.AbstractBillPlugIn) ? row : row - 1;
             }
             if (method == "CreateNewEntryRow") this.Model.CreateNewEntryRow(key);
             if (method == "DeleteEntryRow")
@@ -344,7 +357,16 @@ namespace HostStandIn
                 for (int i = 0; i < entity.NewRows; i++) this.Rows(entity).Add(new DynamicObject());
         }
 
-        public DynamicObject DataObject { get; set; }
+        private DynamicObject _dataObject;
+
+        public DynamicObject DataObject
+        {
+            get { return _dataObject; }
+            set { _dataObject = value; this.Replaced = true; }
+        }
+
+        /// <summary>Whether the data object was replaced since the form last bound its data.</summary>
+        internal bool Replaced { get; set; }
 
         public BusinessInfo BusinessInfo => _view.BusinessInfo;
 

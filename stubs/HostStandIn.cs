@@ -64,7 +64,8 @@ namespace HostStandIn
             public override LocaleValue ReadJson(JsonReader reader, Type objectType, LocaleValue existingValue, bool hasExistingValue, JsonSerializer serializer) => new LocaleValue((string)reader.Value);
         }
 
-        public FormView Top => this.OpenForms.LastOrDefault();
+        /// <summary>The newest open form; a page shown in a container belongs to its form and is not on top.</summary>
+        public FormView Top => this.OpenForms.LastOrDefault(f => f.OpenParameter.OpenStyle.ShowType != ShowType.InContainer);
 
         /// <summary>Reads a data file: context, store, forms and plug-ins.</summary>
         public void Load(JObject data)
@@ -140,6 +141,9 @@ namespace HostStandIn
         {
             Type bound;
             if (pluginType == null && this.Plugins.TryGetValue(parameter.FormId ?? "", out bound)) pluginType = bound;
+            // A bill is opened with a bill open parameter made from the show parameter.
+            if (pluginType != null && typeof(Kingdee.BOS.Core.Bill.PlugIn.AbstractBillPlugIn).IsAssignableFrom(pluginType) && !(parameter is Kingdee.BOS.Core.Bill.BillOpenParameter))
+                parameter = new Kingdee.BOS.Core.Bill.BillOpenParameter(parameter);
             var meta = this.GetMetadata(parameter.FormId);
             FormView view;
             if (parameter is Kingdee.BOS.Core.List.ListShowParameter || (pluginType != null && typeof(Kingdee.BOS.Core.List.PlugIn.AbstractListPlugIn).IsAssignableFrom(pluginType)))

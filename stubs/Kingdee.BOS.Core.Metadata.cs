@@ -123,7 +123,7 @@ namespace Kingdee.BOS.Core.Metadata
 
         private Form _form;
 
-        public Form GetForm() => _form ?? (_form = new Form { Id = this.FormId });
+        public Form GetForm() => _form ?? (_form = new Form { Id = this.FormId, Name = this.FormId });
 
         public Field GetBillNoField() => this.GetOrAddField(this.BillNoFieldKey, false);
 
@@ -252,13 +252,13 @@ namespace Kingdee.BOS.Core.Metadata.FormElement
     public class Form
     {
         public string Id { get; set; }
+        public string Name { get; set; }
         public bool IsBaseDataTypeControl { get; set; }
         public DynamicProperty MasterIdDynamicProperty { get; set; }
         public string CreateOrgFieldKey { get; set; }
         public string UseOrgFieldKey { get; set; }
         public AttachmentMenuControlInfo AttachmentMenuControlInfo { get; set; }
         public BosStrategyType StrategyType { get; set; }
-        public string Name { get; set; }
         public string PkFieldName { get; set; }
         public string NumberFieldKey { get; set; }
         public string NameFieldKey { get; set; }

@@ -42,13 +42,15 @@ namespace Kingdee.BOS.Core.DynamicForm
         void ShowErrMessage(string message, string title, MessageBoxType type = MessageBoxType.Notice);
         Dictionary<string, object> Session { get; }
         IEntryState GetEntryState(string entityKey);
+        void SendDynamicFormAction(IDynamicFormView view);
+        void SetFormTitle(string title);
         void ReturnToParentWindow(object returnData);
         IDynamicFormView GetView(string pageId);
     }
 
     public interface IDynamicFormModel
     {
-        DynamicObject DataObject { get; }
+        DynamicObject DataObject { get; set; }
         BusinessInfo BusinessInfo { get; }
         object GetValue(string key);
         object GetValue(string key, int row);
@@ -145,6 +147,8 @@ namespace Kingdee.BOS.Core.DynamicForm
     {
         public ShowType ShowType { get; set; } = ShowType.Default;
         public string CacheId { get; set; }
+        /// <summary>The container control a form shown InContainer goes into.</summary>
+        public string TagetKey { get; set; }
     }
 
     public enum ShowType
@@ -154,6 +158,12 @@ namespace Kingdee.BOS.Core.DynamicForm
         Floating,
         NonModal,
         InContainer,
+        Mobile,
+        MobileOutWeb,
+        Pop,
+        Popup,
+        BarDrawer,
+        OutMk,
         AppRightMaxWidthModal,
         Popup,
     }
@@ -198,6 +208,8 @@ namespace Kingdee.BOS.Core.DynamicForm
 
     public class OperateResultCollection : List<OperateResult> { }
 
+    /// <summary>Marks a plug-in the host may reload while running; the stand-in does nothing with it.</summary>
+    public class HotUpdateAttribute : Attribute { }
 }
 
 namespace Kingdee.BOS.Core.List
@@ -211,9 +223,49 @@ namespace Kingdee.BOS.Core.List
 
 namespace Kingdee.BOS.Core.Bill
 {
+    public interface IBillView : Kingdee.BOS.Core.DynamicForm.IDynamicFormView { }
+
     public class BillShowParameter : Kingdee.BOS.Core.DynamicForm.DynamicFormShowParameter { }
 
-    public interface IBillView : Kingdee.BOS.Core.DynamicForm.IDynamicFormView { }
+    /// <summary>What a bill form is opened with: the show parameter's settings and the record's key.</summary>
+    public class BillOpenParameter : Kingdee.BOS.Core.DynamicForm.DynamicFormOpenParameter
+    {
+        public BillOpenParameter() { }
+
+        public BillOpenParameter(Kingdee.BOS.Core.DynamicForm.FormShowParameter shown)
+        {
+            this.FormId = shown.FormId;
+            this.PageId = shown.PageId;
+            this.ParentPageId = shown.ParentPageId;
+            this.Status = shown.Status;
+            this.OpenStyle.ShowType = shown.OpenStyle.ShowType;
+            this.OpenStyle.TagetKey = shown.OpenStyle.TagetKey;
+            foreach (var p in shown.CustomParams) this.CustomParams[p.Key] = p.Value;
+            this.PKey = shown.PKey;
+        }
+
+        public object PkValue { get; set; }
+    }
+}
+
+namespace Kingdee.BOS.Core
+{
+    public enum ScheduleStatus
+    {
+        Ready,
+        Enabled,
+        Disabled,
+    }
+}
+
+namespace Kingdee.BOS.Core.Objects.WeiXin
+{
+    public enum WeiXinOfficialAccountType
+    {
+        ServiceAccount,
+        SubscriptionAccount,
+        WeChatWork,
+    }
 }
 
 namespace Kingdee.BOS.Core.DynamicForm.PlugIn
@@ -250,7 +302,12 @@ namespace Kingdee.BOS.Core.DynamicForm.PlugIn
         public virtual void AfterCreateNewEntryRow(CreateNewEntryEventArgs e) { }
         public virtual void BeforeDeleteRow(BeforeDeleteRowEventArgs e) { }
         public virtual void AfterDeleteRow(AfterDeleteRowEventArgs e) { }
+        public virtual void AfterBarItemClick(AfterBarItemClickEventArgs e) { }
+        public virtual void EntryButtonCellClick(EntryButtonCellClickEventArgs e) { }
     }
+
+    /// <summary>Base of the forms only administrators use; the host checks the user's rights before it opens them.</summary>
+    public abstract class AdminDymFormPermissionPlugIn : AbstractDynamicFormPlugIn { }
 }
 
 namespace Kingdee.BOS.Core.DynamicForm.PlugIn.Args
@@ -408,6 +465,17 @@ namespace Kingdee.BOS.Core.DynamicForm.PlugIn.Args
         public int Row { get; set; }
         public DynamicObject DataEntity { get; set; }
     }
+
+    public class AfterBarItemClickEventArgs : EventArgs
+    {
+        public string BarItemKey { get; set; }
+    }
+
+    public class EntryButtonCellClickEventArgs : EventArgs
+    {
+        public string FieldKey { get; set; }
+        public int Row { get; set; }
+    }
 }
 
 namespace Kingdee.BOS.Core.DynamicForm.PlugIn.ControlModel
@@ -439,6 +507,8 @@ namespace Kingdee.BOS.Core.DynamicForm.PlugIn.ControlModel
         /// <summary>The control's look; what code sets on it goes into the log.</summary>
         public Kingdee.BOS.Core.Metadata.ControlElement.ControlAppearance ControlAppearance
             => _appearance ?? (_appearance = this.View?.LayoutInfo?.GetAppearance(this.Key) ?? new Kingdee.BOS.Core.Metadata.ControlElement.ControlAppearance { Key = this.Key });
+
+        public virtual void SetLeft(int left) => this.Write("left", left);
     }
 
     public class ComboFieldEditor : Control
@@ -449,6 +519,8 @@ namespace Kingdee.BOS.Core.DynamicForm.PlugIn.ControlModel
     public class EntryGrid : Control
     {
         public void SelectRows(int[] rows) => this.Write("selectrows", rows);
+
+        public void SetCellsForecolor(string fieldKey, List<KeyValuePair<int, string>> rowColors) => this.Write(fieldKey + ".forecolor", rowColors.Select(c => c.Key + " " + c.Value));
     }
 
     public class ListView : Control

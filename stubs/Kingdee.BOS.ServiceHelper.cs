@@ -118,7 +118,13 @@ namespace Kingdee.BOS.ServiceHelper
     {
         /// <summary>A system parameter object: the first stored row of the parameter form (e.g. BOS_XunTongConfig), or an empty one.</summary>
         public static DynamicObject Load(Context ctx, long orgId, long acctBookId, string formId, long userId = 0, bool isCache = false)
-            => Host.Current.Store.Rows(formId).FirstOrDefault() ?? new DynamicObject();
+        {
+            var row = Host.Current.Store.Rows(formId).FirstOrDefault() ?? new DynamicObject();
+            // Its type has a property for each stored value, as the parameter form's type would.
+            foreach (var key in row.Keys.ToList())
+                if (!row.DynamicObjectType.Properties.Contains(key)) row.DynamicObjectType.RegisterSimpleProperty(key, typeof(object));
+            return row;
+        }
 
         /// <summary>Stores a system parameter object as the parameter form's only row.</summary>
         public static void Save(Context ctx, BusinessInfo info, DynamicObject obj, long orgId, long acctBookId, bool isCache = false, long userId = 0, string extra = "")
@@ -132,6 +138,17 @@ namespace Kingdee.BOS.ServiceHelper
         /// <summary>The bills' global parameters: BillGlobalParameter rows (FormId, ...).</summary>
         public static DynamicObject[] LoadBillGlobalParameter(Context ctx, string[] formIds)
             => Host.Current.Store.Rows("BillGlobalParameter").Where(r => formIds.Contains(Convert.ToString(r["FormId"]))).ToArray();
+    }
+
+    public static class ScheduleBusinessServiceHelper
+    {
+        /// <summary>Sets the status of a stored schedule (BOS_Schedule rows: Id, Status).</summary>
+        public static void UpdateScheduleStatus(Context ctx, string scheduleId, Kingdee.BOS.Core.ScheduleStatus status)
+        {
+            var row = Host.Current.Store.Find("BOS_Schedule", scheduleId);
+            if (row != null) row["Status"] = status.ToString();
+            Host.Write("schedule " + scheduleId + " " + status);
+        }
     }
 
     public static class QueryServiceHelper

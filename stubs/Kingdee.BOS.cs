@@ -63,17 +63,6 @@ namespace Kingdee.BOS
         public string Code { get; private set; }
     }
 
-    public enum SubSystemType
-    {
-        BOS,
-        BASE,
-        MOB,
-        MOBILE,
-        SL,
-        SCM,
-        WEB,
-    }
-
     public enum KDDbType
     {
         String,
@@ -84,6 +73,20 @@ namespace Kingdee.BOS
 
 namespace Kingdee.BOS.Resource
 {
+    public enum SubSystemType
+    {
+        BOS,
+        BASE,
+        MOB,
+        MOBILE,
+        SL,
+        SCM,
+        FORM,
+        WEB,
+        FAP,
+        BD,
+    }
+
     public static class ResManager
     {
         /// <summary>Returns its text (formatted with its arguments).</summary>
@@ -91,6 +94,12 @@ namespace Kingdee.BOS.Resource
             => args == null || args.Length == 0 ? text : string.Format(text, args);
 
         public static string LoadKDString(string text, string id) => text;
+    }
+
+    public static class BrandResourceHelper
+    {
+        /// <summary>The product's brand name, from the host's resources: the Brand row's Name, else empty.</summary>
+        public static string GetDefaultBrandName() => Convert.ToString(HostStandIn.Host.Current.Store.Rows("Brand").FirstOrDefault()?["Name"]) ?? "";
     }
 }
 
@@ -112,6 +121,8 @@ namespace Kingdee.BOS.Util
 
         public static string SubStr(this string value, int start, int length, string defaultValue = "")
             => value == null || start < 0 || length < 0 || start + length > value.Length ? defaultValue : value.Substring(start, length);
+
+        public static bool IsNullOrEmptyOrWhiteSpace(this string value) => string.IsNullOrWhiteSpace(value);
     }
 
     /// <summary>Marks a plug-in that the platform may reload while running.</summary>
@@ -121,6 +132,8 @@ namespace Kingdee.BOS.Util
     public static class ListUtils
     {
         public static bool IsEmpty<T>(this IEnumerable<T> list) => list == null || !list.Any();
+
+        public static bool IsNullOrEmpty<T>(this IEnumerable<T> value) => value == null || !value.Any();
     }
 
     public static class ObjectUtils

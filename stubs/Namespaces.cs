@@ -19,7 +19,6 @@ namespace Kingdee.BOS.Core.List.PlugIn.Args { internal class NamespaceMarker { }
 namespace Kingdee.BOS.DataEntity { internal class NamespaceMarker { } }
 namespace Kingdee.BOS.Orm.QueryOption { internal class NamespaceMarker { } }
 namespace Kingdee.BOS.Business.PlugIn.Args { internal class NamespaceMarker { } }
-namespace Kingdee.BOS.BusinessEntity.Mobile { internal class NamespaceMarker { } }
 namespace Kingdee.BOS.Mobile.FormPlugIn.PrintControl { internal class NamespaceMarker { } }
 namespace Kingdee.BOS.Core.Cache { internal class NamespaceMarker { } }
 namespace Kingdee.BOS.Mobile.Metadata.MobMetaCrudeData { internal class NamespaceMarker { } }
@@ -63,3 +62,4 @@ namespace Kingdee.BOS.Orm.Operational.Paging { internal class NamespaceMarker { 
 namespace Kingdee.BOS.Orm { internal class NamespaceMarker { } }
 namespace Kingdee.BOS.Metadata.EntityElement { internal class NamespaceMarker { } }
 namespace Kingdee.BOS.Core.Util { internal class NamespaceMarker { } }
+namespace Kingdee.BOS.Mobile.Metadata.FormElement { internal class NamespaceMarker { } }

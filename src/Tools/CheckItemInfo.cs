@@ -396,7 +396,7 @@ namespace Kingdee.BOS.Mobile.FormPlugIns.Tools
         /// null array throws on enumeration. The dictionary is built once for the whole batch
         /// rather than once per key.
         /// </summary>
-        public static List<CheckItemInfo> GetCheckItems(int[] keys)
+        public static List<CheckItemInfo> GetCheckItems(params int[] keys)
         {
             Dictionary<int, CheckItemInfo> dictionary = RegisterItems();
             List<CheckItemInfo> list = new List<CheckItemInfo>();

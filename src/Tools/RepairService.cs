@@ -3,8 +3,6 @@ using Kingdee.BOS.Core.DynamicForm;
 using Kingdee.BOS.Core.List;
 using Kingdee.BOS.Core.Metadata;
 using Kingdee.BOS.DataCenterInfo;
-using Kingdee.BOS.Mobile.FormPlugIns.Portal;
-using Kingdee.BOS.Mobile.FormPlugIns.StartUp;
 using Kingdee.BOS.Mobile.Provider;
 using Kingdee.BOS.Mobile.ServiceHelper;
 using Kingdee.BOS.Orm.DataEntity;
