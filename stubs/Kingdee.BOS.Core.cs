@@ -165,7 +165,6 @@ namespace Kingdee.BOS.Core.DynamicForm
         BarDrawer,
         OutMk,
         AppRightMaxWidthModal,
-        Popup,
     }
 
     /// <summary>The result of an operation (save, delete ...).</summary>
