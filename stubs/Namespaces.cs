@@ -7,7 +7,6 @@ namespace Kingdee.BOS.The3rdParty.MiPush.Options { internal class NamespaceMarke
 namespace Kingdee.BOS.Workflow.Models { internal class NamespaceMarker { } }
 namespace Kingdee.BOS.Mobile.PlugIn.ViewModel { internal class NamespaceMarker { } }
 namespace Kingdee.BOS.Business.Bill.Args { internal class NamespaceMarker { } }
-namespace Kingdee.BOS.Mobile.Report.ChartDataModel { internal class NamespaceMarker { } }
 namespace Kingdee.BOS.Business.PlugIn { internal class NamespaceMarker { } }
 namespace Kingdee.BOS.Contracts.Report { internal class NamespaceMarker { } }
 namespace Kingdee.BOS.Core.Upgrade.Upgrade_V80 { internal class NamespaceMarker { } }
