@@ -208,6 +208,12 @@ namespace HostStandIn
 
         public void PoiSearch(LatLng latLng, string keyword) => HostStandIn.Host.Write("poisearch " + latLng.latitude + "," + latLng.longitude + " " + keyword);
 
+        public void GetMobileMessageData(Kingdee.BOS.JSON.JSONArray query) => HostStandIn.Host.Write("getmessages " + HostStandIn.Host.ToJson(query));
+
+        public void OpenMobileMessagepage() => HostStandIn.Host.Write("openmessagepage");
+
+        public void MobilePrint(Kingdee.BOS.Mobile.Printer.Entities.PrintEntity entity) => HostStandIn.Host.Write("print " + HostStandIn.Host.ToJson(entity));
+
         public void CodeScan() => HostStandIn.Host.Write("codescan");
 
         public void ShowSelectPicWindow(string key, string mode) => HostStandIn.Host.Write("selectpic " + key + " " + mode);
@@ -437,6 +443,15 @@ namespace HostStandIn
         {
             this.Rows(this.BusinessInfo.GetOrAddEntity(entityKey)).Insert(row, new DynamicObject());
             HostStandIn.Host.Write("newrow " + entityKey + "[" + row + "]");
+        }
+
+        /// <summary>Stores the data object under the form id (a new one gets the next id).</summary>
+        public IOperationResult Save(Kingdee.BOS.Orm.OperateOption option = null)
+        {
+            var result = new OperationResult();
+            result.SuccessDataEnity.Add(HostStandIn.Host.Current.Store.Save(_view.Metadata.Id, this.DataObject));
+            HostStandIn.Host.Write("saved " + _view.Metadata.Id + " " + this.DataObject[0]);
+            return result;
         }
 
         public void BeginIniti() => _initi++;

@@ -23,7 +23,7 @@ namespace HostStandIn
     /// <summary>The host: context, store, form descriptions, plug-in bindings and the log.</summary>
     public class Host
     {
-        [ThreadStatic] private static Host _current;
+        private static volatile Host _current;
 
         public static Host Current
         {

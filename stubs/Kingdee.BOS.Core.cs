@@ -61,6 +61,7 @@ namespace Kingdee.BOS.Core.DynamicForm
         int GetEntryRowCount(string entityKey);
         void CreateNewEntryRow(string entityKey);
         void InsertEntryRow(string entityKey, int row);
+        IOperationResult Save(Kingdee.BOS.Orm.OperateOption option = null);
         void BeginIniti();
         void EndIniti();
         object GetPKValue();
@@ -303,6 +304,7 @@ namespace Kingdee.BOS.Core.DynamicForm.PlugIn
         public virtual void AfterDeleteRow(AfterDeleteRowEventArgs e) { }
         public virtual void AfterBarItemClick(AfterBarItemClickEventArgs e) { }
         public virtual void EntryButtonCellClick(EntryButtonCellClickEventArgs e) { }
+        public virtual void BeforeDoOperation(BeforeDoOperationEventArgs e) { }
     }
 
     /// <summary>Base of the forms only administrators use; the host checks the user's rights before it opens them.</summary>
@@ -585,5 +587,25 @@ namespace Kingdee.BOS.Core.DynamicForm.PlugIn.Args
     {
         public Kingdee.BOS.Core.Metadata.ControlElement.ControlAppearance ControlAppearance { get; set; }
         public Kingdee.BOS.JSON.JSONObject Control { get; set; }
+    }
+}
+
+namespace Kingdee.BOS.Core.DynamicForm.PlugIn.Args
+{
+    /// <summary>An operation (save, submit ...) the user starts; a cancel stops it.</summary>
+    public class BeforeDoOperationEventArgs : EventArgs
+    {
+        public FormOperationHolder Operation { get; set; } = new FormOperationHolder();
+        public bool Cancel { get; set; }
+    }
+
+    public class FormOperationHolder
+    {
+        public FormOperation FormOperation { get; set; } = new FormOperation();
+    }
+
+    public class FormOperation
+    {
+        public string Operation { get; set; }
     }
 }

@@ -42,6 +42,9 @@ namespace Kingdee.BOS.Mobile
         void AddHtmlFragments(string path, string data);
         void PoiSearch(LatLng latLng, string keyword);
         void SetControlCustomProperty(string key, string property, object value);
+        void GetMobileMessageData(Kingdee.BOS.JSON.JSONArray query);
+        void OpenMobileMessagepage();
+        void MobilePrint(Kingdee.BOS.Mobile.Printer.Entities.PrintEntity entity);
     }
 }
 
@@ -61,6 +64,8 @@ namespace Kingdee.BOS.Mobile.PlugIn
         public virtual void AfterMobileClientLocated(MobileClientLocatedEventArgs e) { }
         public virtual void AfterCodeScan(string e) { }
         public virtual void AfterPoiSearch(Kingdee.BOS.JSON.JSONArray e) { }
+        public virtual void AfterGetMessage(Kingdee.BOS.JSON.JSONArray messages) { }
+        public virtual void AfterGetDevices(Kingdee.BOS.JSON.JSONArray e) { }
         public virtual void AfterMobileUpload(MobileUploadEventArgs e) { }
         public virtual void MobileDeleteFile(MobileDeleteFileEventArgs e) { }
         public virtual void OnMobilePageActive(MobilePageActiveEventArgs e) { }

@@ -6,6 +6,11 @@ using System.Linq;
 using Kingdee.BOS.Orm.DataEntity;
 using Kingdee.BOS.Orm.Metadata.DataEntity;
 
+namespace Kingdee.BOS.Orm
+{
+    public class OperateOption { }
+}
+
 namespace Kingdee.BOS.Orm.DataEntity
 {
     /// <summary>A property bag: names ignore case, FName and Name reach the same value, [0] is the primary key.</summary>

@@ -55,6 +55,10 @@ namespace Kingdee.BOS
     /// <summary>Marks a plug-in the platform may reload while running.</summary>
     [AttributeUsage(AttributeTargets.Class)]
     public class HotUpdateAttribute : Attribute { }
+    public class KDBusinessException : Exception
+    {
+        public KDBusinessException(string code, string message) : base(message) { }
+    }
 
     public class KDException : Exception
     {

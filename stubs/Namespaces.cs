@@ -58,7 +58,7 @@ namespace Kingdee.BOS.Mobile.Business.Message { internal class NamespaceMarker {
 namespace Kingdee.BOS.Business.PlugIn.Monitor { internal class NamespaceMarker { } }
 namespace Kingdee.BOS.Orm.Operational.SqlBuilder { internal class NamespaceMarker { } }
 namespace Kingdee.BOS.Orm.Operational.Paging { internal class NamespaceMarker { } }
-namespace Kingdee.BOS.Orm { internal class NamespaceMarker { } }
 namespace Kingdee.BOS.Metadata.EntityElement { internal class NamespaceMarker { } }
 namespace Kingdee.BOS.Core.Util { internal class NamespaceMarker { } }
 namespace Kingdee.BOS.Mobile.Metadata.FormElement { internal class NamespaceMarker { } }
+namespace Kingdee.BOS.Core.List.ShowParameter { internal class NamespaceMarker { } }
