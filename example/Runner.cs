@@ -51,6 +51,15 @@ namespace Example
             var m = Regex.Match(line.Trim(), @"^(\S+)\s*(.*)$");
             var verb = m.Groups[1].Value.ToLowerInvariant();
             var rest = m.Groups[2].Value.Trim();
+            var top = this.Host.Top;
+            if (verb == "in")
+            {
+                // "in FORMID STEP": the step goes to that open form (one shown in a container too).
+                m = Regex.Match(rest, @"^(\S+)\s+(\S+)\s*(.*)$");
+                top = this.Host.OpenForms.Concat(this.Host.Embedded).Last(v => string.Equals(v.OpenParameter.FormId, m.Groups[1].Value, StringComparison.OrdinalIgnoreCase));
+                verb = m.Groups[2].Value.ToLowerInvariant();
+                rest = m.Groups[3].Value.Trim();
+            }
             switch (verb)
             {
                 case "open":
@@ -69,6 +78,8 @@ namespace Example
                             var value = p.Substring(i + 1).Trim('"');
                             // PKey=id opens the form on that record, for edit.
                             if (p.Substring(0, i) == "PKey") { parameter.PKey = value; parameter.Status = Kingdee.BOS.Core.Metadata.OperationStatus.EDIT; continue; }
+                            // Status=ADDNEW (or EDIT, VIEW) is the form's status, not a custom parameter.
+                            if (p.Substring(0, i) == "Status") { parameter.Status = (Kingdee.BOS.Core.Metadata.OperationStatus)Enum.Parse(typeof(Kingdee.BOS.Core.Metadata.OperationStatus), value); continue; }
                             parameter.CustomParams[p.Substring(0, i)] = value.StartsWith("{") ? Host.Typed(JToken.Parse(value)) : value;
                         }
                         this.Host.Log.Add("open " + parameter.FormId + " " + (type?.Name ?? "-"));
@@ -78,24 +89,24 @@ namespace Example
                 case "set":
                     {
                         var parts = Regex.Match(rest, @"^(\S+)\s+(.*?)(?:\s+(\d+))?$");
-                        this.Host.Top.UserEdit(parts.Groups[1].Value, Value(parts.Groups[2].Value), parts.Groups[3].Success ? int.Parse(parts.Groups[3].Value) : -1);
+                        top.UserEdit(parts.Groups[1].Value, Value(parts.Groups[2].Value), parts.Groups[3].Success ? int.Parse(parts.Groups[3].Value) : -1);
                         break;
                     }
                 case "event":
                     {
                         var parts = Regex.Match(rest, @"^(\S+)\s*(.*)$");
                         var json = parts.Groups[2].Value.Trim();
-                        this.Host.Raise(parts.Groups[1].Value, json == "" ? new JObject() : JToken.Parse(json));
+                        top.Raise(parts.Groups[1].Value, json == "" ? new JObject() : JToken.Parse(json));
                         break;
                     }
                 case "return":
                     this.Host.Answer(rest == "" ? JValue.CreateNull() : JToken.Parse(rest));
                     break;
                 case "close":
-                    this.Host.Top.Close();
+                    top.Close();
                     break;
                 case "show":
-                    this.Host.Log.Add("data " + Host.ToJson(this.Host.Top.Model.DataObject));
+                    this.Host.Log.Add("data " + Host.ToJson(top.Model.DataObject));
                     break;
                 default:
                     throw new ArgumentException("Unknown step: " + line);

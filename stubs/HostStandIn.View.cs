@@ -26,6 +26,8 @@ namespace HostStandIn
         private readonly Dictionary<string, Control> _controls = new Dictionary<string, Control>(StringComparer.OrdinalIgnoreCase);
         private Action<FormResult> _callback;
         private FormResult _result;
+        private BusinessInfo _businessInfo;
+        private LayoutInfo _layoutInfo;
 
         public List<AbstractDynamicFormPlugIn> PlugIns { get; private set; } = new List<AbstractDynamicFormPlugIn>();
         public FormMetadata Metadata { get; private set; }
@@ -34,8 +36,8 @@ namespace HostStandIn
         public string PageId { get; private set; }
         public IDynamicFormView ParentFormView { get; private set; }
         public FormShowParameter OpenParameter { get; private set; }
-        public BusinessInfo BusinessInfo => this.Metadata.BusinessInfo;
-        public LayoutInfo LayoutInfo => this.Metadata.GetLayoutInfo();
+        public BusinessInfo BusinessInfo => _businessInfo ?? this.Metadata.BusinessInfo;
+        public LayoutInfo LayoutInfo => _layoutInfo ?? this.Metadata.GetLayoutInfo();
         public bool IsClosed { get; private set; }
 
         internal void Init(Host host, FormMetadata meta, FormShowParameter parameter, FormView parent, Action<FormResult> callback)
@@ -64,6 +66,12 @@ namespace HostStandIn
             var pre = new PreOpenFormEventArgs { Context = this.Context, OpenParameter = this.OpenParameter, ParentView = this.ParentFormView ?? this };
             this.Fire(p => p.PreOpenForm(pre));
             if (pre.Cancel) { this.Close(); return; }
+            var setInfo = new SetBusinessInfoArgs();
+            this.Fire(p => p.OnSetBusinessInfo(setInfo));
+            _businessInfo = setInfo.BusinessInfo;
+            var setLayout = new SetLayoutInfoArgs();
+            this.Fire(p => p.OnSetLayoutInfo(setLayout));
+            _layoutInfo = setLayout.LayoutInfo;
             this.Fire(p => p.OnInitialize(new InitializeEventArgs { Paramter = this.OpenParameter as DynamicFormOpenParameter }));
             this.BuildControls();
             var biz = new BizDataEventArgs();
@@ -104,10 +112,16 @@ namespace HostStandIn
             {
                 var m = plugin.GetType().GetMethods(BindingFlags.Instance | BindingFlags.Public).FirstOrDefault(x => x.Name == method && x.GetParameters().Length == 1)
                     ?? throw new ArgumentException("No event method " + method);
-                args = args ?? Host.BuildArgs(method, m.GetParameters()[0].ParameterType, json);
+                if (args == null)
+                {
+                    args = Host.BuildArgs(method, m.GetParameters()[0].ParameterType, json);
+                    this.Prepare(args);
+                }
                 try
                 {
-                    m.Invoke(plugin, new[] { args });
+                    var result = m.Invoke(plugin, new[] { args });
+                    // What an event method returns (tree nodes, ...) goes to the client.
+                    if (m.ReturnType != typeof(void)) HostStandIn.Host.Write(method + " " + HostStandIn.Host.ToJson(result));
                 }
                 catch (TargetInvocationException e)
                 {
@@ -116,7 +130,12 @@ namespace HostStandIn
             }
             var cancel = args?.GetType().GetProperty("Cancel");
             if (cancel != null && cancel.PropertyType == typeof(bool) && (bool)cancel.GetValue(args)) HostStandIn.Host.Write("cancelled " + method);
-            else this.AfterEvent(method, args);
+            else
+            {
+                if (method == "BarItemClick" && string.Equals((string)json?["BarItemKey"], "tbSave", StringComparison.OrdinalIgnoreCase) && this.PlugIns.Any(p => p is Kingdee.BOS.Core.Bill.PlugIn.AbstractBillPlugIn))
+                    this.Save();
+                this.AfterEvent(method, args);
+            }
             return args;
         }
 
@@ -149,7 +168,8 @@ namespace HostStandIn
             var custom = parameter.CustomParams.Count > 0 ? " " + HostStandIn.Host.ToJson(parameter.CustomParams) : "";
             var style = parameter.OpenStyle.ShowType != ShowType.Default ? " " + parameter.OpenStyle.ShowType : "";
             HostStandIn.Host.Write("showform " + parameter.FormId + " (" + parameter.GetType().Name + ")" + style + custom + (parameter.PKey != null ? " pkey=" + parameter.PKey : ""));
-            if (this.Host.Plugins.ContainsKey(parameter.FormId ?? ""))
+            // A bound form, or one shown in a container of this form, opens as a child.
+            if (this.Host.Plugins.ContainsKey(parameter.FormId ?? "") || parameter.OpenStyle.ShowType == ShowType.InContainer)
             {
                 this.Host.Open(parameter, null, this, callback);
             }
@@ -174,10 +194,11 @@ namespace HostStandIn
             this.IsClosed = true;
             HostStandIn.Host.Write("close " + this.OpenParameter.FormId);
             this.Host.OpenForms.Remove(this);
+            this.Host.Embedded.Remove(this);
             _callback?.Invoke(_result ?? new FormResult(null));
         }
 
-        public void Refresh()
+        public virtual void Refresh()
         {
             HostStandIn.Host.Write("refresh " + this.OpenParameter.FormId);
             this.Bind();
@@ -307,7 +328,8 @@ namespace HostStandIn
             }
         }
 
-        public IDynamicFormView GetView(string pageId) => this.Host.OpenForms.LastOrDefault(v => v.PageId == pageId);
+        /// <summary>An open form (or one shown in a container) by its page id.</summary>
+        public IDynamicFormView GetView(string pageId) => this.Host.OpenForms.Concat(this.Host.Embedded).LastOrDefault(v => v.PageId == pageId && !v.IsClosed);
 
         /// <summary>
         /// The client's part of an event, before the plug-ins get it: a row click selects the row of
@@ -346,6 +368,39 @@ namespace HostStandIn
             var rows = this.Host.Store.Query(formId, f7.ListFilterParameter?.Filter);
             HostStandIn.Host.Write("lookup " + formId + " [" + string.Join(",", rows.Select(r => r[0])) + "]");
         }
+
+        public void UpdateValue(string key, int row, object value) => this.Model.SetValue(key, value, row);
+
+        public void SetItemValueByID(string key, object id, int row) => this.Model.SetItemValueByID(key, id, row);
+
+        public void SetItemValueByNumber(string key, string number, int row) => this.Model.SetItemValueByNumber(key, number, row);
+
+        public void SendAynDynamicFormAction(IDynamicFormView view) { }
+
+        public Control GetMainBarItem(string key) => this.GetControl<Control>(key);
+
+        public Control GetBarItem(string controlKey, string key) => this.GetControl<Control>(controlKey + "." + key);
+
+        /// <summary>Fills what an event's arguments take from the view: a lookup's field and list.</summary>
+        protected virtual void Prepare(object args)
+        {
+            var f7 = args as BeforeF7SelectEventArgs;
+            if (f7 != null)
+            {
+                f7.BaseDataField = this.BusinessInfo.GetField(f7.FieldKey) as BaseDataField;
+                f7.DynamicFormShowParameter = new Kingdee.BOS.Core.List.ListShowParameter { FormId = f7.BaseDataField?.LookUpObjectFormId };
+            }
+        }
+
+        /// <summary>A bill's save: BeforeSave on the plug-ins, then the data object goes to the store.</summary>
+        private void Save()
+        {
+            var e = new Kingdee.BOS.Core.Bill.PlugIn.Args.BeforeSaveEventArgs();
+            this.Fire(p => (p as Kingdee.BOS.Core.Bill.PlugIn.AbstractBillPlugIn)?.BeforeSave(e));
+            if (e.Cancel) { HostStandIn.Host.Write("save cancelled"); return; }
+            var row = this.Host.Store.Save(this.OpenParameter.FormId, this.Model.DataObject);
+            HostStandIn.Host.Write("saved " + this.OpenParameter.FormId + " " + row[0]);
+        }
     }
 
     /// <summary>Holds the form's data object; SetValue from code raises DataChanged when the value changes, except between BeginIniti and EndIniti.</summary>
@@ -353,6 +408,7 @@ namespace HostStandIn
     {
         private readonly FormView _view;
         private int _initi;
+        private readonly Dictionary<string, int> _currentRows = new Dictionary<string, int>(StringComparer.OrdinalIgnoreCase);
 
         public Model(FormView view)
         {
@@ -410,10 +466,17 @@ namespace HostStandIn
             var field = this.BusinessInfo.GetOrAddField(key, row >= 0);
             var target = this.Target(field, row, true);
             var old = target[field.PropertyName];
+            var given = value;
+            if (field is BaseDataField && value != null && !(value is DynamicObject) && !(value is DynamicObjectCollection))
+            {
+                // A base data field set by id holds the stored record of that id (or a bare record holding the id).
+                value = HostStandIn.Host.Current.Store.Find(((BaseDataField)field).LookUpObjectFormId ?? key, value) ?? new DynamicObject { ["Id"] = value };
+                target[field.PropertyName + "_Id"] = given;
+            }
             target[field.PropertyName] = value;
             HostStandIn.Host.Write("value " + key + (row >= 0 ? "[" + row + "]" : "") + " = " + HostStandIn.Host.ToJson(value));
             if (_initi == 0 && !Equals(Convert.ToString(old), Convert.ToString(value)) || _initi == 0 && (old == null) != (value == null))
-                _view.Fire(p => p.DataChanged(new DataChangedEventArgs { Field = field, NewValue = value, OldValue = old, Row = row }));
+                _view.Fire(p => p.DataChanged(new DataChangedEventArgs { Field = field, NewValue = given, OldValue = old, Row = row }));
         }
 
         /// <summary>Sets a base data field to the stored record of that id (or a bare record holding the id).</summary>
@@ -487,9 +550,25 @@ namespace HostStandIn
             HostStandIn.Host.Write("clearrows " + entityKey);
         }
 
+        public bool DataChanged { get; set; }
+
+        public object GetValue(Field field, int row) => this.GetValue(field.Key, row);
+
+        /// <summary>Inserts a row at the index (appends past the end); the rows keep Seq 1, 2, ...</summary>
+        public void CreateNewEntryRow(Entity entity, int row)
+        {
+            var rows = this.Rows(entity);
+            row = row < 0 || row > rows.Count ? rows.Count : row;
+            rows.Insert(row, new DynamicObject());
+            Renumber(rows);
+            HostStandIn.Host.Write("newrow " + entity.Key + "[" + row + "]");
+        }
+
         public void DeleteEntryRow(string entityKey, int row)
         {
-            this.Rows(this.BusinessInfo.GetOrAddEntity(entityKey)).RemoveAt(row);
+            var rows = this.Rows(this.BusinessInfo.GetOrAddEntity(entityKey));
+            rows.RemoveAt(row);
+            Renumber(rows);
             HostStandIn.Host.Write("deleterow " + entityKey + "[" + row + "]");
         }
 
@@ -520,6 +599,11 @@ namespace HostStandIn
                 var user = HostStandIn.Host.Current.Store.Find("SEC_User", _view.Context.UserId);
                 return new List<Kingdee.BOS.Core.Permission.UserType> { (Kingdee.BOS.Core.Permission.UserType)Convert.ToInt32(user?["UserType"] ?? 0) };
             }
+        }
+
+        private static void Renumber(DynamicObjectCollection rows)
+        {
+            for (int i = 0; i < rows.Count; i++) rows[i]["Seq"] = i + 1;
         }
     }
 }

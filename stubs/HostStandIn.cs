@@ -41,6 +41,8 @@ namespace HostStandIn
         public Dictionary<string, object> Session { get; private set; } = new Dictionary<string, object>();
         /// <summary>Open forms, the newest last.</summary>
         public List<FormView> OpenForms { get; private set; } = new List<FormView>();
+        /// <summary>Forms shown in a container of another form.</summary>
+        public List<FormView> Embedded { get; private set; } = new List<FormView>();
         /// <summary>Message boxes waiting for an answer, the newest last.</summary>
         public List<Action<JToken>> Waiting { get; private set; } = new List<Action<JToken>>();
         private readonly Dictionary<string, FormMetadata> _metadata = new Dictionary<string, FormMetadata>(StringComparer.OrdinalIgnoreCase);
@@ -145,6 +147,7 @@ namespace HostStandIn
             if (pluginType != null && typeof(Kingdee.BOS.Core.Bill.PlugIn.AbstractBillPlugIn).IsAssignableFrom(pluginType) && !(parameter is Kingdee.BOS.Core.Bill.BillOpenParameter))
                 parameter = new Kingdee.BOS.Core.Bill.BillOpenParameter(parameter);
             var meta = this.GetMetadata(parameter.FormId);
+            if (parameter.FormMetaData == null) parameter.FormMetaData = meta;
             FormView view;
             if (parameter is Kingdee.BOS.Core.List.ListShowParameter || (pluginType != null && typeof(Kingdee.BOS.Core.List.PlugIn.AbstractListPlugIn).IsAssignableFrom(pluginType)))
                 view = new Kingdee.BOS.Mobile.PlugIn.MobileListView();
@@ -158,7 +161,8 @@ namespace HostStandIn
                 var plugin = (AbstractDynamicFormPlugIn)Activator.CreateInstance(pluginType);
                 view.AddPlugIn(plugin);
             }
-            this.OpenForms.Add(view);
+            if (parameter.OpenStyle.ShowType == ShowType.InContainer) this.Embedded.Add(view);
+            else this.OpenForms.Add(view);
             view.RunOpeningEvents();
             return view;
         }

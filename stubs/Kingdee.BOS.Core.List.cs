@@ -76,6 +76,9 @@ namespace Kingdee.BOS.Core.Metadata
     public class TreeNode
     {
         public string id { get; set; }
+        public string parentid { get; set; }
+        public string text { get; set; }
+        public List<TreeNode> children { get; set; }
         public string cls { get; set; }
         public string Number { get; set; }
         public string Name { get; set; }
@@ -125,8 +128,6 @@ namespace Kingdee.BOS.Core.Metadata.FieldElement
 
     public class BillStatusField : Field { }
 
-    public class LotField : Field { }
-
     public class LookUpObject
     {
         public string FormId { get; set; }
@@ -151,11 +152,7 @@ namespace Kingdee.BOS.Core.Metadata.FormElement
 
 namespace Kingdee.BOS.Mobile.Metadata.FieldElement
 {
-    /// <summary>A mobile field that shows a field of the bill (its source).</summary>
-    public class MobileProxyField : Field
-    {
-        public Field SourceField { get; set; }
-    }
+    // MobileProxyField: see Kingdee.BOS.Mobile.cs
 }
 
 namespace Kingdee.BOS.Mobile.Metadata.ControlDataEntity.Menu
@@ -257,6 +254,7 @@ namespace Kingdee.BOS.Core.List
         new IListModel Model { get; }
         ListSelectedRowCollection CurrentPageRowsInfo { get; }
         ListSelectedRowCollection SelectedRowsInfo { get; }
+        ListSelectedRow CurrentSelectedRowInfo { get; }
         void RemoveSelectRows(ListSelectedRowCollection rows);
         void RefreshByFilter();
     }
@@ -286,6 +284,7 @@ namespace Kingdee.BOS.Core.List.PlugIn.Args
     public class ListRowDoubleClickArgs : EventArgs
     {
         public int Row { get; set; }
+        public bool Cancel { get; set; }
     }
 
     public class ListCreateColumnsEventArgs : EventArgs
@@ -296,9 +295,7 @@ namespace Kingdee.BOS.Core.List.PlugIn.Args
 
 namespace Kingdee.BOS.Core.DynamicForm.PlugIn.Args
 {
-    public class SetBusinessInfoArgs : EventArgs { }
-
-    public class SetLayoutInfoArgs : EventArgs { }
+    // SetBusinessInfoArgs, SetLayoutInfoArgs: see Kingdee.BOS.Core.cs
 }
 
 namespace Kingdee.BOS.Core.Permission
@@ -388,6 +385,9 @@ namespace Kingdee.BOS.Mobile.PlugIn
                 return rows;
             }
         }
+
+        /// <summary>The row last clicked (the first selected one).</summary>
+        public ListSelectedRow CurrentSelectedRowInfo => this.SelectedRowsInfo.FirstOrDefault();
 
         private MobileListViewControl ListControl => this.GetControl<MobileListViewControl>("FList");
 
@@ -482,6 +482,13 @@ namespace Kingdee.BOS.Mobile.PlugIn
                     return false;
             }
             return base.ClientPart(method, json);
+        }
+
+        /// <summary>A refresh loads the page again.</summary>
+        public override void Refresh()
+        {
+            base.Refresh();
+            this.Load(_page);
         }
 
         public void RefreshByFilter()

@@ -3,6 +3,8 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using Kingdee.BOS.Core.Metadata.BarElement;
+using Kingdee.BOS.Core.Metadata.ControlElement;
 using Kingdee.BOS.Core.Metadata.EntityElement;
 using Kingdee.BOS.Core.Metadata.FieldElement;
 using Kingdee.BOS.Core.Metadata.FormElement;
@@ -26,19 +28,22 @@ namespace Kingdee.BOS.Core.Metadata
         public static FormMetadata Build(string formId, JObject desc)
         {
             var info = new BusinessInfo { FormId = formId, BillNoFieldKey = (string)desc["billNo"] ?? "FBillNo" };
-            info.Entitys.Add(new HeadEntity { Key = (string)desc["headKey"] ?? "FBillHead", EntryName = "", TableName = (string)desc["table"], EntryPkFieldName = (string)desc["pk"] });
+            info.Entitys.Add(new HeadEntity { Key = (string)desc["headKey"] ?? "FBillHead", EntryName = "", TableName = (string)desc["table"], EntryPkFieldName = (string)desc["pk"], Name = new LocaleValue((string)desc["caption"] ?? formId) });
             var appearances = new List<EntityAppearance>();
             foreach (var e in (desc["entities"] as JArray ?? new JArray()).OfType<JObject>())
             {
                 var type = (string)e["type"] ?? "entry";
-                Entity entity = type == "subhead" ? (Entity)new SubHeadEntity() : new EntryEntity();
+                // subhead, subentry, proxyentry (a mobile entry showing the bill's entry "source"), else entry.
+                Entity entity = type == "subhead" ? new SubHeadEntity() : type == "subentry" ? new SubEntryEntity()
+                    : type == "proxyentry" ? new Kingdee.BOS.Mobile.Metadata.EnitiyElement.MobileProxyEntryEntity { SourceEntityKey = (string)e["source"] } : (Entity)new EntryEntity();
+                entity.Name = new LocaleValue((string)e["name"] ?? (string)e["key"]);
                 entity.Key = (string)e["key"];
                 entity.EntryName = (string)e["property"] ?? entity.Key.Substring(1);
                 entity.TableName = (string)e["table"];
                 entity.EntryPkFieldName = (string)e["pk"];
                 entity.NewRows = (int?)e["rows"] ?? 0;
                 info.Entitys.Add(entity);
-                appearances.Add(e["source"] == null ? new EntityAppearance { Key = entity.Key }
+                appearances.Add(e["source"] == null ? (entity is EntryEntity ? new EntryEntityAppearance { Key = entity.Key, Menu = BarDataManager.From(e["menu"]) } : new EntityAppearance { Key = entity.Key })
                     : new Kingdee.BOS.Mobile.Metadata.EnitiyElement.MobileProxyEntryEntityAppearance { Key = entity.Key, SourceEntryEntityAppearance = new EntityAppearance { Key = (string)e["source"] } });
             }
             foreach (var f in (desc["fields"] as JArray ?? new JArray()).OfType<JObject>())
@@ -49,7 +54,13 @@ namespace Kingdee.BOS.Core.Metadata
                 field.Name = new LocaleValue((string)f["name"] ?? field.Key);
                 field.Entity = info.GetEntity((string)f["entity"]) ?? info.Entitys[0];
                 field.MustInput = ((bool?)f["mustInput"] ?? (bool?)f["required"] ?? false) ? 1 : 0;
-                if (field is BaseDataField) ((BaseDataField)field).LookUpObjectFormId = (string)f["lookup"];
+                if (field is BaseDataField)
+                {
+                    ((BaseDataField)field).LookUpObjectFormId = (string)f["lookup"];
+                    ((BaseDataField)field).OrgFieldKey = (string)f["org"];
+                }
+                if (field is LotField) ((LotField)field).ControlFieldKey = (string)f["control"];
+                if (field is ProxyField) ((ProxyField)field).SourceField = info.GetField((string)f["source"]);
                 if (field is ComboField)
                 {
                     var items = new DynamicObjectCollection();
@@ -63,8 +74,11 @@ namespace Kingdee.BOS.Core.Metadata
             info.GetForm().StrategyType = "Share".Equals((string)desc["strategyType"]) ? BosStrategyType.Share : BosStrategyType.Assign;
             info.GetForm().Name = (string)desc["caption"] ?? formId;
             info.GetForm().PkFieldName = (string)desc["pkField"] ?? "FID";
+            info.GetForm().ParameterObjectId = (string)desc["parameterObject"];
+            info.MainOrgFieldKey = (string)desc["mainOrg"];
             var meta = new FormMetadata { Id = formId, BusinessInfo = info };
-            meta._layout = new LayoutInfo(new FormAppearance { Caption = new LocaleValue((string)desc["caption"] ?? formId) }, appearances);
+            meta._layout = new LayoutInfo(new FormAppearance { Caption = new LocaleValue((string)desc["caption"] ?? formId), Menu = BarDataManager.From(desc["menu"]) }, appearances);
+            meta._layout.AddFieldAppearances(info, desc);
             ListDescription.Read(meta, desc);
             // Sized appearances: [{key, width, height}], e.g. the form's "_Bill".
             foreach (var a in (desc["appearances"] as JArray ?? new JArray()).OfType<JObject>())
@@ -135,6 +149,23 @@ namespace Kingdee.BOS.Core.Metadata
             sub.Fields.AddRange(this.Fields.Where(f => fieldKeys.Any(k => string.Equals(k, f.Key, StringComparison.OrdinalIgnoreCase))));
             return sub;
         }
+
+        /// <summary>The key of the main organisation field (the description's mainOrg).</summary>
+        public string MainOrgFieldKey { get; set; }
+
+        public OrgField MainOrgField => this.GetField(this.MainOrgFieldKey) as OrgField;
+
+        /// <summary>Adds a field to the entity its EntityKey names (the head when none).</summary>
+        public void Add(Field field)
+        {
+            field.Entity = this.GetEntity(field.EntityKey) ?? this.Entitys[0];
+            field.Entity.Fields.Add(field);
+            this.Fields.Add(field);
+        }
+
+        public void BeginInit() { }
+
+        public void EndInit() { }
     }
 
     public class LayoutInfo
@@ -146,7 +177,10 @@ namespace Kingdee.BOS.Core.Metadata
         {
             _form = form;
             _entities = entities ?? new List<EntityAppearance>();
+            this.Appearances.AddRange(_entities);
         }
+
+        public LayoutInfo() : this(new FormAppearance()) { }
 
         public FormAppearance GetFormAppearance() => _form;
 
@@ -155,9 +189,33 @@ namespace Kingdee.BOS.Core.Metadata
         /// <summary>The layout of the controls the description names.</summary>
         public Dictionary<string, Kingdee.BOS.Core.Metadata.ControlElement.ControlAppearance> Controls { get; } = new Dictionary<string, Kingdee.BOS.Core.Metadata.ControlElement.ControlAppearance>(StringComparer.OrdinalIgnoreCase);
 
-        public Kingdee.BOS.Core.Metadata.ControlElement.ControlAppearance GetAppearance(string key) => key != null && this.Controls.TryGetValue(key, out var a) ? a : null;
-
         public List<Appearance> Appearances { get; private set; } = new List<Appearance>();
+
+        public void Add(FieldAppearance appearance) => this.Appearances.Add(appearance);
+
+        /// <summary>A control's appearance (the description's layout), else an entity's, a field's or a sized one.</summary>
+        public Appearance GetAppearance(string key) => key != null && this.Controls.TryGetValue(key, out var c) ? c : this.Appearances.FirstOrDefault(a => string.Equals(a.Key, key, StringComparison.OrdinalIgnoreCase));
+
+        public FieldAppearance GetFieldAppearance(string key) => this.Appearances.OfType<FieldAppearance>().FirstOrDefault(a => string.Equals(a.Key, key, StringComparison.OrdinalIgnoreCase));
+
+        public List<FieldAppearance> GetFieldAppearances() => this.Appearances.OfType<FieldAppearance>().ToList();
+
+        /// <summary>A field's appearance of the kind its description names ("appearance"), in tab order; a proxy entry's own layout lists its proxy fields.</summary>
+        internal void AddFieldAppearances(BusinessInfo info, JObject desc)
+        {
+            foreach (var f in (desc["fields"] as JArray ?? new JArray()).OfType<JObject>())
+            {
+                var field = info.GetField((string)f["key"]);
+                var app = field is ProxyField ? new Kingdee.BOS.Mobile.Metadata.FieldElement.MobileProxyFieldAppearance { SourceFieldAppearance = this.GetFieldAppearance(((ProxyField)field).SourceField?.Key) }
+                    : FieldAppearance.Create((string)f["appearance"]);
+                app.Key = field.Key;
+                app.Field = field;
+                app.EntityKey = field.EntityKey;
+                app.Tabindex = this.GetFieldAppearances().Count + 1;
+                this.Add(app);
+                (this.GetEntityAppearance(field.EntityKey) as Kingdee.BOS.Mobile.Metadata.EnitiyElement.MobileProxyEntryEntityAppearance)?.Layoutinfo.Add(app);
+            }
+        }
     }
 
     public class Appearance
@@ -247,6 +305,7 @@ namespace Kingdee.BOS.Core.Metadata.FormElement
     public class FormAppearance
     {
         public LocaleValue Caption { get; set; }
+        public Kingdee.BOS.Core.Metadata.BarElement.BarDataManager Menu { get; set; }
     }
 
     public class Form
@@ -264,6 +323,7 @@ namespace Kingdee.BOS.Core.Metadata.FormElement
         public string NameFieldKey { get; set; }
         public List<FormGroup> FormGroups { get; set; } = new List<FormGroup>();
         public string SubsysId { get; set; }
+        public string ParameterObjectId { get; set; }
     }
 
     /// <summary>Attachment menus locked by the value of a bill's status field.</summary>
@@ -293,6 +353,7 @@ namespace Kingdee.BOS.Core.Metadata.EntityElement
         public string Key { get; set; }
         public string EntryName { get; set; }
         public List<Field> Fields { get; private set; } = new List<Field>();
+        public LocaleValue Name { get; set; }
         public string TableName { get; set; }
         public string EntryPkFieldName { get; set; }
         public virtual EntityType EntityType => EntityType.Entity;
@@ -316,16 +377,24 @@ namespace Kingdee.BOS.Core.Metadata.EntityElement
         public override EntityType EntityType => EntityType.EntityType_Entry;
     }
 
+    public class SubEntryEntity : EntryEntity
+    {
+        public override EntityType EntityType => EntityType.EntityType_SubEntry;
+    }
+
     public enum EntityType
     {
         Entity,
         EntityType_Entry,
         EntityType_SubEntry,
+        EntityText,
     }
 
-    public class EntityAppearance
+    public class EntityAppearance : Kingdee.BOS.Core.Metadata.ControlElement.ControlAppearance { }
+
+    public class EntryEntityAppearance : EntityAppearance
     {
-        public string Key { get; set; }
+        public Kingdee.BOS.Core.Metadata.BarElement.BarDataManager Menu { get; set; }
     }
 }
 
@@ -338,7 +407,12 @@ namespace Kingdee.BOS.Core.Metadata.FieldElement
         public string FieldName { get => this.Key; }
         public LocaleValue Name { get; set; }
         public Entity Entity { get; set; }
-        public string EntityKey => this.Entity?.Key;
+        public string EntityKey { get => _entityKey ?? this.Entity?.Key; set => _entityKey = value; }
+        private string _entityKey;
+        public int FieldType { get; set; } = (int)Kingdee.BOS.Common.Entity.FieldType.Text;
+        public int FireUpdateEvent { get; set; }
+        public List<object> UpdateActions { get; private set; } = new List<object>();
+        public List<Field> ChildrenFields { get; private set; } = new List<Field>();
         /// <summary>1 when the description says the field must be filled before a save.</summary>
         public int MustInput { get; set; }
 
@@ -355,13 +429,20 @@ namespace Kingdee.BOS.Core.Metadata.FieldElement
         {
             switch ((type ?? "Text").ToLowerInvariant())
             {
-                case "basedata": return new BaseDataField();
+                case "basedata": return new BaseDataField { FieldType = (int)Kingdee.BOS.Common.Entity.FieldType.BaseData };
+                case "org": return new OrgField { FieldType = (int)Kingdee.BOS.Common.Entity.FieldType.BaseData };
+                case "lot": return new LotField { FieldType = (int)Kingdee.BOS.Common.Entity.FieldType.BaseData };
+                case "mulbasedata": return new MulBaseDataField();
+                case "decimal": return new DecimalField { FieldType = (int)Kingdee.BOS.Common.Entity.FieldType.Decimal };
+                case "integer": return new IntegerField { FieldType = (int)Kingdee.BOS.Common.Entity.FieldType.Integer };
+                case "datetime": return new DateTimeField { FieldType = (int)Kingdee.BOS.Common.Entity.FieldType.DateTime };
+                case "image": return new ImageField { FieldType = (int)Kingdee.BOS.Common.Entity.FieldType.Other };
+                case "proxy": return new Kingdee.BOS.Mobile.Metadata.FieldElement.MobileProxyField();
                 case "attachmentcount": return new AttachmentCountField();
                 case "combo": return new ComboField();
                 case "createdate": return new CreateDateField();
                 case "group": return new GroupField();
                 case "billstatus": return new BillStatusField();
-                case "lot": return new LotField();
                 default: return new TextField();
             }
         }
@@ -382,6 +463,57 @@ namespace Kingdee.BOS.Core.Metadata.FieldElement
 
         /// <summary>The number of the looked-up record: its Number property.</summary>
         public NumberProperty NumberProperty { get; } = new NumberProperty { PropertyName = "Number" };
+        public string OrgFieldKey { get; set; }
+        public string Filter { get; set; } = "";
+        public string ParentFormId { get; set; }
+        public List<object> AdvancedFilters { get; private set; } = new List<object>();
+        public BaseDataFieldController Controller => new BaseDataFieldController();
+    }
+
+    /// <summary>Builds a lookup's core filter: here the field's own filter.</summary>
+    public class BaseDataFieldController
+    {
+        public string BuildCoreFilter(Kingdee.BOS.Core.BasedataController.Args.BuildCoreFilterArgs args) => args.Field.Filter ?? "";
+    }
+
+    public class OrgField : BaseDataField { }
+
+    public class MulBaseDataField : BaseDataField { }
+
+    public class MulAssistantField : Field { }
+
+    public class LotField : BaseDataField
+    {
+        public enum Enum_InputModel
+        {
+            Auto,
+            Manual,
+        }
+
+        public string ControlFieldKey { get; set; }
+        public Enum_InputModel InputModel { get; set; }
+    }
+
+    public class DecimalField : Field { }
+
+    public class IntegerField : Field { }
+
+    public class DateTimeField : Field { }
+
+    public class ImageField : Field { }
+
+    public class BusinessFlowField : Field { }
+
+    public class MultiLangTextField : TextField { }
+
+    public class BasePropertyField : Field { }
+
+    public class RelatedFlexGroupField : Field { }
+
+    /// <summary>A field that shows another field (its SourceField).</summary>
+    public class ProxyField : Field
+    {
+        public Field SourceField { get; set; }
     }
 
     public class CreateDateField : Field { }
@@ -394,5 +526,95 @@ namespace Kingdee.BOS.Core.Metadata.FieldElement
         /// <summary>The caption of the item with that value, or empty.</summary>
         public string GetEnumItemName(object value)
             => Convert.ToString((this.EnumObject?["Items"] as DynamicObjectCollection)?.FirstOrDefault(i => Convert.ToString(i["Value"]) == Convert.ToString(value))?["Caption"]);
+    }
+}
+
+namespace Kingdee.BOS.Core.Metadata.BarElement
+{
+    /// <summary>A menu: its bar items by key.</summary>
+    public class BarDataManager
+    {
+        public List<BarItem> BarItems { get; private set; } = new List<BarItem>();
+
+        internal static BarDataManager From(JToken keys)
+        {
+            var menu = new BarDataManager();
+            foreach (var key in keys as JArray ?? new JArray()) menu.BarItems.Add(new BarItem { Key = (string)key });
+            return menu;
+        }
+    }
+
+    public class BarItem
+    {
+        public string Key { get; set; }
+    }
+}
+
+namespace Kingdee.BOS.Core.Metadata.ControlElement
+{
+    public class ToolBarCtrlAppearance : ControlAppearance
+    {
+        public Kingdee.BOS.Core.Metadata.BarElement.BarDataManager Menu { get; set; }
+    }
+
+    public class FieldAppearance : ControlAppearance
+    {
+        public Field Field { get; set; }
+        public string Container { get; set; }
+        public string EntityKey { get; set; }
+        public new LocaleValue Width { get; set; }
+        public new LocaleValue Height { get; set; }
+        public LocaleValue LabelWidth { get; set; }
+        public object Font { get; set; }
+        public int Visible { get; set; } = -1;
+        public string VisibleExt { get; set; }
+        public int Locked { get; set; }
+        public string LockedExt { get; set; }
+        public int ZOrderIndex { get; set; }
+        public int Tabindex { get; set; }
+
+        /// <summary>An appearance of the kind a description names: textarea, largetext, richtext, file, attachment, picture (plain when none).</summary>
+        public static FieldAppearance Create(string kind)
+        {
+            switch (kind)
+            {
+                case "textarea": return new TextAreaFieldAppearance();
+                case "largetext": return new LargeTextFieldAppearance();
+                case "richtext": return new LargeRichTextFieldAppearance();
+                case "file": return new FileUpdateFieldAppearance();
+                case "attachment": return new AttachmentFieldAppearance();
+                case "picture": return new PictureFieldAppearance();
+                default: return new FieldAppearance();
+            }
+        }
+    }
+
+    public class TextAreaFieldAppearance : FieldAppearance { }
+
+    public class LargeTextFieldAppearance : FieldAppearance { }
+
+    public class LargeRichTextFieldAppearance : FieldAppearance { }
+
+    public class FileUpdateFieldAppearance : FieldAppearance { }
+
+    public class AttachmentFieldAppearance : FieldAppearance { }
+
+    public class PictureFieldAppearance : FieldAppearance { }
+}
+
+namespace Kingdee.BOS.Core.BasedataController.Args
+{
+    public class BuildCoreFilterArgs
+    {
+        public BuildCoreFilterArgs(Kingdee.BOS.Core.DynamicForm.IDynamicFormModel model, BaseDataField field, DynamicObject row)
+        {
+            this.Model = model;
+            this.Field = field;
+            this.Row = row;
+        }
+
+        public Kingdee.BOS.Core.DynamicForm.IDynamicFormModel Model { get; private set; }
+        public BaseDataField Field { get; private set; }
+        public DynamicObject Row { get; private set; }
     }
 }

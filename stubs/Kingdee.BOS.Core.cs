@@ -11,6 +11,15 @@ using Kingdee.BOS.Orm.DataEntity;
 using HostStandIn;
 using Kingdee.BOS.Core.DynamicForm.PlugIn.ControlModel;
 
+namespace Kingdee.BOS.Core
+{
+    public static class FormConst
+    {
+        /// <summary>The property of a base data record that holds its master id.</summary>
+        public const string MASTER_ID = "MasterId";
+    }
+}
+
 namespace Kingdee.BOS.Core.DynamicForm
 {
     public interface IDynamicFormView
@@ -45,7 +54,13 @@ namespace Kingdee.BOS.Core.DynamicForm
         void SendDynamicFormAction(IDynamicFormView view);
         void SetFormTitle(string title);
         void ReturnToParentWindow(object returnData);
+        void UpdateValue(string key, int row, object value);
+        void SetItemValueByID(string key, object id, int row);
+        void SetItemValueByNumber(string key, string number, int row);
         IDynamicFormView GetView(string pageId);
+        void SendAynDynamicFormAction(IDynamicFormView view);
+        Control GetMainBarItem(string key);
+        Control GetBarItem(string controlKey, string key);
     }
 
     public interface IDynamicFormModel
@@ -70,6 +85,9 @@ namespace Kingdee.BOS.Core.DynamicForm
         List<Kingdee.BOS.Core.Permission.PermissionAuthResult> FuncPermissionAuth(string[] pkIds, string permissionItemId);
         void BatchCreateNewEntryRow(string entityKey, int count);
         void DeleteEntryData(string entityKey);
+        bool DataChanged { get; set; }
+        object GetValue(Field field, int row);
+        void CreateNewEntryRow(Entity entity, int row);
         void DeleteEntryRow(string entityKey, int row);
         DynamicObjectCollection GetEntityDataObject(Entity entity);
         void SetItemValueByNumber(string key, string number, int row);
@@ -89,6 +107,7 @@ namespace Kingdee.BOS.Core.DynamicForm
         public OperationStatus Status { get; set; }
         public OpenStyle OpenStyle { get; private set; } = new OpenStyle();
         public string Caption { get; set; }
+        public FormMetadata FormMetaData { get; set; }
 
         public object GetCustomParameter(string key)
         {
@@ -174,6 +193,12 @@ namespace Kingdee.BOS.Core.DynamicForm
         bool IsSuccess { get; set; }
         List<DynamicObject> SuccessDataEnity { get; }
         OperateResultCollection OperateResult { get; }
+        List<ValidationErrorInfo> ValidationErrors { get; }
+    }
+
+    public class ValidationErrorInfo
+    {
+        public string Message { get; set; }
     }
 
     public class OperationResult : IOperationResult
@@ -181,6 +206,7 @@ namespace Kingdee.BOS.Core.DynamicForm
         public bool IsSuccess { get; set; } = true;
         public List<DynamicObject> SuccessDataEnity { get; private set; } = new List<DynamicObject>();
         public OperateResultCollection OperateResult { get; private set; } = new OperateResultCollection();
+        public List<ValidationErrorInfo> ValidationErrors { get; private set; } = new List<ValidationErrorInfo>();
     }
 
     public class FormResult
@@ -218,13 +244,12 @@ namespace Kingdee.BOS.Core.List
     {
         public int ListType { get; set; }
         public Kingdee.BOS.Core.CommonFilter.ListRegularFilterParameter ListFilterParameter { get; set; } = new Kingdee.BOS.Core.CommonFilter.ListRegularFilterParameter();
+        public long UseOrgId { get; set; }
     }
 }
 
 namespace Kingdee.BOS.Core.Bill
 {
-    public interface IBillView : Kingdee.BOS.Core.DynamicForm.IDynamicFormView { }
-
     public class BillShowParameter : Kingdee.BOS.Core.DynamicForm.DynamicFormShowParameter { }
 
     /// <summary>What a bill form is opened with: the show parameter's settings and the record's key.</summary>
@@ -268,6 +293,21 @@ namespace Kingdee.BOS.Core.Objects.WeiXin
     }
 }
 
+namespace Kingdee.BOS.Core.Bill
+{
+    /// <summary>A bill's view: its style manager says which controls show and take input.</summary>
+    public interface IBillView : Kingdee.BOS.Core.DynamicForm.IDynamicFormView
+    {
+        IStyleManager StyleManager { get; }
+    }
+
+    public interface IStyleManager
+    {
+        bool GetVisible(Kingdee.BOS.Core.Metadata.Appearance appearance);
+        bool GetEnabled(Kingdee.BOS.Core.Metadata.Appearance appearance);
+    }
+}
+
 namespace Kingdee.BOS.Core.DynamicForm.PlugIn
 {
     using Kingdee.BOS.Core.DynamicForm.PlugIn.Args;
@@ -305,6 +345,12 @@ namespace Kingdee.BOS.Core.DynamicForm.PlugIn
         public virtual void AfterBarItemClick(AfterBarItemClickEventArgs e) { }
         public virtual void EntryButtonCellClick(EntryButtonCellClickEventArgs e) { }
         public virtual void BeforeDoOperation(BeforeDoOperationEventArgs e) { }
+        public virtual void OnSetBusinessInfo(SetBusinessInfoArgs e) { }
+        public virtual void OnSetLayoutInfo(SetLayoutInfoArgs e) { }
+        public virtual void EntryBarItemClick(BarItemClickEventArgs e) { }
+        public virtual void TreeNodeClick(TreeNodeArgs e) { }
+        public virtual void TreeNodeDoubleClick(TreeNodeArgs e) { }
+        public virtual List<TreeNode> GetTreeViewData(TreeNodeArgs e) => null;
     }
 
     /// <summary>Base of the forms only administrators use; the host checks the user's rights before it opens them.</summary>
@@ -377,6 +423,8 @@ namespace Kingdee.BOS.Core.DynamicForm.PlugIn.Args
     public class BeforeF7SelectEventArgs : EventArgs
     {
         public string FieldKey { get; set; }
+        public BaseDataField BaseDataField { get; set; }
+        public DynamicFormShowParameter DynamicFormShowParameter { get; set; }
         public int Row { get; set; }
         public bool Cancel { get; set; }
         public ListShowParameterFilter ListFilterParameter { get; set; } = new Kingdee.BOS.Core.CommonFilter.ListRegularFilterParameter();
@@ -467,6 +515,17 @@ namespace Kingdee.BOS.Core.DynamicForm.PlugIn.Args
         public DynamicObject DataEntity { get; set; }
     }
 
+    public class SetBusinessInfoArgs : EventArgs
+    {
+        public BusinessInfo BusinessInfo { get; set; }
+        public BusinessInfo BillBusinessInfo { get; set; }
+    }
+
+    public class SetLayoutInfoArgs : EventArgs
+    {
+        public LayoutInfo LayoutInfo { get; set; }
+    }
+
     public class AfterBarItemClickEventArgs : EventArgs
     {
         public string BarItemKey { get; set; }
@@ -476,6 +535,11 @@ namespace Kingdee.BOS.Core.DynamicForm.PlugIn.Args
     {
         public string FieldKey { get; set; }
         public int Row { get; set; }
+    }
+
+    public class TreeNodeArgs : EventArgs
+    {
+        public string NodeId { get; set; }
     }
 }
 
@@ -507,7 +571,7 @@ namespace Kingdee.BOS.Core.DynamicForm.PlugIn.ControlModel
 
         /// <summary>The control's look; what code sets on it goes into the log.</summary>
         public Kingdee.BOS.Core.Metadata.ControlElement.ControlAppearance ControlAppearance
-            => _appearance ?? (_appearance = this.View?.LayoutInfo?.GetAppearance(this.Key) ?? new Kingdee.BOS.Core.Metadata.ControlElement.ControlAppearance { Key = this.Key });
+            => _appearance ?? (_appearance = this.View?.LayoutInfo?.GetAppearance(this.Key) as Kingdee.BOS.Core.Metadata.ControlElement.ControlAppearance ?? new Kingdee.BOS.Core.Metadata.ControlElement.ControlAppearance { Key = this.Key });
 
         public virtual void SetLeft(int left) => this.Write("left", left);
     }
@@ -522,11 +586,18 @@ namespace Kingdee.BOS.Core.DynamicForm.PlugIn.ControlModel
         public void SelectRows(int[] rows) => this.Write("selectrows", rows);
 
         public void SetCellsForecolor(string fieldKey, List<KeyValuePair<int, string>> rowColors) => this.Write(fieldKey + ".forecolor", rowColors.Select(c => c.Key + " " + c.Value));
+
+        public void SetFocusRowIndex(int row) => this.Write("focusrow", row);
     }
 
     public class ListView : Control
     {
         public void SetItems<T>(List<T> items) => this.Write("items", items);
+    }
+
+    public class Container : Control
+    {
+        public void AddControls(LayoutInfo layout) => this.Write("addcontrols", layout.GetFieldAppearances().Select(a => a.Key));
     }
 }
 
@@ -559,9 +630,8 @@ namespace Kingdee.BOS.Core.Base.PlugIn
 
 namespace Kingdee.BOS.Core.Metadata.ControlElement
 {
-    public class ControlAppearance
+    public class ControlAppearance : Appearance
     {
-        public string Key { get; set; }
 
         public string BackColor { set => Host.Write(this.Key + ".backcolor " + Host.ToJson(value)); }
 

@@ -126,11 +126,36 @@ namespace Kingdee.BOS.Mobile.Bill
 
 namespace Kingdee.BOS.Mobile
 {
-    public class MobileBillView : FormView, Kingdee.BOS.Mobile.Bill.IMobileBillView, Kingdee.BOS.Core.Bill.IBillView
+    using Kingdee.BOS.Core.Bill;
+    using Kingdee.BOS.Core.Metadata;
+    using Kingdee.BOS.Core.Metadata.ControlElement;
+    using Kingdee.BOS.Mobile.Bill;
+
+    /// <summary>A mobile bill: its bill view and model are its own; the source form is the one its description names as
+    /// "source" (its own when none); its style manager shows a field unless the appearance hides it (Visible 0) and lets
+    /// it take input unless it is locked.</summary>
+    public class MobileBillView : FormView, IMobileBillView, IBillView, IStyleManager
     {
-        public Kingdee.BOS.Core.Bill.IBillView BillView => this;
+        public IBillView BillView => this;
 
         public IDynamicFormModel BillModel => this.Model;
+
+        public IStyleManager StyleManager => this;
+
+        public FormMetadata SourceformMetadata
+        {
+            get
+            {
+                Newtonsoft.Json.Linq.JObject desc;
+                this.Host.Forms.TryGetValue(this.OpenParameter.FormId ?? "", out desc);
+                var source = (string)desc?["source"];
+                return source == null ? this.Metadata : this.Host.GetMetadata(source);
+            }
+        }
+
+        public bool GetVisible(Appearance appearance) => !(appearance is FieldAppearance) || ((FieldAppearance)appearance).Visible != 0;
+
+        public bool GetEnabled(Appearance appearance) => !(appearance is FieldAppearance) || ((FieldAppearance)appearance).Locked == 0;
     }
 }
 
@@ -247,6 +272,8 @@ namespace Kingdee.BOS.Core.List.PlugIn
         public Kingdee.BOS.Core.List.IListView ListView => this.View as Kingdee.BOS.Core.List.IListView;
 
         public virtual void OnFormatRowConditions(Kingdee.BOS.Core.List.PlugIn.Args.ListFormatConditionArgs args) { }
+
+        public virtual void ListRowDoubleClick(Kingdee.BOS.Core.List.PlugIn.Args.ListRowDoubleClickArgs e) { }
     }
 }
 
@@ -288,6 +315,24 @@ namespace Kingdee.BOS.Mobile.Metadata.EnitiyElement
     public class MobileProxyEntryEntityAppearance : Kingdee.BOS.Core.Metadata.EntityElement.EntityAppearance
     {
         public Kingdee.BOS.Core.Metadata.EntityElement.EntityAppearance SourceEntryEntityAppearance { get; set; }
+        /// <summary>The layout of its proxy fields.</summary>
+        public Kingdee.BOS.Core.Metadata.LayoutInfo Layoutinfo { get; set; } = new Kingdee.BOS.Core.Metadata.LayoutInfo();
+    }
+
+    /// <summary>A mobile entry that shows the rows of a bill's entry (SourceEntityKey) through proxy fields.</summary>
+    public class MobileProxyEntryEntity : Kingdee.BOS.Core.Metadata.EntityElement.EntryEntity
+    {
+        public string SourceEntityKey { get; set; }
+    }
+}
+
+namespace Kingdee.BOS.Mobile.Metadata.FieldElement
+{
+    public class MobileProxyField : Kingdee.BOS.Core.Metadata.FieldElement.ProxyField { }
+
+    public class MobileProxyFieldAppearance : Kingdee.BOS.Core.Metadata.ControlElement.FieldAppearance
+    {
+        public Kingdee.BOS.Core.Metadata.ControlElement.FieldAppearance SourceFieldAppearance { get; set; }
     }
 }
 

@@ -25,6 +25,7 @@ namespace Kingdee.BOS.ServiceHelper
         public static DynamicObject[] Load(Context ctx, object[] ids, DynamicObjectType type)
             => ids.Select(id => Host.Current.Store.Find(type.Name, id)).Where(r => r != null).Select(r => Copy(type.Name, r)).ToArray();
 
+
         public static DynamicObject LoadSingle(Context ctx, object pk, DynamicObjectType type, OQLFilter filter = null) => Single(type.Name, pk, filter);
 
         public static DynamicObject LoadSingle(Context ctx, object pk, BusinessInfo info, OQLFilter filter = null) => Single(info.FormId, pk, filter);
@@ -156,8 +157,23 @@ namespace Kingdee.BOS.ServiceHelper
         public static DynamicObjectCollection GetDynamicObjectCollection(Context ctx, QueryBuilderParemeter para, List<SqlParam> paramList = null)
         {
             var coll = new DynamicObjectCollection();
-            coll.AddRange(Host.Current.Store.Query(para.FormId, para.FilterClauseWihtKey, SqlParam.ToDictionary(paramList)).Select(r => Project(r, para.SelectItems)));
+            var keys = para.SelectItems.Select(i => i.Key).ToList();
+            coll.AddRange(Host.Current.Store.Rows(para.FormId).SelectMany(r => Flatten(r, keys)).Where(r => Filter.Match(r, para.FilterClauseWihtKey, SqlParam.ToDictionary(paramList))).Select(r => Project(r, para.SelectItems)));
             return coll;
+        }
+
+        /// <summary>A stored bill with entry rows: a selected key that only the entry rows hold gives one row per entry row (the head's values with the row's).</summary>
+        private static IEnumerable<DynamicObject> Flatten(DynamicObject row, List<string> keys)
+        {
+            var entry = row.Keys.Select(k => row[k] as DynamicObjectCollection).FirstOrDefault(c => c != null && c.Count > 0 && keys.Any(k => !row.Contains(k) && c[0].Contains(k)));
+            if (entry == null) return new[] { row };
+            return entry.Select(e =>
+            {
+                var flat = new DynamicObject();
+                foreach (var k in row.Keys.Where(k => !(row[k] is DynamicObjectCollection))) flat[k] = row[k];
+                foreach (var k in e.Keys) flat[k] = e[k];
+                return flat;
+            }).ToList();
         }
 
         /// <summary>A query row holds the selected fields in order ([0] the first); "A.B" reads B of the record in A, as column A_B.</summary>
@@ -230,6 +246,16 @@ namespace Kingdee.BOS.ServiceHelper
             var row = rows.FirstOrDefault(r => Convert.ToInt64(r["UserId"]) == userId && Convert.ToString(r["Key"]) == key);
             if (row == null) rows.Add(row = new DynamicObject { ["UserId"] = userId, ["Key"] = key });
             row["Value"] = value;
+        }
+
+        /// <summary>The user's parameters of a form: the UserParameter row (UserId, Key = form id), as an object of the parameter form's type.</summary>
+        public static DynamicObject Load(Context ctx, BusinessInfo info, long userId, string formId, string key)
+        {
+            var row = Host.Current.Store.Rows("UserParameter").FirstOrDefault(r => Convert.ToInt64(r["UserId"]) == userId && Convert.ToString(r["Key"]) == formId);
+            if (row == null) return null;
+            var obj = new DynamicObject(info.GetDynamicObjectType());
+            foreach (var k in row.Keys) obj[k] = row[k];
+            return obj;
         }
     }
 

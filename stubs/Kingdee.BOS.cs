@@ -49,7 +49,7 @@ namespace Kingdee.BOS
 
         public int CompareTo(object obj) => string.CompareOrdinal(this.ToString(), obj?.ToString());
 
-        public static explicit operator string(LocaleValue value) => value?.ToString();
+        public static implicit operator string(LocaleValue value) => value?.ToString();
     }
 
     /// <summary>Marks a plug-in the platform may reload while running.</summary>
@@ -149,6 +149,39 @@ namespace Kingdee.BOS.Util
         public static string Object2String(object value) => value?.ToString() ?? "";
 
         public static string GetString(object value) => value?.ToString() ?? "";
+
+        /// <summary>A deep copy of an object graph (shared references stay shared in the copy).</summary>
+        public static object CreateCopy(object value) => Copy(value, new Dictionary<object, object>(new SameReference()));
+
+        private static object Copy(object value, Dictionary<object, object> done)
+        {
+            if (value == null || value is string || value is Type || value is Delegate || value.GetType().IsPrimitive || value.GetType().IsEnum || value is decimal || value is DateTime || value is IEqualityComparer<string>) return value;
+            object copy;
+            if (done.TryGetValue(value, out copy)) return copy;
+            var type = value.GetType();
+            if (type.IsArray)
+            {
+                var array = (Array)value;
+                var newArray = (Array)array.Clone();
+                done[value] = newArray;
+                if (!type.GetElementType().IsPrimitive)
+                    for (int i = 0; i < array.Length; i++) newArray.SetValue(Copy(array.GetValue(i), done), i);
+                return newArray;
+            }
+            copy = System.Runtime.Serialization.FormatterServices.GetUninitializedObject(type);
+            done[value] = copy;
+            for (var t = type; t != null; t = t.BaseType)
+                foreach (var f in t.GetFields(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.DeclaredOnly))
+                    f.SetValue(copy, Copy(f.GetValue(value), done));
+            return copy;
+        }
+
+        private class SameReference : IEqualityComparer<object>
+        {
+            public new bool Equals(object a, object b) => ReferenceEquals(a, b);
+
+            public int GetHashCode(object o) => System.Runtime.CompilerServices.RuntimeHelpers.GetHashCode(o);
+        }
     }
 
     public static class PathUtils
@@ -192,5 +225,19 @@ namespace Kingdee.BOS.Mobile.Metadata.ControlDataEntity
         public string FKey { get; set; }
         public LocaleValue FCaption { get; set; }
         public string FIcon { get; set; }
+    }
+}
+
+namespace Kingdee.BOS.Common.Entity
+{
+    /// <summary>The platform's field type codes (a field's FieldType).</summary>
+    public enum FieldType
+    {
+        Text = 1,
+        Integer = 2,
+        Decimal = 3,
+        DateTime = 4,
+        BaseData = 5,
+        Other = 9,
     }
 }

@@ -62,3 +62,11 @@ namespace Kingdee.BOS.Metadata.EntityElement { internal class NamespaceMarker { 
 namespace Kingdee.BOS.Core.Util { internal class NamespaceMarker { } }
 namespace Kingdee.BOS.Mobile.Metadata.FormElement { internal class NamespaceMarker { } }
 namespace Kingdee.BOS.Core.List.ShowParameter { internal class NamespaceMarker { } }
+namespace Kingdee.BOS.Core.Metadata.DataEntity { internal class NamespaceMarker { } }
+namespace Kingdee.BOS.Core.Metadata.DataEntity.ElementExtend { internal class NamespaceMarker { } }
+namespace Kingdee.BOS.Mobile.Web.Job { internal class NamespaceMarker { } }
+namespace Kingdee.BOS.Web { internal class NamespaceMarker { } }
+namespace Kingdee.BOS.Web.Core { internal class NamespaceMarker { } }
+namespace Kingdee.BOS.Core.Metadata.KeyElement { internal class NamespaceMarker { } }
+namespace Kingdee.BOS.ResultEntity { internal class NamespaceMarker { } }
+namespace Kingdee.BOS.Contracts.Mutable { internal class NamespaceMarker { } }

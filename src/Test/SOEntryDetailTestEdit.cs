@@ -73,6 +73,8 @@ namespace Kingdee.BOS.Mobile.FormPlugIns.Test
 
         public override void BeforeF7Select(BeforeF7SelectEventArgs e)
         {
+            // The base class checks lot lookups (organisation and material first); the override had left it out.
+            base.BeforeF7Select(e);
             if (e.FieldKey == "FEntryMaterialId")//物料F7
             {
                 // Limits the material picker to the source line's organisation; a value of 0 or
