@@ -5,6 +5,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using Kingdee.BOS;
+using Kingdee.BOS.Core;
 using Kingdee.BOS.Core.DynamicForm;
 using Kingdee.BOS.Core.DynamicForm.PlugIn;
 using Kingdee.BOS.Core.DynamicForm.PlugIn.Args;
@@ -134,7 +135,7 @@ namespace HostStandIn
             {
                 if (method == "BarItemClick" && string.Equals((string)json?["BarItemKey"], "tbSave", StringComparison.OrdinalIgnoreCase) && this.PlugIns.Any(p => p is Kingdee.BOS.Core.Bill.PlugIn.AbstractBillPlugIn))
                     this.Save();
-                this.AfterEvent(method, args);
+                if (!this.OpenFlexEditor(args as BeforeF7SelectEventArgs)) this.AfterEvent(method, args);
             }
             return args;
         }
@@ -314,6 +315,23 @@ namespace HostStandIn
         public void SetFormTitle(string title) => HostStandIn.Host.Write("title " + title);
 
         public void ReturnToParentWindow(object returnData) => this.ReturnToParentWindow(new FormResult(returnData));
+
+        /// <summary>F7 on a flex field of a row opens its pop-up (bound to the field's editForm) with the row's attributes.</summary>
+        private bool OpenFlexEditor(BeforeF7SelectEventArgs e)
+        {
+            var field = this.BusinessInfo.GetField(e?.FieldKey) as RelatedFlexGroupField;
+            if (field == null) return false;
+            var parameter = new DynamicFormShowParameter { FormId = field.EditForm };
+            parameter.CustomParams["__objList"] = field.Items.Select(k => new DynamicObject { ["FDataFieldName"] = k }).ToList();
+            parameter.CustomParams["__flexfieldapp"] = field.CreateAppearance();
+            parameter.CustomParams["__rowIndex"] = e.Row;
+            parameter.CustomParams[FormConst.PlugIns] = this.PlugIns.ToList();
+            HostStandIn.Host.Write("showform " + field.EditForm + " flex " + field.Key + "[" + e.Row + "]");
+            this.Host.Open(parameter, null, this);
+            return true;
+        }
+
+        public void RemovePlugIn(AbstractDynamicFormPlugIn plugIn) => this.PlugIns.Remove(plugIn);
 
         /// <summary>Builds a control for each field of the form through the builder plug-ins, and sends it to the client.</summary>
         private void BuildControls()
@@ -543,6 +561,8 @@ namespace HostStandIn
         {
             for (int i = 0; i < count; i++) this.CreateNewEntryRow(entityKey);
         }
+
+        public bool IsFlexField(string key) => key != null && key.StartsWith("$$");
 
         public void DeleteEntryData(string entityKey)
         {

@@ -342,8 +342,6 @@ namespace Kingdee.BOS.Mobile.PlugIn
         public new IMobileListView View => (IMobileListView)base.View;
         public IListModel ListModel => this.View.Model;
 
-        public virtual void OnSetBusinessInfo(SetBusinessInfoArgs e) { }
-        public virtual void OnSetLayoutInfo(SetLayoutInfoArgs e) { }
         public virtual void ListInitialize(ListInitializeEventArgs e) { }
         public virtual void ListCreateColumns(ListCreateColumnsEventArgs e) { }
         public virtual void PrepareFilterParameter(FilterArgs e) { }

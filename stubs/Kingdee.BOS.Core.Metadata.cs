@@ -61,6 +61,14 @@ namespace Kingdee.BOS.Core.Metadata
                 }
                 if (field is LotField) ((LotField)field).ControlFieldKey = (string)f["control"];
                 if (field is ProxyField) ((ProxyField)field).SourceField = info.GetField((string)f["source"]);
+                if (field is RelatedFlexGroupField)
+                {
+                    var flex = (RelatedFlexGroupField)field;
+                    foreach (var a in (f["attributes"] as JArray ?? new JArray()).OfType<JObject>())
+                        flex.Attributes.Add(new TextField { Key = (string)a["key"], PropertyName = (string)a["key"], Name = new LocaleValue((string)a["name"] ?? (string)a["key"]) });
+                    flex.Items = f["items"] != null ? f["items"].Select(i => (string)i).ToList() : flex.Attributes.Select(a => a.Key).ToList();
+                    flex.EditForm = (string)f["editForm"];
+                }
                 if (field is ComboField)
                 {
                     var items = new DynamicObjectCollection();
@@ -188,6 +196,8 @@ namespace Kingdee.BOS.Core.Metadata
 
         /// <summary>The layout of the controls the description names.</summary>
         public Dictionary<string, Kingdee.BOS.Core.Metadata.ControlElement.ControlAppearance> Controls { get; } = new Dictionary<string, Kingdee.BOS.Core.Metadata.ControlElement.ControlAppearance>(StringComparer.OrdinalIgnoreCase);
+
+        public bool ContainsKey(string key) => this.GetFieldAppearance(key) != null;
 
         public List<Appearance> Appearances { get; private set; } = new List<Appearance>();
 
@@ -440,6 +450,7 @@ namespace Kingdee.BOS.Core.Metadata.FieldElement
                 case "proxy": return new Kingdee.BOS.Mobile.Metadata.FieldElement.MobileProxyField();
                 case "attachmentcount": return new AttachmentCountField();
                 case "combo": return new ComboField();
+                case "flex": return new RelatedFlexGroupField();
                 case "createdate": return new CreateDateField();
                 case "group": return new GroupField();
                 case "billstatus": return new BillStatusField();
@@ -471,7 +482,7 @@ namespace Kingdee.BOS.Core.Metadata.FieldElement
     }
 
     /// <summary>Builds a lookup's core filter: here the field's own filter.</summary>
-    public class BaseDataFieldController
+    public partial class BaseDataFieldController
     {
         public string BuildCoreFilter(Kingdee.BOS.Core.BasedataController.Args.BuildCoreFilterArgs args) => args.Field.Filter ?? "";
     }
@@ -507,8 +518,6 @@ namespace Kingdee.BOS.Core.Metadata.FieldElement
     public class MultiLangTextField : TextField { }
 
     public class BasePropertyField : Field { }
-
-    public class RelatedFlexGroupField : Field { }
 
     /// <summary>A field that shows another field (its SourceField).</summary>
     public class ProxyField : Field

@@ -17,6 +17,9 @@ namespace Kingdee.BOS.Core
     {
         /// <summary>The property of a base data record that holds its master id.</summary>
         public const string MASTER_ID = "MasterId";
+
+        /// <summary>The custom parameter that hands a pop-up its parent's plug-ins.</summary>
+        public const string PlugIns = "PlugIns";
     }
 }
 
@@ -53,6 +56,7 @@ namespace Kingdee.BOS.Core.DynamicForm
         IEntryState GetEntryState(string entityKey);
         void SendDynamicFormAction(IDynamicFormView view);
         void SetFormTitle(string title);
+        void RemovePlugIn(AbstractDynamicFormPlugIn plugIn);
         void ReturnToParentWindow(object returnData);
         void UpdateValue(string key, int row, object value);
         void SetItemValueByID(string key, object id, int row);
@@ -88,6 +92,7 @@ namespace Kingdee.BOS.Core.DynamicForm
         bool DataChanged { get; set; }
         object GetValue(Field field, int row);
         void CreateNewEntryRow(Entity entity, int row);
+        bool IsFlexField(string key);
         void DeleteEntryRow(string entityKey, int row);
         DynamicObjectCollection GetEntityDataObject(Entity entity);
         void SetItemValueByNumber(string key, string number, int row);

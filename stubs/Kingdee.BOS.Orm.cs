@@ -133,7 +133,18 @@ namespace Kingdee.BOS.Orm.DataEntity
 
 namespace Kingdee.BOS.Orm.Metadata.DataEntity
 {
-    public class DynamicObjectType
+    public interface IDataEntityType
+    {
+        string Name { get; }
+        DynamicPropertyCollection Properties { get; }
+    }
+
+    public interface ISimpleProperty
+    {
+        object GetValue(object obj);
+    }
+
+    public class DynamicObjectType : IDataEntityType
     {
         public DynamicObjectType(string name)
         {
@@ -174,6 +185,13 @@ namespace Kingdee.BOS.Orm.Metadata.DataEntity
         public void SetValue(DynamicObject obj, object value) => obj[this.Name] = value;
 
         public T GetValue<T>(DynamicObject obj) => (T)obj[this.Name];
+
+        /// <summary>The type of a property holding a data object (null for a simple property).</summary>
+        public IDataEntityType ComplexPropertyType { get; set; }
+
+        public List<Attribute> Attributes { get; private set; } = new List<Attribute>();
+
+        public object[] GetCustomAttributes(Type type, bool inherit) => this.Attributes.Where(type.IsInstanceOfType).Cast<object>().ToArray();
     }
 
     public class DynamicCollectionProperty : DynamicProperty

@@ -110,6 +110,8 @@ namespace Kingdee.BOS.Mobile.FormPlugIns.Business
         /// <param name="e"></param>
         public override void OnSetBusinessInfo(SetBusinessInfoArgs e)
         {
+            // The parent is kept here, where the form opens: FillFlexText and every edit read it.
+            _parentView = this.View.ParentFormView;
             _objList = this.View.OpenParameter.GetCustomParameter("__objList") as List<DynamicObject>;
             _flexFieldApp = this.View.OpenParameter.GetCustomParameter("__flexfieldapp") as RelatedFlexGroupFieldAppearance;
             // A missing "__rowIndex" converts to 0 and so targets the first parent row.
