@@ -9,7 +9,7 @@ namespace FormPlugIns.Tests
     {
         private static string Activities(string day1, string day2) => (@"{
           'store': { 'CRM_ACTIVITY': [
-            { 'Id': 501, 'FName': 'A', 'FPlanStartTime': '" + day1 + @" 09:00:00', 'FEssentiality': { 'FDataValue': '很重要' }, 'FStatus': '1' },
+            { 'Id': 501, 'FName': 'A', 'FPlanStartTime': '" + day1 + @" 00:00:00', 'FEssentiality': { 'FDataValue': '很重要' }, 'FStatus': '1' },
             { 'Id': 502, 'FName': 'B', 'FPlanStartTime': '" + day2 + @" 14:00:00', 'FEssentiality': { 'FDataValue': '一般' }, 'FStatus': '2' },
             { 'Id': 503, 'FName': 'C', 'FPlanStartTime': '2024-03-20 10:00:00', 'FEssentiality': { 'FDataValue': '重要' }, 'FStatus': '1' } ] },
           'forms': { 'CRM_ACTIVITY': { 'fields': [ { 'key': 'FStatus', 'type': 'combo', 'items': [ { 'value': '1', 'caption': '未开始' }, { 'value': '2', 'caption': '进行中' } ] } ] } },
