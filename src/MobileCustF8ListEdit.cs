@@ -72,7 +72,8 @@ namespace Kingdee.BOS.Mobile.FormPlugIns
             var listFilter = OQLFilter.CreateHeadEntityFilter("FIsSys=0");
             var dyns = MobileServiceHelper.GetCustF8List(this.Context, listFilter);
             // The grid starts empty, so the row created on each pass has index i. That is why i is
-            // used as the row index in the SetValue calls.
+            // used as the row index in the SetValue calls. Loading is not an edit: no DataChanged.
+            this.Model.BeginIniti();
             for (int i = 0; i < dyns.Count; i++)
             {
                 // Creating the row runs AfterCreateNewEntryRow, which marks it new (FStatus 1)
@@ -92,6 +93,7 @@ namespace Kingdee.BOS.Mobile.FormPlugIns
                 Model.SetValue("FIsSys", dyns[i]["FISSYS"], i);
 
             }
+            this.Model.EndIniti();
             this.View.UpdateView(C_ENTITY_KEY);
         }
 

@@ -355,7 +355,7 @@ namespace Kingdee.BOS.Mobile.PlugIn
     /// The list view: its rows are the stored records of the form named by the custom parameter
     /// FormId (else the list's own form), filtered and sorted, one page at a time; its selection is
     /// that of its list control FList. Client events: EntityRowClick and ListRowDoubleClick {Row}
-    /// select the row first (IsMultiSelect: toggle), OnEntityPageChange {PageIndex} and
+    /// select the row first (IsMultiSelect: add; a click on a selected row clears it), OnEntityPageChange {PageIndex} and
     /// OnEntityRefresh load the page first.
     /// </summary>
     public class MobileListView : FormView, IMobileListView
@@ -403,8 +403,8 @@ namespace Kingdee.BOS.Mobile.PlugIn
             var filter = ((ListModel)this.Model).FilterParameter;
             var columns = this.ListAppearance?.Columns ?? new List<string>();
             if (filter.ColumnInfo.Count == 0) filter.ColumnInfo.AddRange(columns.Select(k => new ColumnField { Key = k }));
-            var custom = this.OpenParameter.GetCustomParameter("CustomFilter") as string;
-            if (custom != null) filter.CustomFilter = (DynamicObject)Store.FromJson(JToken.Parse(custom));
+            if (string.IsNullOrWhiteSpace(filter.FilterString)) filter.FilterString = (this.OpenParameter as ListShowParameter)?.ListFilterParameter?.Filter ?? "";
+            filter.CustomFilter = this.OpenParameter.GetCustomParameter("CustomFilter") as DynamicObject ?? filter.CustomFilter;
             var pre = new PreOpenFormEventArgs { Context = this.Context, OpenParameter = this.OpenParameter, ParentView = this.ParentFormView ?? this };
             this.Fire(p => p.PreOpenForm(pre));
             if (pre.Cancel) { this.Close(); return; }
@@ -431,7 +431,7 @@ namespace Kingdee.BOS.Mobile.PlugIn
             var parameter = model.FilterParameter;
             var args = new FilterArgs { SortString = parameter.SortString ?? "", CustomFilter = parameter.CustomFilter };
             this.FireList(p => p.PrepareFilterParameter(args));
-            var clauses = new List<string> { parameter.FilterString, (this.OpenParameter as ListShowParameter)?.ListFilterParameter?.Filter, args.QueryFilter };
+            var clauses = new List<string> { parameter.FilterString, args.QueryFilter };
             if (parameter.SelectedGroupIds != null) clauses.AddRange(parameter.SelectedGroupIds.Select(g => g.Key + " = '" + g.Value + "'"));
             if (model.IsolationOrgList.Count > 0) clauses.Add("FUseOrgId in (" + string.Join(",", model.IsolationOrgList.Distinct()) + ")");
             clauses.Add(args.FilterString);
@@ -440,11 +440,8 @@ namespace Kingdee.BOS.Mobile.PlugIn
             foreach (var order in (args.SortString ?? "").Split(',').Where(o => o.Trim() != "").Reverse())
             {
                 var parts = order.Trim().Split(' ');
-                Func<DynamicObject, object> value = r => parts[0].Split('.').Aggregate((object)r, (v, k) => (v as DynamicObject)?[k]);
-                var sorted = rows.ToList();
-                var keys = sorted.ToDictionary(r => r, value);
-                sorted.Sort((a, b) => (parts.Length > 1 && parts[1].Equals("DESC", StringComparison.OrdinalIgnoreCase) ? -1 : 1) * Filter.Compare(keys[a], keys[b]));
-                rows = sorted;
+                var desc = parts.Length > 1 && parts[1].Equals("DESC", StringComparison.OrdinalIgnoreCase) ? -1 : 1;
+                rows = rows.OrderBy(r => parts[0].Split('.').Aggregate((object)r, (v, k) => (v as DynamicObject)?[k]), Comparer<object>.Create((a, b) => desc * Filter.Compare(a, b))).ToList();
             }
             var size = this.ListAppearance?.PageSize ?? 20;
             _page = page;
@@ -470,7 +467,7 @@ namespace Kingdee.BOS.Mobile.PlugIn
             {
                 case "EntityRowClick":
                 case "ListRowDoubleClick":
-                    this.ListControl.ClickRow(((int?)json?["Row"] ?? 0) - 1, Convert.ToBoolean(this.OpenParameter.GetCustomParameter("IsMultiSelect") ?? false));
+                    this.ListControl.ClickRow(((int?)json?["Row"] ?? 0) - 1, Convert.ToBoolean(this.OpenParameter.GetCustomParameter("IsMultiSelect") ?? false), method == "EntityRowClick");
                     return false;
                 case "OnEntityPageChange":
                     this.Load((int?)json?["PageIndex"] ?? _page + 1);

@@ -415,7 +415,9 @@ namespace Kingdee.BOS.Core.DynamicForm.PlugIn.Args
     public class BarItemClickEventArgs : EventArgs
     {
         public string BarItemKey { get; set; }
-        public string MenuId { get => this.BarItemKey; set => this.BarItemKey = value; }
+        /// <summary>The menu (control) of the item; the item's key when the client names none.</summary>
+        public string MenuId { get => _menuId ?? this.BarItemKey; set => _menuId = value; }
+        private string _menuId;
         public bool Cancel { get; set; }
     }
 

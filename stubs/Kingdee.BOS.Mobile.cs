@@ -197,10 +197,10 @@ namespace Kingdee.BOS.Mobile.PlugIn.ControlModel
         /// <summary>The selected rows (0-based).</summary>
         public int[] GetSelectedRows() => _selected.ToArray();
 
-        /// <summary>The user's click on a row: a selected row is cleared; another is added (multi-select) or replaces the selection.</summary>
-        internal void ClickRow(int row, bool multi)
+        /// <summary>The user's click on a row: a selected row is cleared (a double click keeps it); another is added (multi-select) or replaces the selection.</summary>
+        internal void ClickRow(int row, bool multi, bool toggle = true)
         {
-            if (_selected.Contains(row)) _selected.Remove(row);
+            if (_selected.Contains(row)) { if (toggle) _selected.Remove(row); }
             else if (multi) _selected.Add(row);
             else _selected = new List<int> { row };
         }

@@ -459,10 +459,11 @@ namespace Kingdee.BOS.Mobile.FormPlugIns.Business {
 						_selectRowIndex.Remove(currRowIndex - 1);
 						_returnCollection.Remove(listSelectedRow);
 					} else {
-						// Single select keeps at most one choice, so any earlier one is dropped
-						// before the new row is added.
+						// Single select keeps at most one choice, so any earlier one and its row
+						// mark are dropped before the new row is added.
 						if (!_isMultiSelect) {
 							_returnCollection.Clear();
+							_selectRowIndex.Clear();
 						}
 
 						// The entry is taken from the view's SelectedRowsInfo, which is expected
