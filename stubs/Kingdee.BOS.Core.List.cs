@@ -217,8 +217,6 @@ namespace Kingdee.BOS.Core.List
 
     public class ListSelectedRow
     {
-        public ListSelectedRow() { }
-
         public ListSelectedRow(string primaryKeyValue, string entryPrimaryKeyValue, int rowKey, string formId)
         {
             this.PrimaryKeyValue = primaryKeyValue;
