@@ -76,7 +76,7 @@ namespace Kingdee.BOS.ServiceHelper
                 result.OperateResult.Add(new OperateResult { Name = Convert.ToString(obj[0]), Message = "保存成功", SuccessStatus = true });
             }
             result.SuccessDataEnity.AddRange(saved);
-            Host.Write("saved " + formId + " " + string.Join(",", saved.Select(o => o[0])));
+            if (saved.Count > 0) Host.Write("saved " + formId + " " + string.Join(",", saved.Select(o => o[0])));
             return result;
         }
 

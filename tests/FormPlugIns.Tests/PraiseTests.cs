@@ -56,7 +56,7 @@ namespace FormPlugIns.Tests
             var runner = Runner(Data.Replace("'FUSERID': 100", "'FUSERID': 7"));
             runner.Steps(Give, "set FByPraiseUser {`Id`: 101}");
             var log = runner.Steps("event AfterButtonClick {`Key`: `FSave`}");
-            Assert.StartsWith("error: 保存失败：点赞人是必录项;", log.Last());
+            Assert.Equal(new[] { "xuntong GetXunTongOpenID 100", "error: 保存失败：点赞人是必录项;" + System.Environment.NewLine }, log);
             Assert.Single(runner.Host.Store.Rows("MOB_PraiseBillInfo"));
         }
     }
