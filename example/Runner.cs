@@ -69,7 +69,9 @@ namespace Example
                         var type = parts[1] == "-" ? null : Host.FindType(parts[1]);
                         JObject desc;
                         var bill = this.Host.Forms.TryGetValue(parts[0], out desc) && (bool?)desc["bill"] == true;
-                        FormShowParameter parameter = type != null && typeof(Kingdee.BOS.Core.List.PlugIn.AbstractListPlugIn).IsAssignableFrom(type) ? new MobileListShowParameter()
+                        // A form described with "list": true opens as a list, also with no plug-in.
+                        var list = type != null ? typeof(Kingdee.BOS.Core.List.PlugIn.AbstractListPlugIn).IsAssignableFrom(type) : (bool?)desc?["list"] == true;
+                        FormShowParameter parameter = list ? new MobileListShowParameter()
                             : bill ? new MobileBillShowParameter() : (FormShowParameter)new MobileShowParameter();
                         parameter.FormId = parts[0];
                         foreach (var p in parts.Skip(2))

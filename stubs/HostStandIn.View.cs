@@ -176,7 +176,9 @@ namespace HostStandIn
             }
             else if (callback != null)
             {
-                this.Host.Waiting.Add(json => callback(new FormResult(json is JContainer ? Kingdee.BOS.JSON.JSONConvert.FromToken(json, null) : Store.FromJson(json))));
+                // An answer written {"type": "TypeName", "value": json} is a value of that platform type (e.g. a list's selected rows).
+                this.Host.Waiting.Add(json => callback(new FormResult(json is JObject && json["type"] != null && json["value"] != null && ((JObject)json).Count == 2 ? HostStandIn.Host.Typed(json)
+                    : json is JContainer ? Kingdee.BOS.JSON.JSONConvert.FromToken(json, null) : Store.FromJson(json))));
             }
         }
 
@@ -303,6 +305,8 @@ namespace HostStandIn
         }
 
         public void InvokeMobileClientJsMethod(string method, object data) => HostStandIn.Host.Write("js " + method + " " + HostStandIn.Host.ToJson(data));
+
+        public void AddCustomStylesheet(string path, string name) => HostStandIn.Host.Write("stylesheet " + path);
 
         public void SetActivePageClassName(string className) => HostStandIn.Host.Write("pageclass " + className);
 

@@ -82,6 +82,7 @@ namespace HostStandIn
                 if (ctx["locale"] != null) this.Context.UserLocale = new CultureInfo((string)ctx["locale"]);
                 this.Context.CurrentOrganizationInfo.ID = (long?)ctx["orgId"] ?? this.Context.CurrentOrganizationInfo.ID;
                 this.Context.CurrentOrganizationInfo.Name = (string)ctx["orgName"] ?? this.Context.CurrentOrganizationInfo.Name;
+                this.Context.IsMultiOrg = (bool?)ctx["multiOrg"] ?? this.Context.IsMultiOrg;
             }
             if (data["config"] != null) Newtonsoft.Json.JsonConvert.PopulateObject(data["config"].ToString(), this.Configuration);
             foreach (var table in (data["store"] as JObject ?? new JObject()).Properties())
@@ -150,7 +151,7 @@ namespace HostStandIn
             if (parameter.FormMetaData == null) parameter.FormMetaData = meta;
             FormView view;
             if (parameter is Kingdee.BOS.Core.List.ListShowParameter || (pluginType != null && typeof(Kingdee.BOS.Core.List.PlugIn.AbstractListPlugIn).IsAssignableFrom(pluginType)))
-                view = new Kingdee.BOS.Mobile.PlugIn.MobileListView();
+                view = new Kingdee.BOS.Mobile.Web.MobileListView();
             else if (parameter is Kingdee.BOS.Mobile.PlugIn.MobileBillShowParameter || parameter is Kingdee.BOS.Core.Bill.BillShowParameter)
                 view = new Kingdee.BOS.Mobile.MobileBillView();
             else

@@ -19,6 +19,7 @@ using Kingdee.BOS.Core.Metadata.FieldElement;
 using Kingdee.BOS.Core.Metadata.FormElement;
 using Kingdee.BOS.JSON;
 using Kingdee.BOS.Mobile.Metadata;
+using Kingdee.BOS.Mobile.Metadata.ControlDataEntity;
 using Kingdee.BOS.Mobile.Metadata.ControlDataEntity.Menu;
 using Kingdee.BOS.Mobile.Metadata.ControlElement;
 using Kingdee.BOS.Mobile.PlugIn.Args;
@@ -66,9 +67,12 @@ namespace Kingdee.BOS.Core.Metadata
                     Columns = (a["columns"] as JArray ?? new JArray()).Select(k => (string)k).ToList(),
                     TabMenuValue = (a["tabMenus"] as JArray ?? new JArray()).Select(k => new BaseTabMenu { Key = (string)k }).ToList(),
                     PageSize = (int?)a["pageSize"] ?? 20,
+                    MobileListQueryFields = (a["queryFields"] as JArray ?? new JArray()).Select(k => new MSrcField { SrcKey = (string)k }).ToList(),
+                    AdvanceFilterOrganSet = (int?)a["advanceFilterOrganSet"] ?? 0,
                 };
                 appearance.Key = c.Name;
                 meta.GetLayoutInfo().Controls[c.Name] = appearance;
+                meta.GetLayoutInfo().Add(appearance);
             }
         }
     }
@@ -112,6 +116,8 @@ namespace Kingdee.BOS.Core.Metadata
     public static class FormMetaDataCache
     {
         public static FormMetadata GetCachedFormMetaData(Context ctx, string formId) => Host.Current.GetMetadata(formId);
+
+        public static FilterMetaData GetCachedFilterMetaData(Context ctx) => new FilterMetaData();
     }
 }
 
@@ -126,11 +132,15 @@ namespace Kingdee.BOS.Core.Metadata.FieldElement
         public string GroupTable { get; set; }
     }
 
-    public class BillStatusField : Field { }
+    public class BillStatusField : Field
+    {
+        public List<BillStatusItem> StatusItems { get; } = new List<BillStatusItem>();
+    }
 
     public class LookUpObject
     {
         public string FormId { get; set; }
+        public BosStrategyType StrategyType { get; set; }
     }
 
     public class NumberProperty
@@ -175,6 +185,9 @@ namespace Kingdee.BOS.Mobile.Metadata.ControlElement
         /// <summary>The list's columns (field keys) and its page size.</summary>
         public List<string> Columns { get; set; } = new List<string>();
         public int PageSize { get; set; } = 20;
+        /// <summary>The fields the list's filter page offers, and its organisation scope (1: all permitted).</summary>
+        public List<MSrcField> MobileListQueryFields { get; set; } = new List<MSrcField>();
+        public int AdvanceFilterOrganSet { get; set; }
     }
 }
 
@@ -188,6 +201,9 @@ namespace Kingdee.BOS.Core.CommonFilter
         /// <summary>Group field key -> group id: the list shows the records of that group.</summary>
         public Dictionary<string, object> SelectedGroupIds { get; set; }
         public List<ColumnField> ColumnInfo { get; set; } = new List<ColumnField>();
+        public List<FilterRow> FilterRows { get; set; } = new List<FilterRow>();
+        /// <summary>The organisations whose records the list shows.</summary>
+        public List<long> IsolationOrgList { get; set; } = new List<long>();
     }
 
     public class ColumnField
@@ -211,6 +227,8 @@ namespace Kingdee.BOS.Core.List
         public bool IsShowUsed { get => _isShowUsed ?? this.Flag("IsShowUsed"); set => _isShowUsed = value; }
         public bool IsLookUp { get => _isLookUp ?? this.Flag("IsLookUp"); set => _isLookUp = value; }
         public FilterParameter FilterParameter { get; set; } = new FilterParameter();
+        /// <summary>The metadata of the bill the list shows.</summary>
+        public FormMetadata SrcBillFormMetaData { get; set; }
 
         private bool Flag(string key) => Convert.ToBoolean(this.GetCustomParameter(key) ?? false);
     }
@@ -231,6 +249,7 @@ namespace Kingdee.BOS.Core.List
         public int RowKey { get; set; }
         public string FormId { get; set; }
         public bool Selected { get; set; }
+        public string Name { get; set; }
     }
 
     public class ListSelectedRowCollection : List<ListSelectedRow> { }
@@ -348,6 +367,11 @@ namespace Kingdee.BOS.Mobile.PlugIn
         public virtual void ListRowDoubleClick(ListRowDoubleClickArgs e) { }
         public virtual void OnMobilePageActive(MobilePageActiveEventArgs e) { }
     }
+}
+
+namespace Kingdee.BOS.Mobile.Web
+{
+    using Kingdee.BOS.Mobile.PlugIn;
 
     /// <summary>
     /// The list view: its rows are the stored records of the form named by the custom parameter
@@ -356,7 +380,7 @@ namespace Kingdee.BOS.Mobile.PlugIn
     /// select the row first (IsMultiSelect: add; a click on a selected row clears it), OnEntityPageChange {PageIndex} and
     /// OnEntityRefresh load the page first.
     /// </summary>
-    public class MobileListView : FormView, IMobileListView
+    public class MobileListView : Kingdee.BOS.Web.DynamicForm.AbstractDynamicWebFormView, IMobileListView
     {
         private int _page = 1;
 
@@ -398,6 +422,7 @@ namespace Kingdee.BOS.Mobile.PlugIn
         internal override void RunOpeningEvents()
         {
             this.SrcBillBusinessInfo = this.MobileBillBusinessInfo = this.Host.GetMetadata(this.BillFormId).BusinessInfo;
+            this.OpenParameter.SrcBillFormMetaData = this.Host.GetMetadata(this.BillFormId);
             var filter = ((ListModel)this.Model).FilterParameter;
             var columns = this.ListAppearance?.Columns ?? new List<string>();
             if (filter.ColumnInfo.Count == 0) filter.ColumnInfo.AddRange(columns.Select(k => new ColumnField { Key = k }));
@@ -498,6 +523,12 @@ namespace Kingdee.BOS.Mobile.PlugIn
             this.ListControl.ClearSelection();
             Host.Write("FList.removerows [" + string.Join(",", ids) + "]");
         }
+
+        public new ListOpenParameter OpenParameter => (ListOpenParameter)base.OpenParameter;
+
+        public new IListModel Model => (IListModel)base.Model;
+
+        public ICommonFilterModel GetFilterModel() => new ListFilterModel(this.SrcBillBusinessInfo);
     }
 }
 
@@ -545,6 +576,5 @@ namespace Kingdee.BOS.ServiceHelper
 }
 
 namespace Kingdee.BOS.KDThread { internal class NamespaceMarker { } }
-namespace Kingdee.BOS.Mobile.Web { internal class NamespaceMarker { } }
 namespace Kingdee.BOS.Business.Bill { internal class NamespaceMarker { } }
 namespace Kingdee.BOS.Core.Permission.Objects { internal class NamespaceMarker { } }

@@ -87,6 +87,7 @@ namespace Kingdee.BOS.Core.Metadata
             var meta = new FormMetadata { Id = formId, BusinessInfo = info };
             meta._layout = new LayoutInfo(new FormAppearance { Caption = new LocaleValue((string)desc["caption"] ?? formId), Menu = BarDataManager.From(desc["menu"]) }, appearances);
             meta._layout.AddFieldAppearances(info, desc);
+            ((Kingdee.BOS.Mobile.Metadata.FormElement.MobileBillForm)info.GetForm()).ListLayoutInfo = meta._layout;
             ListDescription.Read(meta, desc);
             // Sized appearances: [{key, width, height}], e.g. the form's "_Bill".
             foreach (var a in (desc["appearances"] as JArray ?? new JArray()).OfType<JObject>())
@@ -145,7 +146,7 @@ namespace Kingdee.BOS.Core.Metadata
 
         private Form _form;
 
-        public Form GetForm() => _form ?? (_form = new Form { Id = this.FormId, Name = this.FormId });
+        public Form GetForm() => _form ?? (_form = new Kingdee.BOS.Mobile.Metadata.FormElement.MobileBillForm { Id = this.FormId, Name = this.FormId });
 
         public Field GetBillNoField() => this.GetOrAddField(this.BillNoFieldKey, false);
 
@@ -201,7 +202,7 @@ namespace Kingdee.BOS.Core.Metadata
 
         public List<Appearance> Appearances { get; private set; } = new List<Appearance>();
 
-        public void Add(FieldAppearance appearance) => this.Appearances.Add(appearance);
+        public void Add(ControlAppearance appearance) => this.Appearances.Add(appearance);
 
         /// <summary>A control's appearance (the description's layout), else an entity's, a field's or a sized one.</summary>
         public Appearance GetAppearance(string key) => key != null && this.Controls.TryGetValue(key, out var c) ? c : this.Appearances.FirstOrDefault(a => string.Equals(a.Key, key, StringComparison.OrdinalIgnoreCase));
@@ -217,7 +218,7 @@ namespace Kingdee.BOS.Core.Metadata
             {
                 var field = info.GetField((string)f["key"]);
                 var app = field is ProxyField ? new Kingdee.BOS.Mobile.Metadata.FieldElement.MobileProxyFieldAppearance { SourceFieldAppearance = this.GetFieldAppearance(((ProxyField)field).SourceField?.Key) }
-                    : FieldAppearance.Create((string)f["appearance"]);
+                    : FieldAppearance.Create((string)f["appearance"]) ?? FieldAppearance.For(field);
                 app.Key = field.Key;
                 app.Field = field;
                 app.EntityKey = field.EntityKey;
@@ -307,6 +308,7 @@ namespace Kingdee.BOS.Core.Metadata
         public string EnumId { get => (string)this.DataEntity["EnumId"]; set => this.DataEntity["EnumId"] = value; }
         public string Value { get => (string)this.DataEntity["Value"]; set => this.DataEntity["Value"] = value; }
         public LocaleValue Caption { get => (LocaleValue)this.DataEntity["Caption"]; set => this.DataEntity["Caption"] = value; }
+        public int Seq { get => Convert.ToInt32(this.DataEntity["Seq"]); set => this.DataEntity["Seq"] = value; }
     }
 }
 
@@ -333,6 +335,7 @@ namespace Kingdee.BOS.Core.Metadata.FormElement
         public string NameFieldKey { get; set; }
         public List<FormGroup> FormGroups { get; set; } = new List<FormGroup>();
         public string SubsysId { get; set; }
+        public int SupportPermissionControl { get; set; }
         public string ParameterObjectId { get; set; }
     }
 
@@ -414,7 +417,10 @@ namespace Kingdee.BOS.Core.Metadata.FieldElement
     {
         public string Key { get; set; }
         public string PropertyName { get; set; }
-        public string FieldName { get => this.Key; }
+        private string _fieldName;
+
+        /// <summary>The field's column: its key unless set.</summary>
+        public string FieldName { get => _fieldName ?? this.Key; set => _fieldName = value; }
         public LocaleValue Name { get; set; }
         public Entity Entity { get; set; }
         public string EntityKey { get => _entityKey ?? this.Entity?.Key; set => _entityKey = value; }
@@ -434,6 +440,11 @@ namespace Kingdee.BOS.Core.Metadata.FieldElement
 
         public bool IsVisible4StandardEdition(Context ctx) => true;
 
+        public string DefValue { get; set; }
+
+        /// <summary>The group of compare types a filter offers on the field: "number", "enum" or "text".</summary>
+        public string ConditionType => this is DecimalField || this is DateTimeField || this is TimeField ? "number" : this is ComboField || this is CheckBoxField ? "enum" : "text";
+
         /// <summary>A field of the type the description names (Text when none).</summary>
         public static Field Create(string type)
         {
@@ -446,6 +457,10 @@ namespace Kingdee.BOS.Core.Metadata.FieldElement
                 case "decimal": return new DecimalField { FieldType = (int)Kingdee.BOS.Common.Entity.FieldType.Decimal };
                 case "integer": return new IntegerField { FieldType = (int)Kingdee.BOS.Common.Entity.FieldType.Integer };
                 case "datetime": return new DateTimeField { FieldType = (int)Kingdee.BOS.Common.Entity.FieldType.DateTime };
+                case "date": return new DateField();
+                case "time": return new TimeField();
+                case "checkbox": return new CheckBoxField();
+                case "assistant": return new AssistantField();
                 case "image": return new ImageField { FieldType = (int)Kingdee.BOS.Common.Entity.FieldType.Other };
                 case "proxy": return new Kingdee.BOS.Mobile.Metadata.FieldElement.MobileProxyField();
                 case "attachmentcount": return new AttachmentCountField();
@@ -470,7 +485,14 @@ namespace Kingdee.BOS.Core.Metadata.FieldElement
 
         /// <summary>The property holding the referenced record's id.</summary>
         public DynamicProperty RefIDDynamicProperty => new DynamicProperty(this.PropertyName + "_Id", typeof(object));
-        public LookUpObject LookUpObject => new LookUpObject { FormId = this.LookUpObjectFormId };
+        public LookUpObject LookUpObject
+        {
+            get => this.LookUpObjectFormId == null ? null : new LookUpObject { FormId = this.LookUpObjectFormId, StrategyType = HostStandIn.Host.Current.GetMetadata(this.LookUpObjectFormId).BusinessInfo.GetForm().StrategyType };
+            set => this.LookUpObjectFormId = value?.FormId;
+        }
+
+        /// <summary>Whether base data of that strategy is kept per organisation (assigned, not shared).</summary>
+        public static bool CheckOrgSeprStrategyType(BosStrategyType strategyType) => strategyType != BosStrategyType.Share;
 
         /// <summary>The number of the looked-up record: its Number property.</summary>
         public NumberProperty NumberProperty { get; } = new NumberProperty { PropertyName = "Number" };
@@ -507,7 +529,7 @@ namespace Kingdee.BOS.Core.Metadata.FieldElement
 
     public class DecimalField : Field { }
 
-    public class IntegerField : Field { }
+    public class IntegerField : DecimalField { }
 
     public class DateTimeField : Field { }
 
@@ -569,18 +591,25 @@ namespace Kingdee.BOS.Core.Metadata.ControlElement
     public class FieldAppearance : ControlAppearance
     {
         public Field Field { get; set; }
-        public string Container { get; set; }
-        public string EntityKey { get; set; }
-        public new LocaleValue Width { get; set; }
-        public new LocaleValue Height { get; set; }
         public LocaleValue LabelWidth { get; set; }
-        public object Font { get; set; }
         public int Visible { get; set; } = -1;
         public string VisibleExt { get; set; }
         public int Locked { get; set; }
         public string LockedExt { get; set; }
-        public int ZOrderIndex { get; set; }
         public int Tabindex { get; set; }
+        public LocaleValue EmptyText { get; set; }
+        public new string BackColor { get; set; }
+        public int Style { get; set; }
+
+        /// <summary>The editor a filter shows for the field.</summary>
+        public object CreateFilterEditorControl() => new Kingdee.BOS.JSON.JSONObject { ["key"] = this.Key, ["type"] = this.GetType().Name };
+
+        /// <summary>The appearance of a field's type (plain for the other types).</summary>
+        public static FieldAppearance For(Field field)
+            => field is EditBaseDataField ? new EditBaseDataFieldAppearance() : field is AssistantField ? new AssistantFieldAppearance()
+                : field is BaseDataField ? new BaseDataFieldAppearance() : field is ComboField ? new ComboFieldAppearance()
+                : field is DateField ? new DateFieldAppearance() : field is DateTimeField ? new DateTimeFieldAppearance() : field is TimeField ? new TimeFieldAppearance()
+                : field is DecimalField ? new DecimalFieldAppearance() : field is TextField ? new TextFieldAppearance() : new FieldAppearance();
 
         /// <summary>An appearance of the kind a description names: textarea, largetext, richtext, file, attachment, picture (plain when none).</summary>
         public static FieldAppearance Create(string kind)
@@ -593,7 +622,7 @@ namespace Kingdee.BOS.Core.Metadata.ControlElement
                 case "file": return new FileUpdateFieldAppearance();
                 case "attachment": return new AttachmentFieldAppearance();
                 case "picture": return new PictureFieldAppearance();
-                default: return new FieldAppearance();
+                default: return null;
             }
         }
     }

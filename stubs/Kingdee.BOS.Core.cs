@@ -190,6 +190,7 @@ namespace Kingdee.BOS.Core.DynamicForm
         BarDrawer,
         OutMk,
         AppRightMaxWidthModal,
+        Mobile_Bom_Mall,
     }
 
     /// <summary>The result of an operation (save, delete ...).</summary>
@@ -601,11 +602,6 @@ namespace Kingdee.BOS.Core.DynamicForm.PlugIn.ControlModel
     {
         public void SetItems<T>(List<T> items) => this.Write("items", items);
     }
-
-    public class Container : Control
-    {
-        public void AddControls(LayoutInfo layout) => this.Write("addcontrols", layout.GetFieldAppearances().Select(a => a.Key));
-    }
 }
 
 namespace Kingdee.BOS.Core.Bill.PlugIn
@@ -643,6 +639,18 @@ namespace Kingdee.BOS.Core.Metadata.ControlElement
         public string BackColor { set => Host.Write(this.Key + ".backcolor " + Host.ToJson(value)); }
 
         public string TextColor { set => Host.Write(this.Key + ".textcolor " + Host.ToJson(value)); }
+
+        public string Container { get; set; }
+        public string EntityKey { get; set; }
+        public new LocaleValue Width { get; set; }
+        public new LocaleValue Height { get; set; }
+        public object Font { get; set; }
+        public int ZOrderIndex { get; set; }
+        public string Margin { get; set; }
+        public string Padding { get; set; }
+        public LocaleValue Caption { get; set; }
+        public int TitleAlign { get; set; }
+        public int TextAlign { get; set; }
     }
 }
 

@@ -27,7 +27,10 @@ namespace Kingdee.BOS.Mobile
         public string OffsetStyle { get; set; }
     }
 
-    public class MobileListShowParameter : Kingdee.BOS.Core.List.ListShowParameter { }
+    public class MobileListShowParameter : Kingdee.BOS.Core.List.ListShowParameter
+    {
+        public bool MultiSelect { get; set; }
+    }
 
     public interface IMobileView : IDynamicFormView
     {
@@ -42,6 +45,7 @@ namespace Kingdee.BOS.Mobile
         void AddHtmlFragments(string path, string data);
         void PoiSearch(LatLng latLng, string keyword);
         void SetControlCustomProperty(string key, string property, object value);
+        void AddCustomStylesheet(string path, string name);
         void GetMobileMessageData(Kingdee.BOS.JSON.JSONArray query);
         void OpenMobileMessagepage();
         void MobilePrint(Kingdee.BOS.Mobile.Printer.Entities.PrintEntity entity);
@@ -76,6 +80,7 @@ namespace Kingdee.BOS.Mobile.PlugIn
         public virtual void TableFieldRowClick(TableFieldRowClickEventArgs e) { }
         public virtual void BeforeLoadReportData(BeforeLoadReportDataEventArgs e) { }
         public virtual void AfterMobileClientRequest(MobileClientRequestEventArgs e) { }
+        public virtual void BeforeFilterGridF7Select(BeforeFilterGridF7SelectEventArgs e) { }
     }
 
     /// <summary>A tap on a chart field: Value holds what the client sends (dataIndex, dataName, ...).</summary>

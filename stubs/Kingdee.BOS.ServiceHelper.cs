@@ -229,6 +229,11 @@ namespace Kingdee.BOS.ServiceHelper
                 FunctionIds = Convert.ToString(r["OrgFunctions"] ?? "").Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries).Select(long.Parse).ToList(),
             }).ToList();
 
+        /// <summary>The organisations of GetUserOrg where the user holds the permission item: FuncPermission rows (UserId, PermissionItemId, OrgId).</summary>
+        public static List<long> GetPermissionOrg(Context ctx, Kingdee.BOS.Core.Permission.BusinessObject businessObject, string permissionItemId)
+            => GetUserOrg(ctx).Select(o => o.Id).Where(id => Host.Current.Store.Rows("FuncPermission").Any(r => Convert.ToInt64(r["UserId"]) == ctx.UserId
+                && Convert.ToString(r["PermissionItemId"]) == permissionItemId && Convert.ToInt64(r["OrgId"] ?? 0) == id)).ToList();
+
         /// <summary>The organisations the user administers: those of GetUserOrg named by the user's SEC_AdminOrg rows (UserId, OrgId).</summary>
         public static List<Organization> GetUserAdminOrg(Context ctx)
         {

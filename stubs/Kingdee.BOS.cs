@@ -20,6 +20,11 @@ namespace Kingdee.BOS
         public OrganizationInfo CurrentOrganizationInfo { get; set; } = new OrganizationInfo { ID = 1, Name = "Org", FunctionIds = new List<long>() };
         /// <summary>The client the user came in from ("XT" for YunZhiJia), empty by default.</summary>
         public string EntryRole { get; set; }
+        /// <summary>Whether the data centre has several organisations (the data file's context "multiOrg", true by default).</summary>
+        public bool IsMultiOrg { get; set; } = true;
+
+        /// <summary>The stand-in's host is no standard edition.</summary>
+        public bool IsStandardEdition() => false;
     }
 
     /// <summary>The host's configuration; the example's data file may set it ("config").</summary>
@@ -127,6 +132,13 @@ namespace Kingdee.BOS.Util
             => value == null || start < 0 || length < 0 || start + length > value.Length ? defaultValue : value.Substring(start, length);
 
         public static bool IsNullOrEmptyOrWhiteSpace(this string value) => string.IsNullOrWhiteSpace(value);
+
+        /// <summary>The part at that place (from 1) of the text split by the separator, else empty.</summary>
+        public static string GetString(string value, int index, string separator)
+        {
+            var parts = (value ?? "").Split(new[] { separator }, StringSplitOptions.None);
+            return index >= 1 && index <= parts.Length ? parts[index - 1] : "";
+        }
     }
 
     /// <summary>Marks a plug-in that the platform may reload while running.</summary>
