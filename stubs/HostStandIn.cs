@@ -66,8 +66,7 @@ namespace HostStandIn
             public override LocaleValue ReadJson(JsonReader reader, Type objectType, LocaleValue existingValue, bool hasExistingValue, JsonSerializer serializer) => new LocaleValue((string)reader.Value);
         }
 
-        /// <summary>The newest open form; a page shown in a container belongs to its form and is not on top.</summary>
-        public FormView Top => this.OpenForms.LastOrDefault(f => f.OpenParameter.OpenStyle.ShowType != ShowType.InContainer);
+        public FormView Top => this.OpenForms.LastOrDefault();
 
         /// <summary>Reads a data file: context, store, forms and plug-ins.</summary>
         public void Load(JObject data)
@@ -111,7 +110,7 @@ namespace HostStandIn
             if (o == null || o.Count != 2 || o["type"] == null || o["value"] == null) return Store.FromJson(json);
             var name = (string)o["type"];
             var all = AppDomain.CurrentDomain.GetAssemblies().SelectMany(a => { try { return a.GetTypes(); } catch (ReflectionTypeLoadException e) { return e.Types.Where(t => t != null).ToArray(); } });
-            var type = all.FirstOrDefault(t => t.FullName == name || t.Name == name) ?? throw new ArgumentException("No type " + name);
+            var type = all.FirstOrDefault(t => t.FullName == name || t.Name == name) ?? Type.GetType(name) ?? throw new ArgumentException("No type " + name);
             return o["value"].ToObject(type);
         }
 

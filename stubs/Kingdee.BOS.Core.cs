@@ -359,7 +359,7 @@ namespace Kingdee.BOS.Core.DynamicForm.PlugIn
         public virtual List<TreeNode> GetTreeViewData(TreeNodeArgs e) => null;
     }
 
-    /// <summary>Base of the forms only administrators use; the host checks the user's rights before it opens them.</summary>
+    /// <summary>Base of the forms only administrators use; the rights check is the real host's, the stand-in adds nothing.</summary>
     public abstract class AdminDymFormPermissionPlugIn : AbstractDynamicFormPlugIn { }
 }
 
