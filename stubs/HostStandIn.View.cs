@@ -84,6 +84,7 @@ namespace HostStandIn
             var stored = pk == null || model == null ? null : Kingdee.BOS.ServiceHelper.BusinessDataServiceHelper.LoadSingle(this.Context, pk, this.BusinessInfo);
             if (stored != null) model.DataObject = stored;
             this.Fire(p => p.AfterCreateNewData(EventArgs.Empty));
+            if (stored != null) this.Fire(p => p.AfterLoadData(EventArgs.Empty));
             this.Fire(p => p.AfterCreateModelData(EventArgs.Empty));
             this.Fire(p => p.OnLoad(EventArgs.Empty));
             this.Bind();
@@ -133,7 +134,7 @@ namespace HostStandIn
             if (cancel != null && cancel.PropertyType == typeof(bool) && (bool)cancel.GetValue(args)) HostStandIn.Host.Write("cancelled " + method);
             else
             {
-                if (method == "BarItemClick" && string.Equals((string)json?["BarItemKey"], "tbSave", StringComparison.OrdinalIgnoreCase) && this.PlugIns.Any(p => p is Kingdee.BOS.Core.Bill.PlugIn.AbstractBillPlugIn))
+                if (method == "BarItemClick" && string.Equals((string)json?["BarItemKey"], "tbSave", StringComparison.OrdinalIgnoreCase) && this.PlugIns.Any(p => p is Kingdee.BOS.Core.Bill.PlugIn.AbstractBillPlugIn || p is AbstractMobileBillPlugin))
                     this.Save();
                 if (!this.OpenFlexEditor(args as BeforeF7SelectEventArgs)) this.AfterEvent(method, args);
             }
@@ -414,15 +415,23 @@ namespace HostStandIn
             }
         }
 
-        /// <summary>A bill's save: BeforeSave on the plug-ins, then the data object goes to the store.</summary>
+        /// <summary>A bill's save: BeforeSave on the plug-ins, the operation's validators and plug-ins (an interaction stops it), then the data object goes to the store, then AfterSave and AfterDoOperation.</summary>
         private void Save()
         {
             var e = new Kingdee.BOS.Core.Bill.PlugIn.Args.BeforeSaveEventArgs();
             this.Fire(p => (p as Kingdee.BOS.Core.Bill.PlugIn.AbstractBillPlugIn)?.BeforeSave(e));
             if (e.Cancel) { HostStandIn.Host.Write("save cancelled"); return; }
+            if (!Operation.BeginSave(this)) return;
             var row = this.Host.Store.Save(this.OpenParameter.FormId, this.Model.DataObject);
             HostStandIn.Host.Write("saved " + this.OpenParameter.FormId + " " + row[0]);
+            this.Fire(p => (p as AbstractMobileBillPlugin)?.AfterSave(new Kingdee.BOS.Core.Bill.PlugIn.Args.AfterSaveEventArgs()));
+            this.Fire(p => p.AfterDoOperation(new AfterDoOperationEventArgs()));
         }
+
+        /// <summary>The group and child rows the user selected in each expandable list, by its control key in lower case.</summary>
+        public Dictionary<string, List<int>> ExpandableListSelectedGroupRows { get; } = new Dictionary<string, List<int>>();
+
+        public Dictionary<string, List<int>> ExpandableListSelectedChildRows { get; } = new Dictionary<string, List<int>>();
     }
 
     /// <summary>Holds the form's data object; SetValue from code raises DataChanged when the value changes, except between BeginIniti and EndIniti.</summary>

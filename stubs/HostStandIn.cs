@@ -151,7 +151,8 @@ namespace HostStandIn
             FormView view;
             if (parameter is Kingdee.BOS.Core.List.ListShowParameter || (pluginType != null && typeof(Kingdee.BOS.Core.List.PlugIn.AbstractListPlugIn).IsAssignableFrom(pluginType)))
                 view = new Kingdee.BOS.Mobile.Web.MobileListView();
-            else if (parameter is Kingdee.BOS.Mobile.PlugIn.MobileBillShowParameter || parameter is Kingdee.BOS.Core.Bill.BillShowParameter)
+            else if (parameter is Kingdee.BOS.Mobile.PlugIn.MobileBillShowParameter || parameter is Kingdee.BOS.Core.Bill.BillShowParameter
+                || (pluginType != null && typeof(Kingdee.BOS.Mobile.PlugIn.AbstractMobileBillPlugin).IsAssignableFrom(pluginType)))
                 view = new Kingdee.BOS.Mobile.MobileBillView();
             else
                 view = new FormView();

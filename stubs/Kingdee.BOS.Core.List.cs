@@ -442,13 +442,15 @@ namespace Kingdee.BOS.Mobile.Web
             this.FireList(p => p.ListCreateColumns(args));
             if (args.Columns.Count > 0) Host.Write("FList.columns " + string.Join(",", args.Columns.Select(c => ((JSONObject)c)["dataIndex"])));
             this.Fire(p => p.OnLoad(EventArgs.Empty));
-            this.Load(1);
+            this.Load(1, false);
             this.Bind();
+            // The client draws the rows, with their formats, once the form is bound.
+            this.Format();
             this.FireList(p => p.OnEntityRefresh(new EntityRefreshEventArgs()));
         }
 
         /// <summary>Loads a page: the plug-ins prepare the filter, then the store's records that pass it.</summary>
-        private void Load(int page)
+        private void Load(int page, bool format = true)
         {
             var model = (ListModel)this.Model;
             var parameter = model.FilterParameter;
@@ -456,7 +458,8 @@ namespace Kingdee.BOS.Mobile.Web
             this.FireList(p => p.PrepareFilterParameter(args));
             var clauses = new List<string> { parameter.FilterString, args.QueryFilter };
             if (parameter.SelectedGroupIds != null) clauses.AddRange(parameter.SelectedGroupIds.Select(g => g.Key + " = '" + g.Value + "'"));
-            if (model.IsolationOrgList.Count > 0) clauses.Add("FUseOrgId in (" + string.Join(",", model.IsolationOrgList.Distinct()) + ")");
+            var orgs = model.IsolationOrgList.Concat(parameter.IsolationOrgList ?? new List<long>()).Distinct().ToList();
+            if (orgs.Count > 0) clauses.Add("FUseOrgId in (" + string.Join(",", orgs) + ")");
             clauses.Add(args.FilterString);
             var filter = string.Join(" AND ", clauses.Where(c => !string.IsNullOrWhiteSpace(c)).Select(c => c.Trim()));
             IEnumerable<DynamicObject> rows = this.Host.Store.Query(this.BillFormId, filter);
@@ -469,15 +472,23 @@ namespace Kingdee.BOS.Mobile.Web
             var size = this.ListAppearance?.PageSize ?? 20;
             _page = page;
             this.CurrentPageRowsInfo = new ListSelectedRowCollection();
-            var pageRows = rows.Skip((page - 1) * size).Take(size).ToList();
+            var pageRows = _pageRows = rows.Skip((page - 1) * size).Take(size).ToList();
             foreach (var row in pageRows)
                 this.CurrentPageRowsInfo.Add(new ListSelectedRow(Convert.ToString(row[0]), string.Empty, this.CurrentPageRowsInfo.Count + 1, this.BillFormId));
             this.ListControl.ClearSelection();
             Host.Write("list " + this.BillFormId + " page " + page + ": [" + string.Join(",", this.CurrentPageRowsInfo.Select(r => r.PrimaryKeyValue)) + "]"
                 + (filter == "" ? "" : " where " + filter) + (string.IsNullOrWhiteSpace(args.SortString) ? "" : " order by " + args.SortString));
-            for (int i = 0; i < pageRows.Count; i++)
+            if (format) this.Format();
+        }
+
+        private List<DynamicObject> _pageRows = new List<DynamicObject>();
+
+        /// <summary>The formats the plug-ins give the rows of the page.</summary>
+        private void Format()
+        {
+            for (int i = 0; i < _pageRows.Count; i++)
             {
-                var format = new ListFormatConditionArgs { DataRow = new DynamicObjectDataRow(pageRows[i]) };
+                var format = new ListFormatConditionArgs { DataRow = new DynamicObjectDataRow(_pageRows[i]) };
                 this.Fire(p => (p as AbstractListPlugIn)?.OnFormatRowConditions(format));
                 if (format.FormatConditions.Count > 0) Host.Write("format[" + i + "] " + Host.ToJson(format.FormatConditions));
             }

@@ -46,6 +46,9 @@ namespace Kingdee.BOS.Core.Metadata
                 appearances.Add(e["source"] == null ? (entity is EntryEntity ? new EntryEntityAppearance { Key = entity.Key, Menu = BarDataManager.From(e["menu"]) } : new EntityAppearance { Key = entity.Key })
                     : new Kingdee.BOS.Mobile.Metadata.EnitiyElement.MobileProxyEntryEntityAppearance { Key = entity.Key, SourceEntryEntityAppearance = new EntityAppearance { Key = (string)e["source"] } });
             }
+            // A proxy entry shows its source entry, of the bill behind the mobile form.
+            foreach (var proxy in info.Entitys.OfType<Kingdee.BOS.Mobile.Metadata.EnitiyElement.MobileProxyEntryEntity>())
+                proxy.SourceEntryEntity = info.GetEntity(proxy.SourceEntityKey) ?? new EntryEntity { Key = proxy.SourceEntityKey, EntryName = proxy.SourceEntityKey };
             foreach (var f in (desc["fields"] as JArray ?? new JArray()).OfType<JObject>())
             {
                 var field = Field.Create((string)f["type"]);

@@ -357,6 +357,8 @@ namespace Kingdee.BOS.Core.DynamicForm.PlugIn
         public virtual void TreeNodeClick(TreeNodeArgs e) { }
         public virtual void TreeNodeDoubleClick(TreeNodeArgs e) { }
         public virtual List<TreeNode> GetTreeViewData(TreeNodeArgs e) => null;
+        public virtual void AfterLoadData(EventArgs e) { }
+        public virtual void AfterDoOperation(AfterDoOperationEventArgs e) { }
     }
 
     /// <summary>Base of the forms only administrators use; the rights check is the real host's, the stand-in adds nothing.</summary>
@@ -582,6 +584,8 @@ namespace Kingdee.BOS.Core.DynamicForm.PlugIn.ControlModel
             => _appearance ?? (_appearance = this.View?.LayoutInfo?.GetAppearance(this.Key) as Kingdee.BOS.Core.Metadata.ControlElement.ControlAppearance ?? new Kingdee.BOS.Core.Metadata.ControlElement.ControlAppearance { Key = this.Key });
 
         public virtual void SetLeft(int left) => this.Write("left", left);
+
+        public virtual void SetFocus() => Host.Write(this.Key + ".focus");
     }
 
     public class ComboFieldEditor : Control
@@ -601,6 +605,13 @@ namespace Kingdee.BOS.Core.DynamicForm.PlugIn.ControlModel
     public class ListView : Control
     {
         public void SetItems<T>(List<T> items) => this.Write("items", items);
+    }
+
+    public class Button : Control
+    {
+        public void SetIconUrl(string url) => this.Write("icon", url);
+
+        public void SetImageUrl(string url) => this.Write("image", url);
     }
 }
 

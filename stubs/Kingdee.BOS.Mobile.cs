@@ -49,6 +49,8 @@ namespace Kingdee.BOS.Mobile
         void GetMobileMessageData(Kingdee.BOS.JSON.JSONArray query);
         void OpenMobileMessagepage();
         void MobilePrint(Kingdee.BOS.Mobile.Printer.Entities.PrintEntity entity);
+        Dictionary<string, List<int>> ExpandableListSelectedGroupRows { get; }
+        Dictionary<string, List<int>> ExpandableListSelectedChildRows { get; }
     }
 }
 
@@ -81,6 +83,8 @@ namespace Kingdee.BOS.Mobile.PlugIn
         public virtual void BeforeLoadReportData(BeforeLoadReportDataEventArgs e) { }
         public virtual void AfterMobileClientRequest(MobileClientRequestEventArgs e) { }
         public virtual void BeforeFilterGridF7Select(BeforeFilterGridF7SelectEventArgs e) { }
+        public virtual void WheelSelectorScrollingFinished(WheelSelectorScrollingFinishedEventArgs e) { }
+        public virtual void WheelDateScrollingFinished(WheelDateScrollingFinishedEventArgs e) { }
     }
 
     /// <summary>A tap on a chart field: Value holds what the client sends (dataIndex, dataName, ...).</summary>
@@ -116,6 +120,11 @@ namespace Kingdee.BOS.Mobile.PlugIn
     public abstract class AbstractMobileBillPlugin : AbstractMobilePlugin
     {
         public virtual void LoadData(Kingdee.BOS.Core.Bill.PlugIn.Args.LoadDataEventArgs e) { }
+
+        /// <summary>The host opens a mobile bill plug-in on a mobile bill view.</summary>
+        public new Kingdee.BOS.Mobile.Bill.IMobileBillView View => (Kingdee.BOS.Mobile.Bill.IMobileBillView)base.View;
+
+        public virtual void AfterSave(Kingdee.BOS.Core.Bill.PlugIn.Args.AfterSaveEventArgs e) { }
     }
 }
 
@@ -286,7 +295,7 @@ namespace Kingdee.BOS.Core.List.PlugIn.Args
 {
     public class ListFormatConditionArgs : EventArgs
     {
-        public object DataRow { get; set; }
+        public DynamicObjectDataRow DataRow { get; set; }
         public List<Kingdee.BOS.Core.Metadata.FormatCondition> FormatConditions { get; private set; } = new List<Kingdee.BOS.Core.Metadata.FormatCondition>();
     }
 
@@ -310,7 +319,12 @@ namespace Kingdee.BOS.Mobile.Metadata
         public string ImageKey { get; set; }
         public string ForeColor { get; set; }
         [Newtonsoft.Json.JsonProperty(NullValueHandling = Newtonsoft.Json.NullValueHandling.Ignore)]
+        public string Value { get; set; }
+        [Newtonsoft.Json.JsonProperty(NullValueHandling = Newtonsoft.Json.NullValueHandling.Ignore)]
         public string BackColor { get; set; }
+        /// <summary>In an expandable list: "place in its group, group" (place 0: the group row).</summary>
+        [Newtonsoft.Json.JsonProperty(NullValueHandling = Newtonsoft.Json.NullValueHandling.Ignore)]
+        public string ExpandableListViewIndex { get; set; }
     }
 }
 
@@ -328,6 +342,7 @@ namespace Kingdee.BOS.Mobile.Metadata.EnitiyElement
     public class MobileProxyEntryEntity : Kingdee.BOS.Core.Metadata.EntityElement.EntryEntity
     {
         public string SourceEntityKey { get; set; }
+        public Kingdee.BOS.Core.Metadata.EntityElement.Entity SourceEntryEntity { get; set; }
     }
 }
 
@@ -378,5 +393,84 @@ namespace Kingdee.BOS.Mobile.Business
         public string Address { get; set; }
         public long UserId { get; set; }
         public DateTime SignInTime { get; set; }
+    }
+}
+
+namespace Kingdee.BOS.Mobile.PlugIn.Args
+{
+    /// <summary>The wheel stopped on an item (its index from 0).</summary>
+    public class WheelSelectorScrollingFinishedEventArgs : EventArgs
+    {
+        public string Key { get; set; }
+        public int CurrentItem { get; set; }
+    }
+
+    public class WheelDateScrollingFinishedEventArgs : EventArgs
+    {
+        public string Key { get; set; }
+        public DateTime CurrentDate { get; set; }
+    }
+}
+
+namespace Kingdee.BOS.Mobile.PlugIn.ControlModel
+{
+    /// <summary>A scrolling selector: its items, label and current item go to the client.</summary>
+    public class WheelSelector : Control
+    {
+        public void SetVisibleItems(int count) => this.Write("visibleitems", count);
+
+        public void SetItemsValue(string[] items) => this.Write("items", items);
+
+        public void SetItemsMinAndMaxValue(int min, int max) => this.Write("range", new[] { min, max });
+
+        public void SetCurrentItem(int index) => this.Write("currentitem", index);
+
+        public void SetLable(string label) => this.Write("label", label);
+    }
+
+    public class WheelDate : Control
+    {
+        public void SetStartYear(int year) => this.Write("startyear", year);
+
+        public void SetEndYear(int year) => this.Write("endyear", year);
+    }
+
+    /// <summary>A list of group rows with their child rows; its data and formats go to the client.</summary>
+    public class MobileExpandableListView : Control
+    {
+        public void SetValue(Kingdee.BOS.Core.Metadata.ExpandableListViewData data) => this.Write("value", data.Groups);
+
+        public void setFormat(List<Kingdee.BOS.Mobile.Metadata.MobileFormatCondition> conditions) => this.Write("format", conditions);
+    }
+}
+
+namespace Kingdee.BOS.Core.Metadata
+{
+    /// <summary>The data of an expandable list: group rows (parent -1) and child rows of a group, each by its own number.</summary>
+    public class ExpandableListViewData
+    {
+        private readonly Dictionary<int, Kingdee.BOS.Orm.DataEntity.DynamicObject> _groups = new Dictionary<int, Kingdee.BOS.Orm.DataEntity.DynamicObject>();
+        private readonly Dictionary<int, Kingdee.BOS.Orm.DataEntity.DynamicObject> _children = new Dictionary<int, Kingdee.BOS.Orm.DataEntity.DynamicObject>();
+
+        /// <summary>The group rows in order, each with its child rows under "Children".</summary>
+        public List<Kingdee.BOS.Orm.DataEntity.DynamicObject> Groups { get; } = new List<Kingdee.BOS.Orm.DataEntity.DynamicObject>();
+
+        public void CreateNewExpandableListItem(int index, int parentIndex)
+        {
+            var item = new Kingdee.BOS.Orm.DataEntity.DynamicObject();
+            if (parentIndex < 0)
+            {
+                item["Children"] = new List<Kingdee.BOS.Orm.DataEntity.DynamicObject>();
+                _groups[index] = item;
+                this.Groups.Add(item);
+            }
+            else
+            {
+                _children[index] = item;
+                ((List<Kingdee.BOS.Orm.DataEntity.DynamicObject>)_groups[parentIndex]["Children"]).Add(item);
+            }
+        }
+
+        public void SetValue(string key, object value, int index, int parentIndex) => (parentIndex < 0 ? _groups : _children)[index][key] = value;
     }
 }

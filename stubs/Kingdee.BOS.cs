@@ -33,6 +33,8 @@ namespace Kingdee.BOS
         public static KDConfiguration Current => HostStandIn.Host.Current.Configuration;
 
         public string KingdeeMobileBosUrl { get; set; } = "http://localhost/mobile/";
+
+        public string KingdeeUrl { get; set; } = "http://localhost/";
     }
 
     public class OrganizationInfo
@@ -202,6 +204,12 @@ namespace Kingdee.BOS.Util
         public static string GetPhysicalPath(string folder, string fileName)
             => System.IO.Path.Combine(Convert.ToString(AppDomain.CurrentDomain.GetData(".appPath")) ?? "", folder, fileName);
     }
+
+    public static class DateTimeFormatUtils
+    {
+        /// <summary>Milliseconds since 1970-01-01 UTC, by the machine's clock.</summary>
+        public static long CurrentTimeMillis() => DateTimeOffset.UtcNow.ToUnixTimeMilliseconds();
+    }
 }
 
 namespace Kingdee.BOS.Core
@@ -237,6 +245,14 @@ namespace Kingdee.BOS.Mobile.Metadata.ControlDataEntity
         public string FKey { get; set; }
         public LocaleValue FCaption { get; set; }
         public string FIcon { get; set; }
+        [Newtonsoft.Json.JsonProperty(DefaultValueHandling = Newtonsoft.Json.DefaultValueHandling.Ignore)]
+        public bool ShowBadge { get; set; }
+        [Newtonsoft.Json.JsonProperty(NullValueHandling = Newtonsoft.Json.NullValueHandling.Ignore)]
+        public LocaleValue BadgeDefaultText { get; set; }
+        [Newtonsoft.Json.JsonProperty(NullValueHandling = Newtonsoft.Json.NullValueHandling.Ignore)]
+        public string BadgeBackColor { get; set; }
+        [Newtonsoft.Json.JsonProperty(DefaultValueHandling = Newtonsoft.Json.DefaultValueHandling.Ignore)]
+        public int BadgeType { get; set; }
     }
 }
 

@@ -22,7 +22,6 @@ namespace Kingdee.BOS.Mobile.FormPlugIn.PrintControl { internal class NamespaceM
 namespace Kingdee.BOS.Core.Cache { internal class NamespaceMarker { } }
 namespace Kingdee.BOS.Mobile.Metadata.MobMetaCrudeData { internal class NamespaceMarker { } }
 namespace Kingdee.BOS.Core.Enums { internal class NamespaceMarker { } }
-namespace Kingdee.BOS.Core.Interaction { internal class NamespaceMarker { } }
 namespace Kingdee.BOS.Core.Const { internal class NamespaceMarker { } }
 namespace Kingdee.BOS.Orm.Metadata.EntityElement { internal class NamespaceMarker { } }
 namespace Kingdee.BOS.Core.Metadata.MobileElement { internal class NamespaceMarker { } }
@@ -70,3 +69,6 @@ namespace Kingdee.BOS.Web.Core { internal class NamespaceMarker { } }
 namespace Kingdee.BOS.Core.Metadata.KeyElement { internal class NamespaceMarker { } }
 namespace Kingdee.BOS.ResultEntity { internal class NamespaceMarker { } }
 namespace Kingdee.BOS.Contracts.Mutable { internal class NamespaceMarker { } }
+namespace Kingdee.BOS.Core.Report.PlugIn.Args { internal class NamespaceMarker { } }
+namespace Kingdee.BOS.List.Query { internal class NamespaceMarker { } }
+namespace Kingdee.BOS.Mobile.Query { internal class NamespaceMarker { } }

@@ -6,6 +6,7 @@ using Kingdee.BOS.Mobile.PlugIn;
 using Kingdee.BOS.Mobile.PlugIn.Args;
 using Kingdee.BOS.Orm.DataEntity;
 using Kingdee.BOS.ServiceHelper;
+using Kingdee.BOS.Util;
 
 namespace Kingdee.BOS.Mobile.FormPlugIns.Demo
 {
@@ -18,18 +19,18 @@ namespace Kingdee.BOS.Mobile.FormPlugIns.Demo
 
         public override void ButtonClick(ButtonClickEventArgs e)
         {
-            if (e.Key == "FNewRow")
+            if (StringUtils.EqualsIgnoreCase(e.Key, "FNewRow"))
             {
                 AddRow();
                 return;
             }
-            if (e.Key == "FDelRow")
+            if (StringUtils.EqualsIgnoreCase(e.Key, "FDelRow"))
             {
                 // Always removes the first row, not the selected one.
                 DelRow(0);
                 return;
             }
-            if (e.Key == "FEditRow")
+            if (StringUtils.EqualsIgnoreCase(e.Key, "FEditRow"))
             {
                 // Only redraws the proxy entry; no data changes here.
                 this.View.UpdateView("FMobileProxyEntryEntity");  
