@@ -177,9 +177,7 @@ namespace HostStandIn
             }
             else if (callback != null)
             {
-                // An answer written {"type": "TypeName", "value": json} is a value of that platform type (e.g. a list's selected rows).
-                this.Host.Waiting.Add(json => callback(new FormResult(json is JObject && json["type"] != null && json["value"] != null && ((JObject)json).Count == 2 ? HostStandIn.Host.Typed(json)
-                    : json is JContainer ? Kingdee.BOS.JSON.JSONConvert.FromToken(json, null) : Store.FromJson(json))));
+                this.Host.Waiting.Add(json => callback(new FormResult(json is JContainer ? Kingdee.BOS.JSON.JSONConvert.FromToken(json, null) : Store.FromJson(json))));
             }
         }
 

@@ -224,6 +224,7 @@ namespace Kingdee.BOS.Core.Metadata
                     : FieldAppearance.Create((string)f["appearance"]) ?? FieldAppearance.For(field);
                 app.Key = field.Key;
                 app.Field = field;
+                app.Caption = field.Name;
                 app.EntityKey = field.EntityKey;
                 app.Tabindex = this.GetFieldAppearances().Count + 1;
                 this.Add(app);
