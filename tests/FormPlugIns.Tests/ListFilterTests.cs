@@ -18,9 +18,9 @@ namespace FormPlugIns.Tests
           'context': { 'orgId': 1, 'orgName': 'Head office' },
           'store': {
             'MOB_SOList': [
-              { 'Id': 1, 'FBillNo': 'SO001', 'FQty': 3, 'FCustId': { 'Id': 7, 'Name': 'Acme' } },
-              { 'Id': 2, 'FBillNo': 'SO002', 'FQty': 8, 'FCustId': { 'Id': 8, 'Name': 'Blue' } },
-              { 'Id': 3, 'FBillNo': 'PO003', 'FQty': 4, 'FCustId': { 'Id': 8, 'Name': 'Blue' } } ],
+              { 'Id': 1, 'FUseOrgId': 1, 'FBillNo': 'SO001', 'FQty': 3, 'FCustId': { 'Id': 7, 'Name': 'Acme' } },
+              { 'Id': 2, 'FUseOrgId': 1, 'FBillNo': 'SO002', 'FQty': 8, 'FCustId': { 'Id': 8, 'Name': 'Blue' } },
+              { 'Id': 3, 'FUseOrgId': 2, 'FBillNo': 'PO003', 'FQty': 4, 'FCustId': { 'Id': 8, 'Name': 'Blue' } } ],
             'BD_Customer': [ { 'Id': 7, 'Name': 'Acme' }, { 'Id': 8, 'Name': 'Blue' } ],
             'ORG_Organization': [ { 'Id': 1, 'Name': 'Head office' }, { 'Id': 2, 'Name': 'East' }, { 'Id': 3, 'Name': 'West' } ],
             'ORG_Organizations': [ { 'Id': 1, 'FOrgId': 1, 'FName': 'Head office' }, { 'Id': 2, 'FOrgId': 2, 'FName': 'East' }, { 'Id': 3, 'FOrgId': 3, 'FName': 'West' } ]
@@ -59,7 +59,7 @@ namespace FormPlugIns.Tests
             // The empty customer, gift and date inputs add no row; the range adds two.
             Assert.Equal(new[] { "FBillNo 17 SO00", "FQty_1 39 1", "FQty_3 16 5" }, Rows(runner).Select(r => r.FieldSplitId + " " + r.CompareType.Id + " " + r.Value));
             Assert.Equal(new long[] { 1 }, Filter(runner).IsolationOrgList);
-            Assert.Contains("list MOB_SOList page 1: [1] where FBillNo like '%SO00%' AND FQty >= '1' AND FQty <= '5'", runner.Steps("event OnEntityRefresh {}"));
+            Assert.Contains("list MOB_SOList page 1: [1] where FBillNo like '%SO00%' AND FQty >= '1' AND FQty <= '5' AND FUseOrgId in (1)", runner.Steps("event OnEntityRefresh {}"));
         }
 
         [Fact]
@@ -133,7 +133,7 @@ namespace FormPlugIns.Tests
             runner.Steps(OpenFilter, "set FBillNo `SO`", "set FCustId_Text `Bl`", "event ButtonClick {`Key`: `FOK`}");
             Assert.Equal("FQty >= '5' AND FBillNo like '%SO%' AND FCustId in (select FID from BD_Customer where FName like '%Bl%')", Filter(runner).FilterString);
             Assert.Equal(new[] { "FBillNo SO", "FCustId Bl" }, Rows(runner).Select(r => r.FieldSplitId + " " + r.Value));
-            Assert.Contains("list MOB_SOList page 1: [2] where " + Filter(runner).FilterString, runner.Steps("event OnEntityRefresh {}"));
+            Assert.Contains("list MOB_SOList page 1: [2] where " + Filter(runner).FilterString + " AND FUseOrgId in (1)", runner.Steps("event OnEntityRefresh {}"));
             Assert.Contains("value FBillNo = \"SO\"", runner.Steps(OpenFilter));
             // A typed customer text with no record chosen is not brought back.
             runner.Steps("set FBillNo `SO00`", "event ButtonClick {`Key`: `FOK`}");
