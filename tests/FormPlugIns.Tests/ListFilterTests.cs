@@ -130,14 +130,15 @@ namespace FormPlugIns.Tests
             runner.Steps("open MOB_SOList -");
             var other = new FilterRow { FilterField = new FilterField { FieldName = "FQty" }, CompareType = new FilterMetaData().GetCompareTypesByID("39"), Value = "5" };
             Filter(runner).FilterRows.Add(other);
-            runner.Steps(OpenFilter, "set FBillNo `SO`", "set FCustId_Text `Bl`", "event ButtonClick {`Key`: `FOK`}");
+            runner.Steps(OpenFilter, "set FBillNo `SO`", "set FCustId {`Id`: 8, `Name`: `Blue`}", "set FCustId_Text `Bl`", "event ButtonClick {`Key`: `FOK`}");
             Assert.Equal("FQty >= '5' AND FBillNo like '%SO%' AND FCustId in (select FID from BD_Customer where FName like '%Bl%')", Filter(runner).FilterString);
             Assert.Equal(new[] { "FBillNo SO", "FCustId Bl" }, Rows(runner).Select(r => r.FieldSplitId + " " + r.Value));
             Assert.Contains("list MOB_SOList page 1: [2] where " + Filter(runner).FilterString + " AND FUseOrgId in (1)", runner.Steps("event OnEntityRefresh {}"));
             Assert.Contains("value FBillNo = \"SO\"", runner.Steps(OpenFilter));
-            // A typed customer text with no record chosen is not brought back.
+            Assert.Equal(8, ((DynamicObject)Rows(runner)[1].SelectObject)["Id"]);
+            // The chosen customer comes back with its typed text.
             runner.Steps("set FBillNo `SO00`", "event ButtonClick {`Key`: `FOK`}");
-            Assert.Equal(new[] { "FBillNo SO00" }, Rows(runner).Select(r => r.FieldSplitId + " " + r.Value));
+            Assert.Equal(new[] { "FBillNo SO00", "FCustId Bl" }, Rows(runner).Select(r => r.FieldSplitId + " " + r.Value));
             Assert.Same(other, Filter(runner).FilterRows[0]);
         }
     }
