@@ -8,7 +8,7 @@ using Kingdee.BOS.Core.Metadata.EntityElement;
 using Kingdee.BOS.ServiceHelper;
 using Kingdee.BOS.Util;
 using Kingdee.BOS.Core.DynamicForm;
-using Kingdee.BOS.Core.DynamicForm.PlugIn; // the plug-in base class lives here; the import was missing
+using Kingdee.BOS.Core.DynamicForm.PlugIn;
 using Kingdee.BOS.Core.Bill;
 using Kingdee.BOS.Orm.DataEntity;
 using Kingdee.BOS.JSON;
