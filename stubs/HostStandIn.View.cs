@@ -41,6 +41,16 @@ namespace HostStandIn
         public LayoutInfo LayoutInfo => _layoutInfo ?? this.Metadata.GetLayoutInfo();
         public bool IsClosed { get; private set; }
 
+        /// <summary>The data file's description of this form (null when it has none).</summary>
+        public JObject Description
+        {
+            get
+            {
+                JObject desc;
+                return this.Host.Forms.TryGetValue(this.OpenParameter.FormId ?? "", out desc) ? desc : null;
+            }
+        }
+
         internal void Init(Host host, FormMetadata meta, FormShowParameter parameter, FormView parent, Action<FormResult> callback)
         {
             this.Host = host;
@@ -279,18 +289,14 @@ namespace HostStandIn
         /// <summary>Loads the report table fields that the form description names ("reports": {key: SQL}).</summary>
         private void LoadReports()
         {
-            JObject desc;
-            this.Host.Forms.TryGetValue(this.OpenParameter.FormId ?? "", out desc);
-            foreach (var report in (desc?["reports"] as JObject ?? new JObject()).Properties())
+            foreach (var report in (this.Description?["reports"] as JObject ?? new JObject()).Properties())
                 this.ReLoadReportData(report.Name);
         }
 
         /// <summary>Runs a report table field's SQL (BeforeLoadReportData may add to it) and puts its rows in the field as table JSON, each row a list of {column: value} cells.</summary>
         public void ReLoadReportData(string key)
         {
-            JObject desc;
-            this.Host.Forms.TryGetValue(this.OpenParameter.FormId ?? "", out desc);
-            var e = new BeforeLoadReportDataEventArgs { Key = key, SQL = (string)desc?["reports"]?[key] };
+            var e = new BeforeLoadReportDataEventArgs { Key = key, SQL = (string)this.Description?["reports"]?[key] };
             this.Fire(p => (p as AbstractMobilePlugin)?.BeforeLoadReportData(e));
             HostStandIn.Host.Write("report " + key + ": " + e.SQL);
             var select = System.Text.RegularExpressions.Regex.Match(e.SQL ?? "", @"^\s*select\s+(.*?)\s+from\b", System.Text.RegularExpressions.RegexOptions.IgnoreCase | System.Text.RegularExpressions.RegexOptions.Singleline);
@@ -420,8 +426,7 @@ namespace HostStandIn
             this.Fire(p => (p as Kingdee.BOS.Core.Bill.PlugIn.AbstractBillPlugIn)?.BeforeSave(e));
             if (e.Cancel) { HostStandIn.Host.Write("save cancelled"); return; }
             if (!Operation.BeginSave(this)) return;
-            var row = this.Host.Store.Save(this.OpenParameter.FormId, this.Model.DataObject);
-            HostStandIn.Host.Write("saved " + this.OpenParameter.FormId + " " + row[0]);
+            this.Model.Save();
             this.Fire(p => (p as AbstractMobileBillPlugin)?.AfterSave(new Kingdee.BOS.Core.Bill.PlugIn.Args.AfterSaveEventArgs()));
             this.Fire(p => p.AfterDoOperation(new AfterDoOperationEventArgs()));
         }
@@ -437,7 +442,6 @@ namespace HostStandIn
     {
         private readonly FormView _view;
         private int _initi;
-        private readonly Dictionary<string, int> _currentRows = new Dictionary<string, int>(StringComparer.OrdinalIgnoreCase);
 
         public Model(FormView view)
         {
@@ -498,8 +502,8 @@ namespace HostStandIn
             var given = value;
             if (field is BaseDataField && value != null && !(value is DynamicObject) && !(value is DynamicObjectCollection))
             {
-                // A base data field set by id holds the stored record of that id (or a bare record holding the id).
-                value = HostStandIn.Host.Current.Store.Find(((BaseDataField)field).LookUpObjectFormId ?? key, value) ?? new DynamicObject { ["Id"] = value };
+                // A base data field set by id holds the stored record of that id.
+                value = Record(field, value);
                 target[field.PropertyName + "_Id"] = given;
             }
             target[field.PropertyName] = value;
@@ -512,11 +516,14 @@ namespace HostStandIn
         public void SetItemValueByID(string key, object id, int row = -1)
         {
             var field = this.BusinessInfo.GetOrAddField(key, row >= 0);
-            var form = (field as BaseDataField)?.LookUpObjectFormId ?? key;
-            var record = HostStandIn.Host.Current.Store.Find(form, id) ?? new DynamicObject { ["Id"] = id };
+            var record = Record(field, id);
             this.Target(field, row, true)[field.PropertyName + "_Id"] = id;
             this.SetValue(key, record, row);
         }
+
+        /// <summary>The stored record of an id in the field's lookup form (else the form of its key), or a bare record holding the id.</summary>
+        private static DynamicObject Record(Field field, object id)
+            => HostStandIn.Host.Current.Store.Find((field as BaseDataField)?.LookUpObjectFormId ?? field.Key, id) ?? new DynamicObject { ["Id"] = id };
 
         public int GetEntryRowCount(string entityKey) => this.Rows(this.BusinessInfo.GetOrAddEntity(entityKey)).Count;
 

@@ -109,14 +109,17 @@ namespace HostStandIn
             var o = json as JObject;
             if (o == null || o.Count != 2 || o["type"] == null || o["value"] == null) return Store.FromJson(json);
             var name = (string)o["type"];
-            var all = AppDomain.CurrentDomain.GetAssemblies().SelectMany(a => { try { return a.GetTypes(); } catch (ReflectionTypeLoadException e) { return e.Types.Where(t => t != null).ToArray(); } });
-            var type = all.FirstOrDefault(t => t.FullName == name || t.Name == name) ?? Type.GetType(name) ?? throw new ArgumentException("No type " + name);
+            var type = AllTypes().FirstOrDefault(t => t.FullName == name || t.Name == name) ?? Type.GetType(name) ?? throw new ArgumentException("No type " + name);
             return o["value"].ToObject(type);
         }
 
+        /// <summary>The types of the loaded assemblies.</summary>
+        private static List<Type> AllTypes()
+            => AppDomain.CurrentDomain.GetAssemblies().SelectMany(a => { try { return a.GetTypes(); } catch (ReflectionTypeLoadException e) { return e.Types.Where(t => t != null).ToArray(); } }).ToList();
+
         public static Type FindType(string name)
         {
-            var all = AppDomain.CurrentDomain.GetAssemblies().SelectMany(a => { try { return a.GetTypes(); } catch (ReflectionTypeLoadException e) { return e.Types.Where(t => t != null).ToArray(); } });
+            var all = AllTypes();
             return all.FirstOrDefault(t => t.FullName == name) ?? all.FirstOrDefault(t => t.Name == name && typeof(AbstractDynamicFormPlugIn).IsAssignableFrom(t))
                 ?? throw new ArgumentException("No plug-in class " + name);
         }
@@ -242,8 +245,6 @@ namespace HostStandIn
             if (!_tables.TryGetValue(name ?? "", out rows)) _tables[name ?? ""] = rows = new List<DynamicObject>();
             return rows;
         }
-
-        public bool Has(string name) => _tables.ContainsKey(name ?? "");
 
         /// <summary>Stores a row; a new row (no id) gets the next id.</summary>
         public DynamicObject Save(string name, DynamicObject row)
@@ -486,12 +487,18 @@ namespace HostStandIn
             if (s.StartsWith("@"))
             {
                 object p;
-                if (parameters != null && (parameters.TryGetValue(s, out p) || parameters.TryGetValue(s.Substring(1), out p))) return p;
-                return new Unreadable();
+                return TryParameter(parameters, s, out p) ? p : new Unreadable();
             }
             decimal d;
             if (decimal.TryParse(s, NumberStyles.Any, CultureInfo.InvariantCulture, out d)) return d;
             return new Unreadable();
+        }
+
+        /// <summary>The value of an @name parameter, given with or without its @.</summary>
+        internal static bool TryParameter(IDictionary<string, object> parameters, string name, out object value)
+        {
+            value = null;
+            return parameters != null && (parameters.TryGetValue(name, out value) || parameters.TryGetValue(name.Substring(1), out value));
         }
 
         private static string Text(object v)
@@ -548,8 +555,7 @@ namespace HostStandIn
                 foreach (var pair in upd.Groups[2].Value.Split(','))
                 {
                     var kv = pair.Split('=');
-                    var value = kv[1].Trim();
-                    object v = value.StartsWith("@") ? (parameters != null && parameters.ContainsKey(value) ? parameters[value] : parameters?[value.Substring(1)]) : (object)value.Trim('\'');
+                    var v = Value(kv[1], parameters);
                     foreach (var r in rows) r[kv[0].Trim()] = v;
                 }
                 return rows.Count;
@@ -561,15 +567,20 @@ namespace HostStandIn
                 var cols = ins.Groups[2].Value.Split(',');
                 var vals = ins.Groups[3].Value.Split(',');
                 for (int i = 0; i < cols.Length && i < vals.Length; i++)
-                {
-                    var value = vals[i].Trim();
-                    row[cols[i].Trim()] = value.StartsWith("@") && parameters != null ? (parameters.ContainsKey(value) ? parameters[value] : parameters[value.Substring(1)]) : (object)value.Trim('\'');
-                }
+                    row[cols[i].Trim()] = Value(vals[i], parameters);
                 store.Rows(ins.Groups[1].Value).Add(row);
                 return 1;
             }
             Host.Write("sql not run: " + sql.Trim());
             return 0;
+        }
+
+        /// <summary>A value in SET or VALUES: an @parameter's value (null when not given), else the literal without its quotes.</summary>
+        private static object Value(string text, IDictionary<string, object> parameters)
+        {
+            object p;
+            text = text.Trim();
+            return text.StartsWith("@") ? (Filter.TryParameter(parameters, text, out p) ? p : null) : text.Trim('\'');
         }
     }
 }

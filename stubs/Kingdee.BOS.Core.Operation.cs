@@ -89,9 +89,7 @@ namespace HostStandIn
 
         public static bool BeginSave(FormView view)
         {
-            JObject desc;
-            Host.Current.Forms.TryGetValue(view.OpenParameter.FormId ?? "", out desc);
-            var operation = desc?["operations"]?["Save"];
+            var operation = view.Description?["operations"]?["Save"];
             var plugins = PlugIns.GetValue(view, v => Names(operation?["plugins"]).Select(n => (AbstractOperationServicePlugIn)Activator.CreateInstance(Type(n))).ToList());
             var data = view.Model.DataObject;
             try

@@ -160,9 +160,7 @@ namespace Kingdee.BOS.Mobile
         {
             get
             {
-                Newtonsoft.Json.Linq.JObject desc;
-                this.Host.Forms.TryGetValue(this.OpenParameter.FormId ?? "", out desc);
-                var source = (string)desc?["source"];
+                var source = (string)this.Description?["source"];
                 return source == null ? this.Metadata : this.Host.GetMetadata(source);
             }
         }
