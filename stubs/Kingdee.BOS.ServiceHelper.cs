@@ -247,16 +247,19 @@ namespace Kingdee.BOS.ServiceHelper
         /// <summary>Stores a user parameter as a row of UserParameter (UserId, Key, Value).</summary>
         public static void Save(Context ctx, string key, long userId, string value, string subKey = "", bool isShare = false)
         {
-            var rows = Host.Current.Store.Rows("UserParameter");
-            var row = rows.FirstOrDefault(r => Convert.ToInt64(r["UserId"]) == userId && Convert.ToString(r["Key"]) == key);
-            if (row == null) rows.Add(row = new DynamicObject { ["UserId"] = userId, ["Key"] = key });
+            var row = Row(userId, key);
+            if (row == null) Host.Current.Store.Rows("UserParameter").Add(row = new DynamicObject { ["UserId"] = userId, ["Key"] = key });
             row["Value"] = value;
         }
+
+        /// <summary>The user's UserParameter row of a key, or null.</summary>
+        private static DynamicObject Row(long userId, string key)
+            => Host.Current.Store.Rows("UserParameter").FirstOrDefault(r => Convert.ToInt64(r["UserId"]) == userId && Convert.ToString(r["Key"]) == key);
 
         /// <summary>The user's parameters of a form: the UserParameter row (UserId, Key = form id), as an object of the parameter form's type.</summary>
         public static DynamicObject Load(Context ctx, BusinessInfo info, long userId, string formId, string key)
         {
-            var row = Host.Current.Store.Rows("UserParameter").FirstOrDefault(r => Convert.ToInt64(r["UserId"]) == userId && Convert.ToString(r["Key"]) == formId);
+            var row = Row(userId, formId);
             if (row == null) return null;
             var obj = new DynamicObject(info.GetDynamicObjectType());
             foreach (var k in row.Keys) obj[k] = row[k];
