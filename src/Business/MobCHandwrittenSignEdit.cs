@@ -146,8 +146,6 @@ namespace Kingdee.BOS.Mobile.FormPlugIns.Business
         /// </summary>
         private void ShowAddSignatureForm()
         {
-            // Reset first so a cancelled drawing does not let a previous flag trigger a save.
-            this._isAddSign = false;
             DynamicFormShowParameter dynamicFormShowParameter = new DynamicFormShowParameter();
             dynamicFormShowParameter.FormId = "MOB_CAddHandwrittenSign";
             base.View.ShowForm(dynamicFormShowParameter, new Action<FormResult>(this.AddSignatureCallBack));

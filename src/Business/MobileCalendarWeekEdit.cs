@@ -71,7 +71,7 @@ namespace Kingdee.BOS.Mobile.FormPlugIns.Business
             var startDate = e.StartDate;
             var endDate = e.EndDate;
             //构造日历查询条件
-            string filterString = "FPLANSTARTTIME >={TS'" + startDate.ToShortDateString() + "'} and FPLANSTARTTIME <={TS'" + endDate.ToShortDateString() + "'}";
+            string filterString = "FPLANSTARTTIME >={TS'" + startDate.ToShortDateString() + "'} and FPLANSTARTTIME <{TS'" + endDate.AddDays(1).ToShortDateString() + "'}";
             OQLFilter filter = new OQLFilter();
             filter.Add(new OQLFilterHeadEntityItem
             {

@@ -139,6 +139,7 @@ namespace Kingdee.BOS.Mobile.FormPlugIns.LightApps
                 if (Convert.ToInt32(form["ModelTypeSubId"]) == 1400)
                 {
                     this.View.GetControl("FOpenList").SetCustomPropertyValue("disabled", true);
+                    this.View.GetControl("FOpenDetail").SetCustomPropertyValue("disabled", false);
                 }
                 else if (Convert.ToInt32(form["ModelTypeSubId"]) == 1401)
                 {

@@ -34,7 +34,7 @@ namespace Kingdee.BOS.Mobile.FormPlugIns.html5
             submitBtn.SetCustomPropertyValue("disabled", false);
             // This cast throws if the form was not opened with a MobileOpenParameter.
             long rowId = Convert.ToInt64((this.View.OpenParameter as MobileOpenParameter).PkValue);
-            this.dy = BusinessDataServiceHelper.Load(this.Context, "SRM_InquiryBill", null, Kingdee.BOS.Core.Metadata.OQLFilter.CreateHeadEntityFilter(string.Format("FID={0}", rowId))).FirstOrDefault();
+            this.dy = BusinessDataServiceHelper.LoadSingle(this.Context, rowId, MetaDataServiceHelper.GetFormMetaData(this.Context, "SRM_InquiryBill").BusinessInfo);
             if (this.dy != null)
             {
                 bool isNeedTx = Convert.ToBoolean(dy["IsNeedTaxPrice"]);

@@ -9,9 +9,9 @@ namespace FormPlugIns.Tests
     {
         private static string Activities(string day1, string day2) => (@"{
           'store': { 'CRM_ACTIVITY': [
-            { 'Id': 501, 'FName': 'A', 'FPlanStartTime': '" + day1 + @" 00:00:00', 'FEssentiality': { 'FDataValue': '很重要' }, 'FStatus': '1' },
+            { 'Id': 501, 'FName': 'A', 'FPlanStartTime': '" + day1 + @" 09:00:00', 'FEssentiality': { 'FDataValue': '很重要' }, 'FStatus': '1' },
             { 'Id': 502, 'FName': 'B', 'FPlanStartTime': '" + day2 + @" 14:00:00', 'FEssentiality': { 'FDataValue': '一般' }, 'FStatus': '2' },
-            { 'Id': 503, 'FName': 'C', 'FPlanStartTime': '2024-03-20 10:00:00', 'FEssentiality': { 'FDataValue': '重要' }, 'FStatus': '1' } ] },
+            { 'Id': 503, 'FName': 'C', 'FPlanStartTime': '2024-03-31 10:00:00', 'FEssentiality': { 'FDataValue': '重要' }, 'FStatus': '1' } ] },
           'forms': { 'CRM_ACTIVITY': { 'fields': [ { 'key': 'FStatus', 'type': 'combo', 'items': [ { 'value': '1', 'caption': '未开始' }, { 'value': '2', 'caption': '进行中' } ] } ] } },
           'plugins': { 'BOS_MOB_CalendarWeek': 'MobileCalendarWeekEdit' }
         }").Replace('\'', '"');
@@ -65,7 +65,7 @@ namespace FormPlugIns.Tests
             var today = DateTime.Today.ToString("yyyy-MM-dd");
             var runner = Play.With(Activities(today, "2024-03-07"));
             Assert.Contains(("FCalendar.markers [`" + today + "`]").Replace('`', '"'), runner.Steps("open BOS_MOB_Calendar MobileCalendarEdit"));
-            Assert.Contains("FCalendar.markers [`2024-03-07`,`2024-03-20`]".Replace('`', '"'),
+            Assert.Contains("FCalendar.markers [`2024-03-07`,`2024-03-31`]".Replace('`', '"'),
                 runner.Steps("event CalendarViewButtonClick {`Key`: `FCalendar`, `StartDate`: `2024-03-01`, `EndDate`: `2024-03-31`}"));
             Assert.Empty(runner.Steps("event CalendarViewCellClick {`Key`: `FCalendar`, `CalendarDate`: ``}"));
             Assert.Contains("showform BOS_MOB_CalendarWeek (MobileShowParameter) {`calendarDate`:`2024-03-07`}".Replace('`', '"'),
@@ -77,12 +77,12 @@ namespace FormPlugIns.Tests
         [Fact]
         public void WeekListsItsActivitiesThenATappedDayAndOpensOne()
         {
-            var runner = Play.With(Activities("2024-03-05", "2024-03-07"));
+            var runner = Play.With(Activities("2024-03-05", "2024-03-10"));
             var log = runner.Steps("open BOS_MOB_CalendarWeek MobileCalendarWeekEdit calendarDate=2024-03-06", "show");
-            Assert.Contains("FCalendar.markers [`2024-03-05`,`2024-03-07`]".Replace('`', '"'), log);
+            Assert.Contains("FCalendar.markers [`2024-03-05`,`2024-03-10`]".Replace('`', '"'), log);
             Assert.Contains("FMobileListViewEntity.format [{`Key`:`FStatus`,`Row`:1,`Visible`:true,`ImageKey`:null,`ForeColor`:`255,81,186,255`},{`Key`:`FStatus`,`Row`:2,`Visible`:true,`ImageKey`:null,`ForeColor`:`255,32,167,0`}]".Replace('`', '"'), log);
             Assert.Contains("data {`FMobileListViewEntity`:[{`Id`:501,`FName`:`A`,`FEssentiality`:`很重要`,`FStatus`:`未开始`},{`Id`:502,`FName`:`B`,`FEssentiality`:`一般`,`FStatus`:`进行中`}]}".Replace('`', '"'), log);
-            runner.Steps("event CalendarViewCellClick {`Key`: `FCalendar`, `CalendarDate`: `2024-03-07`}");
+            runner.Steps("event CalendarViewCellClick {`Key`: `FCalendar`, `CalendarDate`: `2024-03-10`}");
             Assert.Equal("B", runner.Host.Top.Model.GetValue("FName", 0));
             Assert.Equal(1, runner.Host.Top.Model.GetEntryRowCount("FMobileListViewEntity"));
             Assert.Contains("showform BOS_MOB_AcitivityManager (MobileShowParameter) pkey=502", runner.Steps("event EntityRowDoubleClick {`Key`: `FMobileListViewEntity`, `Row`: 1}"));

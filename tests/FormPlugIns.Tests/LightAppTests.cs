@@ -94,7 +94,10 @@ namespace FormPlugIns.Tests
             Assert.Contains("FOpenDetail.disabled false", log);
             Assert.Equal(new[] { "showform MOB_X (MobileShowParameter)" }, runner.Steps("event AfterButtonClick {`Key`: `FOpenDetail`}"));
             Assert.Equal(new[] { "showform MOB_X (MobileListShowParameter)" }, runner.Steps("event AfterButtonClick {`Key`: `FOpenList`}"));
-            Assert.Contains("FOpenList.disabled true", runner.Steps("set FMOBForm {`Id`: `MOB_B`, `ModelTypeSubId`: 1400}"));
+            Assert.Contains("FOpenDetail.disabled true", runner.Steps("set FMOBForm null"));
+            log = runner.Steps("set FMOBForm {`Id`: `MOB_B`, `ModelTypeSubId`: 1400}");
+            Assert.Contains("FOpenList.disabled true", log);
+            Assert.Contains("FOpenDetail.disabled false", log);
         }
 
         [Fact]

@@ -98,7 +98,7 @@ namespace FormPlugIns.Tests
         }
 
         [Fact]
-        public void GenericSignatureRedrawnIsSavedAsAPngAndAnswered()
+        public void GenericSignatureRedrawnIsSavedAsAPngAndAnsweredThoughTheDrawingPageIsLeftAgain()
         {
             var runner = Start();
             var open = runner.Steps(Generic + " signAppearance_key=sign");
@@ -106,6 +106,7 @@ namespace FormPlugIns.Tests
             Assert.Contains("showform MOB_CAddHandwrittenSign (DynamicFormShowParameter)", runner.Steps("event ButtonClick {`Key`: `FCHANGEBUTTON`}"));
             var drawn = runner.Steps(Draw("data:image/png;base64,BAUG"));
             Assert.Equal(new[] { "return \"data:image/png;base64,BAUG\"", "close MOB_CAddHandwrittenSign" }, drawn.Take(2));
+            runner.Steps("event ButtonClick {`Key`: `FCHANGEBUTTON`}", "close");
             var ok = runner.Steps("event ButtonClick {`Key`: `FMOK`}");
             var path = ok.Single(l => l.StartsWith("file saved ")).Substring("file saved ".Length);
             Assert.Matches(@"^FileUpLoadServices/UploadFiles/[0-9a-f-]{36}\.png$", path);
