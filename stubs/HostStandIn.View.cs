@@ -119,16 +119,13 @@ namespace HostStandIn
         public object Raise(string method, JToken json)
         {
             if (this.ClientPart(method, json)) return null;
-            object args = null;
+            // The arguments are built once, also for a form with no plug-in, whose host still handles the event.
+            var first = EventMethod(this.PlugIns.FirstOrDefault()?.GetType() ?? typeof(AbstractDynamicFormPlugIn), method);
+            object args = first == null ? null : Host.BuildArgs(method, first.GetParameters()[0].ParameterType, json);
+            if (args != null) this.Prepare(args);
             foreach (var plugin in this.PlugIns.ToList())
             {
-                var m = plugin.GetType().GetMethods(BindingFlags.Instance | BindingFlags.Public).FirstOrDefault(x => x.Name == method && x.GetParameters().Length == 1)
-                    ?? throw new ArgumentException("No event method " + method);
-                if (args == null)
-                {
-                    args = Host.BuildArgs(method, m.GetParameters()[0].ParameterType, json);
-                    this.Prepare(args);
-                }
+                var m = EventMethod(plugin.GetType(), method) ?? throw new ArgumentException("No event method " + method);
                 try
                 {
                     var result = m.Invoke(plugin, new[] { args });
@@ -150,6 +147,9 @@ namespace HostStandIn
             }
             return args;
         }
+
+        private static MethodInfo EventMethod(Type type, string method)
+            => type.GetMethods(BindingFlags.Instance | BindingFlags.Public).FirstOrDefault(x => x.Name == method && x.GetParameters().Length == 1);
 
         /// <summary>A user's edit of a field: BeforeUpdateValue first, a cancel stops it.</summary>
         public void UserEdit(string key, object value, int row)
@@ -512,11 +512,11 @@ namespace HostStandIn
                 _view.Fire(p => p.DataChanged(new DataChangedEventArgs { Field = field, NewValue = given, OldValue = old, Row = row }));
         }
 
-        /// <summary>Sets a base data field to the stored record of that id (or a bare record holding the id).</summary>
+        /// <summary>Sets a base data field to the stored record of that id (or a bare record holding the id); a null id clears it.</summary>
         public void SetItemValueByID(string key, object id, int row = -1)
         {
             var field = this.BusinessInfo.GetOrAddField(key, row >= 0);
-            var record = Record(field, id);
+            var record = id == null ? null : Record(field, id);
             this.Target(field, row, true)[field.PropertyName + "_Id"] = id;
             this.SetValue(key, record, row);
         }
@@ -544,11 +544,12 @@ namespace HostStandIn
             HostStandIn.Host.Write("newrow " + entityKey + "[" + row + "]");
         }
 
-        /// <summary>Stores the data object under the form id (a new one gets the next id).</summary>
+        /// <summary>Stores a copy of the data object under the form id (a new one gets the next id).</summary>
         public IOperationResult Save(Kingdee.BOS.Orm.OperateOption option = null)
         {
             var result = new OperationResult();
-            result.SuccessDataEnity.Add(HostStandIn.Host.Current.Store.Save(_view.Metadata.Id, this.DataObject));
+            this.DataObject[0] = HostStandIn.Host.Current.Store.Save(_view.Metadata.Id, (DynamicObject)Store.Clone(this.DataObject))[0];
+            result.SuccessDataEnity.Add(this.DataObject);
             HostStandIn.Host.Write("saved " + _view.Metadata.Id + " " + this.DataObject[0]);
             return result;
         }

@@ -78,6 +78,7 @@ namespace HostStandIn
                 this.Context.UserName = (string)ctx["userName"] ?? this.Context.UserName;
                 this.Context.DataCenterName = (string)ctx["dataCenterName"] ?? this.Context.DataCenterName;
                 this.Context.DBId = (string)ctx["dbId"] ?? this.Context.DBId;
+                this.Context.DisplayVersion = (string)ctx["displayVersion"] ?? this.Context.DisplayVersion;
                 if (ctx["locale"] != null) this.Context.UserLocale = new CultureInfo((string)ctx["locale"]);
                 this.Context.CurrentOrganizationInfo.ID = (long?)ctx["orgId"] ?? this.Context.CurrentOrganizationInfo.ID;
                 this.Context.CurrentOrganizationInfo.Name = (string)ctx["orgName"] ?? this.Context.CurrentOrganizationInfo.Name;
@@ -270,6 +271,23 @@ namespace HostStandIn
             return row;
         }
 
+        /// <summary>A deep copy of a data object or a collection of rows; any other value as it is.</summary>
+        public static object Clone(object value)
+        {
+            var row = value as DynamicObject;
+            if (row != null)
+            {
+                var copy = new DynamicObject(row.DynamicObjectType);
+                foreach (var key in row.Keys) copy.Put(key, Clone(row[key]));
+                return copy;
+            }
+            var rows = value as DynamicObjectCollection;
+            if (rows == null) return value;
+            var coll = new DynamicObjectCollection(rows.DynamicCollectionItemPropertyType);
+            coll.AddRange(rows.Select(r => (DynamicObject)Clone(r)));
+            return coll;
+        }
+
         public int Delete(string name, IEnumerable<object> ids)
         {
             var set = ids.Select(i => Convert.ToString(i, CultureInfo.InvariantCulture)).ToList();
@@ -376,7 +394,9 @@ namespace HostStandIn
             foreach (var clause in SplitAnd(Unwrap(filter)))
             {
                 bool result;
-                if (!TryClause(row, Unwrap(clause), parameters, out result))
+                var part = Unwrap(clause);
+                if (SplitAnd(part).Skip(1).Any()) result = Match(row, part, parameters);
+                else if (!TryClause(row, part, parameters, out result))
                 {
                     Host.Write("filter not applied: " + clause.Trim());
                     continue;
@@ -384,6 +404,18 @@ namespace HostStandIn
                 if (!result) return false;
             }
             return true;
+        }
+
+        /// <summary>The rows in the order of an ORDER BY list ("FA desc, FB"; "A.B" orders by B of the record in A).</summary>
+        public static IEnumerable<DynamicObject> Sort(IEnumerable<DynamicObject> rows, string orderBy)
+        {
+            foreach (var order in (orderBy ?? "").Split(',').Where(o => o.Trim() != "").Reverse())
+            {
+                var parts = order.Trim().Split(' ');
+                var desc = parts.Length > 1 && parts[1].Equals("DESC", StringComparison.OrdinalIgnoreCase) ? -1 : 1;
+                rows = rows.OrderBy(r => parts[0].Split('.').Aggregate((object)r, (v, k) => (v as DynamicObject)?[k]), Comparer<object>.Create((a, b) => desc * Compare(a, b))).ToList();
+            }
+            return rows;
         }
 
         private static string Unwrap(string s)

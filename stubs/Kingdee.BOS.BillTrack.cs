@@ -147,8 +147,8 @@ namespace Kingdee.BOS.Business.Bill.Service.MobileService
         public static bool IsFieldAllow(List<FieldAuthResult> results, string fieldKey)
             => results == null || !results.Any(r => string.Equals(r.FieldKey, fieldKey, StringComparison.OrdinalIgnoreCase) && !r.Allowed);
 
-        /// <summary>The stand-in's forms have no picture or file fields.</summary>
-        public static bool IsImgOrFileField(Field field) => false;
+        /// <summary>Picture, file and attachment fields.</summary>
+        public static bool IsImgOrFileField(Field field) => field is ImageField || field is ImageFileServerField || field is AttachmentField;
     }
 }
 

@@ -462,13 +462,7 @@ namespace Kingdee.BOS.Mobile.Web
             if (orgs.Count > 0) clauses.Add("FUseOrgId in (" + string.Join(",", orgs) + ")");
             clauses.Add(args.FilterString);
             var filter = string.Join(" AND ", clauses.Where(c => !string.IsNullOrWhiteSpace(c)).Select(c => c.Trim()));
-            IEnumerable<DynamicObject> rows = this.Host.Store.Query(this.BillFormId, filter);
-            foreach (var order in (args.SortString ?? "").Split(',').Where(o => o.Trim() != "").Reverse())
-            {
-                var parts = order.Trim().Split(' ');
-                var desc = parts.Length > 1 && parts[1].Equals("DESC", StringComparison.OrdinalIgnoreCase) ? -1 : 1;
-                rows = rows.OrderBy(r => parts[0].Split('.').Aggregate((object)r, (v, k) => (v as DynamicObject)?[k]), Comparer<object>.Create((a, b) => desc * Filter.Compare(a, b))).ToList();
-            }
+            var rows = Filter.Sort(this.Host.Store.Query(this.BillFormId, filter), args.SortString);
             var size = this.ListAppearance?.PageSize ?? 20;
             _page = page;
             this.CurrentPageRowsInfo = new ListSelectedRowCollection();

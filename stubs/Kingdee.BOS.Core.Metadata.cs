@@ -151,7 +151,8 @@ namespace Kingdee.BOS.Core.Metadata
 
         public Form GetForm() => _form ?? (_form = new Kingdee.BOS.Mobile.Metadata.FormElement.MobileBillForm { Id = this.FormId, Name = this.FormId });
 
-        public Field GetBillNoField() => this.GetOrAddField(this.BillNoFieldKey, false);
+        /// <summary>The bill number field (FBillNo unless the description's billNo names another); none when billNo is empty.</summary>
+        public Field GetBillNoField() => string.IsNullOrEmpty(this.BillNoFieldKey) ? null : this.GetOrAddField(this.BillNoFieldKey, false);
 
         /// <summary>The same form narrowed to the given fields (all its entities stay).</summary>
         public BusinessInfo GetSubBusinessInfo(List<string> fieldKeys)

@@ -71,7 +71,7 @@ namespace Kingdee.BOS.ServiceHelper
                 if (modifier != null) obj[modifier.PropertyName + "_Id"] = ctx.UserId;
                 // Stored as a database column holds it: a char as text.
                 foreach (var key in obj.Keys.ToList()) if (obj[key] is char) obj[key] = obj[key].ToString();
-                Host.Current.Store.Save(formId, obj);
+                obj[0] = Host.Current.Store.Save(formId, (DynamicObject)Store.Clone(obj))[0];
                 saved.Add(obj);
                 result.OperateResult.Add(new OperateResult { Name = Convert.ToString(obj[0]), Message = "保存成功", SuccessStatus = true });
             }
@@ -84,7 +84,7 @@ namespace Kingdee.BOS.ServiceHelper
         private static DynamicObject Copy(string formId, DynamicObject row)
         {
             var copy = new DynamicObject(new DynamicObjectType(formId) { PrimaryKeyName = row.DynamicObjectType.PrimaryKeyName });
-            foreach (var key in row.Keys) copy.Put(key, row[key]);
+            foreach (var key in row.Keys) copy.Put(key, Store.Clone(row[key]));
             foreach (var field in Host.Current.GetMetadata(formId).BusinessInfo.Fields.OfType<BaseDataField>())
             {
                 var id = copy[field.PropertyName + "_Id"];
@@ -158,7 +158,8 @@ namespace Kingdee.BOS.ServiceHelper
         {
             var coll = new DynamicObjectCollection();
             var keys = para.SelectItems.Select(i => i.Key).ToList();
-            coll.AddRange(Host.Current.Store.Rows(para.FormId).SelectMany(r => Flatten(r, keys)).Where(r => Filter.Match(r, para.FilterClauseWihtKey, SqlParam.ToDictionary(paramList))).Select(r => Project(r, para.SelectItems)));
+            var rows = Host.Current.Store.Rows(para.FormId).SelectMany(r => Flatten(r, keys)).Where(r => Filter.Match(r, para.FilterClauseWihtKey, SqlParam.ToDictionary(paramList)));
+            coll.AddRange(Filter.Sort(rows, para.OrderByClauseWihtKey).Select(r => Project(r, para.SelectItems)));
             return coll;
         }
 
@@ -453,7 +454,7 @@ namespace Kingdee.BOS.Mobile.ServiceHelper
                 FunctionId = Convert.ToString(r["FunctionId"]),
                 FunctionName = Convert.ToString(r["FunctionName"]),
                 AppIcon = Convert.ToString(r["AppIcon"]),
-                FormId = Convert.ToString(r["FormId"]),
+                FormId = r["FormId"]?.ToString(),
                 ShowType = Convert.ToString(r["ShowType"]),
                 IsAdd = Convert.ToBoolean(r["IsAdd"] ?? false),
                 IsSysPreSet = Convert.ToBoolean(r["IsSysPreSet"] ?? false),

@@ -12,10 +12,10 @@ namespace FormPlugIns.Tests
               { 'SourceFormId': 'SO', 'SourceBillId': 1, 'TargetFormId': 'DN', 'TargetBillId': 22, 'TargetEntity': 'FEntity', 'TargetEntryId': 221 } ],
             'SO': [ { 'Id': 1, 'FBillNo': 'SO1', 'FDate': '2024-03-01T00:00:00' } ],
             'DN': [
-              { 'Id': 21, 'FBillNo': 'DN1', 'FDate': '2024-03-05T00:00:00', 'FCustomerId': { 'Id': 1, 'Name': 'Acme' }, 'FAmount': 1200, 'Entity': [ { 'Id': 211, 'FMaterialId': { 'Id': 7, 'Name': 'Tea' } } ] },
+              { 'Id': 21, 'FBillNo': 'DN1', 'FPhoto': 'p1.png', 'FDate': '2024-03-05T00:00:00', 'FCustomerId': { 'Id': 1, 'Name': 'Acme' }, 'FAmount': 1200, 'Entity': [ { 'Id': 211, 'FMaterialId': { 'Id': 7, 'Name': 'Tea' } } ] },
               { 'Id': 22, 'FBillNo': 'DN2', 'FDate': '2024-03-06T00:00:00', 'FCustomerId': { 'Id': 1, 'Name': 'Acme' }, 'FAmount': 800, 'Entity': [ { 'Id': 221, 'FMaterialId': { 'Id': 8, 'Name': 'Jam' } } ] } ],
             'BAS_MobileFormConfig': [ { 'Id': 1, 'FBILLType': 'DN', 'FFORMID': 'BAS_MobileFormConfig', 'BAS_MobileFormConfigEntry': [
-              { 'FFIELDKEY': 'FCustomerId', 'IsHeadField': true, 'FHEADKEYFIELD': true }, { 'FFIELDKEY': 'FDate', 'IsHeadField': false, 'FHEADKEYFIELD': true },
+              { 'FFIELDKEY': 'FPhoto', 'IsHeadField': true, 'FHEADKEYFIELD': true }, { 'FFIELDKEY': 'FCustomerId', 'IsHeadField': true, 'FHEADKEYFIELD': true }, { 'FFIELDKEY': 'FDate', 'IsHeadField': false, 'FHEADKEYFIELD': true },
               { 'FFIELDKEY': 'FAmount', 'IsHeadField': true, 'FHEADKEYFIELD': true }, { 'FFIELDKEY': 'FMaterialId', 'IsHeadField': true, 'FHEADKEYFIELD': true } ] } ],
             'FieldPermission': [ { 'UserId': 100, 'FormId': 'DN', 'FieldKey': 'FAmount', 'Allowed': false } ],
             'BOS_CvpMkField': [ { 'FormId': 'DN', 'FieldKey': 'FCustomerId', 'CanShow': true } ]
@@ -23,7 +23,7 @@ namespace FormPlugIns.Tests
           'forms': {
             'SO': { 'caption': 'Order', 'fields': [ { 'key': 'FBillNo' }, { 'key': 'FDate', 'type': 'createdate', 'name': 'Date' } ] },
             'DN': { 'caption': 'Notice', 'entities': [ { 'key': 'FEntity' } ], 'fields': [
-              { 'key': 'FBillNo' }, { 'key': 'FDate', 'type': 'createdate', 'name': 'Date' }, { 'key': 'FCustomerId', 'type': 'basedata', 'name': 'Customer' },
+              { 'key': 'FBillNo' }, { 'key': 'FPhoto', 'type': 'image', 'name': 'Photo' }, { 'key': 'FDate', 'type': 'createdate', 'name': 'Date' }, { 'key': 'FCustomerId', 'type': 'basedata', 'name': 'Customer' },
               { 'key': 'FAmount', 'name': 'Amount' }, { 'key': 'FMaterialId', 'type': 'basedata', 'name': 'Material', 'entity': 'FEntity' } ] }
           }
         }";
@@ -51,6 +51,14 @@ namespace FormPlugIns.Tests
             var log = runner.Steps(Open("DN", 22, "UpLookup"));
             Assert.Contains("FBILLTYPESELECT.items [{`Value`:`SO`,`Caption`:`Order (1)`}]".Replace('`', '"'), log);
             Assert.Equal("js MOB_TrackTpl.loadbillCards {`kdid`:`FBILLLISTLAYOUT`,`list`:[{`billId`:`1`,`row`:[{`text`:`SO1`},{`text`:`Date: 2024-03-01`}]}]}".Replace('`', '"'), log.Last(l => l.StartsWith("js ")));
+        }
+
+        [Fact]
+        public void UpLookupOfAFormWithNoBillNumberShowsItsDateAlone()
+        {
+            var runner = Play.With(Data.Replace("'SO': { 'caption': 'Order',", "'SO': { 'caption': 'Order', 'billNo': '',").Replace('\'', '"'));
+            var log = runner.Steps(Open("DN", 22, "UpLookup"));
+            Assert.Equal("js MOB_TrackTpl.loadbillCards {`kdid`:`FBILLLISTLAYOUT`,`list`:[{`billId`:`1`,`row`:[{`text`:`Date: 2024-03-01`}]}]}".Replace('`', '"'), log.Last(l => l.StartsWith("js ")));
         }
 
         [Fact]

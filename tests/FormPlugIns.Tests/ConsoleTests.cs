@@ -7,7 +7,7 @@ namespace FormPlugIns.Tests
     public class ConsoleTests
     {
         private const string Data = @"{
-          'context': { 'userId': 100, 'dataCenterName': 'DC1', 'locale': 'zh-CN', 'orgId': 1, 'orgName': 'HQ' },
+          'context': { 'userId': 100, 'dataCenterName': 'DC1', 'locale': 'zh-CN', 'orgId': 1, 'orgName': 'HQ', 'displayVersion': '8.2.0' },
           'store': {
             'MOB_PublishFuncGroup': [
               { 'Id': 'G1', 'Number': 'G1', 'Name': { '2052': '销售' }, 'IsDefault': true, 'Seq': 2, 'FIsPad': '0' },
@@ -156,6 +156,7 @@ namespace FormPlugIns.Tests
             var log = runner.Steps("open MOB_About MOBAboutEdit");
             Assert.Contains("value FHost = \"localhost\"", log);
             Assert.Contains("value FDataCenter = \"DC1\"", log);
+            Assert.Contains("value FVersion = \"8.2.0\"", log);
             Assert.Contains("FUserImg.imageKey \"img100\"", log);
             var f7 = (BeforeF7SelectEventArgs)runner.Host.Raise("BeforeF7Select", Newtonsoft.Json.Linq.JObject.Parse("{\"FieldKey\":\"FCurrOrg\"}"));
             Assert.Equal("FOrgID in (2,1)", f7.ListFilterParameter.Filter);

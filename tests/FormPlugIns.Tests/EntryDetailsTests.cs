@@ -32,7 +32,7 @@ namespace FormPlugIns.Tests
                 { `key`: `FProxyPicture`, `type`: `proxy`, `entity`: `FMobileProxyEntryEntity`, `source`: `FPicture` } ] },
             `MOB_SOEntryDetail`: { `fields`: [
                 { `key`: `FEntryMaterialId`, `type`: `basedata`, `lookup`: `BD_Material` }, { `key`: `FEntryUnitID`, `type`: `basedata`, `lookup`: `BD_Unit` },
-                { `key`: `FStockOrgId`, `type`: `org` }, { `key`: `FLot`, `type`: `lot`, `org`: `FStockOrgId`, `control`: `FEntryMaterialId` } ] },
+                { `key`: `FStockOrgId`, `type`: `org` }, { `key`: `FLot`, `type`: `lot`, `org`: `FStockOrgId`, `control`: `FEntryMaterialId`, `lookup`: `BD_BatchMainFile` } ] },
             `MOB_BillEntryFieldConfig`: { `entities`: [ { `key`: `FMobileConfigEntity` } ], `fields`: [ { `key`: `FObjectTypeID`, `type`: `basedata` } ] },
             `MOB_MobileFormConfig`: { `entities`: [ { `key`: `FMobileConfigEntity` } ], `fields`: [ { `key`: `FBillType`, `type`: `basedata` } ] },
             `BAS_MobileConfigFiledsInfo`: { `entities`: [ { `key`: `FFieldInfo` } ], `fields`: [ { `key`: `FIsSelect`, `entity`: `FFieldInfo` }, { `key`: `FFieldKey`, `entity`: `FFieldInfo` } ] },
@@ -73,12 +73,18 @@ namespace FormPlugIns.Tests
         }
 
         [Fact]
-        public void SaleOrderRowDetailRefusesALotLookupWithoutOrganisationAndClosesOnFClose()
+        public void SaleOrderRowDetailLooksUpTheLotsOfItsOrganisationAndMaterialOnlyAndClosesOnFClose()
         {
             var runner = Order();
             runner.Steps("open MOB_SOEntryDetail Kingdee.BOS.Mobile.FormPlugIns.Test.SOEntryDetailTestEdit" + Proxy + " Status=EDIT");
             var lot = runner.Steps("event BeforeF7Select {`FieldKey`: `FLot`}");
             Assert.Equal(new[] { "message: 请先录入批号对应的库存组织和物料！", "cancelled BeforeF7Select" }, lot);
+            foreach (var (id, org, cancel) in new[] { (1, 100, "A"), (2, 200, "A"), (3, 100, "B") })
+                runner.Host.Store.Rows("BD_BatchMainFile").Add(new DynamicObject { ["Id"] = id, ["FUseOrgId"] = org, ["FMaterialId"] = 2001, ["FLotStatus"] = "1", ["FBizType"] = "1", ["FCancelStatus"] = cancel });
+            runner.Steps("set FStockOrgId 100");
+            Assert.Equal("lookup BD_BatchMainFile [1]", runner.Steps("event BeforeF7Select {`FieldKey`: `FLot`}").Last());
+            runner.Host.Store.Rows("UserParameter").Add(new DynamicObject { ["UserId"] = 100, ["Key"] = "SAL_SaleOrder", ["UseCancelLot"] = true });
+            Assert.Equal("lookup BD_BatchMainFile [1,3]", runner.Steps("event BeforeF7Select {`FieldKey`: `FLot`}").Last());
             Assert.Equal(new[] { "close MOB_SOEntryDetail" }, runner.Steps("event ButtonClick {`Key`: `FCLOSE`}"));
             Assert.Single(Rows(runner, "SAL_SaleOrder", "SaleOrderEntry"));
         }
@@ -98,12 +104,14 @@ namespace FormPlugIns.Tests
         }
 
         [Fact]
-        public void GenericDetailTakesTheConfiguredFieldsAndDropsTheRowALookupAddedOnClose()
+        public void GenericDetailTakesTheConfiguredFieldsWhenTheFirstInOrderIsOfItsEntryClearsAnEmptyOneAndDropsTheRowALookupAddedOnClose()
         {
-            var runner = Play.With(Data.Replace("`store`: {", "`store`: { `MOB_BillEntryFieldConfig`: [ { `FObjectTypeID`: `SAL_SaleOrder`, `FBillFEntryKey`: `FSaleOrderEntry`, `FFieldKey`: `FUnitID` } ],"));
+            var runner = Play.With(Data.Replace("`store`: {", "`store`: { `MOB_BillEntryFieldConfig`: [ { `FObjectTypeID`: `SAL_SaleOrder`, `FBillFEntryKey`: `FSubEntry`, `FFieldKey`: `FNote`, `FSeq`: 2 },"
+                + " { `FObjectTypeID`: `SAL_SaleOrder`, `FBillFEntryKey`: `FSaleOrderEntry`, `FFieldKey`: `FUnitID`, `FSeq`: 1 } ],"));
             runner.Steps("open SAL_SaleOrder -", "set FQty 5 0");
             var open = runner.Steps("open MOB_EntryDetail Kingdee.BOS.Mobile.FormPlugIns.EntryDetails.EntryDetailEdit" + Proxy + " Status=ADDNEW");
-            Assert.Contains("FEntryDetail.addcontrols [\"FUnitID\"]", open);
+            Assert.Contains("FEntryDetail.addcontrols [\"FNote\",\"FUnitID\"]", open);
+            Assert.Contains("value FUnitID = null", open);
             runner.Steps("event BeforeF7Select {`FieldKey`: `FUnitID`}");
             Assert.Equal(2, Rows(runner, "SAL_SaleOrder", "SaleOrderEntry").Count);
             var close = runner.Steps("event ButtonClick {`Key`: `FCLOSE`}");
@@ -112,7 +120,7 @@ namespace FormPlugIns.Tests
         }
 
         [Fact]
-        public void EntryFieldConfigurationListsTheEntriesInsertsPickedFieldsMovesAndSaves()
+        public void EntryFieldConfigurationListsTheEntriesInsertsPickedFieldsMovesAndSavesWhatItHad()
         {
             var runner = Play.With(Data);
             runner.Steps("open MOB_BillEntryFieldConfig Kingdee.BOS.Mobile.FormPlugIns.EntryDetails.BillEntryFieldConfigEdit");
@@ -125,6 +133,7 @@ namespace FormPlugIns.Tests
             Assert.Contains("value FFieldName[1] = \"订单明细.物料\"", picked);
             runner.Steps("event EntityRowClick {`Key`: `FMobileConfigEntity`, `Row`: 1}", "event EntryBarItemClick {`BarItemKey`: `tbButton_Up`}");
             Assert.Contains("saved MOB_BillEntryFieldConfig 100001", runner.Steps("event BarItemClick {`BarItemKey`: `tbSave`}"));
+            runner.Steps("set FFieldKey FUnitID 0", "close", "open MOB_BillEntryFieldConfig Kingdee.BOS.Mobile.FormPlugIns.EntryDetails.BillEntryFieldConfigEdit PKey=100001", "set FFieldKey FUnitID 0");
             var rows = (DynamicObjectCollection)runner.Host.Store.Find("MOB_BillEntryFieldConfig", 100001)["MobileConfigEntity"];
             Assert.Equal(new[] { "FMaterialId", "FQty" }, rows.Select(r => (string)r["FFieldKey"]));
             Assert.Equal(new object[] { 1, 2 }, rows.Select(r => r["Seq"]));

@@ -33,5 +33,15 @@ namespace FormPlugIns.Tests
             Assert.Equal(new[] { "value FF3 = `x`".Replace('`', '"'), "updateview FAuxProp" }, runner.Steps("set FF3 x"));
             Assert.Null(runner.Host.OpenForms[0].Model.GetValue("$$FAuxProp__FF3", 0));
         }
+
+        [Fact]
+        public void PopupOpensAlsoOnAFormWithNoPlugIn()
+        {
+            var runner = Play.With(Data.Replace('\'', '"'));
+            runner.Steps("open BD_Bill -");
+            Assert.Equal("showform BOS_FlexEdit flex FAuxProp[1]", runner.Steps("event BeforeF7Select {`FieldKey`: `FAuxProp`, `Row`: 1}")[0]);
+            runner.Steps("set FF2 XL");
+            Assert.Equal("XL", runner.Host.OpenForms[0].Model.GetValue("$$FAuxProp__FF2", 1));
+        }
     }
 }

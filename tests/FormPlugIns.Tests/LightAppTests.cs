@@ -17,7 +17,8 @@ namespace FormPlugIns.Tests
               { 'Id': 15, 'Number': 'NOFORM', 'Name': { '2052': '无表单' }, 'FMainForm_Id': null, 'FFormType': '1', 'FAppIcon': null, 'FIsSys': false, 'FDocumentStatus': 'C', 'FForbidStatus': 'A' } ],
             'MOB_UserCommonFunction': [
               { 'FunctionId': 'P1', 'FunctionName': 'Pad列表', 'AppIcon': '', 'FormId': 'MOB_PL', 'ShowType': '2', 'IsAdd': true, 'IsPad': true },
-              { 'FunctionId': 'P2', 'FunctionName': 'Pad单据', 'AppIcon': 'p2.png', 'FormId': 'MOB_PF', 'ShowType': '1', 'IsAdd': false, 'IsPad': true } ]
+              { 'FunctionId': 'P2', 'FunctionName': 'Pad单据', 'AppIcon': 'p2.png', 'FormId': 'MOB_PF', 'ShowType': '1', 'IsAdd': false, 'IsPad': true },
+              { 'FunctionId': 'P3', 'FunctionName': '无表单', 'AppIcon': '', 'ShowType': '1', 'IsAdd': false, 'IsPad': true } ]
           }
         }";
 
@@ -101,13 +102,14 @@ namespace FormPlugIns.Tests
         }
 
         [Fact]
-        public void PadDevConsoleShowsPadFunctionsAndOpensThemByShowType()
+        public void PadDevConsoleShowsPadFunctionsAndOpensThemByShowTypeButNoneWithoutAForm()
         {
             var runner = Runner(Apps);
             var log = runner.Steps("open MOB_PadDevConsole PadDevConsoleEdit");
-            Assert.Contains("FMetroView.items [{`FKey`:`P1`,`FCaption`:`Pad列表`,`FIcon`:null},{`FKey`:`P2`,`FCaption`:`Pad单据`,`FIcon`:`p2.png`}]".Replace('`', '"'), log);
+            Assert.Contains("FMetroView.items [{`FKey`:`P1`,`FCaption`:`Pad列表`,`FIcon`:null},{`FKey`:`P2`,`FCaption`:`Pad单据`,`FIcon`:`p2.png`},{`FKey`:`P3`,`FCaption`:`无表单`,`FIcon`:null}]".Replace('`', '"'), log);
             Assert.Equal(new[] { "showform MOB_PL (MobileListShowParameter)" }, runner.Steps("event MetroViewItemClick {`Key`: `FMetroView`, `ItemId`: `p1`}"));
             Assert.Equal(new[] { "showform MOB_PF (MobileShowParameter)" }, runner.Steps("event MetroViewItemClick {`Key`: `FMetroView`, `ItemId`: `P2`}"));
+            Assert.Empty(runner.Steps("event MetroViewItemClick {`Key`: `FMetroView`, `ItemId`: `P3`}"));
         }
     }
 }
