@@ -548,8 +548,7 @@ namespace HostStandIn
         public IOperationResult Save(Kingdee.BOS.Orm.OperateOption option = null)
         {
             var result = new OperationResult();
-            this.DataObject[0] = HostStandIn.Host.Current.Store.Save(_view.Metadata.Id, (DynamicObject)Store.Clone(this.DataObject))[0];
-            result.SuccessDataEnity.Add(this.DataObject);
+            result.SuccessDataEnity.Add(HostStandIn.Host.Current.Store.SaveCopy(_view.Metadata.Id, this.DataObject));
             HostStandIn.Host.Write("saved " + _view.Metadata.Id + " " + this.DataObject[0]);
             return result;
         }

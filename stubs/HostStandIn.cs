@@ -271,6 +271,13 @@ namespace HostStandIn
             return row;
         }
 
+        /// <summary>Stores a copy of a row, so the caller's object stays its own; a new row's id is set on both.</summary>
+        public DynamicObject SaveCopy(string name, DynamicObject row)
+        {
+            row[0] = this.Save(name, (DynamicObject)Clone(row))[0];
+            return row;
+        }
+
         /// <summary>A deep copy of a data object or a collection of rows; any other value as it is.</summary>
         public static object Clone(object value)
         {

@@ -71,7 +71,7 @@ namespace Kingdee.BOS.ServiceHelper
                 if (modifier != null) obj[modifier.PropertyName + "_Id"] = ctx.UserId;
                 // Stored as a database column holds it: a char as text.
                 foreach (var key in obj.Keys.ToList()) if (obj[key] is char) obj[key] = obj[key].ToString();
-                obj[0] = Host.Current.Store.Save(formId, (DynamicObject)Store.Clone(obj))[0];
+                Host.Current.Store.SaveCopy(formId, obj);
                 saved.Add(obj);
                 result.OperateResult.Add(new OperateResult { Name = Convert.ToString(obj[0]), Message = "保存成功", SuccessStatus = true });
             }
