@@ -53,9 +53,9 @@ namespace Kingdee.BOS.Mobile.FormPlugIns
             // not just this batch.
             foreach (var item in e.FileNameArray)
             {
-                // The type keeps the dot, so "a.jpg" gives ".jpg"; a name with no dot makes
-                // LastIndexOf return -1 and Substring throw.
-                var type = item.FileName.Substring(item.FileName.LastIndexOf('.'));
+                // The type keeps the dot, so "a.jpg" gives ".jpg"; a name with no dot gives an
+                // empty type.
+                var type = item.FileName.Contains(".") ? item.FileName.Substring(item.FileName.LastIndexOf('.')) : "";
                 _files.Add(new File { Name = item.FileName, Type = type });
             }
             AccessoryData accessoryData = new AccessoryData
@@ -73,11 +73,13 @@ namespace Kingdee.BOS.Mobile.FormPlugIns
         public override void MobileDeleteFile(MobileDeleteFileEventArgs e)
         {
             base.MobileDeleteFile(e);
+            // The deleted files leave the list too, so the next upload does not write them back.
+            _files.RemoveAll(file => e.FileNameArray.Exists(deleted => deleted.Name == file.Name));
         }
 
         /// <summary>
-        /// Lives as long as the plug-in instance; deleting a file in MobileDeleteFile leaves this
-        /// list unchanged.
+        /// Lives as long as the plug-in instance; deleting a file in MobileDeleteFile takes it out
+        /// of this list.
         /// </summary>
         private List<File> _files = new List<Metadata.ControlDataEntity.File>();
 

@@ -180,7 +180,7 @@ namespace FormPlugIns.Tests
         }
 
         [Fact]
-        public void TestAccessoryYzjEditBindsItsControlsAndKeepsEveryUpload()
+        public void TestAccessoryYzjEditBindsItsControlsAndKeepsEveryUploadNotDeleted()
         {
             var runner = Runner();
             var log = runner.Steps("open MOB_Yzj TestAccessoryYzjEdit");
@@ -189,6 +189,9 @@ namespace FormPlugIns.Tests
             runner.Steps(Upload("FAddCameraCtrl", "c1.jpg"));
             log = runner.Steps(Upload("FAddFileCtrl", "f1.pdf"));
             Assert.Contains("[{\\\"Name\\\":\\\"c1.jpg\\\",\\\"Type\\\":\\\".jpg\\\",\\\"IsEdit\\\":false},{\\\"Name\\\":\\\"f1.pdf\\\",\\\"Type\\\":\\\".pdf\\\"", Value(log, "FFile"));
+            runner.Steps("event MobileDeleteFile {`Key`: `FAddCameraCtrl`, `FileNameArray`: [{`Name`: `c1.jpg`}]}");
+            log = runner.Steps(Upload("FAddFileCtrl", "scan"));
+            Assert.Contains("[{\\\"Name\\\":\\\"f1.pdf\\\",\\\"Type\\\":\\\".pdf\\\",\\\"IsEdit\\\":false},{\\\"Name\\\":\\\"scan\\\",\\\"Type\\\":\\\"\\\"", Value(log, "FFile"));
         }
 
         [Fact]
