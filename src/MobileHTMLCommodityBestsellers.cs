@@ -100,12 +100,12 @@ namespace Kingdee.BOS.Mobile.FormPlugIns
         }
         public override void ButtonClick(ButtonClickEventArgs e)
         {
-            // The clicked button is highlighted first and then the previous one is reset; clicking
-            // the same button twice leaves it reset.
-            this.View.GetControl(e.Key).SetCustomPropertyValue("forecolor", "255,255,255");
-            this.View.GetControl(e.Key).SetCustomPropertyValue("backcolor", "83,169,252");
+            // The previous button is reset first and then the clicked one is highlighted; clicking
+            // the same button twice leaves it highlighted.
             this.View.GetControl(lastButtonKey).SetCustomPropertyValue("forecolor", "83,169,252");
             this.View.GetControl(lastButtonKey).SetCustomPropertyValue("backcolor", "238, 242, 252");
+            this.View.GetControl(e.Key).SetCustomPropertyValue("forecolor", "255,255,255");
+            this.View.GetControl(e.Key).SetCustomPropertyValue("backcolor", "83,169,252");
             // The old key is kept so that the reset button is redrawn below.
             string previousButtonKey = lastButtonKey;
             lastButtonKey = e.Key;

@@ -77,13 +77,13 @@ namespace Kingdee.BOS.Mobile.FormPlugIns
 
         public override void ButtonClick(ButtonClickEventArgs e)
         {
-            // The clicked button is highlighted before the previous one is reset. If the same
-            // button is clicked twice, both keys are equal and the reset runs last, so the button
-            // ends up in the normal style.
-            View.GetControl(e.Key).SetCustomPropertyValue("forecolor", "255,255,255");
-            View.GetControl(e.Key).SetCustomPropertyValue("backcolor", "83,169,252");
+            // The previous button is reset before the clicked one is highlighted. If the same
+            // button is clicked twice, both keys are equal and the highlight runs last, so the
+            // button stays highlighted.
             View.GetControl(lastButtonKey).SetCustomPropertyValue("forecolor", "83,169,252");
             View.GetControl(lastButtonKey).SetCustomPropertyValue("backcolor", "238, 242, 252");
+            View.GetControl(e.Key).SetCustomPropertyValue("forecolor", "255,255,255");
+            View.GetControl(e.Key).SetCustomPropertyValue("backcolor", "83,169,252");
 
             // The old key is kept so that both the newly highlighted button and the reset one are
             // redrawn below.

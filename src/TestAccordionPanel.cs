@@ -55,9 +55,9 @@ namespace Kingdee.BOS.Mobile.FormPlugIns
                 #endregion
                 string formid = "Mob_WfTodoList";
                 string formtype = "mobilelist";
-                // Query values are inserted unencoded, so characters such as & or # in the user
-                // name would break the link.
-                string url = string.Format("http://203.0.113.17/k3cloud/mobile/k3cloudForPhone.html?acctid={0}&username={1}&appid={2}&sign={3}&timestamp={4}&lcid={5}&formid={6}&formtype={7}", acctid, username, appid, signature, timespan, lcid, formid, formtype);
+                // Query values are URL-encoded, so characters such as & or # in the user name keep
+                // the link whole.
+                string url = string.Format("http://203.0.113.17/k3cloud/mobile/k3cloudForPhone.html?acctid={0}&username={1}&appid={2}&sign={3}&timestamp={4}&lcid={5}&formid={6}&formtype={7}", Uri.EscapeDataString(acctid), Uri.EscapeDataString(username), Uri.EscapeDataString(appid), signature, timespan, lcid, formid, formtype);
                 View.GetControl("FUrl").SetValue(url);
                 View.UpdateView("FUrl");
 
@@ -66,7 +66,7 @@ namespace Kingdee.BOS.Mobile.FormPlugIns
                 string pkid = "5cab1a32b049d5";
                 // The second link reuses the signature and timestamp, which is valid because
                 // neither formid nor pkid is part of the signed data.
-                url = string.Format("http://203.0.113.17/k3cloud/mobile/k3cloudForPhone.html?acctid={0}&username={1}&appid={2}&sign={3}&timestamp={4}&lcid={5}&formid={6}&formtype={7}&pkid={8}", acctid, username, appid, signature, timespan, lcid, formid, formtype, pkid);
+                url = string.Format("http://203.0.113.17/k3cloud/mobile/k3cloudForPhone.html?acctid={0}&username={1}&appid={2}&sign={3}&timestamp={4}&lcid={5}&formid={6}&formtype={7}&pkid={8}", Uri.EscapeDataString(acctid), Uri.EscapeDataString(username), Uri.EscapeDataString(appid), signature, timespan, lcid, formid, formtype, pkid);
                 View.GetControl("F_kd_Url").SetValue(url);
                 View.UpdateView("F_kd_Url");
             }

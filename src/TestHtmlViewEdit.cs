@@ -89,7 +89,7 @@ namespace Kingdee.BOS.Mobile.FormPlugIns
             code.CssDict = csscode;
             // Only imgurl, title and desc are supplied, so action, rows and content render empty;
             // with action empty, the else branch shows the single button.
-            code.Data = @"{ imgurl: '../images/mobile/wf_approval.png', title: '示例平台', desc: '示例平台，为企业成长而生！'}"; 
+            code.Data = @"{ imgurl: 'wf_approval.png', title: '示例平台', desc: '示例平台，为企业成长而生！'}"; 
             this.View.GetControl<HtmlView>("F_MOB_HtmlView").Html(code);
             // Hidden so the HTML appears only in the pop-up layer, not also inside the page
             // itself.
@@ -113,9 +113,10 @@ namespace Kingdee.BOS.Mobile.FormPlugIns
                 else if(Convert.ToString(e.Value) == "back")
                 {
                     this.View.Close();
+                    return;
                 }
-                // Runs for every value, including after "update" and after Close, so the external
-                // page always opens.
+                // Runs for every value but "back", including after "update", so the external page
+                // opens unless the view is closed.
                 MobileShowParameter showParameter = new MobileShowParameter();              
                 showParameter.FormId = "mob_dbhtmltest";                                
                 //标记父界面

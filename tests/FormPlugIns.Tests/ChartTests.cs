@@ -101,7 +101,7 @@ namespace FormPlugIns.Tests
             var model = Open(runner, "MobileCustomerAnalysis");
             var log = runner.Steps("event ButtonClick {`Key`: `FBtnMonth`}");
             Assert.Equal(new[] { 28m, 15, 18, 22, 32 }, ((PieChartData)model.GetValue("FPieChartField")).series[0].data.Select(d => d.value));
-            Assert.Equal(new[] { "FBtnMonth.forecolor", "FBtnMonth.backcolor", "FBtnDay.forecolor `83,169,252`", "FBtnDay.backcolor `238, 242, 252`" }.Select(l => l.Replace('`', '"')), log.Take(4).Select(l => l.StartsWith("FBtnMonth") ? l.Split(' ')[0] : l));
+            Assert.Equal(new[] { "FBtnDay.forecolor `83,169,252`", "FBtnDay.backcolor `238, 242, 252`", "FBtnMonth.forecolor", "FBtnMonth.backcolor" }.Select(l => l.Replace('`', '"')), log.Take(4).Select(l => l.StartsWith("FBtnMonth") ? l.Split(' ')[0] : l));
             Assert.Equal(new[] { "updateview FBTNMONTH", "updateview FBtnDay", "updateview FPieChartField" }, log.Skip(log.Count - 3));
             Assert.Contains("updateview FBTNMONTH", runner.Steps("event ButtonClick {`Key`: `FBtnYear`}").Skip(5));
 

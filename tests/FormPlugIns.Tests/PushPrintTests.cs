@@ -114,7 +114,7 @@ namespace FormPlugIns.Tests
             Assert.Equal(new[] { "FLable.value \"待处理任务批次\"", "updateview FLable", web }, runner.Steps("event AfterMobileClientRequest {`Key`: `F_MOB_HtmlView_BT1`, `Value`: `update`}"));
             Assert.Equal(new[] { web }, runner.Steps("event ButtonClick {`Key`: `FButton`}"));
             Assert.Empty(runner.Steps("event AfterMobileClientRequest {`Key`: `F_MOB_HtmlView_BT2`, `Value`: `back`}"));
-            Assert.Equal(new[] { "close MOB_Html", web }, runner.Steps("event AfterMobileClientRequest {`Key`: `F_MOB_HtmlView_BT1`, `Value`: `back`}"));
+            Assert.Equal(new[] { "close MOB_Html" }, runner.Steps("event AfterMobileClientRequest {`Key`: `F_MOB_HtmlView_BT1`, `Value`: `back`}"));
         }
     }
 }
