@@ -63,8 +63,8 @@ namespace Kingdee.BOS.Mobile.FormPlugIns.Mall
         /// <param name="e"></param>
         public override void BeforeSave(BeforeSaveEventArgs e)
         {
-            // Any exception while saving the picture is swallowed, so a failed file write never
-            // stops the record from being saved.
+            // A failed picture write is shown and cancels the save, so the record never names a
+            // picture file that was not written.
             base.BeforeSave(e);
             try
             {
@@ -75,7 +75,7 @@ namespace Kingdee.BOS.Mobile.FormPlugIns.Mall
                 //获取当前图片的二进制字符流，存储为物理文件
                 byte[] arrPicture = (byte[])this.Model.DataObject["FImage"];
                 // pictureName was set in AfterBindData, so a save that is not preceded by binding
-                // writes to an empty path and ends in the swallowed exception.
+                // writes to an empty path and ends in the caught exception.
                 if (arrPicture != null && arrPicture.Length > 0)
                 {
                     // FileMode.Create truncates an existing file, so the new picture replaces the
@@ -86,8 +86,10 @@ namespace Kingdee.BOS.Mobile.FormPlugIns.Mall
                     fileStream.Close();
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                e.Cancel = true;
+                this.View.ShowErrMessage(ex.Message);
             }
         }
 

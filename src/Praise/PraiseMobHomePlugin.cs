@@ -58,10 +58,10 @@ namespace Kingdee.BOS.Mobile.FormPlugIns.Praise
 				    dataRowItems[i][type.PrimaryKey.Name] = Convert.ToInt64(this.praiseInfos[i][pkField]);
                     var praiseUser = this.praiseInfos[i]["FPraiseUser"] as DynamicObject;
                     // The praise user and the praised user are reference objects; only their
-                    // FUserName is copied into the list text.
-                    dataRowItems[i]["FPraiseUser"] = Convert.ToString(praiseUser["FUserName"]);
+                    // FUserName is copied into the list text, and a missing user gives empty text.
+                    dataRowItems[i]["FPraiseUser"] = Convert.ToString(praiseUser?["FUserName"]);
                     var byPraiseUser = this.praiseInfos[i]["FByPraiseUser"] as DynamicObject;
-                    dataRowItems[i]["FByPraiseUser"] = Convert.ToString(byPraiseUser["FUserName"]);
+                    dataRowItems[i]["FByPraiseUser"] = Convert.ToString(byPraiseUser?["FUserName"]);
                     dataRowItems[i]["FDatetime"] = Convert.ToDateTime(this.praiseInfos[i]["FDatetime"]);
                     dataRowItems[i]["FRemarks"] = Convert.ToString(this.praiseInfos[i]["FRemarks"]);
                 }

@@ -71,6 +71,11 @@ namespace Kingdee.BOS.Mobile.FormPlugIns.Praise
             // The person being praised must be chosen; the primary key of the selected object is
             // stored as the reference.
             DynamicObject objBy = Model.GetValue("FByPraiseUser") as DynamicObject;
+            if (objBy == null)
+            {
+                base.View.ShowMessage("请选择被点赞人！", MessageBoxType.Notice);
+                return;
+            }
 
             var _FByPraiseUser = _info.GetField("FByPraiseUser") as Kingdee.BOS.Core.Metadata.FieldElement.BaseDataField;
             _FByPraiseUser.RefIDDynamicProperty.SetValue(_currentSaveObj, objBy[objBy.DynamicObjectType.PrimaryKey.Name]);

@@ -111,11 +111,11 @@ namespace Kingdee.BOS.Mobile.FormPlugIns.Shopping
                         }
                         if (flag2)
                         {
-                            // SelectAllRows is called here because the stored indexes no longer
-                            // match the rows after a delete. If the selected indexes happen to
-                            // equal the remaining row count, this clears the selection; otherwise
-                            // it selects every remaining row.
-                            SelectAllRows(entity);//此处为重置SelectRow;
+                            // The stored indexes no longer match the rows after a delete. Every
+                            // selected row was deleted, so the rows left are all unselected.
+                            SelectRows.Clear();//此处为重置SelectRow;
+                            this.View.GetControl<EntryGrid>(entity.Key).SelectRows(SelectRows.Keys.ToArray());
+                            UpdateSelectCountAndCosts();
                             this.View.UpdateView(entity.Key);
                         }
                         if (!ListUtils.IsEmpty(id))

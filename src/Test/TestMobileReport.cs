@@ -73,7 +73,7 @@ namespace Kingdee.BOS.Mobile.FormPlugIns.Test
             if (e.Key.ToUpper().Equals("F_MOB_TABLEFIELD2"))
             {
                 // The fid comes from the custom parameter set in TableFieldRowClick.
-                string fid = this.View.OpenParameter.GetCustomParameter("fid").ToString();
+                string fid = Convert.ToString(this.View.OpenParameter.GetCustomParameter("fid"));
                 long fidValue;
                 // Only a parsed number is appended to the SQL, so the text itself never reaches
                 // the query. A missing or invalid fid adds "1 = 0", giving an empty report instead

@@ -26,9 +26,9 @@ namespace Kingdee.BOS.Mobile.FormPlugIns.html5
             {
                 DynamicObject sender = this.GetDataObject();
                 DynamicObjectCollection con = sender["CompanyContact"] as DynamicObjectCollection;
-                // Assumes at least one contact row; an empty collection throws here.
-                DynamicObject contact = con[0];
-                string phoneNo = Convert.ToString((object)contact["ContactMobile"]);
+                // With no contact rows the number is taken as blank.
+                DynamicObject contact = con.Count > 0 ? con[0] : null;
+                string phoneNo = contact == null ? string.Empty : Convert.ToString((object)contact["ContactMobile"]);
                 // A blank number silently does nothing, unlike the list page, which shows a
                 // message.
                 if (!ObjectUtils.IsNullOrEmptyOrWhiteSpace(phoneNo))

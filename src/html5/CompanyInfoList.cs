@@ -47,9 +47,9 @@ namespace Kingdee.BOS.Mobile.FormPlugIns.html5
                     {
                         DynamicObject sender = obj[0];
                         DynamicObjectCollection con = sender["CompanyContact"] as DynamicObjectCollection;
-                        // Assumes at least one contact row; an empty collection throws here.
-                        DynamicObject contact = con[0];
-                        string phoneNo = Convert.ToString((object)contact["ContactMobile"]);
+                        // With no contact rows the number is taken as blank.
+                        DynamicObject contact = con.Count > 0 ? con[0] : null;
+                        string phoneNo = contact == null ? string.Empty : Convert.ToString((object)contact["ContactMobile"]);
                         if (!ObjectUtils.IsNullOrEmptyOrWhiteSpace(phoneNo))
                         {
                             JSONArray pArr = new JSONArray();
@@ -57,8 +57,8 @@ namespace Kingdee.BOS.Mobile.FormPlugIns.html5
                             this.View.AddAction("SendCall", pArr);
                             return;
                         }
-                        // Reached only when a record was found but its first contact has no mobile
-                        // number; no record means no message at all.
+                        // Reached only when a record was found but it has no contact or its first
+                        // contact has no mobile number; no record means no message at all.
                         this.View.ShowMessage("联系人的移动电话为空！", Core.DynamicForm.MessageBoxType.Notice);
                     }
                 }

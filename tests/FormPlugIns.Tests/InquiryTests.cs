@@ -48,6 +48,16 @@ namespace FormPlugIns.Tests
         }
 
         [Fact]
+        public void CompanyWithNoContactIsToldSoOnTheListAndSilentOnTheBill()
+        {
+            var runner = Play.With(Data.Replace("[ { 'ContactMobile': ' ' } ]", "[]").Replace('\'', '"'));
+            runner.Steps("open SRM_CompanyInfo Kingdee.BOS.Mobile.FormPlugIns.html5.CompanyInfoList");
+            Assert.Equal(new[] { "message: 联系人的移动电话为空！" }, runner.Steps("event AfterButtonClick {`Key`: `FImgCallList`, `MenuKey`: `1`}"));
+            runner.Steps("close", "open SRM_CompanyInfo Kingdee.BOS.Mobile.FormPlugIns.html5.CompanyInfoEdit PKey=2");
+            Assert.Empty(runner.Steps("event ButtonClick {`Key`: `FImgCall`}"));
+        }
+
+        [Fact]
         public void InquiryShowsItsRequirementsAndRowsAndOpensTheQuotation()
         {
             var runner = Runner();

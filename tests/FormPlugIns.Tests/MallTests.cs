@@ -149,5 +149,16 @@ namespace FormPlugIns.Tests
             Assert.Equal(new object[] { 2, 3 }, runner.Host.Store.Rows("MOB_ShoppingCartData").Select(r => r[0]));
             Assert.Equal(1, runner.Host.Top.Model.GetEntryRowCount("FMobileListViewEntity"));
         }
+
+        [Fact]
+        public void CartDeleteLeavesTheRemainingRowsUnselected()
+        {
+            var runner = Play.With(Mall.Replace("'FModifierId_Id': 101", "'FModifierId_Id': 100").Replace('\'', '"'));
+            runner.Steps(Cart, Click("FSelectAll", 0), "event EntityRowDoubleClick {`Key`: `FMobileListViewEntity`, `Row`: 1}");
+            var log = runner.Steps(Click("FDelete", 0));
+            Assert.Contains("FMobileListViewEntity.selectrows []", log);
+            Assert.Contains("value FAllCount = 0", log);
+            Assert.Equal(new object[] { 2, 3 }, runner.Host.Store.Rows("MOB_ShoppingCartData").Select(r => r[0]));
+        }
     }
 }

@@ -40,10 +40,20 @@ namespace FormPlugIns.Tests
         }
 
         [Fact]
+        public void HomeListsAPraiseWithNoGiver()
+        {
+            var runner = Runner(Data.Replace("'FPraiseUser_Id': 101, ", ""));
+            runner.Steps(Home);
+            Assert.Equal(">张三 帮忙", Rows(runner));
+        }
+
+        [Fact]
         public void GivingSavesThePraiseFromTheUserFoundByOpenId()
         {
             var runner = Runner();
-            runner.Steps(Give, "set FByPraiseUser {`Id`: 101}", "set FRemarks 谢谢");
+            runner.Steps(Give, "set FRemarks 谢谢");
+            Assert.Equal(new[] { "message: 请选择被点赞人！" }, runner.Steps("event AfterButtonClick {`Key`: `FSave`}"));
+            runner.Steps("set FByPraiseUser {`Id`: 101}");
             var log = runner.Steps("event AfterButtonClick {`Key`: `FSave`}");
             Assert.Equal(new[] { "xuntong GetXunTongOpenID 100", "saved MOB_PraiseBillInfo 100001", "message: 保存成功;" }, log);
             runner.Steps("close", Home);
