@@ -82,7 +82,7 @@ namespace Kingdee.BOS.Mobile.FormPlugIns
         private string _failedFiles = "";
         private int _rowIndex = -1;
         private bool _isNewClient = false;
-        private bool _isSave = false;//是否保存时上传文件
+        private bool _isSave = false;//保存是否已完成（标记删除的附件已删除）
         private bool _isDifferentOrg = false;
         private List<Object> _delIds;
 
@@ -445,6 +445,7 @@ namespace Kingdee.BOS.Mobile.FormPlugIns
                     // Files marked for deletion are removed only when every upload in this save
                     // succeeded. On any failure they stay, and the page stays open.
                     DeleteHistoryFiles();
+                    _isSave = true;
 
                     this.View.ShowMessage(ResManager.LoadKDString("保存成功!", "0021179030027432", SubSystemType.MOB),
                             MessageBoxOptions.OK, (a) =>
@@ -468,7 +469,7 @@ namespace Kingdee.BOS.Mobile.FormPlugIns
             }
 
             // 刷新附件数量
-            UpdateAttachmentCount(_noPermissionFileCount + _imgCount + _fileCount - _delIds.Count);
+            UpdateAttachmentCount(_noPermissionFileCount + _imgCount + _fileCount - (_isSave ? _delIds.Count : 0));
         }
 
         public override void MobileDeleteFile(MobileDeleteFileEventArgs e)
@@ -510,8 +511,6 @@ namespace Kingdee.BOS.Mobile.FormPlugIns
             }
             else if (StringUtils.EqualsIgnoreCase(e.Key, "FSave"))
             {
-                // BeforeClosed subtracts the marked deletions only once a save has been started.
-                _isSave = true;
                 _failedFiles = "";
                 this.View.GetControl<FileUploadControl>("FAttAddImageCtrl").UploadFieldBatch();
             }
@@ -528,8 +527,8 @@ namespace Kingdee.BOS.Mobile.FormPlugIns
 
         public override void BeforeClosed(BeforeClosedEventArgs e)
         {
-            // Without a save, deletions never reached the database, so the count handed back to
-            // the parent ignores them.
+            // Unless a save deleted them, the marked files are still stored, so the count handed
+            // back to the parent ignores them.
             int delCount = _isSave ? _delIds.Count : 0;
             FormResult result = new FormResult(_noPermissionFileCount + _imgCount + _fileCount - delCount);
             View.ReturnToParentWindow(result);

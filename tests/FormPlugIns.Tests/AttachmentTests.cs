@@ -92,7 +92,7 @@ namespace FormPlugIns.Tests
             Assert.Contains("error: 上传附件：old-gone.pdf 失败, 。", log);
             Assert.DoesNotContain("message: 保存成功!", log);
             Assert.NotNull(runner.Host.Store.Find("BOS_Attachment", 1));
-            Assert.Equal("2", runner.Host.Store.Rows("T_SO")[0]["FAttCount"]);
+            Assert.Equal("3", runner.Host.Store.Rows("T_SO")[0]["FAttCount"]);
         }
 
         [Fact]
