@@ -141,14 +141,13 @@ namespace Kingdee.BOS.Mobile.FormPlugIns
                 {
                     int iRowCount = Model.GetEntryRowCount(C_ENTITY_KEY);
                     int iTargetIndex = -1;
-                    // The scan stops at the first row with no desktop type, so rows after an empty
-                    // row are not checked.
+                    // Rows with no desktop type are skipped; the rows after them are still checked.
                     for (int i = 0; i < iRowCount; i++)
                     {
                         DynamicObject bdItemInner = Model.GetValue("FObjectTypeId", i) as DynamicObject;
                         if (bdItemInner == null)
                         {
-                            break;
+                            continue;
                         }
                         bool bIsDefault = Convert.ToBoolean(Model.GetValue("FIsDefault", i));
                         // Rows are compared by lookup number, and the row being edited is skipped.
