@@ -67,6 +67,7 @@ namespace Kingdee.BOS.Mobile.FormPlugIns
                 this.Model.CreateNewEntryRow("FMobileList");
                 this.Model.SetValue("FTitle", title, count);
             }
+            this.Model.EndIniti();
             View.UpdateView("FMobileList");
         }
 
@@ -87,9 +88,12 @@ namespace Kingdee.BOS.Mobile.FormPlugIns
                 var longitude = Convert.ToDouble(poiItem.GetValue("longitude"));
                 var location = poiItem.GetString("title");
                 // Records the chosen place's coordinates and title as the current user's sign-in.
-                // The form then closes with result "OK" to the caller.
-                PlunInHelper.SaveSignInInfo(this.Context, latitude, longitude, location);
-                View.ReturnToParentWindow(new Core.DynamicForm.FormResult("OK"));
+                // The form then closes, with result "OK" to the caller only when the save succeeded.
+                var result = PlunInHelper.SaveSignInInfo(this.Context, latitude, longitude, location);
+                if (result.IsSuccess)
+                {
+                    View.ReturnToParentWindow(new Core.DynamicForm.FormResult("OK"));
+                }
                 View.Close();
             }
         }

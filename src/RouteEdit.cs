@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
+using System.Globalization;
 using Kingdee.BOS.Core.DynamicForm.PlugIn.Args;
 using Kingdee.BOS.Core.Metadata;
 using Kingdee.BOS.Mobile.PlugIn;
@@ -54,9 +55,8 @@ namespace Kingdee.BOS.Mobile.FormPlugIns
         {
             // The range covers one whole day: from midnight of the chosen date up to, but not
             // including, midnight of the next. For 5 March it matches check-ins from 5 March 00:00
-            // up to 6 March 00:00. The dates come from ToShortDateString, so their format follows
-            // the current culture.
-            var filter = $"FUserId={Context.UserId} and FSignIntime >= {{TS'{_signInTime.ToShortDateString()}'}} and FSignIntime < {{TS'{_signInTime.AddDays(1).ToShortDateString()}'}}";//设置条件
+            // up to 6 March 00:00. The dates are written as yyyy-MM-dd whatever the current culture.
+            var filter = $"FUserId={Context.UserId} and FSignIntime >= {{TS'{_signInTime.ToString("yyyy-MM-dd", DateTimeFormatInfo.InvariantInfo)}'}} and FSignIntime < {{TS'{_signInTime.AddDays(1).ToString("yyyy-MM-dd", DateTimeFormatInfo.InvariantInfo)}'}}";//设置条件
             var oqlFilter = new OQLFilter();
             oqlFilter.Add(new OQLFilterHeadEntityItem
             {
@@ -80,9 +80,8 @@ namespace Kingdee.BOS.Mobile.FormPlugIns
                     markerList.Add(mark);
                 }
             }
-            // With no check-ins that day, nothing is drawn, and any line already on the map is not
-            // cleared here.
-            if (markerList != null && markerList.Count > 0)
+            // With no check-ins that day, the empty route replaces the line of the day shown before.
+            if (markerList != null)
             {
                 var mapControl = View.GetControl<MobileMap>("FMobileMap");//获取地图控件
                 mapControl.AddPolyline(markerList.ToArray());//添加绘制线段

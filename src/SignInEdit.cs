@@ -19,6 +19,7 @@ using Kingdee.BOS.Orm.Operational.SqlBuilder;
 using Kingdee.BOS.Orm.Operational.Paging;
 using Kingdee.BOS.Orm;
 using System.Data;
+using System.Globalization;
 using Kingdee.BOS.Resource;
 
 namespace Kingdee.BOS.Mobile.FormPlugIns
@@ -37,8 +38,8 @@ namespace Kingdee.BOS.Mobile.FormPlugIns
             #region 签到记录
             // The filter covers one calendar day, from midnight of _signInTime up to but not
             // including midnight of the next day, and only for the current user.
-            string filter = "FUserId=" + Context.UserId + " and FSignInTime >= {TS'" + _signInTime.ToShortDateString()
-                       + "'} and FSignInTime < {TS'" + _signInTime.AddDays(1).ToShortDateString() + "'}";
+            string filter = "FUserId=" + Context.UserId + " and FSignInTime >= {TS'" + _signInTime.ToString("yyyy-MM-dd", DateTimeFormatInfo.InvariantInfo)
+                       + "'} and FSignInTime < {TS'" + _signInTime.AddDays(1).ToString("yyyy-MM-dd", DateTimeFormatInfo.InvariantInfo) + "'}";
 
             OQLFilter filter1 = new OQLFilter();
             filter1.Add(new OQLFilterHeadEntityItem { EntityKey = "FBillHead", FilterString = filter });
@@ -131,8 +132,12 @@ namespace Kingdee.BOS.Mobile.FormPlugIns
         public override void AfterMobileClientLocated(MobileClientLocatedEventArgs e)
         {
             // The check-in is saved before the list is updated, so the row shown matches a stored
-            // record.
-            PlunInHelper.SaveSignInInfo(Context, e.Latitude, e.Longitude, e.Desc);
+            // record; a failed save adds no row.
+            var result = PlunInHelper.SaveSignInInfo(Context, e.Latitude, e.Longitude, e.Desc);
+            if (!result.IsSuccess)
+            {
+                return;
+            }
             this.Model.BeginIniti();
             // New rows go in at index 0 to keep the newest-first order set when the list was
             // loaded.

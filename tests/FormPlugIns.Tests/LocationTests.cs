@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Linq;
 using Xunit;
 
@@ -82,9 +83,28 @@ namespace FormPlugIns.Tests
             var log = runner.Steps("open MOB_Route RouteEdit");
             Assert.Equal(new[] { "FMobileMap.polyline [{`latitude`:22.1,`longitude`:113.1,`title`:`公司`},{`latitude`:22.2,`longitude`:113.2,`title`:`客户`}]".Replace('`', '"') }, log.Where(l => l.StartsWith("FMobileMap")));
             Assert.Equal(new[] { "FMobileMap.polyline [{`latitude`:21.0,`longitude`:112.0,`title`:`昨天`}]".Replace('`', '"') }, runner.Steps("event AfterButtonClick {`Key`: `FPrev`}"));
-            Assert.Empty(runner.Steps("event AfterButtonClick {`Key`: `FPrev`}"));
+            Assert.Equal(new[] { "FMobileMap.polyline []" }, runner.Steps("event AfterButtonClick {`Key`: `FPrev`}"));
             runner.Steps("event AfterButtonClick {`Key`: `FNext`}");
             Assert.Contains("公司", runner.Steps("event AfterButtonClick {`Key`: `FNext`}").Single());
+        }
+
+        [Fact]
+        public void RouteAndSignInFindTheDaysSignInsUnderADayFirstCulture()
+        {
+            var culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("en-GB");
+            try
+            {
+                var runner = Runner();
+                Assert.Contains("公司", runner.Steps("open MOB_Route RouteEdit").Single(l => l.StartsWith("FMobileMap")));
+                Assert.Contains("昨天", runner.Steps("event AfterButtonClick {`Key`: `FPrev`}").Single());
+                runner.Steps("close");
+                Assert.Contains("value FText_Number = \"签到记录条数：2条\"", runner.Steps("open MOB_SignIn SignInEdit"));
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
         }
 
         [Fact]
