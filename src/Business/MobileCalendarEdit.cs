@@ -69,7 +69,7 @@ namespace Kingdee.BOS.Mobile.FormPlugIns.Business
             var startDate = e.StartDate;
             var endDate = e.EndDate;
             //构造日历查询条件
-            string filterString = "FPLANSTARTTIME >={TS'" + startDate.ToShortDateString() + "'} and FPLANSTARTTIME <{TS'" + endDate.AddDays(1).ToShortDateString() + "'}";
+            string filterString = "FPLANSTARTTIME >={TS'" + startDate.ToString("yyyy-MM-dd", DateTimeFormatInfo.InvariantInfo) + "'} and FPLANSTARTTIME <{TS'" + endDate.AddDays(1).ToString("yyyy-MM-dd", DateTimeFormatInfo.InvariantInfo) + "'}";
             OQLFilter filter = new OQLFilter();
             filter.Add(new OQLFilterHeadEntityItem
             {

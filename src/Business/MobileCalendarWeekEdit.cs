@@ -71,7 +71,7 @@ namespace Kingdee.BOS.Mobile.FormPlugIns.Business
             var startDate = e.StartDate;
             var endDate = e.EndDate;
             //构造日历查询条件
-            string filterString = "FPLANSTARTTIME >={TS'" + startDate.ToShortDateString() + "'} and FPLANSTARTTIME <{TS'" + endDate.AddDays(1).ToShortDateString() + "'}";
+            string filterString = "FPLANSTARTTIME >={TS'" + startDate.ToString("yyyy-MM-dd", DateTimeFormatInfo.InvariantInfo) + "'} and FPLANSTARTTIME <{TS'" + endDate.AddDays(1).ToString("yyyy-MM-dd", DateTimeFormatInfo.InvariantInfo) + "'}";
             OQLFilter filter = new OQLFilter();
             filter.Add(new OQLFilterHeadEntityItem
             {
@@ -189,7 +189,7 @@ namespace Kingdee.BOS.Mobile.FormPlugIns.Business
             // but not including, the 6th at 00:00.
             DateTime selectedDate = Convert.ToDateTime(e.CalendarDate);
             DateTime endDate = selectedDate.AddDays(1);
-            string filterString = "FPLANSTARTTIME >={TS'" + selectedDate.ToShortDateString() + "'} and FPLANSTARTTIME <{TS'" + endDate.ToShortDateString() + "'}";
+            string filterString = "FPLANSTARTTIME >={TS'" + selectedDate.ToString("yyyy-MM-dd", DateTimeFormatInfo.InvariantInfo) + "'} and FPLANSTARTTIME <{TS'" + endDate.ToString("yyyy-MM-dd", DateTimeFormatInfo.InvariantInfo) + "'}";
             OQLFilter filter = new OQLFilter();
             filter.Add(new OQLFilterHeadEntityItem
             {

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Linq;
 using Kingdee.BOS.Core.DynamicForm;
 using Xunit;
@@ -86,6 +87,27 @@ namespace FormPlugIns.Tests
             Assert.Equal("B", runner.Host.Top.Model.GetValue("FName", 0));
             Assert.Equal(1, runner.Host.Top.Model.GetEntryRowCount("FMobileListViewEntity"));
             Assert.Contains("showform BOS_MOB_AcitivityManager (MobileShowParameter) pkey=502", runner.Steps("event EntityRowDoubleClick {`Key`: `FMobileListViewEntity`, `Row`: 1}"));
+        }
+
+        [Fact]
+        public void CalendarsFindTheirActivitiesUnderADayFirstCulture()
+        {
+            var culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("en-GB");
+            try
+            {
+                var runner = Play.With(Activities("2024-03-05", "2024-03-10"));
+                Assert.Contains("FCalendar.markers [`2024-03-05`,`2024-03-10`,`2024-03-31`]".Replace('`', '"'),
+                    runner.Steps("open BOS_MOB_Calendar MobileCalendarEdit", "event CalendarViewButtonClick {`Key`: `FCalendar`, `StartDate`: `2024-03-01`, `EndDate`: `2024-03-31`}"));
+                runner.Steps("open BOS_MOB_CalendarWeek MobileCalendarWeekEdit calendarDate=2024-03-06");
+                Assert.Equal(2, runner.Host.Top.Model.GetEntryRowCount("FMobileListViewEntity"));
+                runner.Steps("event CalendarViewCellClick {`Key`: `FCalendar`, `CalendarDate`: `2024-03-10`}");
+                Assert.Equal("B", runner.Host.Top.Model.GetValue("FName", 0));
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
         }
 
         [Fact]
