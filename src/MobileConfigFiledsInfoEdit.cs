@@ -91,8 +91,12 @@ namespace Kingdee.BOS.Mobile.FormPlugIns
         // 填充字段数据
         private void FillData()
         {
-            // With an empty form id this load runs anyway, since OnInitialize only shows a message
-            // and does not stop binding.
+            // OnInitialize only shows a message for an empty form id and does not stop binding, so
+            // the list stays empty then.
+            if (string.IsNullOrWhiteSpace(this.strFormId))
+            {
+                return;
+            }
             FormMetadata metaData = MetaDataServiceHelper.GetFormMetaData(this.Context, this.strFormId);
             this.businessInfo = metaData.BusinessInfo;
             Entity entity = this.View.BusinessInfo.GetEntity("FFieldInfo");

@@ -189,6 +189,13 @@ namespace Kingdee.BOS.Mobile.FormPlugIns
                     {
                         BuildEntryCombo(true);
                     }
+                    // The new document's first detail table may have the key already set, so no
+                    // detail-table change follows; the old document's rows are removed here then.
+                    if (this.isBillChanged)
+                    {
+                        this.View.Model.DeleteEntryData(ENTRYKEY);
+                        this.isBillChanged = false;
+                    }
                     break;
                 case "FENTRYMARKID":
                     // After a document change, all rows are dropped, header fields included, since
@@ -310,14 +317,14 @@ namespace Kingdee.BOS.Mobile.FormPlugIns
                 var entry = this.View.BusinessInfo.GetEntity(ENTRYKEY);
                 foreach (var fieldKey in fieldKeys)
                 {
-                    // The row is created before the key is looked up. An unknown key therefore
-                    // leaves one empty row and ends the loop, and later keys are not added.
-                    this.View.Model.CreateNewEntryRow(entry, rowCount);
+                    // An unknown key is skipped before its row is created, and later keys are
+                    // still added.
                     var field = MetaDataServiceHelper.GetFormMetaData(this.Context, BillTypeId).BusinessInfo.GetField(fieldKey) as Field;
                     if (field == null)
                     {
-                        return;
+                        continue;
                     }
+                    this.View.Model.CreateNewEntryRow(entry, rowCount);
                     this.View.Model.SetValue(FFIELDKey, field.Key, rowCount);
                     this.View.Model.SetValue(FFIELDNAME, field.Name.ToString(), rowCount);
                     this.View.Model.SetValue(FDATATYPE, field.FieldType, rowCount);
@@ -524,8 +531,9 @@ namespace Kingdee.BOS.Mobile.FormPlugIns
             var rowData = entity[row];
             entity.RemoveAt(row);
             entity.Insert(row - 1, rowData);
-            // The collection was changed directly, so the grid must be refreshed to show the new
-            // order. Focus then follows the moved row.
+            // The collection was changed directly, so the model is marked changed and the grid
+            // refreshed to show the new order. Focus then follows the moved row.
+            this.View.Model.DataChanged = true;
             this.View.UpdateView(ENTRYKEY);
             this.View.GetControl<EntryGrid>(ENTRYKEY).SetFocusRowIndex(row - 1);
         }

@@ -44,7 +44,8 @@ namespace Kingdee.BOS.Mobile.FormPlugIns.EntryDetails
         private BusinessInfo _businessInfo;
         /// <summary>
         /// Set when the document field changes and cleared once the entry-key change has been
-        /// handled, so that change can tell a document switch from a switch of line table alone.
+        /// handled (or the key stayed the same), so that change can tell a document switch from a
+        /// switch of line table alone.
         /// </summary>
         private bool isBillChanged = false;
         private static readonly string FIELDS_FORMID = "BAS_MobileConfigFiledsInfo";
@@ -169,6 +170,13 @@ namespace Kingdee.BOS.Mobile.FormPlugIns.EntryDetails
                     {
                         BuildEntryCombo(true);
                     }
+                    // The new document's first line table may have the key already set, so no
+                    // entry-key change follows; the old document's rows are removed here then.
+                    if (this.isBillChanged)
+                    {
+                        this.Model.DeleteEntryData(ENTRYKEY);
+                        this.isBillChanged = false;
+                    }
                     break;
                 case "FBILLFENTRYKEY":
                     //只有当单据清除时才需要删除单据分录
@@ -290,13 +298,13 @@ namespace Kingdee.BOS.Mobile.FormPlugIns.EntryDetails
                 var entryEntity = this.View.BusinessInfo.GetEntity(ENTRYKEY);
                 foreach (var fieldKey in fieldKeyList)
                 {					
-					//新建行，将原行挤下去
-                    this.View.Model.CreateNewEntryRow(entryEntity, rowCount);
                     var field = this._businessInfo.GetField(fieldKey);
                     if (field==null)
                     {
-                        return;
+                        continue;
                     }
+					//新建行，将原行挤下去
+                    this.View.Model.CreateNewEntryRow(entryEntity, rowCount);
                     this.View.Model.SetValue(FFIELDKey, field.Key, rowCount);
                     this.View.Model.SetValue(FFIELDNAME, $"{field.Entity.Name}.{field.Name}", rowCount);
                     // Each next pick goes under the previous one, so picks keep their order. For
@@ -371,11 +379,15 @@ namespace Kingdee.BOS.Mobile.FormPlugIns.EntryDetails
         private void DeleteEntryFieldData()
         {
             int rowCount = this.Model.GetEntryRowCount(ENTRYKEY);
-            // rowCount counts down while row 0 is deleted each pass, so exactly the starting
-            // number of rows is removed.
-            for (int i = 0; i < rowCount; rowCount--)
+            // Rows of header fields stay. The rows are walked from the last, so a deletion moves
+            // no row that is still to be looked at.
+            for (int i = rowCount - 1; i >= 0; i--)
             {
-                this.Model.DeleteEntryRow(ENTRYKEY, 0);
+                var fld = this._businessInfo.GetField(Convert.ToString(this.Model.GetValue(FFIELDKey, i)));
+                if (fld == null || !(fld.Entity is HeadEntity))
+                {
+                    this.Model.DeleteEntryRow(ENTRYKEY, i);
+                }
             }
         }
 		

@@ -223,7 +223,7 @@ namespace Kingdee.BOS.Mobile.FormPlugIns.EntryDetails
             }
 
             // Organisation lookups drop whatever filter the list already carried before the core
-            // filter below replaces it.
+            // filter below is added to it.
             if (field is OrgField)
             {
                 (e.DynamicFormShowParameter as ListShowParameter).ListFilterParameter.Filter = "";
@@ -234,7 +234,7 @@ namespace Kingdee.BOS.Mobile.FormPlugIns.EntryDetails
             // The core filter is built against the parent bill model and its real row, so
             // dependent lookups see the parent document's values rather than this popup's copy.
             string filter = field.Controller.BuildCoreFilter(args);
-            e.ListFilterParameter.Filter = filter;
+            e.ListFilterParameter.Filter = StringUtils.JoinFilterString(filter, e.ListFilterParameter.Filter, "AND");
         }
 
         /// <summary>

@@ -138,12 +138,15 @@ namespace Kingdee.BOS.Mobile.FormPlugIns.EntryDetails
                         var proxyFieldAppear = ((IDynamicFormView)_parentBillView.BillView).LayoutInfo.GetFieldAppearance(fieldKey);
                         if (proxyFieldAppear != null)
                         {
-                            // Unlike the proxy branch below, a null result here is not checked
-                            // before ZOrderIndex is set.
+                            // As in the proxy branch below, a field missing from the source layout
+                            // (null result) is left out.
                             var newFieldApp = CreateFieldAppearance(((IDynamicFormView)_parentBillView).Context, proxyFieldAppear);
-                            newFieldApp.ZOrderIndex = entryRow;
-                            proxyFieldAppears.Add(newFieldApp);
-                            entryRow++;
+                            if (newFieldApp != null)
+                            {
+                                newFieldApp.ZOrderIndex = entryRow;
+                                proxyFieldAppears.Add(newFieldApp);
+                                entryRow++;
+                            }
                         }
                     }
                 }

@@ -1,7 +1,9 @@
 using System.Collections.Generic;
 using System.Linq;
 using Example;
+using Kingdee.BOS.Core.Metadata;
 using Kingdee.BOS.Orm.DataEntity;
+using Kingdee.BOS.Util;
 using Xunit;
 
 namespace FormPlugIns.Tests
@@ -30,6 +32,8 @@ namespace FormPlugIns.Tests
                 { `key`: `FProxyMaterialId`, `type`: `proxy`, `entity`: `FMobileProxyEntryEntity`, `source`: `FMaterialId` },
                 { `key`: `FProxyQty`, `type`: `proxy`, `entity`: `FMobileProxyEntryEntity`, `source`: `FQty` },
                 { `key`: `FProxyPicture`, `type`: `proxy`, `entity`: `FMobileProxyEntryEntity`, `source`: `FPicture` } ] },
+            `SAL_ReturnOrder`: { `caption`: `退货单`, `entities`: [ { `key`: `FSaleOrderEntry`, `name`: `退货明细` } ],
+              `fields`: [ { `key`: `FReturnQty`, `type`: `decimal`, `entity`: `FSaleOrderEntry`, `name`: `退货数量` } ] },
             `MOB_SOEntryDetail`: { `fields`: [
                 { `key`: `FEntryMaterialId`, `type`: `basedata`, `lookup`: `BD_Material` }, { `key`: `FEntryUnitID`, `type`: `basedata`, `lookup`: `BD_Unit` },
                 { `key`: `FStockOrgId`, `type`: `org` }, { `key`: `FLot`, `type`: `lot`, `org`: `FStockOrgId`, `control`: `FEntryMaterialId`, `lookup`: `BD_BatchMainFile` } ] },
@@ -120,6 +124,21 @@ namespace FormPlugIns.Tests
         }
 
         [Fact]
+        public void GenericDetailLeavesOutAConfiguredFieldThatTheBillWasOpenedWithout()
+        {
+            var runner = Play.With(Data.Replace("`store`: {", "`store`: { `MOB_BillEntryFieldConfig`: [ { `FObjectTypeID`: `SAL_SaleOrder`, `FBillFEntryKey`: `FSaleOrderEntry`, `FFieldKey`: `FUnitID`, `FSeq`: 1 },"
+                + " { `FObjectTypeID`: `SAL_SaleOrder`, `FBillFEntryKey`: `FSaleOrderEntry`, `FFieldKey`: `FQty`, `FSeq`: 2 } ],"));
+            runner.Steps("open SAL_SaleOrder -", "set FQty 5 0");
+            var bill = runner.Host.Top;
+            var meta = (FormMetadata)ObjectUtils.CreateCopy(bill.OpenParameter.FormMetaData);
+            meta.GetLayoutInfo().Appearances.RemoveAll(a => a.Key == "FUnitID");
+            bill.OpenParameter.FormMetaData = meta;
+            var open = runner.Steps("open MOB_EntryDetail Kingdee.BOS.Mobile.FormPlugIns.EntryDetails.EntryDetailEdit" + Proxy + " Status=EDIT");
+            Assert.Contains("FEntryDetail.addcontrols [\"FQty\"]", open);
+            Assert.Contains("value FQty = 5", open);
+        }
+
+        [Fact]
         public void EntryFieldConfigurationListsTheEntriesInsertsPickedFieldsMovesAndSavesWhatItHad()
         {
             var runner = Play.With(Data);
@@ -137,6 +156,19 @@ namespace FormPlugIns.Tests
             var rows = (DynamicObjectCollection)runner.Host.Store.Find("MOB_BillEntryFieldConfig", 100001)["MobileConfigEntity"];
             Assert.Equal(new[] { "FMaterialId", "FQty" }, rows.Select(r => (string)r["FFieldKey"]));
             Assert.Equal(new object[] { 1, 2 }, rows.Select(r => r["Seq"]));
+        }
+
+        [Fact]
+        public void EntryFieldConfigurationKeepsHeaderFieldsOnAnotherEntryAndDropsAllOnAnotherBill()
+        {
+            var runner = Play.With(Data);
+            runner.Steps("open MOB_BillEntryFieldConfig Kingdee.BOS.Mobile.FormPlugIns.EntryDetails.BillEntryFieldConfigEdit", "set FObjectTypeID SAL_SaleOrder",
+                "event BeforeF7Select {`FieldKey`: `FFieldName`, `Row`: 0}", "set FIsSelect true 2", "set FIsSelect true 5", "event BarItemClick {`BarItemKey`: `tbButton_OK`}");
+            Assert.Equal(new[] { "FNote", "FQty" }, Rows(runner, "MOB_BillEntryFieldConfig", "MobileConfigEntity").Select(r => (string)r["FFieldKey"]));
+            runner.Steps("set FBillFEntryKey FMobileProxyEntryEntity", "set FBillFEntryKey FSaleOrderEntry");
+            Assert.Equal(new[] { "FNote" }, Rows(runner, "MOB_BillEntryFieldConfig", "MobileConfigEntity").Select(r => (string)r["FFieldKey"]));
+            runner.Steps("set FObjectTypeID SAL_ReturnOrder");
+            Assert.Empty(Rows(runner, "MOB_BillEntryFieldConfig", "MobileConfigEntity"));
         }
 
         [Fact]
@@ -165,6 +197,8 @@ namespace FormPlugIns.Tests
             Assert.Equal(new[] { "FDate", "FCustId" }, rows.Select(r => (string)r["FFieldKey"]));
             for (int i = 0; i < 29; i++) runner.Host.Top.Model.CreateNewEntryRow("FMobileConfigEntity");
             Assert.Contains("message: 配置的字段超过30个，不便于移动端显示，请精简！", runner.Steps("event BarItemClick {`BarItemKey`: `tbSave`}"));
+            runner.Steps("set FEntryMarkID FSaleOrderEntry", "set FBillType SAL_ReturnOrder");
+            Assert.Empty(Rows(runner, "MOB_MobileFormConfig", "MobileConfigEntity"));
         }
 
         [Fact]
@@ -197,6 +231,7 @@ namespace FormPlugIns.Tests
             Assert.Contains("\"id\":\"FSeqNo\"", tree);
             Assert.Equal(new[] { "message: 字段选择错误，请重新选择！" }, runner.Steps("event BarItemClick {`BarItemKey`: `tbButton_OK`}"));
             Assert.Equal(new[] { "message: 字段选择错误，请重新选择！" }, runner.Steps("event TreeNodeClick {`NodeId`: `1`}", "event BarItemClick {`BarItemKey`: `tbButton_OK`}"));
+            Assert.Equal(new[] { "message: 字段选择错误，请重新选择！" }, runner.Steps("event TreeNodeDoubleClick {`NodeId`: `1`}"));
             var ok = runner.Steps("event TreeNodeClick {`NodeId`: `FQty`}", "event TreeNodeDoubleClick {`NodeId`: `FQty`}");
             Assert.Equal(new[] { "return {\"FieldKey\":\"FQty\"}", "close BAS_MobileConfigFiledInfo" }, ok);
         }

@@ -90,15 +90,17 @@ namespace Kingdee.BOS.Business.PlugIns
 
         public override void TreeNodeDoubleClick(TreeNodeArgs e)
         {
-            // A double-click returns at once, using the id stored by the preceding single click.
+            // A double-click returns at once, using the id stored by the preceding single click;
+            // ReturnData closes the dialog only when a field was chosen.
             ReturnData();
-            View.Close();
         }
 
         public override List<TreeNode> GetTreeViewData(TreeNodeArgs treeNodeArgs)
         {
             // 根节点下面的子节点才获取，其他情况直接返回
             if (!string.IsNullOrWhiteSpace(treeNodeArgs.NodeId) && treeNodeArgs.NodeId != "0") return null;
+            // 没有单据信息（未传递单据唯一标识）时没有字段可列
+            if (this.businessInfo == null) return null;
             
             // 返回树节点
             return GetTreeView();
