@@ -255,11 +255,17 @@ namespace HostStandIn
 
         public void ShowMessage(string message, MessageBoxType type) => HostStandIn.Host.Write("message: " + message);
 
-        /// <summary>A message box with a callback: answered by the newest `return` ("OK", "Yes", ...).</summary>
+        /// <summary>A message box with a callback: answered by the newest `return` ("OK", "Yes", ...), one of the buttons its options offer.</summary>
         public void ShowMessage(string message, MessageBoxOptions options, Action<MessageBoxResult> callback, string title = "", MessageBoxType type = MessageBoxType.Notice)
         {
             HostStandIn.Host.Write("message: " + message);
-            if (callback != null) this.Host.Waiting.Add(json => callback((MessageBoxResult)Enum.Parse(typeof(MessageBoxResult), (string)json ?? "None", true)));
+            if (callback != null) this.Host.Waiting.Add(json =>
+            {
+                var result = (MessageBoxResult)Enum.Parse(typeof(MessageBoxResult), (string)json ?? "None", true);
+                // The options' name lists the buttons offered (OKCancel: OK and Cancel); no other answers the box.
+                if (result != MessageBoxResult.None && !options.ToString().Contains(result.ToString())) throw new InvalidOperationException("The message box offers no " + result + " button.");
+                callback(result);
+            });
         }
 
         public void ShowErrMessage(string message, string title, MessageBoxType type = MessageBoxType.Notice)

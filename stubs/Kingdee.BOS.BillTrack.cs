@@ -138,9 +138,10 @@ namespace Kingdee.BOS.Business.Bill.Service.MobileService
         /// <summary>The form's fields narrowed to the given keys, with all its entities.</summary>
         public static BusinessInfo GetQuerySubBusinessInfo(FormMetadata metadata, List<string> fieldKeys) => metadata.BusinessInfo.GetSubBusinessInfo(fieldKeys);
 
-        /// <summary>The user's field permissions on the form: FieldPermission rows (UserId, FormId, FieldKey, Allowed).</summary>
+        /// <summary>The user's field permissions on the form: FieldPermission rows (UserId, FormId, FieldKey, Allowed); a row with an OrgId holds only for bills of that main organisation.</summary>
         public static List<FieldAuthResult> GetFieldAuthResultsByMainOrgField(Context ctx, FormMetadata metadata, DynamicObject billData)
-            => Host.Current.Store.Rows("FieldPermission").Where(r => Convert.ToInt64(r["UserId"]) == ctx.UserId && Convert.ToString(r["FormId"]) == metadata.Id)
+            => Host.Current.Store.Rows("FieldPermission").Where(r => Convert.ToInt64(r["UserId"]) == ctx.UserId && Convert.ToString(r["FormId"]) == metadata.Id
+                && (r["OrgId"] == null || metadata.BusinessInfo.MainOrgField != null && Store.Same(r["OrgId"], billData?[metadata.BusinessInfo.MainOrgField.PropertyName])))
                 .Select(r => new FieldAuthResult { FieldKey = Convert.ToString(r["FieldKey"]), Allowed = Convert.ToBoolean(r["Allowed"] ?? false) }).ToList();
 
         /// <summary>A field is allowed unless a permission result refuses it.</summary>

@@ -73,18 +73,24 @@ namespace Kingdee.BOS.Mobile.FormPlugIns.Business
             string numberKey = _srcFormMetadata.BusinessInfo.GetForm().NumberFieldKey;
             string nameKey = _srcFormMetadata.BusinessInfo.GetForm().NameFieldKey;
             // Only a key that differs from "FNumber" by case alone is renamed, e.g. "Fnumber";
-            // FirstOrDefault may return null if the filter has no such column.
+            // a filter with no such column is left as it is.
             if (StringUtils.EqualsIgnoreCase(numberKey, "FNumber") && !numberKey.Equals("FNumber") && ((ListOpenParameter)View.OpenParameter).FilterParameter != null)
             {
                 ColumnField column = ((ListOpenParameter)View.OpenParameter).FilterParameter.ColumnInfo.FirstOrDefault((ColumnField t) => t.Key.Equals("FNumber"));
-                column.Key = numberKey;
+                if (column != null)
+                {
+                    column.Key = numberKey;
+                }
             }
             // Same case-only rename for the name field, e.g. "FNAME" becomes the form's own
             // spelling.
             if (StringUtils.EqualsIgnoreCase(nameKey, "FName") && !nameKey.Equals("FName") && ((ListOpenParameter)View.OpenParameter).FilterParameter != null)
             {
                 ColumnField column2 = ((ListOpenParameter)View.OpenParameter).FilterParameter.ColumnInfo.FirstOrDefault((ColumnField t) => t.Key.Equals("FName"));
-                column2.Key = nameKey;
+                if (column2 != null)
+                {
+                    column2.Key = nameKey;
+                }
             }
         }
 

@@ -62,6 +62,13 @@ namespace Kingdee.BOS.Mobile.FormPlugIns.Business
         private bool _isAddSign;
 
 
+        /// <summary>
+        /// The path of the file that a confirmed delete removes when the page is saved; null until
+        /// then.
+        /// </summary>
+        private string _delRelativePath;
+
+
         #region 生命周期
 
         public override void OnInitialize(InitializeEventArgs e)
@@ -247,6 +254,12 @@ namespace Kingdee.BOS.Mobile.FormPlugIns.Business
                 this._relativePath = KeyConst.TEMPFILEPATH + "/" + text;
                 ESignatureUtil.SaveImageToPath(array, this._relativePath);
             }
+            // A deleted signature's file goes only now, so a cancelled page leaves the parent's
+            // path pointing at its file.
+            if (this._delRelativePath != null)
+            {
+                ESignatureUtil.DeleteImageFromPath(this._delRelativePath);
+            }
             // Runs even when nothing new was drawn, so the parent still receives the current path
             // and data, possibly empty after a delete.
             this.CloseSignatureForm(false);
@@ -277,9 +290,8 @@ namespace Kingdee.BOS.Mobile.FormPlugIns.Business
         {
             if (result == MessageBoxResult.Yes)
             {
-                // The file is deleted right after confirmation, before the user saves; cancelling
-                // the page afterwards does not restore it.
-                ESignatureUtil.DeleteImageFromPath(this._relativePath);
+                // The file is deleted only when the page is saved; cancelling the page keeps it.
+                this._delRelativePath = this._delRelativePath ?? this._relativePath;
                 this._relativePath = string.Empty;
                 this._signatureStr = string.Empty;
                 this.SetSignatureLayoutShow(true);

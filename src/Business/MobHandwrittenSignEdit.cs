@@ -189,7 +189,7 @@ namespace Kingdee.BOS.Mobile.FormPlugIns.Business
                     UpdateSignetImage();
                     break;
                 case "FDELBUTTON":
-                    View.ShowMessage(ResManager.LoadKDString("确定要删除电子签名吗？", "00215424030037506", SubSystemType.MOB), MessageBoxOptions.Cancel, IsDelSignatureCallBack);
+                    View.ShowMessage(ResManager.LoadKDString("确定要删除电子签名吗？", "00215424030037506", SubSystemType.MOB), MessageBoxOptions.YesNo, IsDelSignatureCallBack);
                     break;
             }
         }

@@ -234,6 +234,9 @@ namespace Kingdee.BOS.Mobile.FormPlugIns.Business
                 };
                 DBServiceHelper.Execute(View.Context, sql, pars);
             }
+            // The loaded records are read again, so a later pick of a cleared user is saved as a new
+            // record rather than as an update of a deleted one.
+            _userSelectArray = GetUserSelectArray(_objectTypeId, (int)_selectType, View.Context.UserId);
         }
 
         protected virtual MobSelectContactHelper GetMobSelectContactHelper()

@@ -301,6 +301,7 @@ namespace Kingdee.BOS.Mobile.FormPlugIns.Business
 
             JSONObject userListParams = new JSONObject();
             userListParams["isMultiSelect"] = _isMultiSelect;
+            userListParams["selectedUser"] = SelectContactHelper.SelectedUserDict;
 
             // Users load only when a department is chosen and the org is positive or the default
             // 0.
@@ -329,8 +330,6 @@ namespace Kingdee.BOS.Mobile.FormPlugIns.Business
                 userListParams["list"] = null;
                 _selectContactHelper.LoadSelectUserListInPage(FUSERLISTFLOWLAYOUTKEY, userListParams);
             }
-            
-            userListParams["selectedUser"] = SelectContactHelper.SelectedUserDict;
 
             this.ShowUserList(showList);
 

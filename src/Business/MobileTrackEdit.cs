@@ -275,12 +275,15 @@ namespace Kingdee.BOS.Mobile.FormPlugIns.Business
             List<FieldAuthResult> fieldAuthResults;
             var form = businessInfo.GetForm();
             var formId = form.Id;
-            // Field permissions are worked out once per form from the first card's data and then
-            // reused for every later card of that form.
-            if (!_formFieldAuthDict.TryGetValue(formId, out fieldAuthResults))
+            // Field permissions follow the bill's main organisation, so they are worked out once per
+            // form and organisation and reused for every later card of that pair.
+            var mainOrgField = metadata.BusinessInfo.MainOrgField;
+            var authKey = mainOrgField != null && DynamicObjectUtils.Contains(billData, mainOrgField.PropertyName)
+                ? formId + "|" + Convert.ToString((billData[mainOrgField.PropertyName] as DynamicObject)?[0]) : formId;
+            if (!_formFieldAuthDict.TryGetValue(authKey, out fieldAuthResults))
             {
                 fieldAuthResults = MobileBillService.GetFieldAuthResultsByMainOrgField(this.Context, metadata, billData);
-                _formFieldAuthDict[formId] = fieldAuthResults;
+                _formFieldAuthDict[authKey] = fieldAuthResults;
             }
 
             var dynamicObjectType = businessInfo.GetDynamicObjectType();

@@ -58,7 +58,7 @@ namespace Kingdee.BOS.Mobile.FormPlugIns.LightApps
                 if (app != null && app["FMainForm_Id"] != null)
                 {
                     DynamicFormShowParameter param = null;
-                    // Unlike the app console, the form type is read from the clicked app itself;
+                    // As in the app console, the form type is read from the clicked app itself;
                     // "2" opens a list, anything else a detail form.
                     if (app["FFormType"] != null && Convert.ToString(app["FFormType"]) == "2")
                     {

@@ -20,13 +20,13 @@ namespace Kingdee.BOS.Mobile.FormPlugIns.Push
         public delegate void AsyncBillSave();
 
         /// <summary>
-        /// The save runs on a thread-pool thread through BeginInvoke, so the click returns before
-        /// the save finishes, and no callback or EndInvoke observes its result or exception.
+        /// The save runs on the request's own thread, so it is done when the click returns and
+        /// its exception reaches the caller.
         /// </summary>
         private void BillSave()
         {
             MessageEdit.AsyncBillSave asyncAddData = new MessageEdit.AsyncBillSave(DoBillSave);
-            asyncAddData.BeginInvoke(null, asyncAddData);
+            asyncAddData.Invoke();
         }
 
         private void DoBillSave()

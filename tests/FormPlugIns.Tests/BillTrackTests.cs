@@ -45,6 +45,17 @@ namespace FormPlugIns.Tests
         }
 
         [Fact]
+        public void EachCardHidesTheFieldsThatItsBillsMainOrganisationRefuses()
+        {
+            var runner = Play.With(Data.Replace("'FAmount': 1200,", "'FAmount': 1200, 'FOrgId': { 'Id': 1 },").Replace("'FAmount': 800,", "'FAmount': 800, 'FOrgId': { 'Id': 2 },")
+                .Replace("'Allowed': false }", "'Allowed': false, 'OrgId': 1 }").Replace("'DN': { 'caption': 'Notice',", "'DN': { 'caption': 'Notice', 'mainOrg': 'FOrgId',")
+                .Replace("{ 'key': 'FAmount', 'name': 'Amount' }", "{ 'key': 'FAmount', 'name': 'Amount' }, { 'key': 'FOrgId', 'type': 'org' }").Replace('\'', '"'));
+            var js = runner.Steps(Open("SO", 1, "DownLookup")).Last(l => l.StartsWith("js "));
+            Assert.Contains("{`billId`:`21`,`row`:[{`text`:`DN1`},{`text`:`Customer: ****`},{`text`:`Amount: ***`}".Replace('`', '"'), js);
+            Assert.Contains("{`billId`:`22`,`row`:[{`text`:`DN2`},{`text`:`Customer: ****`},{`text`:`Amount: 800`}".Replace('`', '"'), js);
+        }
+
+        [Fact]
         public void UpLookupShowsTheSourceBillWithItsNumberAndDate()
         {
             var runner = Play.With(Data.Replace('\'', '"'));

@@ -119,6 +119,7 @@ namespace FormPlugIns.Tests
             Assert.Equal(new[] { "全部", "HQ" }, Js(back, "loadNav")["list"].Select(n => (string)n["name"]).ToArray());
             Assert.Equal(new[] { "102" }, Ids(Js(runner.Steps(Request("searchText", "`li`")), "loadUsers")));
             runner.Steps(Request("selectUser", "`102`"));
+            Assert.NotNull(Js(runner.Steps(Request("selectOrg", "{`orgId`: 1, `deptId`: 13}")), "loadUsers")["selectedUser"]["102"]);
             var ok = runner.Steps("event ButtonClick {`Key`: `FOKBUTTON`}");
             Assert.StartsWith("return {\"isSubmit\":true,\"selectedUserDict\":{\"102\":", ok[0]);
             Assert.Contains("close MOB_SelectUserByOrgStructure", ok);

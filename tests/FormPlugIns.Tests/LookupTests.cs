@@ -115,6 +115,14 @@ namespace FormPlugIns.Tests
         }
 
         [Fact]
+        public void F8ListOpensAFormWhoseNumberAndNameKeysDifferByCaseFromColumnsTheListLacks()
+        {
+            var runner = Play.With(Data.Replace("'columns': [ 'FNumber', 'FName', 'FBILLNO' ]", "'columns': [ 'FBILLNO' ]")
+                .Replace("'SAL_Order': { 'numberKey': 'FBillNo',", "'SAL_Order': { 'numberKey': 'Fnumber', 'nameKey': 'FNAME',").Replace('\'', '"'));
+            Assert.Contains("list SAL_Order page 1: [21,22]", runner.Steps("open MOB_F8List F8List FormId=SAL_Order"));
+        }
+
+        [Fact]
         public void F8GroupCrumbNavFiltersTheListByThePickedGroup()
         {
             var runner = Runner();

@@ -1,6 +1,4 @@
-using System.Diagnostics;
 using System.Linq;
-using System.Threading;
 using Xunit;
 
 namespace FormPlugIns.Tests
@@ -10,13 +8,11 @@ namespace FormPlugIns.Tests
         private static Example.Runner Runner(string json = "{}") => Play.With(json.Replace('\'', '"'));
 
         [Fact]
-        public void MessageBillSavesInTheBackground()
+        public void MessageBillIsSavedWhenTheClickReturns()
         {
             var runner = Runner();
             runner.Steps("open MOB_PushMessage Kingdee.BOS.Mobile.FormPlugIns.Push.MessageEdit", "set FTitle 你好");
-            runner.Steps("event ButtonClick {`Key`: `FSave`}");
-            var watch = Stopwatch.StartNew();
-            while (runner.Host.Store.Rows("MOB_PushMessage").Count == 0 && watch.ElapsedMilliseconds < 10000) Thread.Sleep(20);
+            Assert.Contains("saved MOB_PushMessage 100001", runner.Steps("event ButtonClick {`Key`: `FSave`}"));
             Assert.Equal("你好", runner.Host.Store.Rows("MOB_PushMessage").Single()["FTitle"]);
         }
 

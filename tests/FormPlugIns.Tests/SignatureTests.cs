@@ -127,15 +127,19 @@ namespace FormPlugIns.Tests
         }
 
         [Fact]
-        public void GenericSignatureIsDeletedWithItsFileAfterYes()
+        public void GenericSignatureDeletedAfterYesKeepsItsFileOnCancelAndLosesItOnOk()
         {
             var runner = Start();
             Directory.CreateDirectory(runner.WebRoot + "FileUpLoadServices/UploadFiles");
             File.WriteAllBytes(runner.WebRoot + "FileUpLoadServices/UploadFiles/old.png", new byte[] { 1, 2, 3 });
-            runner.Steps(Generic + " signAppearance_key=sign", "event ButtonClick {`Key`: `FDELBUTTON`}");
-            Assert.Contains("file deleted FileUpLoadServices/UploadFiles/old.png", runner.Steps("return `Yes`"));
+            runner.Steps(Generic + " signAppearance_key=sign", "event ButtonClick {`Key`: `FDELBUTTON`}", "return `Yes`");
+            Assert.Equal(new[] { "close MOB_CHandwrittenSign" }, runner.Steps("event ButtonClick {`Key`: `FMCANCEL`}"));
+            Assert.True(File.Exists(runner.WebRoot + "FileUpLoadServices/UploadFiles/old.png"));
+            runner.Steps(Generic + " signAppearance_key=sign", "event ButtonClick {`Key`: `FDELBUTTON`}", "return `Yes`");
+            var ok = runner.Steps("event ButtonClick {`Key`: `FMOK`}");
+            Assert.Contains("file deleted FileUpLoadServices/UploadFiles/old.png", ok);
             Assert.False(File.Exists(runner.WebRoot + "FileUpLoadServices/UploadFiles/old.png"));
-            Assert.Equal("return {\"signImagePath\":\"\",\"signImageData\":\"\"}", runner.Steps("event ButtonClick {`Key`: `FMOK`}")[0]);
+            Assert.Contains("return {\"signImagePath\":\"\",\"signImageData\":\"\"}", ok);
         }
     }
 }
