@@ -44,9 +44,8 @@ namespace Kingdee.BOS.Mobile.FormPlugIns.Business
         public override void AfterButtonClick(AfterButtonClickEventArgs e)
         {
             int index;
-            // A MenuKey that fails to parse leaves index 0, so the first organization is chosen.
-            Int32.TryParse(e.MenuKey, out index);
-            if (index >= 0)
+            // Only a MenuKey that names a listed organization switches to it.
+            if (Int32.TryParse(e.MenuKey, out index) && index >= 0 && index < this._orgList.Count)
             {
                 var currentOrg = this._orgList[index];
                 SetCurrentOrg(currentOrg);

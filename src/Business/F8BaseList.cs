@@ -532,14 +532,15 @@ namespace Kingdee.BOS.Mobile.FormPlugIns.Business {
 			}
 
 			if (!_isSelectedRowList) {
-				// Only entries not yet matched to a row are checked. Matched entries already have
-				// their position, which avoids duplicate indexes when returning to a page.
-				foreach (ListSelectedRow item in from item in (IEnumerable<ListSelectedRow>)_returnCollection where !item.Selected select item) {
+				// Positions belong to one page, so every entry is matched again against the new page;
+				// entries not on it are marked unselected until their page loads.
+				_selectRowIndex.Clear();
+				foreach (ListSelectedRow item in (IEnumerable<ListSelectedRow>)_returnCollection) {
 					ListSelectedRow listSelectedRow = ((IListView)base.View).CurrentPageRowsInfo.FirstOrDefault((ListSelectedRow row) => row.PrimaryKeyValue == item.PrimaryKeyValue);
+					item.Selected = listSelectedRow != null;
 
 					if (listSelectedRow != null) {
 						_selectRowIndex.Add(listSelectedRow.RowKey - 1);
-						item.Selected = true;
 					}
 				}
 

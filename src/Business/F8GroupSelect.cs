@@ -179,7 +179,7 @@ namespace Kingdee.BOS.Mobile.FormPlugIns.Business
             {
                 // The keyword stays in effect for later reloads too, including drill-downs, until
                 // the search field changes again.
-                _keywords = e.NewValue.ToString();
+                _keywords = Convert.ToString(e.NewValue);
                 //获取列表
                 GetEntityData();
             }

@@ -64,9 +64,7 @@ namespace Kingdee.BOS.Mobile.FormPlugIns.Business
                 {
                     this.FormGroups = new JSONArray();
                 }
-                // == on object compares references, so this duplicate check only matches when the
-                // stored id is the same string instance as GroupFieldKey.
-                object fg = this.FormGroups.FirstOrDefault((object g) => ((JSONObject)g)["id"] == formGroup.GroupFieldKey);
+                object fg = this.FormGroups.FirstOrDefault((object g) => ((JSONObject)g)["id"].Equals(formGroup.GroupFieldKey));
                 if (fg == null)
                 {
                     string formid = "";
@@ -123,7 +121,7 @@ namespace Kingdee.BOS.Mobile.FormPlugIns.Business
                 {
                     this.FormGroups = new JSONArray();
                 }
-                object fg = this.FormGroups.FirstOrDefault((object g) => ((JSONObject)g)["id"] == groupField.Key);
+                object fg = this.FormGroups.FirstOrDefault((object g) => ((JSONObject)g)["id"].Equals(groupField.Key));
                 if (fg == null)
                 {
                     string text = "";
@@ -194,7 +192,8 @@ namespace Kingdee.BOS.Mobile.FormPlugIns.Business
                 // itself is in the trail.
                 this.RemoveGroupLinkAfterId(((JSONObject)sameParent)["parentId"].ToString());
             }
-            if (sameId == null)
+            // An entry that the cut removed is added again.
+            if (sameId == null || !this.GroupLink.Contains(sameId))
             {
                 JSONObject jSONObject = new JSONObject();
                 jSONObject.Put("id", id);

@@ -649,13 +649,12 @@ namespace Kingdee.BOS.Mobile.FormPlugIns.Business
         {
             if (e.Field.Key.EqualsIgnoreCase("FSearch"))
             {
-                // NewValue is assumed non-null here; clearing the box must send a value for
-                // ToString to succeed.
-                _keywords = e.NewValue.ToString();
-                // The list is reloaded before the link is reset. With keywords present it comes
-                // from the search query, not from the current level.
-                GetEntityData();
+                // A cleared box may send null, which reads as no keywords.
+                _keywords = Convert.ToString(e.NewValue);
+                // The link is reset to the root before the list is reloaded. With keywords present
+                // it comes from the search query, not from the current level.
                 ResetGroupLink();
+                GetEntityData();
             }
         }
         #endregion
@@ -687,9 +686,8 @@ namespace Kingdee.BOS.Mobile.FormPlugIns.Business
         private void RowClickReturnResult()
         {
             int row = this.Model.GetEntryCurrentRowIndex(C_GROUPENTRY);
-            // The current row index is treated as one-based here, while the returned row keeps the
-            // original index.
-            DynamicObject obj = this.Model.GetEntityDataObject(this.View.BusinessInfo.GetEntity(C_GROUPENTRY), row - 1);
+            // The current row index is zero-based, as the model's entry rows are.
+            DynamicObject obj = this.Model.GetEntityDataObject(this.View.BusinessInfo.GetEntity(C_GROUPENTRY), row);
             if (obj != null)
             {
                 ListSelectedRowCollection rows2 = new ListSelectedRowCollection();

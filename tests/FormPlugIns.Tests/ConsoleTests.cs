@@ -182,7 +182,7 @@ namespace FormPlugIns.Tests
             var log = runner.Steps("open MOB_ChangeCurrentOrg ChangeCurrentOrgEdit");
             Assert.Equal(new[] { "value FNumber[0] = \"100\"", "value FName[0] = \"HQ\"" }, log.Where(l => l.StartsWith("value")).Take(2));
             Assert.Contains("FMobileListViewEntity.selectrows [0]", log);
-            runner.Steps("event EntityRowDoubleClick {`Row`: 2}");
+            runner.Steps("event EntityRowDoubleClick {`Row`: 2}", "event AfterButtonClick {`Key`: `FBACK`}");
             Assert.Equal("分公司", runner.Host.Context.CurrentOrganizationInfo.Name);
             runner.Steps("event AfterButtonClick {`Key`: `FLIST`, `MenuKey`: `0`}");
             Assert.Equal(1, runner.Host.Context.CurrentOrganizationInfo.ID);

@@ -73,7 +73,8 @@ namespace FormPlugIns.Tests
             Assert.Contains("list BD_Customer page 1: [11,13]", log);
             Assert.Contains("FList.selectrows [0]", log);
             Assert.Contains("FList.buttonMenusProp [{`key`:`SelectedRows`,`name`:`已选（3）`}]".Replace('`', '"'), runner.Steps("event EntityRowClick {`Row`: 2}"));
-            Assert.Contains("FList.selectrows [0,1,0]", runner.Steps("event OnEntityPageChange {`PageIndex`: 2}"));
+            Assert.Contains("FList.selectrows [0]", runner.Steps("event OnEntityPageChange {`PageIndex`: 2}"));
+            Assert.Contains("FList.selectrows [0,1]", runner.Steps("event OnEntityPageChange {`PageIndex`: 1}"));
             Assert.Contains("list BD_Customer page 1: [11,13] where FID in('11','12','13')", runner.Steps("event ButtonClick {`Key`: `SelectedRows`}"));
             Assert.Contains("action setLayerDialogTitle \"已选（1）\"", runner.Steps("event ButtonClick {`Key`: `FRemoveSeletedRow`, `MenuKey`: `0`}"));
             runner.Steps("close");
@@ -131,12 +132,22 @@ namespace FormPlugIns.Tests
         }
 
         [Fact]
+        public void F8GroupSelectKeepsALeafGroupPickedByClickThenDoubleClick()
+        {
+            var runner = Runner();
+            runner.Steps("open MOB_F8List F8GroupCrumbNav FormId=BD_Customer", "event BarItemClick {`MenuId`: `FList`, `BarItemKey`: `Mob$GroupCatalogCrumbNav|FGroup|true`}",
+                "in MOB_F8GroupSelect event EntityRowClick {`Key`: `FGroupEntity`, `Row`: 2}", "in MOB_F8GroupSelect event EntityRowDoubleClick {`Key`: `FGroupEntity`, `Row`: 2}");
+            Assert.Contains("list BD_Customer page 1: [12] where FGroup = '3'", runner.Steps("in MOB_F8GroupSelect event ButtonClick {`Key`: `navok`}"));
+        }
+
+        [Fact]
         public void F8GroupSelectSearchesByNameOrNumberAndCutsTheTrailAtACrumb()
         {
             var runner = Runner();
             runner.Steps("open MOB_F8List F8GroupCrumbNav FormId=BD_Customer", "event BarItemClick {`MenuId`: `FList`, `BarItemKey`: `Mob$GroupCatalogCrumbNav|FGroup|true`}");
             var log = runner.Steps("in MOB_F8GroupSelect set FSearch G2");
             Assert.Equal(new[] { "value FName[0] = \"华南\"" }, log.Where(l => l.StartsWith("value FName")));
+            Assert.Contains("value FName[1] = \"华南\"", runner.Steps("in MOB_F8GroupSelect set FSearch null"));
             runner.Steps("in MOB_F8GroupSelect set FSearch \"\"", "in MOB_F8GroupSelect event EntityRowDoubleClick {`Key`: `FGroupEntity`, `Row`: 1}", "in MOB_F8GroupSelect event EntityRowClick {`Key`: `FGroupEntity`, `Row`: 1}");
             log = runner.Steps("in MOB_F8GroupSelect event BarItemClick {`MenuId`: `FGroupEntity`, `BarItemKey`: `Mob$GroupCatalogCrumbNav|1|true`}");
             Assert.Contains("FGROUPENTITY.groupLink [{`id`:`FGroup`,`name`:`客户分组`,`parentId`:``,`hasChild`:true},{`id`:`1`,`name`:`华东`,`parentId`:`FGroup`,`hasChild`:true}]".Replace('`', '"'), log);
@@ -163,6 +174,22 @@ namespace FormPlugIns.Tests
             Assert.Equal("2", Ids(Line(runner.Steps("event ButtonClick {`Key`: `navok`}"), "return ")));
             runner.Steps("open MOB_FormGroupEdit MobileFormGroupEdit _groupFieldKey=FGroup _groupFormId=BD_Customer");
             Assert.Equal(new[] { "return \"Clear\"", "close MOB_FormGroupEdit" }, runner.Steps("event ButtonClick {`Key`: `Clear`}"));
+        }
+
+        [Fact]
+        public void MobileFormGroupEditListsTheTopLevelWhenTheSearchIsCleared()
+        {
+            var runner = Runner();
+            runner.Steps("open MOB_FormGroupEdit MobileFormGroupEdit _groupFieldKey=FGroup _groupFormId=BD_Customer", "set FSearch 上海");
+            Assert.Contains("value FName[1] = \"华南\"", runner.Steps("set FSearch null"));
+        }
+
+        [Fact]
+        public void MobileFormGroupEditOnAnOldClientAnswersTheDoubleClickedRow()
+        {
+            var runner = Play.With(Data.Replace("'SAL_Order': [", "'MOB_Parameter': [ { 'Key': 'IsNewClient', 'Value': false } ], 'SAL_Order': [").Replace('\'', '"'));
+            runner.Steps("open MOB_FormGroupEdit MobileFormGroupEdit _groupFieldKey=FGroup _groupFormId=BD_Customer", "event EntityRowClick {`Key`: `FGroupEntity`, `Row`: 2}");
+            Assert.Equal("2", Ids(Line(runner.Steps("event EntityRowDoubleClick {`Key`: `FGroupEntity`, `Row`: 2}"), "return ")));
         }
 
         [Fact]
