@@ -55,7 +55,8 @@ namespace Kingdee.BOS.Mobile.FormPlugIns
             {
                 // The type keeps the dot, so "a.jpg" gives ".jpg"; a name with no dot gives an
                 // empty type.
-                var type = item.FileName.Contains(".") ? item.FileName.Substring(item.FileName.LastIndexOf('.')) : "";
+                var dotIndex = item.FileName.LastIndexOf('.');
+                var type = dotIndex >= 0 ? item.FileName.Substring(dotIndex) : "";
                 _files.Add(new File { Name = item.FileName, Type = type });
             }
             AccessoryData accessoryData = new AccessoryData

@@ -28,7 +28,7 @@ namespace Kingdee.BOS.Mobile.FormPlugIns.html5
                 DynamicObjectCollection con = sender["CompanyContact"] as DynamicObjectCollection;
                 // With no contact rows the number is taken as blank.
                 DynamicObject contact = con.Count > 0 ? con[0] : null;
-                string phoneNo = contact == null ? string.Empty : Convert.ToString((object)contact["ContactMobile"]);
+                string phoneNo = Convert.ToString((object)contact?["ContactMobile"]);
                 // A blank number silently does nothing, unlike the list page, which shows a
                 // message.
                 if (!ObjectUtils.IsNullOrEmptyOrWhiteSpace(phoneNo))

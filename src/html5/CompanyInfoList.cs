@@ -49,7 +49,7 @@ namespace Kingdee.BOS.Mobile.FormPlugIns.html5
                         DynamicObjectCollection con = sender["CompanyContact"] as DynamicObjectCollection;
                         // With no contact rows the number is taken as blank.
                         DynamicObject contact = con.Count > 0 ? con[0] : null;
-                        string phoneNo = contact == null ? string.Empty : Convert.ToString((object)contact["ContactMobile"]);
+                        string phoneNo = Convert.ToString((object)contact?["ContactMobile"]);
                         if (!ObjectUtils.IsNullOrEmptyOrWhiteSpace(phoneNo))
                         {
                             JSONArray pArr = new JSONArray();
