@@ -1,5 +1,4 @@
 using System;
-using System.Globalization;
 using System.Linq;
 using Kingdee.BOS.Core.DynamicForm;
 using Xunit;
@@ -92,9 +91,7 @@ namespace FormPlugIns.Tests
         [Fact]
         public void CalendarsFindTheirActivitiesUnderADayFirstCulture()
         {
-            var culture = CultureInfo.CurrentCulture;
-            CultureInfo.CurrentCulture = new CultureInfo("en-GB");
-            try
+            Play.InCulture("en-GB", () =>
             {
                 var runner = Play.With(Activities("2024-03-05", "2024-03-10"));
                 Assert.Contains("FCalendar.markers [`2024-03-05`,`2024-03-10`,`2024-03-31`]".Replace('`', '"'),
@@ -103,11 +100,7 @@ namespace FormPlugIns.Tests
                 Assert.Equal(2, runner.Host.Top.Model.GetEntryRowCount("FMobileListViewEntity"));
                 runner.Steps("event CalendarViewCellClick {`Key`: `FCalendar`, `CalendarDate`: `2024-03-10`}");
                 Assert.Equal("B", runner.Host.Top.Model.GetValue("FName", 0));
-            }
-            finally
-            {
-                CultureInfo.CurrentCulture = culture;
-            }
+            });
         }
 
         [Fact]

@@ -1,5 +1,4 @@
 using System;
-using System.Globalization;
 using System.Linq;
 using Xunit;
 
@@ -91,20 +90,14 @@ namespace FormPlugIns.Tests
         [Fact]
         public void RouteAndSignInFindTheDaysSignInsUnderADayFirstCulture()
         {
-            var culture = CultureInfo.CurrentCulture;
-            CultureInfo.CurrentCulture = new CultureInfo("en-GB");
-            try
+            Play.InCulture("en-GB", () =>
             {
                 var runner = Runner();
                 Assert.Contains("公司", runner.Steps("open MOB_Route RouteEdit").Single(l => l.StartsWith("FMobileMap")));
                 Assert.Contains("昨天", runner.Steps("event AfterButtonClick {`Key`: `FPrev`}").Single());
                 runner.Steps("close");
                 Assert.Contains("value FText_Number = \"签到记录条数：2条\"", runner.Steps("open MOB_SignIn SignInEdit"));
-            }
-            finally
-            {
-                CultureInfo.CurrentCulture = culture;
-            }
+            });
         }
 
         [Fact]

@@ -1,4 +1,6 @@
+using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using Example;
 using Newtonsoft.Json.Linq;
@@ -15,5 +17,20 @@ namespace FormPlugIns.Tests
 
         /// <summary>Runs the steps and returns the log lines they added.</summary>
         public static List<string> Steps(this Runner runner, params string[] steps) => steps.SelectMany(s => runner.Step(s.Replace('`', '"'))).ToList();
+
+        /// <summary>Runs the action under the named culture, then puts the current one back.</summary>
+        public static void InCulture(string name, Action action)
+        {
+            var culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo(name);
+            try
+            {
+                action();
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
+        }
     }
 }
