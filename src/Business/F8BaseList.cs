@@ -104,7 +104,7 @@ namespace Kingdee.BOS.Mobile.FormPlugIns.Business {
 		/// The bottom menu JSON below is built only for lists without tab menus.
 		/// </summary>
 		public override void AfterBindData(EventArgs e) {
-			List<BaseTabMenu> tabMenuValue = ((MobileMenuBaseAppearance)(MobileListViewAppearance)((IDynamicFormView)base.View).GetControl("FList").ControlAppearance).TabMenuValue;
+			List<BaseTabMenu> tabMenuValue = ((MobileListViewAppearance)base.View.GetControl("FList").ControlAppearance).TabMenuValue;
 			bool hasMenus = tabMenuValue != null && tabMenuValue.Count > 0;
 			InitControlStatus(hasMenus);
 
@@ -154,7 +154,7 @@ namespace Kingdee.BOS.Mobile.FormPlugIns.Business {
 			buttons.Add(button);
 
 			json.Add("button", buttons);
-			((IDynamicFormView)base.View).GetControl("FLIST").SetCustomPropertyValue("BottomMenuValue", json.ToJSONString());
+			base.View.GetControl("FLIST").SetCustomPropertyValue("BottomMenuValue", json.ToJSONString());
 		}
 
 		/// <summary>
@@ -162,9 +162,9 @@ namespace Kingdee.BOS.Mobile.FormPlugIns.Business {
 		/// such as search or pull to refresh, remap the kept choices onto the new page rows.
 		/// </summary>
 		public override void OnEntityRefresh(EntityRefreshEventArgs e) {
-			string text = Convert.ToString(base.View.OpenParameter.GetCustomParameter("IsInitData"));
+			string isInitData = Convert.ToString(base.View.OpenParameter.GetCustomParameter("IsInitData"));
 
-			if (text == "1") {
+			if (isInitData == "1") {
 				InitSelectedRow();
 				base.View.OpenParameter.SetCustomParameter("IsInitData", 0);
 			} else {
@@ -185,10 +185,10 @@ namespace Kingdee.BOS.Mobile.FormPlugIns.Business {
 
 			// In single-select mode a double click picks and returns at once. In multi-select mode
 			// it only toggles the row, and the choice is returned through navok.
-			if (((IListView)base.View).SelectedRowsInfo != null && !_isMultiSelect) {
-				FormResult result = new FormResult(((IListView)base.View).SelectedRowsInfo);
-				((IDynamicFormView)base.View).ReturnToParentWindow(result);
-				((IDynamicFormView)base.View).Close();
+			if (base.View.SelectedRowsInfo != null && !_isMultiSelect) {
+				FormResult result = new FormResult(base.View.SelectedRowsInfo);
+				base.View.ReturnToParentWindow(result);
+				base.View.Close();
 			}
 		}
 
@@ -196,17 +196,17 @@ namespace Kingdee.BOS.Mobile.FormPlugIns.Business {
 			if (StringUtils.EqualsIgnoreCase(e.MenuKey, "navok") || StringUtils.EqualsIgnoreCase(e.Key, "navok")) {
 				// With tracking on, the accumulated collection is returned. It can include records
 				// from other pages, stored with Selected false and RowIndex -1.
-				FormResult result = new FormResult(_hasSelected ? _returnCollection : ((IListView)base.View).SelectedRowsInfo);
-				((IDynamicFormView)base.View).ReturnToParentWindow(result);
-				((IDynamicFormView)base.View).Close();
+				FormResult result = new FormResult(_hasSelected ? _returnCollection : base.View.SelectedRowsInfo);
+				base.View.ReturnToParentWindow(result);
+				base.View.Close();
 			} else if (StringUtils.EqualsIgnoreCase(e.Key, "Close")) {
-				((IDynamicFormView)base.View).Close();
+				base.View.Close();
 			} else if (StringUtils.EqualsIgnoreCase(e.Key, "Clear")) {
 				// The string "Clear" is returned instead of rows so the parent can tell a clear
 				// request apart from a selection.
-				FormResult result2 = new FormResult("Clear");
-				((IDynamicFormView)base.View).ReturnToParentWindow(result2);
-				((IDynamicFormView)base.View).Close();
+				FormResult result = new FormResult("Clear");
+				base.View.ReturnToParentWindow(result);
+				base.View.Close();
 			} else if (StringUtils.EqualsIgnoreCase(e.Key, "SelectedRows")) {
 				OpenSelectedRowsList();
 			} else if (StringUtils.EqualsIgnoreCase(e.Key, "FRemoveSeletedRow") && !string.IsNullOrWhiteSpace(e.MenuKey)) {
@@ -228,22 +228,21 @@ namespace Kingdee.BOS.Mobile.FormPlugIns.Business {
 		/// </summary>
 		public override void OnFormatRowConditions(ListFormatConditionArgs args) {
 			if (!_hasSelected) {
-				List<MobileFormatCondition> list = new List<MobileFormatCondition>();
-				list.Add(new MobileFormatCondition {
+				List<MobileFormatCondition> conditions = new List<MobileFormatCondition>();
+				conditions.Add(new MobileFormatCondition {
 					Key = "FFlowRowLeft",
 					Visible = false
 				});
-				list.Add(new MobileFormatCondition {
+				conditions.Add(new MobileFormatCondition {
 					Key = "FFlowRowRight",
 					Visible = false
 				});
-				args.FormatConditions.AddRange(list);
+				args.FormatConditions.AddRange(conditions);
 			}
 		}
 
 		private void CheckHasSelected() {
-			bool flag = MobileServiceHelper.IsNewClient();
-			_hasSelected = flag;
+			_hasSelected = MobileServiceHelper.IsNewClient();
 		}
 
 		private void InitControlStatus(bool hasMenus) {
@@ -255,13 +254,13 @@ namespace Kingdee.BOS.Mobile.FormPlugIns.Business {
 				// menu, no postback and no pull refresh. The left flow row stays visible so each
 				// row shows its remove control. It returns before the navok style is set.
 				if (_isSelectedRowList) {
-					((IDynamicFormView)base.View).GetControl("FList").SetCustomPropertyValue("isShowQKFilter", false);
-					((IDynamicFormView)base.View).GetControl("FList").SetCustomPropertyValue("bottomMenuValue", "");
-					JSONObject jSONObject = new JSONObject();
-					jSONObject["display"] = "-webkit-box";
-					SetCustomPropertyValue("FFlowRowLeft", "styleItems", jSONObject);
-					((IDynamicFormView)base.View).GetControl("FLIST").SetCustomPropertyValue("disabledPostBack", true);
-					((IDynamicFormView)base.View).GetControl("FLIST").SetCustomPropertyValue("isPullFresh", false);
+					base.View.GetControl("FList").SetCustomPropertyValue("isShowQKFilter", false);
+					base.View.GetControl("FList").SetCustomPropertyValue("bottomMenuValue", "");
+					JSONObject showStyle = new JSONObject();
+					showStyle["display"] = "-webkit-box";
+					SetCustomPropertyValue("FFlowRowLeft", "styleItems", showStyle);
+					base.View.GetControl("FLIST").SetCustomPropertyValue("disabledPostBack", true);
+					base.View.GetControl("FLIST").SetCustomPropertyValue("isPullFresh", false);
 
 					return;
 				}
@@ -277,7 +276,7 @@ namespace Kingdee.BOS.Mobile.FormPlugIns.Business {
 				json["navok"] = "display: none;";
 			}
 
-			((IDynamicFormView)base.View).GetControl("FLIST").SetCustomPropertyValue("bottomMenuStyle", json);
+			base.View.GetControl("FLIST").SetCustomPropertyValue("bottomMenuStyle", json);
 		}
 
 		/// <summary>
@@ -288,7 +287,7 @@ namespace Kingdee.BOS.Mobile.FormPlugIns.Business {
 		/// </summary>
 		private bool TryGetLotFieldValue(Field field, int rowIndex, ref object value) {
 			LotField lotField = null;
-			IDynamicFormView parentFormView = ((IDynamicFormView)base.View).ParentFormView;
+			IDynamicFormView parentFormView = base.View.ParentFormView;
 			bool result = false;
 
 			if (field is MobileProxyField) {
@@ -299,23 +298,22 @@ namespace Kingdee.BOS.Mobile.FormPlugIns.Business {
 
 			if (lotField != null) {
 				result = true;
-				IDynamicFormModel dynamicFormModel = null;
-				DynamicObject dynamicObject = null;
+				DynamicObject entityRow = null;
 				Entity entity = lotField.Entity;
-				dynamicFormModel = parentFormView is MobileBillView ? ((MobileBillView)parentFormView).BillModel : parentFormView.Model;
+				IDynamicFormModel parentModel = parentFormView is MobileBillView ? ((MobileBillView)parentFormView).BillModel : parentFormView.Model;
 
 				if (rowIndex < 0) {
-					DynamicObjectCollection entityDataObject = dynamicFormModel.GetEntityDataObject(entity);
+					DynamicObjectCollection entityDataObject = parentModel.GetEntityDataObject(entity);
 
 					if (entityDataObject.Count > 0) {
-						dynamicObject = entityDataObject[0];
+						entityRow = entityDataObject[0];
 					}
 				} else {
-					dynamicObject = dynamicFormModel.GetEntityDataObject(entity, rowIndex);
+					entityRow = parentModel.GetEntityDataObject(entity, rowIndex);
 				}
 
-				if (dynamicObject != null) {
-					value = (dynamicObject[lotField.PropertyName] as DynamicObject);
+				if (entityRow != null) {
+					value = entityRow[lotField.PropertyName] as DynamicObject;
 				}
 			}
 
@@ -328,24 +326,23 @@ namespace Kingdee.BOS.Mobile.FormPlugIns.Business {
 		/// given. Empty ids are dropped later by InitReturnCollection.
 		/// </summary>
 		private List<string> GetInitF8Value() {
-			List<string> list = new List<string>();
-			string text = ((DynamicFormOpenParameter)base.View.OpenParameter).GetCustomParameter("SelectedRowIds") as string;
+			List<string> ids = new List<string>();
+			string selectedRowIds = base.View.OpenParameter.GetCustomParameter("SelectedRowIds") as string;
 
-			if (text != null) {
-				string[] collection = text.Split(',');
-				list.AddRange(collection);
+			if (selectedRowIds != null) {
+				ids.AddRange(selectedRowIds.Split(','));
 			} else {
-				string text2 = ((DynamicFormOpenParameter)base.View.OpenParameter).GetCustomParameter("FieldKey") as string;
-				object obj = ((DynamicFormOpenParameter)base.View.OpenParameter).GetCustomParameter("FieldRow");
+				string fieldKey = base.View.OpenParameter.GetCustomParameter("FieldKey") as string;
+				object fieldRow = base.View.OpenParameter.GetCustomParameter("FieldRow");
 
-				if (!ObjectUtils.IsNullOrEmptyOrWhiteSpace((object)text2)) {
+				if (!ObjectUtils.IsNullOrEmptyOrWhiteSpace(fieldKey)) {
 					object value = null;
-					IDynamicFormView parentFormView = ((IDynamicFormView)base.View).ParentFormView;
-					Field field = parentFormView.BusinessInfo.GetField(text2);
-					int rowIndex = ObjectUtils.IsNullOrEmptyOrWhiteSpace(obj) ? -1 : Convert.ToInt32(obj);
+					IDynamicFormView parentFormView = base.View.ParentFormView;
+					Field field = parentFormView.BusinessInfo.GetField(fieldKey);
+					int rowIndex = ObjectUtils.IsNullOrEmptyOrWhiteSpace(fieldRow) ? -1 : Convert.ToInt32(fieldRow);
 
 					if (!TryGetLotFieldValue(field, rowIndex, ref value)) {
-						value = ((rowIndex >= 0) ? parentFormView.Model.GetValue(text2, rowIndex) : parentFormView.Model.GetValue(text2));
+						value = ((rowIndex >= 0) ? parentFormView.Model.GetValue(fieldKey, rowIndex) : parentFormView.Model.GetValue(fieldKey));
 					}
 
 					if (value != null) {
@@ -353,26 +350,22 @@ namespace Kingdee.BOS.Mobile.FormPlugIns.Business {
 						// referenced record in property index 2. A single-select value is the
 						// record itself.
 						if (_isMultiSelect) {
-							DynamicObjectCollection dynamicObjectCollection = (DynamicObjectCollection)value;
-
-							foreach (DynamicObject item in dynamicObjectCollection) {
-								DynamicObject dynamicObject = (DynamicObject)item[2];
-								string text3 = Convert.ToString(dynamicObject["id"]);
-								list.Add(text3);
+							foreach (DynamicObject item in (DynamicObjectCollection)value) {
+								DynamicObject record = (DynamicObject)item[2];
+								ids.Add(Convert.ToString(record["id"]));
 							}
 						} else {
-							DynamicObject dynamicObject = value as DynamicObject;
+							DynamicObject record = value as DynamicObject;
 
-							if (dynamicObject != null) {
-								string text4 = Convert.ToString(dynamicObject["id"]);
-								list.Add(text4);
+							if (record != null) {
+								ids.Add(Convert.ToString(record["id"]));
 							}
 						}
 					}
 				}
 			}
 
-			return list;
+			return ids;
 		}
 
 		private void InitSelectedRow() {
@@ -386,24 +379,22 @@ namespace Kingdee.BOS.Mobile.FormPlugIns.Business {
 			if (_isSelectedRowList) {
 				// In sub-list mode the rows shown are exactly the chosen ones, already filtered by
 				// primary key, so the page row count is the title count.
-				SetLayerDialogTitle(((IListView)base.View).CurrentPageRowsInfo.Count);
+				SetLayerDialogTitle(base.View.CurrentPageRowsInfo.Count);
 
 				return;
 			}
 
 			List<string> initF8Value = GetInitF8Value();
-			string formId = ((DynamicFormOpenParameter)base.View.OpenParameter).GetCustomParameter("FormId").ToString();
+			string formId = base.View.OpenParameter.GetCustomParameter("FormId").ToString();
 
 			// The session entry is written only when there are initial ids. With none, it is left
 			// as it was.
 			if (initF8Value.Count > 0) {
-				string[] array = initF8Value.ToArray();
-
-				foreach (string id in array) {
+				foreach (string id in initF8Value) {
 					InitReturnCollection(id, formId);
 				}
 
-				((IDynamicFormView)base.View).Session["SN_SELECTED_COLLECTION"] = _returnCollection;
+				base.View.Session["SN_SELECTED_COLLECTION"] = _returnCollection;
 				SetSelectedRowCountAction();
 
 				if (_returnCollection.Count > 0) {
@@ -418,20 +409,20 @@ namespace Kingdee.BOS.Mobile.FormPlugIns.Business {
 		/// </summary>
 		private void InitReturnCollection(string id, string billFormId) {
 			if (!string.IsNullOrWhiteSpace(id) && !string.IsNullOrWhiteSpace(billFormId)) {
-				ListSelectedRow listSelectedRow;
-				ListSelectedRow listSelectedRow2 = ((IListView)base.View).CurrentPageRowsInfo.FirstOrDefault((ListSelectedRow row) => row.PrimaryKeyValue == id);
+				ListSelectedRow selectedRow;
+				ListSelectedRow pageRow = base.View.CurrentPageRowsInfo.FirstOrDefault((ListSelectedRow row) => row.PrimaryKeyValue == id);
 
-				if (listSelectedRow2 == null) {
-					listSelectedRow = new ListSelectedRow(id, string.Empty, -1, billFormId) {
+				if (pageRow == null) {
+					selectedRow = new ListSelectedRow(id, string.Empty, -1, billFormId) {
 						Selected = false
 					};
 				} else {
-					listSelectedRow = listSelectedRow2;
-					listSelectedRow.Selected = true;
-					_selectRowIndex.Add(listSelectedRow2.RowKey - 1);
+					selectedRow = pageRow;
+					selectedRow.Selected = true;
+					_selectRowIndex.Add(pageRow.RowKey - 1);
 				}
 
-				_returnCollection.Add(listSelectedRow);
+				_returnCollection.Add(selectedRow);
 			}
 		}
 
@@ -441,8 +432,8 @@ namespace Kingdee.BOS.Mobile.FormPlugIns.Business {
 			}
 
 			if (isCallBack) {
-				if (((IDynamicFormView)base.View).Session.ContainsKey("SN_SELECTED_COLLECTION")) {
-					_returnCollection = (((IDynamicFormView)base.View).Session["SN_SELECTED_COLLECTION"] as ListSelectedRowCollection);
+				if (base.View.Session.ContainsKey("SN_SELECTED_COLLECTION")) {
+					_returnCollection = (base.View.Session["SN_SELECTED_COLLECTION"] as ListSelectedRowCollection);
 					_selectRowIndex = _returnCollection.Where((ListSelectedRow r) => r.Selected).Select((ListSelectedRow r) => r.RowKey - 1)
 					                                   .ToList();
 					SetSelectedRowAction();
@@ -452,7 +443,7 @@ namespace Kingdee.BOS.Mobile.FormPlugIns.Business {
 				// currRowIndex is one-based. Zero or -1 means the page was reloaded rather than a
 				// row being clicked.
 				if (currRowIndex > 0) {
-					ListSelectedRow seletedRow = ((IListView)base.View).CurrentPageRowsInfo[currRowIndex - 1];
+					ListSelectedRow seletedRow = base.View.CurrentPageRowsInfo[currRowIndex - 1];
 					ListSelectedRow listSelectedRow = _returnCollection.FirstOrDefault((ListSelectedRow r) => r.PrimaryKeyValue == seletedRow.PrimaryKeyValue);
 
 					if (listSelectedRow != null) {
@@ -468,7 +459,7 @@ namespace Kingdee.BOS.Mobile.FormPlugIns.Business {
 
 						// The entry is taken from the view's SelectedRowsInfo, which is expected
 						// to already contain the clicked row.
-						listSelectedRow = ((IListView)base.View).SelectedRowsInfo.FirstOrDefault((ListSelectedRow r) => r.PrimaryKeyValue == seletedRow.PrimaryKeyValue);
+						listSelectedRow = base.View.SelectedRowsInfo.FirstOrDefault((ListSelectedRow r) => r.PrimaryKeyValue == seletedRow.PrimaryKeyValue);
 
 						_returnCollection.Add(listSelectedRow);
 						_selectRowIndex.Add(currRowIndex - 1);
@@ -479,24 +470,24 @@ namespace Kingdee.BOS.Mobile.FormPlugIns.Business {
 					// Page rows may now be different rows, so the collection is copied first and
 					// then rebuilt by key against the new page. This refreshes Selected flags and
 					// positions while keeping the order of the choices.
-					string formId = ((DynamicFormOpenParameter)base.View.OpenParameter).GetCustomParameter("FormId").ToString();
-					ListSelectedRowCollection listSelectedRowCollection = new ListSelectedRowCollection();
+					string formId = base.View.OpenParameter.GetCustomParameter("FormId").ToString();
+					ListSelectedRowCollection keptRows = new ListSelectedRowCollection();
 
 					foreach (ListSelectedRow item in _returnCollection) {
-						listSelectedRowCollection.Add(item);
+						keptRows.Add(item);
 					}
 
 					_selectRowIndex.Clear();
 					_returnCollection.Clear();
 
-					foreach (ListSelectedRow item2 in listSelectedRowCollection) {
-						InitReturnCollection(item2.PrimaryKeyValue, formId);
+					foreach (ListSelectedRow keptRow in keptRows) {
+						InitReturnCollection(keptRow.PrimaryKeyValue, formId);
 					}
 
 					SetSelectedRowAction();
 				}
 
-				((IDynamicFormView)base.View).Session["SN_SELECTED_COLLECTION"] = _returnCollection;
+				base.View.Session["SN_SELECTED_COLLECTION"] = _returnCollection;
 			}
 		}
 
@@ -505,24 +496,23 @@ namespace Kingdee.BOS.Mobile.FormPlugIns.Business {
 		/// do not fail.
 		/// </summary>
 		private void SetCustomPropertyValue(string key, string propertyName, object value) {
-			if (((IDynamicFormView)base.View).LayoutInfo.GetAppearance(key) != null) {
-				((IDynamicFormView)base.View).GetControl(key).SetCustomPropertyValue(propertyName, value);
+			if (base.View.LayoutInfo.GetAppearance(key) != null) {
+				base.View.GetControl(key).SetCustomPropertyValue(propertyName, value);
 			}
 		}
 
 		private void AddSelectedBottomMenu() {
 			if (_hasSelected && _isMultiSelect) {
-				JSONArray jSONArray = new JSONArray();
-				JSONObject jSONObject = new JSONObject();
-				jSONObject = new JSONObject();
-				jSONObject.Add("key", "SelectedRows");
-				jSONObject.Add("name", string.Format("已选（{0}）", 0));
-				jSONObject.Add("fontcolor", "#3F3F3F");
-				jSONObject.Add("backcolor", "#FFFFFF");
-				jSONObject.Add("type", "click");
-				jSONObject.Add("index", 2);
-				jSONArray.Add(jSONObject);
-				((IDynamicFormView)base.View).GetControl("FLIST").SetCustomPropertyValue("extBottomMenuValue", jSONArray);
+				JSONArray menus = new JSONArray();
+				JSONObject menu = new JSONObject();
+				menu.Add("key", "SelectedRows");
+				menu.Add("name", string.Format("已选（{0}）", 0));
+				menu.Add("fontcolor", "#3F3F3F");
+				menu.Add("backcolor", "#FFFFFF");
+				menu.Add("type", "click");
+				menu.Add("index", 2);
+				menus.Add(menu);
+				base.View.GetControl("FLIST").SetCustomPropertyValue("extBottomMenuValue", menus);
 			}
 		}
 
@@ -536,11 +526,11 @@ namespace Kingdee.BOS.Mobile.FormPlugIns.Business {
 				// entries not on it are marked unselected until their page loads.
 				_selectRowIndex.Clear();
 				foreach (ListSelectedRow item in (IEnumerable<ListSelectedRow>)_returnCollection) {
-					ListSelectedRow listSelectedRow = ((IListView)base.View).CurrentPageRowsInfo.FirstOrDefault((ListSelectedRow row) => row.PrimaryKeyValue == item.PrimaryKeyValue);
-					item.Selected = listSelectedRow != null;
+					ListSelectedRow pageRow = base.View.CurrentPageRowsInfo.FirstOrDefault((ListSelectedRow row) => row.PrimaryKeyValue == item.PrimaryKeyValue);
+					item.Selected = pageRow != null;
 
-					if (listSelectedRow != null) {
-						_selectRowIndex.Add(listSelectedRow.RowKey - 1);
+					if (pageRow != null) {
+						_selectRowIndex.Add(pageRow.RowKey - 1);
 					}
 				}
 
@@ -549,66 +539,66 @@ namespace Kingdee.BOS.Mobile.FormPlugIns.Business {
 		}
 
 		private void SetSelectedRowAction() {
-			((IDynamicFormView)base.View).GetControl<MobileListViewControl>("FLIST").SetSelectRows(_selectRowIndex.ToArray());
+			base.View.GetControl<MobileListViewControl>("FLIST").SetSelectRows(_selectRowIndex.ToArray());
 
 			// Single select hides both flow-row markers on every row, then shows the right marker
 			// only on the chosen row. That control takes a one-based row number, so position 0
 			// becomes 1.
 			if (!_isMultiSelect) {
-				JSONObject jSONObject = new JSONObject();
-				jSONObject["display"] = "none";
-				SetCustomPropertyValue("FFlowRowRight", "styleItems", jSONObject);
-				SetCustomPropertyValue("FFlowRowLeft", "styleItems", jSONObject);
+				JSONObject hideStyle = new JSONObject();
+				hideStyle["display"] = "none";
+				SetCustomPropertyValue("FFlowRowRight", "styleItems", hideStyle);
+				SetCustomPropertyValue("FFlowRowLeft", "styleItems", hideStyle);
 
 				if (_selectRowIndex.Count > 0) {
 					int pageRowIndex = _selectRowIndex[0] + 1;
-					JSONObject jSONObject2 = new JSONObject();
-					jSONObject2["display"] = "-webkit-box";
-					((IDynamicFormView)base.View).GetControl<MobileListViewControl>("FList").SetCustomPropertyValue("FFlowRowRight", "styleItems", jSONObject2, pageRowIndex);
+					JSONObject showStyle = new JSONObject();
+					showStyle["display"] = "-webkit-box";
+					base.View.GetControl<MobileListViewControl>("FList").SetCustomPropertyValue("FFlowRowRight", "styleItems", showStyle, pageRowIndex);
 				}
 			}
 		}
 
 		private void SetSelectedRowCountAction() {
 			if (_isMultiSelect) {
-				JSONArray jSONArray = new JSONArray();
-				JSONObject jSONObject = new JSONObject();
-				jSONObject.Put("key", "SelectedRows");
-				jSONObject.Put("name", string.Format("已选（{0}）", _returnCollection.Count.ToString()));
-				jSONArray.Add(jSONObject);
-				((IDynamicFormView)base.View).GetControl("FLIST").SetCustomPropertyValue("buttonMenusProp", jSONArray);
+				JSONArray menus = new JSONArray();
+				JSONObject menu = new JSONObject();
+				menu.Put("key", "SelectedRows");
+				menu.Put("name", string.Format("已选（{0}）", _returnCollection.Count.ToString()));
+				menus.Add(menu);
+				base.View.GetControl("FLIST").SetCustomPropertyValue("buttonMenusProp", menus);
 			}
 		}
 
 		private void OpenSelectedRowsList() {
-			string pkFieldName = ((ListModel)((IListView)base.View).Model).PkFieldName;
+			string pkFieldName = ((ListModel)base.View.Model).PkFieldName;
 			// When nothing is chosen, the IN list holds '-1', which keeps the SQL valid and is
 			// meant to match no key. Quotes inside keys are doubled before joining.
-			string text = "'-1'";
+			string pkValues = "'-1'";
 			MobileListShowParameter mobileListShowParameter = new MobileListShowParameter();
-			mobileListShowParameter.FormId = ((IDynamicFormView)base.View).BusinessInfo.GetForm().Id;
-			mobileListShowParameter.ParentPageId = ((IDynamicFormView)base.View).PageId;
+			mobileListShowParameter.FormId = base.View.BusinessInfo.GetForm().Id;
+			mobileListShowParameter.ParentPageId = base.View.PageId;
 			mobileListShowParameter.OpenStyle.ShowType = ShowType.AppRightMaxWidthModal;
 			mobileListShowParameter.Width = 320;
 			mobileListShowParameter.Height = 300;
 			mobileListShowParameter.OffsetStyle = "b";
 			mobileListShowParameter.CustomParams.Add("noShowGroupLink", "true");
 			mobileListShowParameter.CustomParams.Add("isSelectedRowList", "true");
-			mobileListShowParameter.CustomParams.Add("FormId", ((DynamicFormOpenParameter)base.View.OpenParameter).GetCustomParameter("FormId").ToString());
-			mobileListShowParameter.Caption = ((DynamicFormOpenParameter)base.View.OpenParameter).Caption;
+			mobileListShowParameter.CustomParams.Add("FormId", base.View.OpenParameter.GetCustomParameter("FormId").ToString());
+			mobileListShowParameter.Caption = base.View.OpenParameter.Caption;
 			mobileListShowParameter.ListType = 2;
 
 			if (_returnCollection.Count > 0) {
-				text = string.Join("','", _returnCollection.Select((ListSelectedRow r) => (r.PrimaryKeyValue ?? string.Empty).Replace("'", "''")).ToArray());
-				text = "'" + text + "'";
+				pkValues = string.Join("','", _returnCollection.Select((ListSelectedRow r) => (r.PrimaryKeyValue ?? string.Empty).Replace("'", "''")).ToArray());
+				pkValues = "'" + pkValues + "'";
 			}
 
-			mobileListShowParameter.ListFilterParameter.Filter = string.Format(" {0} in({1}) ", pkFieldName, text);
-			((IDynamicFormView)base.View).ShowForm(mobileListShowParameter, delegate(FormResult result) {});
+			mobileListShowParameter.ListFilterParameter.Filter = string.Format(" {0} in({1}) ", pkFieldName, pkValues);
+			base.View.ShowForm(mobileListShowParameter, delegate(FormResult result) {});
 		}
 
 		private void SetLayerDialogTitle(int count) {
-			((IDynamicFormView)base.View).AddAction("setLayerDialogTitle", string.Format("已选（{0}）", count.ToString()));
+			base.View.AddAction("setLayerDialogTitle", string.Format("已选（{0}）", count.ToString()));
 		}
 
 		/// <summary>
@@ -621,23 +611,23 @@ namespace Kingdee.BOS.Mobile.FormPlugIns.Business {
 			// is used.
 			int.TryParse(row, out pageRowIndex);
 
-			ListSelectedRowCollection listSelectedRowCollection = new ListSelectedRowCollection();
-			ListSelectedRow delRow = ((IListView)base.View).CurrentPageRowsInfo[pageRowIndex];
-			listSelectedRowCollection.Add(delRow);
+			ListSelectedRowCollection delRows = new ListSelectedRowCollection();
+			ListSelectedRow delRow = base.View.CurrentPageRowsInfo[pageRowIndex];
+			delRows.Add(delRow);
 
-			((IListView)base.View).RemoveSelectRows(listSelectedRowCollection);
+			base.View.RemoveSelectRows(delRows);
 
-			ListSelectedRowCollection obj = ((IDynamicFormView)base.View).ParentFormView.Session["SN_SELECTED_COLLECTION"] as ListSelectedRowCollection;
-			ListSelectedRow obj2 = obj.FirstOrDefault((ListSelectedRow r) => r.PrimaryKeyValue == delRow.PrimaryKeyValue);
-			obj.Remove(obj2);
-			((IDynamicFormView)base.View).ParentFormView.Session["SN_SELECTED_COLLECTION"] = obj;
+			ListSelectedRowCollection parentSelection = base.View.ParentFormView.Session["SN_SELECTED_COLLECTION"] as ListSelectedRowCollection;
+			ListSelectedRow parentRow = parentSelection.FirstOrDefault((ListSelectedRow r) => r.PrimaryKeyValue == delRow.PrimaryKeyValue);
+			parentSelection.Remove(parentRow);
+			base.View.ParentFormView.Session["SN_SELECTED_COLLECTION"] = parentSelection;
 
 			// Count is read right after RemoveSelectRows, before any reload.
-			int count = ((IListView)base.View).CurrentPageRowsInfo.Count;
+			int count = base.View.CurrentPageRowsInfo.Count;
 			SetLayerDialogTitle(count);
 
-			string pkFieldName = ((ListModel)((IListView)base.View).Model).PkFieldName;
-			FilterParameter filterParameter = ((ListOpenParameter)base.View.OpenParameter).FilterParameter;
+			string pkFieldName = ((ListModel)base.View.Model).PkFieldName;
+			FilterParameter filterParameter = base.View.OpenParameter.FilterParameter;
 			string filterString = filterParameter.FilterString;
 			// Appended as "and pk<>'key'" so later loads of the sub-list exclude the removed
 			// record. Quotes in the key are doubled.
@@ -646,7 +636,7 @@ namespace Kingdee.BOS.Mobile.FormPlugIns.Business {
 			// When the page is empty, the updated filter is also pushed onto the model so the next
 			// load uses it.
 			if (count == 0) {
-				((IListView)base.View).Model.FilterParameter = ((ListOpenParameter)base.View.OpenParameter).FilterParameter;
+				base.View.Model.FilterParameter = base.View.OpenParameter.FilterParameter;
 			}
 		}
 	}
