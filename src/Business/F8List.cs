@@ -25,13 +25,13 @@ namespace Kingdee.BOS.Mobile.FormPlugIns.Business
             // Approved filter applies only when the form has a bill-status field under this key;
             // otherwise the flag is ignored.
             var billStatusFieldInfo = _srcFormMetadata.BusinessInfo.GetField("FDocumentStatus") as BillStatusField;
-            if (((ListOpenParameter)View.OpenParameter).IsShowApproved && billStatusFieldInfo != null)
+            if (View.OpenParameter.IsShowApproved && billStatusFieldInfo != null)
             {
                 e.AppendQueryFilter(billStatusFieldInfo.Key + " = 'C'");
             }
             // Enabled filter is skipped for forms without a forbid-status field, so the query
             // never names a missing column.
-            if (((ListOpenParameter)View.OpenParameter).IsShowUsed && _srcFormMetadata.BusinessInfo.GetField("FFORBIDSTATUS") != null)
+            if (View.OpenParameter.IsShowUsed && _srcFormMetadata.BusinessInfo.GetField("FFORBIDSTATUS") != null)
             {
                 e.AppendQueryFilter("FFORBIDSTATUS='A'");
             }
@@ -74,9 +74,9 @@ namespace Kingdee.BOS.Mobile.FormPlugIns.Business
             string nameKey = _srcFormMetadata.BusinessInfo.GetForm().NameFieldKey;
             // Only a key that differs from "FNumber" by case alone is renamed, e.g. "Fnumber";
             // a filter with no such column is left as it is.
-            if (StringUtils.EqualsIgnoreCase(numberKey, "FNumber") && !numberKey.Equals("FNumber") && ((ListOpenParameter)View.OpenParameter).FilterParameter != null)
+            if (StringUtils.EqualsIgnoreCase(numberKey, "FNumber") && !numberKey.Equals("FNumber") && View.OpenParameter.FilterParameter != null)
             {
-                ColumnField column = ((ListOpenParameter)View.OpenParameter).FilterParameter.ColumnInfo.FirstOrDefault((ColumnField t) => t.Key.Equals("FNumber"));
+                ColumnField column = View.OpenParameter.FilterParameter.ColumnInfo.FirstOrDefault((ColumnField t) => t.Key.Equals("FNumber"));
                 if (column != null)
                 {
                     column.Key = numberKey;
@@ -84,12 +84,12 @@ namespace Kingdee.BOS.Mobile.FormPlugIns.Business
             }
             // Same case-only rename for the name field, e.g. "FNAME" becomes the form's own
             // spelling.
-            if (StringUtils.EqualsIgnoreCase(nameKey, "FName") && !nameKey.Equals("FName") && ((ListOpenParameter)View.OpenParameter).FilterParameter != null)
+            if (StringUtils.EqualsIgnoreCase(nameKey, "FName") && !nameKey.Equals("FName") && View.OpenParameter.FilterParameter != null)
             {
-                ColumnField column2 = ((ListOpenParameter)View.OpenParameter).FilterParameter.ColumnInfo.FirstOrDefault((ColumnField t) => t.Key.Equals("FName"));
-                if (column2 != null)
+                ColumnField column = View.OpenParameter.FilterParameter.ColumnInfo.FirstOrDefault((ColumnField t) => t.Key.Equals("FName"));
+                if (column != null)
                 {
-                    column2.Key = nameKey;
+                    column.Key = nameKey;
                 }
             }
         }
@@ -105,32 +105,32 @@ namespace Kingdee.BOS.Mobile.FormPlugIns.Business
                 var number =  (JSONObject)e.Columns.FirstOrDefault(t => ((JSONObject)t)["dataIndex"].ToString() == "FNumber");
                 // Looked up before either rename so the second search cannot match the column just
                 // changed.
-                var nOBillNo  =  (JSONObject)e.Columns.FirstOrDefault(t => ((JSONObject)t)["dataIndex"].ToString() == numberKey.ToUpper());
+                var ownNumber  =  (JSONObject)e.Columns.FirstOrDefault(t => ((JSONObject)t)["dataIndex"].ToString() == numberKey.ToUpper());
 
                 if (number != null)
                 {
                     number["dataIndex"] = numberKey;
                 }
 
-                if (nOBillNo != null)
+                if (ownNumber != null)
                 {
-                    nOBillNo["dataIndex"] = "FNumber";
+                    ownNumber["dataIndex"] = "FNumber";
                 }            
             }
             // A name key equal to "FNumber" is left alone so the number swap above is not undone.
             if (!StringUtils.EqualsIgnoreCase(nameKey, "FName") && !StringUtils.EqualsIgnoreCase(nameKey, "FNumber"))
             {
                 var name = (JSONObject)e.Columns.FirstOrDefault(t => ((JSONObject)t)["dataIndex"].ToString() == "FName");
-                var nOBillName = (JSONObject)e.Columns.FirstOrDefault(t => ((JSONObject)t)["dataIndex"].ToString() == nameKey.ToUpper());
+                var ownName = (JSONObject)e.Columns.FirstOrDefault(t => ((JSONObject)t)["dataIndex"].ToString() == nameKey.ToUpper());
 
                 if (name != null)
                 {
                     name["dataIndex"] = nameKey;
                 }
 
-                if (nOBillName != null)
+                if (ownName != null)
                 {
-                    nOBillName["dataIndex"] = "FName";
+                    ownName["dataIndex"] = "FName";
                 }
             }
             
