@@ -48,8 +48,8 @@ namespace Kingdee.BOS.Mobile.FormPlugIns.Business
             // Returns the image string to the caller, then closes; the caller's callback runs with
             // this result.
             FormResult formResult = new FormResult(imgStr);
-            ((IDynamicFormView)base.View).ReturnToParentWindow(formResult);
-            ((IDynamicFormView)base.View).Close();
+            base.View.ReturnToParentWindow(formResult);
+            base.View.Close();
         }
     }
 }

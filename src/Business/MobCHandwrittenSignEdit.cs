@@ -77,11 +77,11 @@ namespace Kingdee.BOS.Mobile.FormPlugIns.Business
             this._title = ObjectUtils.Object2String(e.Paramter.GetCustomParameter("title"));
             // The parent stores prior path and data in its session under "<key>_signImagePath" and
             // "<key>_signImageData"; with no key or no parent the page starts empty.
-            string text = ObjectUtils.Object2String(e.Paramter.GetCustomParameter("signAppearance_key"));
-            if (!string.IsNullOrWhiteSpace(text) && base.View.ParentFormView != null)
+            string signKey = ObjectUtils.Object2String(e.Paramter.GetCustomParameter("signAppearance_key"));
+            if (!string.IsNullOrWhiteSpace(signKey) && base.View.ParentFormView != null)
             {
-                this._relativePath = ObjectUtils.Object2String(base.View.ParentFormView.Session[text + "_signImagePath"]);
-                this._signatureStr = ObjectUtils.Object2String(base.View.ParentFormView.Session[text + "_signImageData"]);
+                this._relativePath = ObjectUtils.Object2String(base.View.ParentFormView.Session[signKey + "_signImagePath"]);
+                this._signatureStr = ObjectUtils.Object2String(base.View.ParentFormView.Session[signKey + "_signImageData"]);
             }
             this.LoadHtmlTemplate();
         }
@@ -91,8 +91,7 @@ namespace Kingdee.BOS.Mobile.FormPlugIns.Business
             base.AfterBindData(e);
             if (!ObjectUtils.IsNullOrEmptyOrWhiteSpace(this._title))
             {
-                Kingdee.BOS.Core.DynamicForm.PlugIn.ControlModel.Control control = base.View.GetControl("FTITLELABLE");
-                control.SetValue(this._title);
+                base.View.GetControl("FTITLELABLE").SetValue(this._title);
             }
             // Without an existing signature the drawing page opens at once instead of an empty
             // preview.
@@ -110,8 +109,7 @@ namespace Kingdee.BOS.Mobile.FormPlugIns.Business
         public override void ButtonClick(Kingdee.BOS.Core.DynamicForm.PlugIn.Args.ButtonClickEventArgs e)
         {
             base.ButtonClick(e);
-            string key;
-            switch (key = e.Key)
+            switch (e.Key)
             {
                 case "FCHANGEBUTTON":
                 case "FADDBUTTON":
@@ -169,34 +167,34 @@ namespace Kingdee.BOS.Mobile.FormPlugIns.Business
             {
                 return;
             }
-            string text = Convert.ToString(formResult.ReturnData);
+            string signData = Convert.ToString(formResult.ReturnData);
             StringBuilder stringBuilder = new StringBuilder();
-            string text2;
-            if (ImageUtil.IsHtmlBase64Image(text))
+            string base64;
+            if (ImageUtil.IsHtmlBase64Image(signData))
             {
                 // Splits "data:image/png;base64,XXXX" after the comma: the prefix is kept for
                 // display and only the base64 part is compressed and stored. Example: a
-                // 30-character prefix yields num = 31.
-                int num = text.IndexOf(',') + 1;
-                int num2 = text.Length - num;
-                if (num2 > 0 && num > 0 && num + num2 <= text.Length)
+                // 30-character prefix yields start = 31.
+                int start = signData.IndexOf(',') + 1;
+                int length = signData.Length - start;
+                if (length > 0 && start > 0 && start + length <= signData.Length)
                 {
-                    text2 = StringUtils.SubStr(text, num, num2, "");
-                    string value = StringUtils.SubStr(text, 0, num, "");
-                    stringBuilder.Append(value);
+                    base64 = StringUtils.SubStr(signData, start, length, "");
+                    string prefix = StringUtils.SubStr(signData, 0, start, "");
+                    stringBuilder.Append(prefix);
                 }
                 else
                 {
-                    text2 = text;
+                    base64 = signData;
                 }
             }
             else
             {
-                text2 = text;
+                base64 = signData;
             }
             // _signatureStr holds raw base64 without a prefix, which SaveSignData decodes
             // directly.
-            this._signatureStr = ImageUtil.CompressImage(text2, 400, 0, CompressImageType.None, 70, 32);
+            this._signatureStr = ImageUtil.CompressImage(base64, 400, 0, CompressImageType.None, 70, 32);
             stringBuilder.Append(this._signatureStr);
             // Must run after _signatureStr is set, since visibility depends on it being non-empty.
             this.SetSignatureLayoutShow(true);
@@ -210,35 +208,35 @@ namespace Kingdee.BOS.Mobile.FormPlugIns.Business
         /// <param name="signatureStr">签名base64</param>
         private void ShowSignatureInPage(string signatureStr)
         {
-            string text;
+            string imageData;
             if (ImageUtil.IsHtmlBase64Image(signatureStr))
             {
-                text = signatureStr;
+                imageData = signatureStr;
             }
             else
             {
                 // The image type is taken from the extension of the stored path, e.g. "temp/x.png"
                 // gives "png"; with no usable extension "jpg" is assumed.
-                string text2 = null;
+                string imageType = null;
                 if (!ObjectUtils.IsNullOrEmptyOrWhiteSpace(this._relativePath) && this._relativePath.LastIndexOf(".") >= 0)
                 {
-                    int num = this._relativePath.LastIndexOf(".") + 1;
-                    int num2 = this._relativePath.Length - num;
-                    if (num > 0 && num2 > 0 && num + num2 <= this._relativePath.Length)
+                    int start = this._relativePath.LastIndexOf(".") + 1;
+                    int length = this._relativePath.Length - start;
+                    if (start > 0 && length > 0 && start + length <= this._relativePath.Length)
                     {
-                        text2 = StringUtils.SubStr(this._relativePath, num, num2, "");
+                        imageType = StringUtils.SubStr(this._relativePath, start, length, "");
                     }
                 }
-                if (ObjectUtils.IsNullOrEmptyOrWhiteSpace(text2))
+                if (ObjectUtils.IsNullOrEmptyOrWhiteSpace(imageType))
                 {
-                    text2 = "jpg";
+                    imageType = "jpg";
                 }
-                text = string.Format(this._dataImgFormat, text2, signatureStr);
+                imageData = string.Format(this._dataImgFormat, imageType, signatureStr);
             }
-            JSONObject jSONObject = new JSONObject();
-            jSONObject["kdid"] = "FSIGNIMGLAYOUT";
-            jSONObject["signature"] = text;
-            base.View.InvokeMobileClientJsMethod("mob_handwrittenSign.showSignature", jSONObject);
+            JSONObject jsParam = new JSONObject();
+            jsParam["kdid"] = "FSIGNIMGLAYOUT";
+            jsParam["signature"] = imageData;
+            base.View.InvokeMobileClientJsMethod("mob_handwrittenSign.showSignature", jsParam);
         }
 
         /// <summary>
@@ -249,10 +247,10 @@ namespace Kingdee.BOS.Mobile.FormPlugIns.Business
             if (!ObjectUtils.IsNullOrEmptyOrWhiteSpace(this._signatureStr) && this._isAddSign)
             {
                 // The file is always named .png whatever type the drawing was encoded as.
-                byte[] array = System.Convert.FromBase64String(this._signatureStr);
-                string text = Guid.NewGuid().ToString() + ".png";
-                this._relativePath = KeyConst.TEMPFILEPATH + "/" + text;
-                ESignatureUtil.SaveImageToPath(array, this._relativePath);
+                byte[] imageBytes = System.Convert.FromBase64String(this._signatureStr);
+                string fileName = Guid.NewGuid().ToString() + ".png";
+                this._relativePath = KeyConst.TEMPFILEPATH + "/" + fileName;
+                ESignatureUtil.SaveImageToPath(imageBytes, this._relativePath);
             }
             // A deleted signature's file goes only now, so a cancelled page leaves the parent's
             // path pointing at its file.
@@ -274,10 +272,10 @@ namespace Kingdee.BOS.Mobile.FormPlugIns.Business
             // Cancel closes without returning anything, leaving the parent's values unchanged.
             if (base.View.ParentFormView != null && !isCancel)
             {
-                JSONObject jSONObject = new JSONObject();
-                jSONObject["signImagePath"] = this._relativePath;
-                jSONObject["signImageData"] = this._signatureStr;
-                base.View.ReturnToParentWindow(jSONObject);
+                JSONObject returnData = new JSONObject();
+                returnData["signImagePath"] = this._relativePath;
+                returnData["signImageData"] = this._signatureStr;
+                base.View.ReturnToParentWindow(returnData);
             }
             base.View.Close();
         }
@@ -306,9 +304,9 @@ namespace Kingdee.BOS.Mobile.FormPlugIns.Business
         {
             // The signature layout shows only with data, the add layout only without; updateView
             // pushes the change to the client when called after binding.
-            bool flag = ObjectUtils.IsNullOrEmptyOrWhiteSpace(this._signatureStr);
-            base.View.GetControl("FSIGNFLOWLAYOUT").Visible = !flag;
-            base.View.GetControl("FADDFLOWLAYOUT").Visible = flag;
+            bool isEmpty = ObjectUtils.IsNullOrEmptyOrWhiteSpace(this._signatureStr);
+            base.View.GetControl("FSIGNFLOWLAYOUT").Visible = !isEmpty;
+            base.View.GetControl("FADDFLOWLAYOUT").Visible = isEmpty;
             if (!updateView)
             {
                 return;

@@ -252,7 +252,7 @@ namespace Kingdee.BOS.Mobile.FormPlugIns.Business
 
             var result = Convert.ToString(formResult.ReturnData);
             var sb = new StringBuilder();
-            string imgType;
+            string imgData;
             // For a data URI such as "data:image/png;base64,AAAA", everything up to and including
             // the first comma is kept as the display prefix and only the part after it is
             // compressed. A plain base64 string is compressed whole, and the prefix stays empty.
@@ -263,23 +263,23 @@ namespace Kingdee.BOS.Mobile.FormPlugIns.Business
                 if (length > 0 && startNum > 0 && startNum + length <= result.Length)
                 {
                     //截取文件
-                    imgType = result.SubStr(startNum, length);
+                    imgData = result.SubStr(startNum, length);
                     //文件内容前缀
                     var prex = result.SubStr(0, startNum);
                     sb.Append(prex);
                 }
                 else
                 {
-                    imgType = result;
+                    imgData = result;
                 }
 
             }
             else
             {
-                imgType = result;
+                imgData = result;
             }
             //压缩图片，拼接
-            _signatureStr = ImageUtil.CompressImage(imgType, 400, 0, CompressImageType.Auto, 70, 32);
+            _signatureStr = ImageUtil.CompressImage(imgData, 400, 0, CompressImageType.Auto, 70, 32);
             sb.Append(_signatureStr);
             SetSignatureLayoutShow(true);
             ShowSignatureInPage(sb.ToString());
