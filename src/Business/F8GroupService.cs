@@ -29,18 +29,18 @@ namespace Kingdee.BOS.Mobile.FormPlugIns.Business
         /// </summary>
         public void InitCurrFormGroup()
         {
-            JSONObject jSONObject = new JSONObject();
+            JSONObject formGroup = new JSONObject();
             if (this.FormGroups != null)
             {
                 // Equals(1) compares boxed values, so the flag must be stored as an int; a long or
                 // string 1 would not match.
-                jSONObject = (this.FormGroups.FirstOrDefault((object g) => ((JSONObject)g)["isDefault"].Equals(1)) as JSONObject);
-                if (jSONObject == null)
+                formGroup = this.FormGroups.FirstOrDefault((object g) => ((JSONObject)g)["isDefault"].Equals(1)) as JSONObject;
+                if (formGroup == null)
                 {
-                    jSONObject = (this.FormGroups.FirstOrDefault<object>() as JSONObject);
+                    formGroup = this.FormGroups.FirstOrDefault<object>() as JSONObject;
                 }
             }
-            this.CurrFormGroup = jSONObject;
+            this.CurrFormGroup = formGroup;
         }
 
 
@@ -49,10 +49,10 @@ namespace Kingdee.BOS.Mobile.FormPlugIns.Business
             // Expects FormGroups, GroupLink and a group with this id to exist; otherwise the
             // lookup or the following calls throw. The trail restarts with this group as its only
             // root entry.
-            JSONObject jSONObject = this.FormGroups.FirstOrDefault((object g) => ((JSONObject)g)["id"].Equals(id)) as JSONObject;
-            this.CurrFormGroup = jSONObject;
+            JSONObject formGroup = this.FormGroups.FirstOrDefault((object g) => ((JSONObject)g)["id"].Equals(id)) as JSONObject;
+            this.CurrFormGroup = formGroup;
             this.GroupLink.Clear();
-            this.AddGroupLink(jSONObject["id"].ToString(), jSONObject["name"].ToString(), "", true);
+            this.AddGroupLink(formGroup["id"].ToString(), formGroup["name"].ToString(), "", true);
         }
 
 
@@ -124,11 +124,9 @@ namespace Kingdee.BOS.Mobile.FormPlugIns.Business
                 object fg = this.FormGroups.FirstOrDefault((object g) => ((JSONObject)g)["id"].Equals(groupField.Key));
                 if (fg == null)
                 {
-                    string text = "";
-                    int num = 0;
-                    int num2 = 0;
-                    text = groupField.GroupFormId;
-                    num = groupField.DefaultGroupCatalog;
+                    string formid = groupField.GroupFormId;
+                    int isDefault = groupField.DefaultGroupCatalog;
+                    int fType = 0;
                     this.FormGroups.Add(new JSONObject
                     {
                         {
@@ -141,15 +139,15 @@ namespace Kingdee.BOS.Mobile.FormPlugIns.Business
                         },
                         {
                             "formid",
-                            text
+                            formid
                         },
                         {
                             "isDefault",
-                            num
+                            isDefault
                         },
                         {
                             "fType",
-                            num2
+                            fType
                         }
                     });
                 }
@@ -195,12 +193,12 @@ namespace Kingdee.BOS.Mobile.FormPlugIns.Business
             // An entry that the cut removed is added again.
             if (sameId == null || !this.GroupLink.Contains(sameId))
             {
-                JSONObject jSONObject = new JSONObject();
-                jSONObject.Put("id", id);
-                jSONObject.Put("name", name);
-                jSONObject.Put("parentId", parentId);
-                jSONObject.Put("hasChild", hasChild);
-                this.GroupLink.Add(jSONObject);
+                JSONObject link = new JSONObject();
+                link.Put("id", id);
+                link.Put("name", name);
+                link.Put("parentId", parentId);
+                link.Put("hasChild", hasChild);
+                this.GroupLink.Add(link);
             }
         }
 
@@ -213,14 +211,14 @@ namespace Kingdee.BOS.Mobile.FormPlugIns.Business
         {
             if (this.GroupLink != null)
             {
-                object obj = this.GroupLink.FirstOrDefault((object g) => ((JSONObject)g)["id"].Equals(id));
-                if (obj != null)
+                object link = this.GroupLink.FirstOrDefault((object g) => ((JSONObject)g)["id"].Equals(id));
+                if (link != null)
                 {
-                    int num = this.GroupLink.IndexOf(obj);
-                    int num2 = this.GroupLink.Count - num - 1;
-                    if (num2 > 0)
+                    int index = this.GroupLink.IndexOf(link);
+                    int after = this.GroupLink.Count - index - 1;
+                    if (after > 0)
                     {
-                        this.GroupLink.RemoveRange(num + 1, num2);
+                        this.GroupLink.RemoveRange(index + 1, after);
                     }
                 }
             }
