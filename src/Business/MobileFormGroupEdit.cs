@@ -94,7 +94,7 @@ namespace Kingdee.BOS.Mobile.FormPlugIns.Business
             get
             {
                 // 代理的基础资料的form对应的界面
-                IDynamicFormView formView = (base.View as IDynamicFormView).ParentFormView;
+                IDynamicFormView formView = base.View.ParentFormView;
                 Form billForm = formView.BillBusinessInfo.GetForm();
                 return billForm;
             }
@@ -335,14 +335,12 @@ namespace Kingdee.BOS.Mobile.FormPlugIns.Business
 
                     if (fieldValue != null)
                     {
-                        DynamicObject dyValue = null;
-                        dyValue = fieldValue as DynamicObject;
+                        DynamicObject dyValue = fieldValue as DynamicObject;
                         // Only a reference field value (a DynamicObject) yields an id; plain
                         // values leave the initial id null.
                         if (dyValue != null)
                         {
-                            var id = Convert.ToString(dyValue["id"]);
-                            initId = id;
+                            initId = Convert.ToString(dyValue["id"]);
                         }
                     }
                 }
@@ -414,7 +412,7 @@ namespace Kingdee.BOS.Mobile.FormPlugIns.Business
                 if (isParentNode && string.IsNullOrWhiteSpace(_keywords))
                 {
                     var styleItems = new JSONObject() { { "display", "-webkit-box" } };
-                    (this.View.GetControl<MobileListViewControl>(C_GROUPENTRY) as MobileListViewControl).SetCustomPropertyValue("FFlowRightArrow", "styleItems", styleItems, idx + 1);
+                    this.View.GetControl<MobileListViewControl>(C_GROUPENTRY).SetCustomPropertyValue("FFlowRightArrow", "styleItems", styleItems, idx + 1);
                     _parentNodeIndex.Add(idx);
                 }
 
@@ -426,7 +424,7 @@ namespace Kingdee.BOS.Mobile.FormPlugIns.Business
                 }
             }
 
-            (this.View.GetControl<MobileListViewControl>(C_GROUPENTRY) as MobileListViewControl).SetSelectRows(selectRows.ToArray());
+            this.View.GetControl<MobileListViewControl>(C_GROUPENTRY).SetSelectRows(selectRows.ToArray());
             this.View.UpdateView(C_GROUPENTRY);
         }
 
@@ -554,18 +552,17 @@ namespace Kingdee.BOS.Mobile.FormPlugIns.Business
             // Only new clients get the bottom OK button; old clients return on double click.
             if (_isNewClient)
             {
-                JSONArray menuJsays = new JSONArray();
+                JSONArray menus = new JSONArray();
                 //添加底部栏确定按钮
                 JSONObject mobMenu = new JSONObject();
-                mobMenu = new JSONObject();
                 mobMenu.Add("key", "navok");
                 mobMenu.Add("name", "确定");
                 mobMenu.Add("fontcolor", "#FFFFFF");
                 mobMenu.Add("backcolor", "rgb(70, 151, 239)");
                 mobMenu.Add("type", "click");
                 mobMenu.Add("index", 2);
-                menuJsays.Add(mobMenu);
-                this.View.GetControl("FTabMenuField").SetCustomPropertyValue("extBottomMenuValue", menuJsays);
+                menus.Add(mobMenu);
+                this.View.GetControl("FTabMenuField").SetCustomPropertyValue("extBottomMenuValue", menus);
             }
         }
 
@@ -670,10 +667,10 @@ namespace Kingdee.BOS.Mobile.FormPlugIns.Business
             {
                 var lastGroup = GroupLink[GroupLink.Count - 1];
                 string selectedPrimaryKeyValue = ((JSONObject)lastGroup)["id"].ToString();
-                ListSelectedRowCollection rows2 = new ListSelectedRowCollection();
-                rows2.Add(new ListSelectedRow(selectedPrimaryKeyValue, string.Empty, selectedRow, this.View.BusinessInfo.GetForm().Id));
-                FormResult result2 = new FormResult(rows2);
-                this.View.ReturnToParentWindow(result2);
+                ListSelectedRowCollection rows = new ListSelectedRowCollection();
+                rows.Add(new ListSelectedRow(selectedPrimaryKeyValue, string.Empty, selectedRow, this.View.BusinessInfo.GetForm().Id));
+                FormResult result = new FormResult(rows);
+                this.View.ReturnToParentWindow(result);
                 this.View.Close();
                 return;
             }
@@ -687,13 +684,13 @@ namespace Kingdee.BOS.Mobile.FormPlugIns.Business
         {
             int row = this.Model.GetEntryCurrentRowIndex(C_GROUPENTRY);
             // The current row index is zero-based, as the model's entry rows are.
-            DynamicObject obj = this.Model.GetEntityDataObject(this.View.BusinessInfo.GetEntity(C_GROUPENTRY), row);
-            if (obj != null)
+            DynamicObject entryRow = this.Model.GetEntityDataObject(this.View.BusinessInfo.GetEntity(C_GROUPENTRY), row);
+            if (entryRow != null)
             {
-                ListSelectedRowCollection rows2 = new ListSelectedRowCollection();
-                rows2.Add(new ListSelectedRow(obj["Key"].ToString(), string.Empty, row, this.View.BusinessInfo.GetForm().Id));
-                FormResult result2 = new FormResult(rows2);
-                this.View.ReturnToParentWindow(result2);
+                ListSelectedRowCollection rows = new ListSelectedRowCollection();
+                rows.Add(new ListSelectedRow(entryRow["Key"].ToString(), string.Empty, row, this.View.BusinessInfo.GetForm().Id));
+                FormResult result = new FormResult(rows);
+                this.View.ReturnToParentWindow(result);
                 this.View.Close();
             }
         }

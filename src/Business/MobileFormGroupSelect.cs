@@ -41,13 +41,13 @@ namespace Kingdee.BOS.Mobile.FormPlugIns.Business
             base.EntityRowDoubleClick(e);
             // e.Row is one-based, so the zero-based data object is read with Row - 1. The returned
             // row keeps the one-based value.
-            DynamicObject obj = this.Model.GetEntityDataObject(this.View.BusinessInfo.GetEntity("FMobileListViewEntity"), e.Row - 1);
-            if (obj != null)
+            DynamicObject entryRow = this.Model.GetEntityDataObject(this.View.BusinessInfo.GetEntity("FMobileListViewEntity"), e.Row - 1);
+            if (entryRow != null)
             {
-                ListSelectedRowCollection rows2 = new ListSelectedRowCollection();
-                rows2.Add(new ListSelectedRow(obj["Key"].ToString(), string.Empty, e.Row, this.View.BusinessInfo.GetForm().Id));
-                FormResult result2 = new FormResult(rows2);
-                this.View.ReturnToParentWindow(result2);
+                ListSelectedRowCollection rows = new ListSelectedRowCollection();
+                rows.Add(new ListSelectedRow(entryRow["Key"].ToString(), string.Empty, e.Row, this.View.BusinessInfo.GetForm().Id));
+                FormResult result = new FormResult(rows);
+                this.View.ReturnToParentWindow(result);
                 this.View.Close();
             }
         }
