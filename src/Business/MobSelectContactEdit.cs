@@ -492,8 +492,8 @@ namespace Kingdee.BOS.Mobile.FormPlugIns.Business
             ShowSearchUser(true);
             // History lookup reuses SearchContacts with the joined id list plus the
             // "@UserSelectRecord" suffix as the search key, e.g. "12,7@UserSelectRecord".
-            var list2 = string.Join(",", userIds) + "@UserSelectRecord";
-            var allhisList = _selectContactHelper.SearchContacts(Context, list2, pageIndex, limit, includeSelf: IncludeSelf);
+            var historyKey = string.Join(",", userIds) + "@UserSelectRecord";
+            var allhisList = _selectContactHelper.SearchContacts(Context, historyKey, pageIndex, limit, includeSelf: IncludeSelf);
 
             var selectList = new JSONArray();
             // SearchContacts returns its own order. Walking userIds rebuilds the ranking order,
@@ -584,7 +584,7 @@ namespace Kingdee.BOS.Mobile.FormPlugIns.Business
             {
                 // Only records loaded at start-up are matched, by case-insensitive id. A match has
                 // its count raised by one and is saved again. Any other pick creates a new record.
-                var userSelectObj = _userSelectArray.Where(x => StringUtils.EqualsIgnoreCase(((object)x["FUserId"]).ToString(), Convert.ToString(info["id"]))).FirstOrDefault();
+                var userSelectObj = _userSelectArray.Where(x => StringUtils.EqualsIgnoreCase(x["FUserId"].ToString(), Convert.ToString(info["id"]))).FirstOrDefault();
                 if (userSelectObj != null)
                 {
                     userSelectObj["FSelectCount"] = Convert.ToInt32(userSelectObj["FSelectCount"]) + 1;
