@@ -79,7 +79,7 @@ namespace Kingdee.BOS.Mobile.FormPlugIns.Business
 
             JSONObject css = new JSONObject();
             css["close"] = "color: #ffffff;";
-            ((IDynamicFormView)this.View).GetControl("F_MOB_Close").SetCustomPropertyValue("tabMenuStyle", css);
+            this.View.GetControl("F_MOB_Close").SetCustomPropertyValue("tabMenuStyle", css);
             return;
         }
 
