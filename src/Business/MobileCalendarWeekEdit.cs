@@ -155,8 +155,8 @@ namespace Kingdee.BOS.Mobile.FormPlugIns.Business
 
                     // FEssentiality is a reference object; a null value throws here.
                     entryEntity[i]["FEssentiality"] = Convert.ToString(((DynamicObject)calendarInfos[i]["FEssentiality"])["FDataValue"]);
-                    DynamicObject dynamicObject = enumItems.First(s => Convert.ToString(s["Value"]).Equals(Convert.ToString(calendarInfos[i]["FStatus"])));
-                    entryEntity[i]["FStatus"] = Convert.ToString(dynamicObject["Caption"]);
+                    DynamicObject statusItem = enumItems.First(s => Convert.ToString(s["Value"]).Equals(Convert.ToString(calendarInfos[i]["FStatus"])));
+                    entryEntity[i]["FStatus"] = Convert.ToString(statusItem["Caption"]);
                     //条件格式
                     if (i % 2 == 0)
                     {

@@ -497,8 +497,8 @@ namespace Kingdee.BOS.Mobile.FormPlugIns.Business
             }
 
             var businessSubInfo = businessInfo.GetSubBusinessInfo(fieldKeys);
-            var jsonStr = BusinessDataServiceHelper.Load(Context, pkValues, businessSubInfo.GetDynamicObjectType());
-            return jsonStr;
+            var billDatas = BusinessDataServiceHelper.Load(Context, pkValues, businessSubInfo.GetDynamicObjectType());
+            return billDatas;
         }
 
         protected virtual List<string> GetFieldKeys(BusinessInfo businessInfo, string formId, List<string> configFieldKeys)
