@@ -283,7 +283,7 @@ namespace Kingdee.BOS.Mobile.FormPlugIns.Business
             // The value counts as empty only when every in-use attribute is empty (AND over
             // items); with no in-use attributes or a null value object the result stays true.
             var result = true;
-            var flag = false;
+            var isEmpty = false;
             //扩展属性组
             DynamicObject flexGroup = this._parentView.Model.GetValue(field.RelatedBaseDataFlexGroupField, iRow) as DynamicObject;
             BaseDataField basedataitem = this._parentView.BusinessInfo.GetField(field.RelatedBaseDataFlexGroupField) as BaseDataField;
@@ -300,7 +300,7 @@ namespace Kingdee.BOS.Mobile.FormPlugIns.Business
                         // FFlexNumber carries one leading character before the property name, so
                         // Substring(1) removes it; e.g. "F100001" gives "100001".
                         var propertyname = flexitem["FFlexNumber"].ToString().Substring(1);
-                        flag = false;
+                        isEmpty = false;
                         if (!string.IsNullOrEmpty(propertyname))
                         {
                             if (!obj.DynamicObjectType.Properties.ContainsKey(propertyname))
@@ -318,7 +318,7 @@ namespace Kingdee.BOS.Mobile.FormPlugIns.Business
                                 propname = propertyname + "_Id";
                                 if (obj[propname] == null || obj[propname].ToString() == "" || Convert.ToInt32(obj[propname]) == 0)
                                 {
-                                    flag = true;
+                                    isEmpty = true;
                                 }
                             }
                             else if (Convert.ToInt32(flexitem["FValueType"]) == 1)//从列表
@@ -326,7 +326,7 @@ namespace Kingdee.BOS.Mobile.FormPlugIns.Business
                                 propname = propertyname + "_Id";
                                 if (obj[propname] == null || obj[propname].ToString() == "")
                                 {
-                                    flag = true;
+                                    isEmpty = true;
                                 }
                             }
                             else//自定义
@@ -340,29 +340,29 @@ namespace Kingdee.BOS.Mobile.FormPlugIns.Business
                                 {
                                     if (obj[propname] == null || Convert.ToInt32(obj[propname]) == 0)
                                     {
-                                        flag = true;
+                                        isEmpty = true;
                                     }
                                 }
                                 else if (customtype == "2" || customtype == "3" || customtype == "6")
                                 {
                                     if (obj[propname] == null || obj[propname].ToString() == "")
                                     {
-                                        flag = true;
+                                        isEmpty = true;
                                     }
                                 }
                                 else if (customtype == "4")
                                 {
                                     if (obj[propname] == null)
                                     {
-                                        flag = true;
+                                        isEmpty = true;
                                     }
                                 }
                                 else
                                 {
-                                    flag = true;
+                                    isEmpty = true;
                                 }
                             }
-                            result &= flag;
+                            result &= isEmpty;
                         }
                     }
                 }
