@@ -129,7 +129,7 @@ namespace Kingdee.BOS.Mobile.FormPlugIns.Business
                     }
                 case "FDELBUTTON":
                     {
-                        base.View.ShowMessage(ResManager.LoadKDString("确定要删除签名吗？", "00215424030041957", SubSystemType.MOBILE, new object[0]), Kingdee.BOS.Core.DynamicForm.MessageBoxOptions.YesNo, new Action<Kingdee.BOS.Core.DynamicForm.MessageBoxResult>(this.IsDelSignatureCallBack), "", MessageBoxType.Notice);
+                        base.View.ShowMessage(ResManager.LoadKDString("确定要删除签名吗？", "00215424030041957", SubSystemType.MOBILE), MessageBoxOptions.YesNo, this.IsDelSignatureCallBack, "", MessageBoxType.Notice);
                         break;
                     }
             }
@@ -153,7 +153,7 @@ namespace Kingdee.BOS.Mobile.FormPlugIns.Business
         {
             DynamicFormShowParameter dynamicFormShowParameter = new DynamicFormShowParameter();
             dynamicFormShowParameter.FormId = "MOB_CAddHandwrittenSign";
-            base.View.ShowForm(dynamicFormShowParameter, new Action<FormResult>(this.AddSignatureCallBack));
+            base.View.ShowForm(dynamicFormShowParameter, this.AddSignatureCallBack);
         }
 
         /// <summary>
