@@ -219,19 +219,19 @@ namespace Kingdee.BOS.Mobile.FormPlugIns.Business
         /// </summary>
         private void RefreshF8List()
         {
-            Dictionary<string, object> dictionary = null;
+            Dictionary<string, object> selectedGroupIds = null;
             string selectGroupId = "0";
             // With only the dimension crumb, or when the last id is "0" or "-1", the list is left
-            // unfiltered (dictionary stays null) at group "0". For example, a breadcrumb of
+            // unfiltered (selectedGroupIds stays null) at group "0". For example, a breadcrumb of
             // [dimension, A, B] filters on the dimension's field key, using B's id.
             if (GroupLink.Count > 1)
             {
                 selectGroupId = ((JSONObject)GroupLink[GroupLink.Count - 1])["id"].ToString();
                 if (selectGroupId != "0" && selectGroupId != "-1")
                 {
-                    dictionary = new Dictionary<string, object>();
+                    selectedGroupIds = new Dictionary<string, object>();
                     var groupfieldKey = ((JSONObject)GroupLink[0])["id"].ToString();
-                    dictionary[groupfieldKey] = selectGroupId;
+                    selectedGroupIds[groupfieldKey] = selectGroupId;
                 }
             }
             Core.CommonFilter.FilterParameter filterParameter = this.View.Model.FilterParameter;
@@ -243,7 +243,7 @@ namespace Kingdee.BOS.Mobile.FormPlugIns.Business
             }
             // The tree model and SelectedGroupIds are set before RefreshByFilter so the reload
             // uses the new group. The breadcrumb is sent afterwards to match it.
-            filterParameter.SelectedGroupIds = dictionary;
+            filterParameter.SelectedGroupIds = selectedGroupIds;
             this.View.RefreshByFilter();
             this.View.GetControl(C_GROUPENTRY).SetCustomPropertyValue("groupLink", GroupLink);
         }
