@@ -69,10 +69,10 @@ namespace Kingdee.BOS.Mobile.FormPlugIns.EntryDetails
         {
             List<Field> proxyField = new List<Field>();
             var proxyEntity = (_parentBillView.BusinessInfo.GetEntity(_entryKey)) as MobileProxyEntryEntity;
-            foreach (var proxyField1 in proxyEntity.Fields.Where(t => t is MobileProxyField))
+            foreach (var entityField in proxyEntity.Fields.Where(t => t is MobileProxyField))
             {
-                var proxyField2 = (MobileProxyField)proxyField1;
-                var field = ObjectUtils.CreateCopy(proxyField2.SourceField) as Field;
+                var mobileProxyField = (MobileProxyField)entityField;
+                var field = ObjectUtils.CreateCopy(mobileProxyField.SourceField) as Field;
                 field.FireUpdateEvent = 0;
                 field.UpdateActions.Clear();
                 field.ChildrenFields.Clear();
@@ -96,12 +96,12 @@ namespace Kingdee.BOS.Mobile.FormPlugIns.EntryDetails
             _sourceBusinessInfo = sourceForm.BusinessInfo;
 
             List<FieldAppearance> proxyFieldAppears = new List<FieldAppearance>();
-            var formId = ((IDynamicFormModel)_parentBillView.BillModel).BillBusinessInfo.GetForm().Id;
+            var formId = _parentBillView.BillModel.BillBusinessInfo.GetForm().Id;
             string proxyKey = string.Empty;//关联关系的字段标识
             string entryKey = string.Empty;//联查代理分录的关联关系标识
             bool sameFlag = false;//二开的单据体和配置的单据体顺序字段是否相同,相同的时候走联查实体模式
             //代理单据体
-            var dyEntry = ((IDynamicFormView)_parentBillView).BusinessInfo.GetEntity(_entryKey);
+            var dyEntry = _parentBillView.BusinessInfo.GetEntity(_entryKey);
             if (dyEntry is MobileProxyEntryEntity)
             {
                 proxyKey = (dyEntry as MobileProxyEntryEntity).SourceEntityKey;
@@ -115,7 +115,7 @@ namespace Kingdee.BOS.Mobile.FormPlugIns.EntryDetails
                 OrderByClauseWihtKey = "Fseq"
             };
             List<SqlParam> sqlParams = new List<SqlParam>() { new SqlParam("@FObjectTypeID", KDDbType.String, formId) };
-            var addNewFieldColl = QueryServiceHelper.GetDynamicObjectCollection(((IDynamicFormView)_parentBillView).Context, query, sqlParams);
+            var addNewFieldColl = QueryServiceHelper.GetDynamicObjectCollection(_parentBillView.Context, query, sqlParams);
             if (addNewFieldColl != null && addNewFieldColl.Count > 0)
             {
                 // Only the first configured row's entry key is compared with the proxy's source
@@ -135,12 +135,12 @@ namespace Kingdee.BOS.Mobile.FormPlugIns.EntryDetails
                     if (item["FFieldKey"] != null)
                     {
                         var fieldKey = item["FFieldKey"].ToString();
-                        var proxyFieldAppear = ((IDynamicFormView)_parentBillView.BillView).LayoutInfo.GetFieldAppearance(fieldKey);
+                        var proxyFieldAppear = _parentBillView.BillView.LayoutInfo.GetFieldAppearance(fieldKey);
                         if (proxyFieldAppear != null)
                         {
                             // As in the proxy branch below, a field missing from the source layout
                             // (null result) is left out.
-                            var newFieldApp = CreateFieldAppearance(((IDynamicFormView)_parentBillView).Context, proxyFieldAppear);
+                            var newFieldApp = CreateFieldAppearance(_parentBillView.Context, proxyFieldAppear);
                             if (newFieldApp != null)
                             {
                                 newFieldApp.ZOrderIndex = entryRow;
@@ -153,13 +153,13 @@ namespace Kingdee.BOS.Mobile.FormPlugIns.EntryDetails
             }
             else//走代理单据体方式
             {
-                var proxyEntryAppearance = ((IDynamicFormView)_parentBillView).LayoutInfo.GetEntityAppearance(_entryKey) as MobileProxyEntryEntityAppearance;
+                var proxyEntryAppearance = _parentBillView.LayoutInfo.GetEntityAppearance(_entryKey) as MobileProxyEntryEntityAppearance;
                 var fields = proxyEntryAppearance.Layoutinfo.GetFieldAppearances().Where(t => t is MobileProxyFieldAppearance);
                 var entryRow = 1;
-                foreach (var field1 in fields)
+                foreach (var fieldAppearance in fields)
                 {
-                    var field2 = (MobileProxyFieldAppearance)field1;
-                    var newFieldApp = CreateFieldAppearance(((IDynamicFormView)_parentBillView).Context, field2.SourceFieldAppearance);
+                    var proxyFieldAppearance = (MobileProxyFieldAppearance)fieldAppearance;
+                    var newFieldApp = CreateFieldAppearance(_parentBillView.Context, proxyFieldAppearance.SourceFieldAppearance);
                     if (newFieldApp != null)
                     {
                         newFieldApp.ZOrderIndex = entryRow;
@@ -236,7 +236,7 @@ namespace Kingdee.BOS.Mobile.FormPlugIns.EntryDetails
                 // lookups resolve against the source bill.
                 BDataField.Filter = "";
                 // 源单formid
-                BDataField.ParentFormId = ((IDynamicFormModel)_parentBillView.BillModel).BillBusinessInfo.GetForm().Id;
+                BDataField.ParentFormId = _parentBillView.BillModel.BillBusinessInfo.GetForm().Id;
                 // 高级过滤条件
                 if (BDataField.AdvancedFilters != null)
                 {
@@ -330,8 +330,8 @@ namespace Kingdee.BOS.Mobile.FormPlugIns.EntryDetails
             // 从附加界面读取已经修改的数据并回填到原单据
             foreach (var fieldApp in _fieldAppearances)
             {
-                var val = view.Model.GetValue(fieldApp.Key);
-                SetFieldValue(fieldApp.Field, _parentBillView.BillView, val, _rowIndex);
+                var value = view.Model.GetValue(fieldApp.Key);
+                SetFieldValue(fieldApp.Field, _parentBillView.BillView, value, _rowIndex);
             }
         }
         /// <summary>
