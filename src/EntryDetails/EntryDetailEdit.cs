@@ -44,7 +44,7 @@ namespace Kingdee.BOS.Mobile.FormPlugIns.EntryDetails
         {
             base.AfterBindData(e);
 
-            IBillView parentView = ((this.View as IDynamicFormView).ParentFormView as IMobileBillView).BillView;
+            IBillView parentView = (this.View.ParentFormView as IMobileBillView).BillView;
             // Visibility and editability mirror the parent bill's style manager, so a field hidden
             // or locked there is hidden or locked here.
             foreach (FieldAppearance appearance in _lstAppearance)
@@ -72,14 +72,14 @@ namespace Kingdee.BOS.Mobile.FormPlugIns.EntryDetails
 
         public override void OnSetBusinessInfo(SetBusinessInfoArgs e)
         {
-            string proxyKey = (this.View as IDynamicFormView).OpenParameter.GetCustomParameter("ProxyEntryKey") as string;
-            int proxyRowIndex = Convert.ToInt32((this.View as IDynamicFormView).OpenParameter.GetCustomParameter("ProxyEntryRowIndex"));
+            string proxyKey = this.View.OpenParameter.GetCustomParameter("ProxyEntryKey") as string;
+            int proxyRowIndex = Convert.ToInt32(this.View.OpenParameter.GetCustomParameter("ProxyEntryRowIndex"));
 
             // Business and layout info are deep copies so that adding the proxy fields does not
             // alter the shared cached metadata of this form.
-            _myBusinessInfo = (BusinessInfo)ObjectUtils.CreateCopy((this.View as IDynamicFormView).OpenParameter.FormMetaData.BusinessInfo);
-            _myLayoutInfo = (LayoutInfo)ObjectUtils.CreateCopy((this.View as IDynamicFormView).OpenParameter.FormMetaData.GetLayoutInfo());
-            _sevice = new EntryDetailService((this.View as IDynamicFormView).ParentFormView as IMobileBillView, proxyKey, proxyRowIndex);
+            _myBusinessInfo = (BusinessInfo)ObjectUtils.CreateCopy(this.View.OpenParameter.FormMetaData.BusinessInfo);
+            _myLayoutInfo = (LayoutInfo)ObjectUtils.CreateCopy(this.View.OpenParameter.FormMetaData.GetLayoutInfo());
+            _sevice = new EntryDetailService(this.View.ParentFormView as IMobileBillView, proxyKey, proxyRowIndex);
             _lstAppearance = _sevice.GetProxyFieldAppearance();
             foreach (var appearance in _lstAppearance)
             {
@@ -136,9 +136,9 @@ namespace Kingdee.BOS.Mobile.FormPlugIns.EntryDetails
                         // 如果是新增行，关闭窗口时要删除刚才新增的行
                         if (this.View.OpenParameter.Status == OperationStatus.ADDNEW && _newRowIndex >= 0)
                         {
-                            string proxyKey = (this.View as IDynamicFormView).OpenParameter.GetCustomParameter("ProxyEntryKey") as string;
-                            MobileProxyEntryEntity parentEntryEntity = (this.View as IDynamicFormView).ParentFormView.BusinessInfo.GetEntity(proxyKey) as MobileProxyEntryEntity;
-                            ((this.View as IDynamicFormView).ParentFormView as MobileBillView).BillModel.DeleteEntryRow(parentEntryEntity.SourceEntityKey, _newRowIndex);
+                            string proxyKey = this.View.OpenParameter.GetCustomParameter("ProxyEntryKey") as string;
+                            MobileProxyEntryEntity parentEntryEntity = this.View.ParentFormView.BusinessInfo.GetEntity(proxyKey) as MobileProxyEntryEntity;
+                            (this.View.ParentFormView as MobileBillView).BillModel.DeleteEntryRow(parentEntryEntity.SourceEntityKey, _newRowIndex);
                         }
                         this.View.Close();
                     }
@@ -166,7 +166,7 @@ namespace Kingdee.BOS.Mobile.FormPlugIns.EntryDetails
                 // numbers, so the lookup is cancelled rather than opened unfiltered.
                 if (string.IsNullOrWhiteSpace(lotFilterStr))
                 {
-                    (this.View as IDynamicFormView).ShowMessage(ResManager.LoadKDString("请先录入批号对应的库存组织和物料！", "002012030003658", SubSystemType.BD));
+                    this.View.ShowMessage(ResManager.LoadKDString("请先录入批号对应的库存组织和物料！", "002012030003658", SubSystemType.BD));
                     e.Cancel = true;
                     return;
                 }
@@ -189,37 +189,36 @@ namespace Kingdee.BOS.Mobile.FormPlugIns.EntryDetails
 
             // Only fields that exist on the parent's source form get the row-based filter; other
             // fields keep the list's own filter.
-            BaseDataField field = ((this.View as IDynamicFormView).ParentFormView as MobileBillView).SourceformMetadata.BusinessInfo.GetField(e.FieldKey) as BaseDataField;
+            BaseDataField field = (this.View.ParentFormView as MobileBillView).SourceformMetadata.BusinessInfo.GetField(e.FieldKey) as BaseDataField;
             if (field == null)
             {
                 return;
             }
 
-            if ((this.View as IDynamicFormView).OpenParameter.Status == OperationStatus.ADDNEW)
+            if (this.View.OpenParameter.Status == OperationStatus.ADDNEW)
             {
                 // The parent row is created lazily on the first lookup in add mode and only once;
                 // later lookups reuse _newRowIndex, and FCLOSE deletes it again when Cancel leaves
                 // it unsaved.
                 if (_newRowIndex < 0)
                 {
-                    string proxyKey = (this.View as IDynamicFormView).OpenParameter.GetCustomParameter("ProxyEntryKey") as string;
-                    MobileProxyEntryEntity parentEntryEntity = (this.View as IDynamicFormView).ParentFormView.BusinessInfo.GetEntity(proxyKey) as MobileProxyEntryEntity;
+                    string proxyKey = this.View.OpenParameter.GetCustomParameter("ProxyEntryKey") as string;
+                    MobileProxyEntryEntity parentEntryEntity = this.View.ParentFormView.BusinessInfo.GetEntity(proxyKey) as MobileProxyEntryEntity;
 
                     // The row count taken before CreateNewEntryRow is the index the new row
                     // receives, since the new row is appended at the end; e.g. with 3 rows the new
                     // one is index 2... wait, count 3 means the new row lands at index 3.
-                    int rowIndex = ((this.View as IDynamicFormView).ParentFormView as MobileBillView).BillModel.GetEntryRowCount(parentEntryEntity.SourceEntityKey);
+                    int rowIndex = (this.View.ParentFormView as MobileBillView).BillModel.GetEntryRowCount(parentEntryEntity.SourceEntityKey);
                     // 创建新行
-                    ((this.View as IDynamicFormView).ParentFormView as MobileBillView).BillModel.CreateNewEntryRow(parentEntryEntity.SourceEntityKey);
-                    _currentTempRow = ((this.View as IDynamicFormView).ParentFormView as MobileBillView).BillModel.GetEntityDataObject(field.Entity, rowIndex);
+                    (this.View.ParentFormView as MobileBillView).BillModel.CreateNewEntryRow(parentEntryEntity.SourceEntityKey);
+                    _currentTempRow = (this.View.ParentFormView as MobileBillView).BillModel.GetEntityDataObject(field.Entity, rowIndex);
                     _newRowIndex = rowIndex;
                 }
             }
             else
             {
-                int parentRowIndex = Convert.ToInt32((this.View as IDynamicFormView).OpenParameter.GetCustomParameter("ProxyEntryRowIndex"));
-                DynamicObject rowData = ((this.View as IDynamicFormView).ParentFormView as MobileBillView).BillModel.GetEntityDataObject(field.Entity, parentRowIndex);
-                _currentTempRow = rowData;
+                int parentRowIndex = Convert.ToInt32(this.View.OpenParameter.GetCustomParameter("ProxyEntryRowIndex"));
+                _currentTempRow = (this.View.ParentFormView as MobileBillView).BillModel.GetEntityDataObject(field.Entity, parentRowIndex);
             }
 
             // Organisation lookups drop whatever filter the list already carried before the core
@@ -230,7 +229,7 @@ namespace Kingdee.BOS.Mobile.FormPlugIns.EntryDetails
             }
 
             // 设置查询过滤
-            BuildCoreFilterArgs args = new BuildCoreFilterArgs(((this.View as IDynamicFormView).ParentFormView as MobileBillView).BillModel, field, _currentTempRow);
+            BuildCoreFilterArgs args = new BuildCoreFilterArgs((this.View.ParentFormView as MobileBillView).BillModel, field, _currentTempRow);
             // The core filter is built against the parent bill model and its real row, so
             // dependent lookups see the parent document's values rather than this popup's copy.
             string filter = field.Controller.BuildCoreFilter(args);
@@ -282,14 +281,14 @@ namespace Kingdee.BOS.Mobile.FormPlugIns.EntryDetails
         /// <returns>true/false</returns>
         private bool GetLotCancelUseSetting()
         {
-            string keyValue = "BOS_BillUserParameter";//专用参数表标识
+            string settingsFormId = "BOS_BillUserParameter";//专用参数表标识
             // A form-specific parameter object, when set, takes the place of the shared bill user
             // parameter form.
             if (!string.IsNullOrWhiteSpace(this.View.ParentFormView.BusinessInfo.GetForm().ParameterObjectId))
             {
-                keyValue = this.View.ParentFormView.BusinessInfo.GetForm().ParameterObjectId;
+                settingsFormId = this.View.ParentFormView.BusinessInfo.GetForm().ParameterObjectId;
             }
-            var formMetadata = MetaDataServiceHelper.Load(this.Context, keyValue, true) as FormMetadata;
+            var formMetadata = MetaDataServiceHelper.Load(this.Context, settingsFormId, true) as FormMetadata;
             if (formMetadata == null)
             {
                 return false;
