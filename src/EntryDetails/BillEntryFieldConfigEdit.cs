@@ -204,13 +204,13 @@ namespace Kingdee.BOS.Mobile.FormPlugIns.EntryDetails
         {
             get
             {
-                DynamicObject obj = this.View.Model.GetValue(FOBJECTTYPEID) as DynamicObject;
-                if (obj == null)
+                DynamicObject objectType = this.View.Model.GetValue(FOBJECTTYPEID) as DynamicObject;
+                if (objectType == null)
                 {
                     return string.Empty;
                 }
                 // Empty when no document is chosen; callers test for empty rather than null.
-                return obj["Id"].ToString();
+                return objectType["Id"].ToString();
             }
         }
 
@@ -368,8 +368,8 @@ namespace Kingdee.BOS.Mobile.FormPlugIns.EntryDetails
                 itemList.Add(emItem);
             }
 
-            ComboFieldEditor comboXshopCatogtrayField = this.View.GetControl<ComboFieldEditor>(FBILLFENTRYKEY);
-            comboXshopCatogtrayField.SetComboItems(itemList);
+            ComboFieldEditor entryKeyCombo = this.View.GetControl<ComboFieldEditor>(FBILLFENTRYKEY);
+            entryKeyCombo.SetComboItems(itemList);
             return itemList;
         }
 
@@ -396,11 +396,11 @@ namespace Kingdee.BOS.Mobile.FormPlugIns.EntryDetails
         {
             base.EntryBarItemClick(e);
             int currentRow = this.View.Model.GetEntryCurrentRowIndex(ENTRYKEY);
-            string text = e.BarItemKey.ToUpperInvariant();
+            string barItemKey = e.BarItemKey.ToUpperInvariant();
             // ToUpperInvariant never returns null, so this check always passes.
-            if (text != null)
+            if (barItemKey != null)
             {
-                switch (text)
+                switch (barItemKey)
                 {
                     case "TBBUTTON_UP":
                         this.MoveUpFileFieldEntity(currentRow);
@@ -479,8 +479,7 @@ namespace Kingdee.BOS.Mobile.FormPlugIns.EntryDetails
         private DynamicObjectCollection GetDynamicObjects(string entityKey)
         {
             Entity entity = this.View.BusinessInfo.GetEntity(entityKey);
-            DynamicObjectCollection dynamicObjectCollection = this.Model.GetEntityDataObject(entity);
-            return dynamicObjectCollection;
+            return this.Model.GetEntityDataObject(entity);
         }
 
         private void SetFieldNames()
