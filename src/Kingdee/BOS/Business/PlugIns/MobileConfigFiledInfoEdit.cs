@@ -61,12 +61,12 @@ namespace Kingdee.BOS.Business.PlugIns
         {
             // Bar item keys are compared upper-cased, so the toolbar key's casing does not matter.
             // OK returns the choice; EXIT only closes; any other key is ignored.
-            string upperInvariant = e.BarItemKey.ToUpperInvariant();
-            if (upperInvariant != null)
+            string barItemKey = e.BarItemKey.ToUpperInvariant();
+            if (barItemKey != null)
             {
-                if (!(upperInvariant == "TBBUTTON_OK"))
+                if (!(barItemKey == "TBBUTTON_OK"))
                 {
-                    if (!(upperInvariant == "TBBUTTON_EXIT"))
+                    if (!(barItemKey == "TBBUTTON_EXIT"))
                     {
                         return;
                     }
