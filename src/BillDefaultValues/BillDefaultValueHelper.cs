@@ -76,7 +76,7 @@ namespace Kingdee.BOS.Mobile.FormPlugIns.BillDefaultValues
 		/// </summary>
 		internal static void DoSetDefaultValues(JSONObject jsonData, IDynamicFormView billView)
 		{
-			foreach (KeyValuePair<string, object> item in (jsonData as Dictionary<string, object>))
+			foreach (KeyValuePair<string, object> item in jsonData)
 			{
 				Field field = billView.BillBusinessInfo.GetField(item.Key);
 				if (field != null && !(field.Entity is SubEntryEntity))
@@ -140,24 +140,24 @@ namespace Kingdee.BOS.Mobile.FormPlugIns.BillDefaultValues
 		{
 			// Does nothing to toolbars if no view is open under pageId, but the detail panel is
 			// still made visible.
-			IDynamicFormView view2 = view.GetView(pageId);
-			if (view2 != null)
+			IDynamicFormView billView = view.GetView(pageId);
+			if (billView != null)
 			{
-				BarDataManager barDataManager = view2.LayoutInfo.GetFormAppearance().Menu;
-				HideBarItem(view2, barDataManager);
+				BarDataManager barDataManager = billView.LayoutInfo.GetFormAppearance().Menu;
+				HideBarItem(billView, barDataManager);
 				// Entry grids and toolbar controls carry their own menus, hidden through
 				// GetBarItem with the control key.
-				IEnumerable<Appearance> subentryMenus = from t in view2.LayoutInfo.Appearances
+				IEnumerable<Appearance> subentryMenus = from t in billView.LayoutInfo.Appearances
 					where t is EntryEntityAppearance || t is ToolBarCtrlAppearance
 					select t;
 				foreach (Appearance item in subentryMenus)
 				{
 					barDataManager = GetMenu(item);
-					HideBarItem(view2, barDataManager, item.Key);
+					HideBarItem(billView, barDataManager, item.Key);
 				}
 				// Pushes the child view changes to the client; without it the hidden items stay on
 				// screen.
-				view.SendAynDynamicFormAction(view2);
+				view.SendAynDynamicFormAction(billView);
 			}
 			view.GetControl("FPanelBillDetail").Visible = true;
 		}
@@ -213,25 +213,25 @@ namespace Kingdee.BOS.Mobile.FormPlugIns.BillDefaultValues
 		/// <param name="pageId"></param>
 		internal static void SetFieldDisable(IDynamicFormView view, string pageId)
 		{
-			IDynamicFormView view2 = view.GetView(pageId);
-			if (view2 != null)
+			IDynamicFormView billView = view.GetView(pageId);
+			if (billView != null)
 			{
 				
 				// The main organization is never stored as a default, so its control is locked.
-				OrgField mainOrgField = view2.BillBusinessInfo.MainOrgField;
+				OrgField mainOrgField = billView.BillBusinessInfo.MainOrgField;
 				if (mainOrgField != null)
 				{
-					view2.GetControl(mainOrgField.Key).Enabled = false;
+					billView.GetControl(mainOrgField.Key).Enabled = false;
 				}
-				List<Field> fieldList = view2.BillBusinessInfo.GetFieldList();
+				List<Field> fieldList = billView.BillBusinessInfo.GetFieldList();
 				foreach (Field field in fieldList)
 				{
 					if (!IsCanSetDefaultValue(field))
 					{
-						view2.GetControl(field.Key).Enabled = false;
+						billView.GetControl(field.Key).Enabled = false;
 					}
 				}
-				view.SendAynDynamicFormAction(view2);
+				view.SendAynDynamicFormAction(billView);
 			}
 		}
 

@@ -36,15 +36,15 @@ namespace Kingdee.BOS.Mobile.FormPlugIns.BillDefaultValues
 		/// </summary>
 		public static void ShowWriteBackRuleDesignerForm(IDynamicFormView view, string id, Action<FormResult> callback)
 		{
-			DynamicFormShowParameter writeBackFormShow = new DynamicFormShowParameter();
-			writeBackFormShow.FormId = "MOB_BillDefaultValueSetting";
-			writeBackFormShow.OpenStyle.ShowType = ShowType.Pop;
+			DynamicFormShowParameter showParam = new DynamicFormShowParameter();
+			showParam.FormId = "MOB_BillDefaultValueSetting";
+			showParam.OpenStyle.ShowType = ShowType.Pop;
 			if(!string.IsNullOrWhiteSpace(id))
             {
-				writeBackFormShow.CustomParams.Add("ID", id);
+				showParam.CustomParams.Add("ID", id);
 			}
 			
-			view.ShowForm(writeBackFormShow, callback);
+			view.ShowForm(showParam, callback);
 		}
 
 		/// <summary>

@@ -123,11 +123,11 @@ namespace Kingdee.BOS.Mobile.FormPlugIns.BillDefaultValues
 		{
 			// Closes any preview still open before a new one replaces it; each preview gets a
 			// fresh page id.
-			IDynamicFormView view2 = View.GetView(_pageId);
-			if (view2 != null)
+			IDynamicFormView billView = View.GetView(_pageId);
+			if (billView != null)
 			{	
-				view2.Close();
-				View.SendDynamicFormAction(view2);
+				billView.Close();
+				View.SendDynamicFormAction(billView);
 			}
 			_pageId = Guid.NewGuid().ToString();
 			BillShowParameter showParam = new BillShowParameter();
@@ -174,8 +174,7 @@ namespace Kingdee.BOS.Mobile.FormPlugIns.BillDefaultValues
 						}
 					}
 				}
-				string value2 = jsonObj.ToJSONString();
-				DoSaveMobDefaultValue(value2);
+				DoSaveMobDefaultValue(jsonObj.ToJSONString());
 			}
 		}
 
@@ -211,8 +210,8 @@ namespace Kingdee.BOS.Mobile.FormPlugIns.BillDefaultValues
 			}
 			else
 			{
-				string declaration = string.Join(";", operationResult.ValidationErrors.Select((t) => t.Message));
-				View.ShowErrMessage(declaration);
+				string errorMessage = string.Join(";", operationResult.ValidationErrors.Select((t) => t.Message));
+				View.ShowErrMessage(errorMessage);
 			}
 
 		}
