@@ -87,11 +87,11 @@ namespace Kingdee.BOS.Mobile.FormPlugIns.ListFilter
 			{
 				// The parent layout's AdvanceFilterOrganSet decides the default scope: 1 maps to
 				// "3" (all organizations), any other value maps to "1" (current organization).
-				var _appearance = _parentFormView.LayoutInfo.GetAppearance("FList") as MobileListViewAppearance;
-				if (_appearance != null)
+				var listAppearance = _parentFormView.LayoutInfo.GetAppearance("FList") as MobileListViewAppearance;
+				if (listAppearance != null)
 				{
 					//當前組織=1 自選組織=2 所有組織=3
-					_parentFormView.OpenParameter.SetCustomParameter("FFilterOrgType", _appearance.AdvanceFilterOrganSet == 1 ? "3" : "1");
+					_parentFormView.OpenParameter.SetCustomParameter("FFilterOrgType", listAppearance.AdvanceFilterOrganSet == 1 ? "3" : "1");
 				}
 			}
 
@@ -270,11 +270,10 @@ namespace Kingdee.BOS.Mobile.FormPlugIns.ListFilter
 				formParameter.CustomParams.Add("IsMultiSelect", "true");
 				formParameter.CustomParams.Add("FormId", "ORG_Organizations");
 				formParameter.MultiSelect = true;
-				MobileListShowParameter o = formParameter;
-				o.IsLookUp = true;
+				formParameter.IsLookUp = true;
 				// The organization picker offers only the organizations loaded in InitData. If
 				// that list is empty, the text becomes " FORGID in() ".
-				o.ListFilterParameter.Filter = string.Format(" FORGID in({0}) ", string.Join(",", _currAllowedOrganId));
+				formParameter.ListFilterParameter.Filter = string.Format(" FORGID in({0}) ", string.Join(",", _currAllowedOrganId));
 				this.View.ShowForm(formParameter, result =>
 				{
 					object returnData = result.ReturnData;
@@ -315,16 +314,16 @@ namespace Kingdee.BOS.Mobile.FormPlugIns.ListFilter
 			}
 			if (e.CommonFilterModel != null)
 			{
-				string text = "";
+				string useOrgIds = "";
 				// With no organizations chosen, base data lookups fall back to the current
 				// organization. Otherwise the ids are comma-joined, for example 100,200.
 				if (_filterOrganId.Count == 0)
 				{
-					text = View.Context.CurrentOrganizationInfo.ID.ToString();
+					useOrgIds = View.Context.CurrentOrganizationInfo.ID.ToString();
 				}
 				else
 				{
-					text = string.Join(",", _filterOrganId);
+					useOrgIds = string.Join(",", _filterOrganId);
 				}
 				IFilterField filterField = e.CommonFilterModel.GetFilterField(e.Key);
 				if (filterField != null)
@@ -338,7 +337,7 @@ namespace Kingdee.BOS.Mobile.FormPlugIns.ListFilter
 					{
 						ListShowParameter listShowParameter = (ListShowParameter)e.DynamicFormShowParameter;
 						listShowParameter.CustomParams["UseOrgId"] = "0";
-						listShowParameter.CustomParams["MutilListUseOrgId"] = text;
+						listShowParameter.CustomParams["MutilListUseOrgId"] = useOrgIds;
 					}
 				}
 			}
@@ -355,10 +354,10 @@ namespace Kingdee.BOS.Mobile.FormPlugIns.ListFilter
 		/// <param name="isVisible"></param>
 		private void SetVisible(string key, bool isVisible)
 		{
-			JSONObject obj = new JSONObject();
+			JSONObject styleItems = new JSONObject();
 			// An empty display value restores the control's default display; "none" hides it.
-			obj.Put("display", isVisible ? "" : "none");
-			this.View.GetControl(key).SetCustomPropertyValue("styleItems", obj);
+			styleItems.Put("display", isVisible ? "" : "none");
+			this.View.GetControl(key).SetCustomPropertyValue("styleItems", styleItems);
 		}
 
 		/// <summary>
@@ -586,7 +585,7 @@ namespace Kingdee.BOS.Mobile.FormPlugIns.ListFilter
 				filterObject.FilterRows.AddRange(_filterParameter.FilterRows);
 				// The filter string is built from all of the parameter's rows, not only the mobile
 				// rows, and is evaluated at the current time.
-				string filterString = filterObject.GetFilterSQLString(((AbstractDynamicWebFormView)_parentFormView).Context, DateTime.Now);
+				string filterString = filterObject.GetFilterSQLString(_parentFormView.Context, DateTime.Now);
 				_filterParameter.FilterString = filterString;
 			}
 		}
@@ -598,7 +597,7 @@ namespace Kingdee.BOS.Mobile.FormPlugIns.ListFilter
 		private FilterObject CreateFilterObject()
 		{
 			var filterObject = new FilterObject();
-			var context = ((AbstractDynamicWebFormView)_parentFormView).Context;
+			var context = _parentFormView.Context;
 			var srcFormMetaData = this._parentFormView.OpenParameter.SrcBillFormMetaData;
 			filterObject.FilterMetaData = FormMetaDataCache.GetCachedFilterMetaData(context);
 			if (srcFormMetaData == null)

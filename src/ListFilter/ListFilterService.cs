@@ -69,10 +69,10 @@ namespace Kingdee.BOS.Mobile.FormPlugIns.ListFilter
             }
             var index = 0;
             //BOS.Core不是继承可克隆的类，这个属性是直接输出自己的对象，不克隆的话会自定义
-            var srcAppList = (LayoutInfo)Kingdee.BOS.Util.ObjectUtils.CreateCopy(listView.OpenParameter.SrcBillFormMetaData.GetLayoutInfo());
+            var srcLayoutInfo = (LayoutInfo)Kingdee.BOS.Util.ObjectUtils.CreateCopy(listView.OpenParameter.SrcBillFormMetaData.GetLayoutInfo());
             foreach (var item in listMSrcField)
             {
-                var fieldAp = (srcAppList.GetAppearance(item.SrcKey) as FieldAppearance);
+                var fieldAp = (srcLayoutInfo.GetAppearance(item.SrcKey) as FieldAppearance);
                 // Fields that Support rejects, and keys with no field appearance in the layout,
                 // are skipped silently and get no divider either.
                 if (fieldAp != null && Support(fieldAp.Field))
@@ -98,8 +98,7 @@ namespace Kingdee.BOS.Mobile.FormPlugIns.ListFilter
                         // Enum rows use the full divider width rather than the field width,
                         // because the label and the dropdown are laid out as two separate
                         // elements.
-                        var lineWidth = LINE_WIDTH;
-                        listAp = CreateEnumFieldAppearance(fieldAp, string.Empty, lineWidth, FIELD_HEIGHT);
+                        listAp = CreateEnumFieldAppearance(fieldAp, string.Empty, LINE_WIDTH, FIELD_HEIGHT);
                         //设置zIndex
                         listAp[0].ZOrderIndex = index++;
                         listAp[1].ZOrderIndex = index++;
