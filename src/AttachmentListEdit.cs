@@ -264,7 +264,7 @@ namespace Kingdee.BOS.Mobile.FormPlugIns
             //基础资料多组织附件冗余存储
             if (_listsrcform.IsBaseDataTypeControl)
             {
-                var dyn = BusinessDataServiceHelper.LoadSingle(View.Context, _interId, ((IDynamicFormView)_listsrcview).BillBusinessInfo.GetDynamicObjectType());
+                var dyn = BusinessDataServiceHelper.LoadSingle(View.Context, _interId, _listsrcview.BillBusinessInfo.GetDynamicObjectType());
                 // Base data spread across organisations stores its attachments redundantly. This
                 // matches both the record's own ID and its master ID, so attachments made in the
                 // creating organisation show in a using organisation.
@@ -339,7 +339,7 @@ namespace Kingdee.BOS.Mobile.FormPlugIns
             // folder under item.FileName. A file that is missing there is reported as failed, not
             // saved.
             string tempFilePath = HttpContext.Current.Request.PhysicalApplicationPath + KeyConst.TEMPFILEPATH;
-            var formMeta = (FormMetadata)MetaDataServiceHelper.Load(Context, "BOS_Attachment", true);
+            var formMeta = MetaDataServiceHelper.Load(Context, "BOS_Attachment", true);
             var dynObjType = formMeta.BusinessInfo.GetDynamicObjectType();
             int fileStorgaeType = FileServerHelper.GetFileStorgaeType(Context);
 
@@ -832,7 +832,7 @@ namespace Kingdee.BOS.Mobile.FormPlugIns
         private void DownloadFileByRowIndex(int rowIndex)
         {
             // The grid row holds the attachment ID in FId, set by LoadAttachments.
-            DynamicObject dyn = (DynamicObject)View.Model.GetEntityDataObject(View.BillBusinessInfo.GetEntity("FEntityFilesList"), rowIndex);
+            DynamicObject dyn = View.Model.GetEntityDataObject(View.BillBusinessInfo.GetEntity("FEntityFilesList"), rowIndex);
             if (dyn != null)
             {
                 String attID = dyn["FId"].ToString();
@@ -1089,7 +1089,7 @@ namespace Kingdee.BOS.Mobile.FormPlugIns
         {
             if (_delIds != null && _delIds.Count > 0)
             {
-                var formMeta = (FormMetadata)MetaDataServiceHelper.Load(Context, "BOS_Attachment", true);
+                var formMeta = MetaDataServiceHelper.Load(Context, "BOS_Attachment", true);
                 var dynObjType = formMeta.BusinessInfo.GetDynamicObjectType();
                 // Records are deleted from the database first. Stored files are then removed one
                 // by one.

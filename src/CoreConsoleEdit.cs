@@ -281,7 +281,7 @@ namespace Kingdee.BOS.Mobile.FormPlugIns
         {
             // Phone groups are those not flagged as pad; Seq must parse as an integer, otherwise
             // the load throws.
-            var dcs = BusinessDataServiceHelper.Load(Context, "MOB_PublishFuncGroup", null, OQLFilter.CreateHeadEntityFilter("FIsPad <> '1'")) as DynamicObject[];
+            var dcs = BusinessDataServiceHelper.Load(Context, "MOB_PublishFuncGroup", null, OQLFilter.CreateHeadEntityFilter("FIsPad <> '1'"));
             var groups = dcs.Select(p => new PublishFuncGroup
             {
                 Id = p["Id"].ToString(),
@@ -302,7 +302,7 @@ namespace Kingdee.BOS.Mobile.FormPlugIns
             // Single quotes are doubled so a group id cannot break out of the filter literal; a
             // blank id loads every enabled detail.
             var strFilter = string.IsNullOrWhiteSpace(strFuncGroupId) ? "FStatus = '1'" : $"FFuncGroupID='{strFuncGroupId.Replace("'", "''")}' AND FStatus = '1'";
-            var dcs = BusinessDataServiceHelper.Load(Context, "MOB_PublishFuncDetail", null, OQLFilter.CreateHeadEntityFilter(strFilter)) as DynamicObject[];
+            var dcs = BusinessDataServiceHelper.Load(Context, "MOB_PublishFuncDetail", null, OQLFilter.CreateHeadEntityFilter(strFilter));
             var details = new List<PublishFuncDetail>();
             PublishFuncDetail detail;
             foreach (var dc in dcs)

@@ -33,7 +33,7 @@ namespace Kingdee.BOS.Mobile.FormPlugIns
             // Same as the phone query except for the filter, which selects only groups flagged as
             // pad.
             var dcs = BusinessDataServiceHelper.Load(Context, "MOB_PublishFuncGroup",
-                null, OQLFilter.CreateHeadEntityFilter("FIsPad = '1'")) as DynamicObject[];
+                null, OQLFilter.CreateHeadEntityFilter("FIsPad = '1'"));
             var groups = dcs.Select(p => new PublishFuncGroup
             {
                 Id = p["Id"].ToString(),

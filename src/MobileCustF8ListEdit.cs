@@ -237,7 +237,7 @@ namespace Kingdee.BOS.Mobile.FormPlugIns
             // only on save.
             if (StringUtils.EqualsIgnoreCase(e.Field.Key, "FObjectTypeId") || StringUtils.EqualsIgnoreCase(e.Field.Key, "FMobileObjectTypeId"))
             {
-                var dyns = this.Model.GetEntityDataObject(View.BusinessInfo.GetEntity(C_ENTITY_KEY)) as DynamicObjectCollection;
+                var dyns = this.Model.GetEntityDataObject(View.BusinessInfo.GetEntity(C_ENTITY_KEY));
                 FieldRepeatValidate(dyns);
             }
 
@@ -257,7 +257,7 @@ namespace Kingdee.BOS.Mobile.FormPlugIns
         /// </summary>
         private void SaveData()
         {
-            var dyns = this.Model.GetEntityDataObject(View.BusinessInfo.GetEntity(C_ENTITY_KEY)) as DynamicObjectCollection;
+            var dyns = this.Model.GetEntityDataObject(View.BusinessInfo.GetEntity(C_ENTITY_KEY));
 
             //重复性校验一下
             RemoveEmptyRow(dyns);

@@ -319,7 +319,7 @@ namespace Kingdee.BOS.Mobile.FormPlugIns
                 {
                     // An unknown key is skipped before its row is created, and later keys are
                     // still added.
-                    var field = MetaDataServiceHelper.GetFormMetaData(this.Context, BillTypeId).BusinessInfo.GetField(fieldKey) as Field;
+                    var field = MetaDataServiceHelper.GetFormMetaData(this.Context, BillTypeId).BusinessInfo.GetField(fieldKey);
                     if (field == null)
                     {
                         continue;
@@ -519,7 +519,7 @@ namespace Kingdee.BOS.Mobile.FormPlugIns
             {
                 return;
             }
-            var entity = GetDynamicObjects(ENTRYKEY) as DynamicObjectCollection;
+            var entity = GetDynamicObjects(ENTRYKEY);
             if (entity == null || entity.Count <= 0)
             {
                 return;
@@ -543,7 +543,7 @@ namespace Kingdee.BOS.Mobile.FormPlugIns
         /// </summary>
         private void MoveDownFileFieldEntity(int row)
         {
-            var entity = GetDynamicObjects(ENTRYKEY) as DynamicObjectCollection;
+            var entity = GetDynamicObjects(ENTRYKEY);
             if (entity == null || entity.Count <= 0
                         || row >= (entity.Count - 1)) //移到最后不用移
             {
@@ -563,7 +563,7 @@ namespace Kingdee.BOS.Mobile.FormPlugIns
 
         private DynamicObjectCollection GetDynamicObjects(string entityKey)
         {
-            var entity = this.View.BusinessInfo.GetEntity(entityKey) as Entity;
+            var entity = this.View.BusinessInfo.GetEntity(entityKey);
             DynamicObjectCollection collection = this.View.Model.GetEntityDataObject(entity);
             return collection;
         }
