@@ -812,8 +812,6 @@ namespace Kingdee.BOS.Mobile.FormPlugIns
                 downloadResult = "1";
             }
 
-            Dictionary<string, object> dict = new Dictionary<string, object>();
-            dict.Add("FileName", filename);
             var sizeDouble = 0.0;
             double.TryParse(dyn["AttachmentSize"].ToString(), out sizeDouble);
             sizeDouble = sizeDouble * 1024;
@@ -1042,14 +1040,13 @@ namespace Kingdee.BOS.Mobile.FormPlugIns
             }
             else
             {
-                var tmp = (Dictionary<string, object>)tabBarCss;
                 View.GetControl("FIMGADDIMAGECTRLTRIGGER").Visible = false;
                 View.GetControl("FIMGADDFILECTRLTRIGGER").Visible = false;
                 if (!_isCanDelete)
                 {
                     // Save is hidden only when neither upload nor delete is possible, since then
                     // it would have nothing to do.
-                    tmp["FSave"] += "display:none;";
+                    tabBarCss["FSave"] += "display:none;";
                 }
             }
 

@@ -82,11 +82,10 @@ namespace Kingdee.BOS.Mobile.FormPlugIns
         /// Builds the pie chart from exactly five values; a shorter list throws, and any values
         /// past the fifth are ignored.
         /// </summary>
-        private void SetChartData(List<decimal> value)
+        private void SetChartData(List<decimal> values)
         {
             PieChartData singlePieChatData = new PieChartData();
             singlePieChatData.title.show = false;
-            List<decimal> values = value;
             singlePieChatData.legend = new Legend
             {
                 show = true,

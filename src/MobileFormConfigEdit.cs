@@ -407,8 +407,7 @@ namespace Kingdee.BOS.Mobile.FormPlugIns
                 var enumItem = new EnumItem(new DynamicObject(EnumItem.EnumItemType));
                 enumItem.EnumId = "";
                 enumItem.Value = "";
-                LocaleValue caption = new LocaleValue("", base.Context.UserLocale.LCID);
-                enumItem.Caption = caption;
+                enumItem.Caption = new LocaleValue("", base.Context.UserLocale.LCID);
                 items.Add(enumItem);
 
                 fieldEntry.SetComboItems(items);
@@ -424,8 +423,7 @@ namespace Kingdee.BOS.Mobile.FormPlugIns
             var enumItem = new EnumItem(new DynamicObject(EnumItem.EnumItemType));
             enumItem.EnumId = "";
             enumItem.Value = "";
-            LocaleValue caption = new LocaleValue("", base.Context.UserLocale.LCID);
-            enumItem.Caption = caption;
+            enumItem.Caption = new LocaleValue("", base.Context.UserLocale.LCID);
             items.Add(enumItem);
 
             var fieldEntry = this.View.GetControl<ComboFieldEditor>(FENTRYMARKID);
@@ -564,8 +562,7 @@ namespace Kingdee.BOS.Mobile.FormPlugIns
         private DynamicObjectCollection GetDynamicObjects(string entityKey)
         {
             var entity = this.View.BusinessInfo.GetEntity(entityKey);
-            DynamicObjectCollection collection = this.View.Model.GetEntityDataObject(entity);
-            return collection;
+            return this.View.Model.GetEntityDataObject(entity);
         }
         #endregion
     }

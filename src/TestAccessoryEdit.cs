@@ -88,9 +88,6 @@ namespace Kingdee.BOS.Mobile.FormPlugIns
                 foreach (var item in entityList)
                 {
 
-                    var result = item.IsSuccess;
-                    var fileName = item.FileName;
-
                     var oldName = item.OldName;
                     // Each original name is followed by a comma, so the text reads as in
                     // "a.doc,b.doc," followed by the success text.

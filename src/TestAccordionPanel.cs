@@ -94,8 +94,7 @@ namespace Kingdee.BOS.Mobile.FormPlugIns
                     // uppercase or unpadded output would change the signature.
                     builder.AppendFormat("{0:x2}", x);
                 }
-                string signature = builder.ToString();
-                return signature;
+                return builder.ToString();
             }
         }
     }

@@ -22,10 +22,8 @@ namespace Kingdee.BOS.Mobile.FormPlugIns
 			{
 				// Convert.ToBoolean turns a null value into false, so an unset box becomes true
 				// after the press.
-				bool flag = Convert.ToBoolean(base.View.Model.GetValue("FCheckBox"));
-				base.View.Model.SetValue("FCheckBox", !flag);
-				bool flag2 = Convert.ToBoolean(base.View.Model.GetValue("FCheckBox1"));
-				base.View.Model.SetValue("FCheckBox1", !flag2);
+				base.View.Model.SetValue("FCheckBox", !Convert.ToBoolean(base.View.Model.GetValue("FCheckBox")));
+				base.View.Model.SetValue("FCheckBox1", !Convert.ToBoolean(base.View.Model.GetValue("FCheckBox1")));
 			}
 		}
 	}

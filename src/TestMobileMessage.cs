@@ -54,8 +54,7 @@ namespace Kingdee.BOS.Mobile.FormPlugIns
         /// </summary>
         public override void AfterGetMessage(JSONArray messages)
         {
-            string num = messages.Count().ToString();
-            Model.SetValue("FText_show", num);
+            Model.SetValue("FText_show", messages.Count().ToString());
             // The view is refreshed explicitly so the new count reaches the mobile page.
             View.UpdateView();
         }
