@@ -74,22 +74,22 @@ namespace Kingdee.BOS.Mobile.FormPlugIns
         public override void ChartFieldClick(ChartFieldClickEventArgs e)
         {
 
-            JSONObject obj = e.Value as JSONObject;
-            if (obj != null)
+            JSONObject clickInfo = e.Value as JSONObject;
+            if (clickInfo != null)
             {
                 // -1 when no dataIndex is sent, which skips the update.
-                int data = obj.GetValue<int>("dataIndex", -1);
-                if (data >= 0)
+                int dataIndex = clickInfo.GetValue<int>("dataIndex", -1);
+                if (dataIndex >= 0)
                 {
                     // One decimal place, so 19233.8 shows as ￥19233.8 and 568822 as ￥568822.0; the
                     // same text fills three fields.
-                    string format = string.Format("￥{0:f1}", salesOrdersArray[data]);
-                    this.Model.DataObject["SalesOrders"] = format;
-                    this.Model.DataObject["SelectSum"] = format;
-                    this.Model.DataObject["AmountReceivable"] = format;
-                    this.Model.DataObject["SelectedTitle"] = string.Format("{0}销售跟踪", obj.GetValue<string>("dataName", ""));
+                    string amountText = string.Format("￥{0:f1}", salesOrdersArray[dataIndex]);
+                    this.Model.DataObject["SalesOrders"] = amountText;
+                    this.Model.DataObject["SelectSum"] = amountText;
+                    this.Model.DataObject["AmountReceivable"] = amountText;
+                    this.Model.DataObject["SelectedTitle"] = string.Format("{0}销售跟踪", clickInfo.GetValue<string>("dataName", ""));
                     // No decimals, so 90 shows as 90%.
-                    this.Model.DataObject["DeliveryRate"] = string.Format("{0:f0}%", deliveryRateArray[data]);
+                    this.Model.DataObject["DeliveryRate"] = string.Format("{0:f0}%", deliveryRateArray[dataIndex]);
                     this.View.UpdateView("FSalesOrders");
                     this.View.UpdateView("FSelectSum");
                     this.View.UpdateView("FAmountReceivable");

@@ -38,10 +38,10 @@ namespace Kingdee.BOS.Mobile.FormPlugIns
 
             // Each list holds four values, one per x-axis label (four months), in order: cost,
             // revenue, target.
-            List<decimal> year1 = new List<decimal> { 1600, 3800, 900, 2000 };
-            List<decimal> year2 = new List<decimal> { 6000, 8000, 4500, 7000 };
-            List<decimal> year3 = new List<decimal> { 7200, 9800, 8500, 10600 };
-            SetChartData(year1, year2, year3);
+            List<decimal> monthCost = new List<decimal> { 1600, 3800, 900, 2000 };
+            List<decimal> monthRevenue = new List<decimal> { 6000, 8000, 4500, 7000 };
+            List<decimal> monthTarget = new List<decimal> { 7200, 9800, 8500, 10600 };
+            SetChartData(monthCost, monthRevenue, monthTarget);
 
             //设置默认按钮
             View.GetControl("FBtnMonth").SetCustomPropertyValue("forecolor", "255,255,255");
@@ -94,22 +94,22 @@ namespace Kingdee.BOS.Mobile.FormPlugIns
             switch (e.Key)
             {
                 case "FBTNMONTH":
-                    List<decimal> year1 = new List<decimal> { 1600, 3800, 900, 2000 };
-                    List<decimal> year2 = new List<decimal> { 6000, 8000, 4500, 7000 };
-                    List<decimal> year3 = new List<decimal> { 7200, 9800, 8500, 10600 };
-                    SetChartData(year1, year2, year3);
+                    List<decimal> monthCost = new List<decimal> { 1600, 3800, 900, 2000 };
+                    List<decimal> monthRevenue = new List<decimal> { 6000, 8000, 4500, 7000 };
+                    List<decimal> monthTarget = new List<decimal> { 7200, 9800, 8500, 10600 };
+                    SetChartData(monthCost, monthRevenue, monthTarget);
                     break;
                 case "FBTNQUARTER":
-                    List<decimal> year10 = new List<decimal> { 2000, 4200, 1400, 1600 };
-                    List<decimal> year20 = new List<decimal> { 8000, 7200, 6000, 4600 };
-                    List<decimal> year30 = new List<decimal> { 10000, 7200, 9000, 8200 };
-                    SetChartData(year10, year20, year30);
+                    List<decimal> quarterCost = new List<decimal> { 2000, 4200, 1400, 1600 };
+                    List<decimal> quarterRevenue = new List<decimal> { 8000, 7200, 6000, 4600 };
+                    List<decimal> quarterTarget = new List<decimal> { 10000, 7200, 9000, 8200 };
+                    SetChartData(quarterCost, quarterRevenue, quarterTarget);
                     break;
                 case "FBTNYEAR":
-                    List<decimal> year100 = new List<decimal> { 1800, 3200, 2300, 4600 };
-                    List<decimal> year200 = new List<decimal> { 7000, 5800, 8200, 6500 };
-                    List<decimal> year300 = new List<decimal> { 8500, 11000, 7200, 9400 };
-                    SetChartData(year100, year200, year300);
+                    List<decimal> yearCost = new List<decimal> { 1800, 3200, 2300, 4600 };
+                    List<decimal> yearRevenue = new List<decimal> { 7000, 5800, 8200, 6500 };
+                    List<decimal> yearTarget = new List<decimal> { 8500, 11000, 7200, 9400 };
+                    SetChartData(yearCost, yearRevenue, yearTarget);
                     break;
 
 

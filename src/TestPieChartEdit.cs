@@ -17,14 +17,14 @@ namespace Kingdee.BOS.Mobile.FormPlugIns
             PieChartData pieChartData = new PieChartData();
             pieChartData.title.show = false;
             // The legend reuses these names, so each slice name must match a legend entry exactly.
-            List<string> list = new List<string> { "电商客户", "商超客户", "品牌客户", "其他客户", "品牌客户2" };
-            List<decimal> list2 = new List<decimal> { 32m, 22m, 28m, 18m, 15m };
+            List<string> categories = new List<string> { "电商客户", "商超客户", "品牌客户", "其他客户", "品牌客户2" };
+            List<decimal> values = new List<decimal> { 32m, 22m, 28m, 18m, 15m };
             Legend legend = new Legend();
             legend.show = true;
             legend.orient = "horizontal";
             legend.x = "center";
             legend.y = "bottom";
-            legend.data = list;
+            legend.data = categories;
             pieChartData.legend = legend;
             PieChartSeries pieChartSeries = new PieChartSeries();
             // The bound of 5 must match the length of both lists; adding a sixth name without a
@@ -32,8 +32,8 @@ namespace Kingdee.BOS.Mobile.FormPlugIns
             for (int i = 0; i < 5; i++)
             {
                 PieChartSeriesItem pieChartSeriesItem = new PieChartSeriesItem();
-                pieChartSeriesItem.value = list2[i];
-                pieChartSeriesItem.name = list[i];
+                pieChartSeriesItem.value = values[i];
+                pieChartSeriesItem.name = categories[i];
                 pieChartSeries.data.Add(pieChartSeriesItem);
             }
             pieChartData.series.Add(pieChartSeries);

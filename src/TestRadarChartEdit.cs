@@ -28,14 +28,14 @@ namespace Kingdee.BOS.Mobile.FormPlugIns
             radarChartData.legend.data = new List<string> { "预算分配（Allocated Budget）", "实际开销（Actual Spending）" };
             // Each indicator pairs a name with the axis maximum at the same index, so both arrays
             // must stay the same length.
-            string[] source = new string[] { "销售（sales）", "管理（Administration）", "信息技术（Information Techology）", "客服（Customer Support）", "研发（Development）", "市场（Marketing）" };
-            int[] source2 = new int[] { 6000, 16000, 30000, 38000, 52000, 25000 };
+            string[] indicatorNames = new string[] { "销售（sales）", "管理（Administration）", "信息技术（Information Techology）", "客服（Customer Support）", "研发（Development）", "市场（Marketing）" };
+            int[] indicatorMaxes = new int[] { 6000, 16000, 30000, 38000, 52000, 25000 };
             PolarItem polarItem = new PolarItem();
-            for (int i = 0; i < source.Length; i++)
+            for (int i = 0; i < indicatorNames.Length; i++)
             {
                 IndicatorItem indicatorItem = new IndicatorItem();
-                indicatorItem.text = source[i];
-                indicatorItem.max = source2[i];
+                indicatorItem.text = indicatorNames[i];
+                indicatorItem.max = indicatorMaxes[i];
                 polarItem.indicator.Add(indicatorItem);
             }
             radarChartData.polar.Add(polarItem);
