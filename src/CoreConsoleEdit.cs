@@ -342,23 +342,23 @@ namespace Kingdee.BOS.Mobile.FormPlugIns
             // id, which CorePadConsoleEdit supplies.
             var roleActions = MobileServiceHelper.GetAllowObjectPermissionActions(this.Context, this.MetroFormId == "MOB_CorePadMetroConsole");
 
-            HashSet<string> hsFiler = new HashSet<string>();
+            HashSet<string> permissionKeys = new HashSet<string>();
             foreach (var item in roleActions)
             {
                 // Key is object id plus trimmed permission item id, matched against ObjectTypeId +
                 // PermissionItemId below; for example "BD_X" and "101" give "BD_X101".
-                hsFiler.Add($"{item.Id}{item.InvName.Trim()}");
+                permissionKeys.Add($"{item.Id}{item.InvName.Trim()}");
             }
 
             // "**" is added whenever any permission exists; no detail matches it unless both of
             // its ids equal "*".
-            if (hsFiler.Count > 0)
-                hsFiler.Add($"**");//超级管理权限
+            if (permissionKeys.Count > 0)
+                permissionKeys.Add($"**");//超级管理权限
 
             // Details with no permission item are always visible.
             return details
                 .Where(w => string.IsNullOrWhiteSpace(w.PermissionItemId)
-                || hsFiler.Contains($"{w.ObjectTypeId}{w.PermissionItemId}"))
+                || permissionKeys.Contains($"{w.ObjectTypeId}{w.PermissionItemId}"))
                 .ToList();
         }
         #endregion

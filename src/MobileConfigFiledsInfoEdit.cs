@@ -69,12 +69,12 @@ namespace Kingdee.BOS.Mobile.FormPlugIns
         {
             // Bar keys compare upper-cased; OK returns the ticked rows, EXIT just closes, others
             // are ignored.
-            string upperInvariant = e.BarItemKey.ToUpperInvariant();
-            if (upperInvariant != null)
+            string barItemKey = e.BarItemKey.ToUpperInvariant();
+            if (barItemKey != null)
             {
-                if (!(upperInvariant == "TBBUTTON_OK"))
+                if (!(barItemKey == "TBBUTTON_OK"))
                 {
-                    if (!(upperInvariant == "TBBUTTON_EXIT"))
+                    if (!(barItemKey == "TBBUTTON_EXIT"))
                     {
                         return;
                     }
@@ -106,9 +106,9 @@ namespace Kingdee.BOS.Mobile.FormPlugIns
             // Existing rows are cleared first so a refill does not append duplicates.
             this.View.Model.DeleteEntryData("FFieldInfo");
             IList<Entity> entrys = this.businessInfo.Entrys;
-            // num is the next row index and grows only for rows actually added, so skipped proxy
+            // rowIndex is the next row index and grows only for rows actually added, so skipped proxy
             // fields leave no gaps.
-            int num = 0;
+            int rowIndex = 0;
             for (int i = 0; i < entrys.Count; i++)
             {
                 // Header fields are always listed, detail fields only for the section matching
@@ -126,12 +126,12 @@ namespace Kingdee.BOS.Mobile.FormPlugIns
                                 continue;
                             }
 
-                            this.View.Model.CreateNewEntryRow(entity, num);
-                            this.View.Model.SetValue("FIsSelect", false, num);
-                            this.View.Model.SetValue("FLocal", field.Entity.Name.ToString(), num);
-                            this.View.Model.SetValue("FFieldKey", field.Key, num);
-                            this.View.Model.SetValue("FFieldName", field.Name.ToString(), num);
-                            num++;
+                            this.View.Model.CreateNewEntryRow(entity, rowIndex);
+                            this.View.Model.SetValue("FIsSelect", false, rowIndex);
+                            this.View.Model.SetValue("FLocal", field.Entity.Name.ToString(), rowIndex);
+                            this.View.Model.SetValue("FFieldKey", field.Key, rowIndex);
+                            this.View.Model.SetValue("FFieldName", field.Name.ToString(), rowIndex);
+                            rowIndex++;
                         }
                     }
                 }

@@ -350,28 +350,28 @@ namespace Kingdee.BOS.Mobile.FormPlugIns
         /// </summary>
         private int GetDataTypeByFieldType(int fieldType)
         {
-            int DataType = 0;
+            int dataType = 0;
 
             switch (fieldType)
             {
                 case (int)Common.Entity.FieldType.Integer:
-                    DataType = (int)FieldDataType.Integer;
+                    dataType = (int)FieldDataType.Integer;
                     break;
                 case (int)Common.Entity.FieldType.DateTime:
-                    DataType = (int)FieldDataType.DateTime;
+                    dataType = (int)FieldDataType.DateTime;
                     break;
                 case (int)Common.Entity.FieldType.Decimal:
-                    DataType = (int)FieldDataType.Number;
+                    dataType = (int)FieldDataType.Number;
                     break;
                 case (int)Common.Entity.FieldType.BaseData:
-                    DataType = (int)FieldDataType.BaseData;
+                    dataType = (int)FieldDataType.BaseData;
                     break;
                 default:
-                    DataType = (int)FieldDataType.String;
+                    dataType = (int)FieldDataType.String;
                     break;
             }
 
-            return DataType;
+            return dataType;
         }
 
         /// <summary>
@@ -437,7 +437,7 @@ namespace Kingdee.BOS.Mobile.FormPlugIns
         /// Same list as BuildEntryCombo(), but it restores the given saved key rather than picking
         /// the first item, and it sets no blank fallback when the list is empty.
         /// </summary>
-        private void BuildEntryCombo(string dfaultValue)
+        private void BuildEntryCombo(string defaultValue)
         {
             List<EnumItem> items = new List<EnumItem>();
             var entitys = MetaDataServiceHelper.GetFormMetaData(this.Context, BillTypeId).BusinessInfo.Entrys;
@@ -456,7 +456,7 @@ namespace Kingdee.BOS.Mobile.FormPlugIns
             fieldEntry.SetComboItems(items);
             //由于动态表单的数据切换显示，这里就不再调用重新加载单据体数据避免原来配置的字段被自动清空
             //防止bug23959035
-            this.View.Model.SetValue(FENTRYMARKID, dfaultValue);
+            this.View.Model.SetValue(FENTRYMARKID, defaultValue);
         }
 
         /// <summary>
@@ -467,17 +467,17 @@ namespace Kingdee.BOS.Mobile.FormPlugIns
         /// </summary>
         private void DeleteEntryFieldData()
         {
-            var FEntity = this.View.Model.GetEntryRowCount(ENTRYKEY);
+            var rowCount = this.View.Model.GetEntryRowCount(ENTRYKEY);
             int i = 0;
             bool isHead = false;
 
-            while (i < FEntity)
+            while (i < rowCount)
             {
                 isHead = Convert.ToBoolean(this.View.Model.GetValue(FISHEADFIELD, i));
                 if (!isHead)
                 {
                     this.View.Model.DeleteEntryRow(ENTRYKEY, i);
-                    FEntity--;
+                    rowCount--;
                 }
                 else
                 {
