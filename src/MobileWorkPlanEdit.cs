@@ -29,11 +29,11 @@ namespace Kingdee.BOS.Mobile.FormPlugIns
         /// </summary>
         private void SavePlan()
         {
-            var beginData = this.View.Model.GetValue("FBeginDate");
+            var beginDate = this.View.Model.GetValue("FBeginDate");
             var endDate = this.View.Model.GetValue("FEndDate");
             var content = this.View.Model.GetValue("FContent");
             // A null value is logged as "isnull" so an empty field stays visible in the debug log.
-            Logger.Debug("DemoMobilePlugIn", message: $"beginData:{(beginData == null ? "isnull" : beginData.ToString())}");
+            Logger.Debug("DemoMobilePlugIn", message: $"beginData:{(beginDate == null ? "isnull" : beginDate.ToString())}");
             Logger.Debug("DemoMobilePlugIn", message: $"endDate:{(endDate == null ? "isnull" : endDate.ToString())}");
             Logger.Debug("DemoMobilePlugIn", message: $"content:{(content == null ? "isnull" : content.ToString())}");
         }

@@ -41,11 +41,11 @@ namespace Kingdee.BOS.Mobile.FormPlugIns
             string filter = "FUserId=" + Context.UserId + " and FSignInTime >= {TS'" + _signInTime.ToString("yyyy-MM-dd", DateTimeFormatInfo.InvariantInfo)
                        + "'} and FSignInTime < {TS'" + _signInTime.AddDays(1).ToString("yyyy-MM-dd", DateTimeFormatInfo.InvariantInfo) + "'}";
 
-            OQLFilter filter1 = new OQLFilter();
-            filter1.Add(new OQLFilterHeadEntityItem { EntityKey = "FBillHead", FilterString = filter });
+            OQLFilter oqlFilter = new OQLFilter();
+            oqlFilter.Add(new OQLFilterHeadEntityItem { EntityKey = "FBillHead", FilterString = filter });
             // Newest first, so the entry list shows the latest check-in at the top, matching the
             // row-0 inserts made after a new check-in.
-            signInInfos = BusinessDataServiceHelper.Load(this.Context, "MOB_SignInInfo", null, filter1).OrderByDescending(t => Convert.ToDateTime(t["SignInTime"])).ToList();
+            signInInfos = BusinessDataServiceHelper.Load(this.Context, "MOB_SignInInfo", null, oqlFilter).OrderByDescending(t => Convert.ToDateTime(t["SignInTime"])).ToList();
             // BeginIniti/EndIniti wrap the batch of row creates and SetValue calls; the views are
             // refreshed once afterwards with UpdateView.
             this.Model.BeginIniti();
@@ -54,13 +54,13 @@ namespace Kingdee.BOS.Mobile.FormPlugIns
             {
                 // The index is read before the row is created, so it is the index of the new row:
                 // 0 for the first record, 1 for the second, and so on.
-                int inderx = this.Model.GetEntryRowCount("FSignInList");
+                int rowIndex = this.Model.GetEntryRowCount("FSignInList");
                 this.Model.CreateNewEntryRow("FSignInList");
                 var date = Convert.ToDateTime(item["SignInTime"]);
                 var time = date.ToShortTimeString();
-                this.Model.SetValue("FSignInTime", time, inderx);
+                this.Model.SetValue("FSignInTime", time, rowIndex);
                 var address = Convert.ToString(item["Address"]);
-                this.Model.SetValue("FAddress", address, inderx);
+                this.Model.SetValue("FAddress", address, rowIndex);
                 // _signInNumber starts equal to the loaded count, so later check-ins can add to it
                 // without reloading.
                 this._signInNumber++;

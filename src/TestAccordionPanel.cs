@@ -47,17 +47,17 @@ namespace Kingdee.BOS.Mobile.FormPlugIns
                 int lcid = 2052;
                 // Timestamp is in whole seconds, not milliseconds. The same value is put in the
                 // URL and in the signed data, so they must never be computed separately.
-                long timespan = Kingdee.BOS.Util.DateTimeFormatUtils.CurrentTimeMillis() / 1000;
+                long timestamp = Kingdee.BOS.Util.DateTimeFormatUtils.CurrentTimeMillis() / 1000;
                 // The secret is hashed but never placed in the URL; only the resulting signature
                 // travels.
-                string[] arr = new string[] { acctid, username, appid, appsecret, timespan.ToString() };
+                string[] arr = new string[] { acctid, username, appid, appsecret, timestamp.ToString() };
                 string signature = GetSignature(arr);
                 #endregion
                 string formid = "Mob_WfTodoList";
                 string formtype = "mobilelist";
                 // Query values are URL-encoded, so characters such as & or # in the user name keep
                 // the link whole.
-                string url = string.Format("http://203.0.113.17/k3cloud/mobile/k3cloudForPhone.html?acctid={0}&username={1}&appid={2}&sign={3}&timestamp={4}&lcid={5}&formid={6}&formtype={7}", Uri.EscapeDataString(acctid), Uri.EscapeDataString(username), Uri.EscapeDataString(appid), signature, timespan, lcid, formid, formtype);
+                string url = string.Format("http://203.0.113.17/k3cloud/mobile/k3cloudForPhone.html?acctid={0}&username={1}&appid={2}&sign={3}&timestamp={4}&lcid={5}&formid={6}&formtype={7}", Uri.EscapeDataString(acctid), Uri.EscapeDataString(username), Uri.EscapeDataString(appid), signature, timestamp, lcid, formid, formtype);
                 View.GetControl("FUrl").SetValue(url);
                 View.UpdateView("FUrl");
 
@@ -66,7 +66,7 @@ namespace Kingdee.BOS.Mobile.FormPlugIns
                 string pkid = "5cab1a32b049d5";
                 // The second link reuses the signature and timestamp, which is valid because
                 // neither formid nor pkid is part of the signed data.
-                url = string.Format("http://203.0.113.17/k3cloud/mobile/k3cloudForPhone.html?acctid={0}&username={1}&appid={2}&sign={3}&timestamp={4}&lcid={5}&formid={6}&formtype={7}&pkid={8}", Uri.EscapeDataString(acctid), Uri.EscapeDataString(username), Uri.EscapeDataString(appid), signature, timespan, lcid, formid, formtype, pkid);
+                url = string.Format("http://203.0.113.17/k3cloud/mobile/k3cloudForPhone.html?acctid={0}&username={1}&appid={2}&sign={3}&timestamp={4}&lcid={5}&formid={6}&formtype={7}&pkid={8}", Uri.EscapeDataString(acctid), Uri.EscapeDataString(username), Uri.EscapeDataString(appid), signature, timestamp, lcid, formid, formtype, pkid);
                 View.GetControl("F_kd_Url").SetValue(url);
                 View.UpdateView("F_kd_Url");
             }
@@ -82,11 +82,11 @@ namespace Kingdee.BOS.Mobile.FormPlugIns
             //排序
             Array.Sort(arr, StringComparer.Ordinal);
             //拼接字符串
-            string newarr = string.Join("", arr);
+            string joined = string.Join("", arr);
             //获取签名
             using (System.Security.Cryptography.SHA256 hash = System.Security.Cryptography.SHA256.Create())
             {
-                byte[] hashArray = hash.ComputeHash(Encoding.UTF8.GetBytes(newarr));
+                byte[] hashArray = hash.ComputeHash(Encoding.UTF8.GetBytes(joined));
                 StringBuilder builder = new StringBuilder();
                 foreach (byte x in hashArray)
                 {

@@ -57,10 +57,10 @@ namespace Kingdee.BOS.Mobile.FormPlugIns
                     {
                         // Takes the first process instance in the table; with no rows nothing is
                         // shown.
-                        var val = DBServiceHelper.ExecuteDynamicObject(Context, "select FPROCINSTID from t_wf_pibimap");
-                        if (val.Count > 0)
+                        var procInstRows = DBServiceHelper.ExecuteDynamicObject(Context, "select FPROCINSTID from t_wf_pibimap");
+                        if (procInstRows.Count > 0)
                         {
-                            string procinstId = val[0]["FPROCINSTID"].ToString();
+                            string procinstId = procInstRows[0]["FPROCINSTID"].ToString();
                             var title = ResManager.LoadKDString("审批路线测试", "0021004030025488", SubSystemType.MOBILE);
                             View.ShowWorkflowRouterPath(procinstId, title);
                         }

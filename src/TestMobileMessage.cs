@@ -24,11 +24,11 @@ namespace Kingdee.BOS.Mobile.FormPlugIns
                 JSONObject jsonObject = new JSONObject();
                 // GetValue returns object, so the cast below assumes the field holds a string
                 // whenever it is non-null.
-                var num = Model.GetValue("FText_NUmber");
+                var phoneNumber = Model.GetValue("FText_NUmber");
 
-                if (num != null) 
+                if (phoneNumber != null) 
                 {
-                    jsonObject.Put("phoneNumber", (string)num);
+                    jsonObject.Put("phoneNumber", (string)phoneNumber);
                 }
                 else 
                 {

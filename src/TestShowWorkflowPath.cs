@@ -14,12 +14,12 @@ namespace Kingdee.BOS.Mobile.FormPlugIns
         {
             // Only the first process instance returned is shown, and the query has no ordering, so
             // which one is picked is not fixed; with no rows nothing opens.
-            DynamicObjectCollection Dycoll = DBServiceHelper.ExecuteDynamicObject(this.Context, "select FPROCINSTID from t_wf_pibimap");
-            if (Dycoll.Count > 0)
+            DynamicObjectCollection procInstRows = DBServiceHelper.ExecuteDynamicObject(this.Context, "select FPROCINSTID from t_wf_pibimap");
+            if (procInstRows.Count > 0)
             {
                 //默认
                 string Id = "3f938e5d-648a-4262-9ead-1304593bbeb3";
-                Id = Dycoll[0]["FPROCINSTID"].ToString();
+                Id = procInstRows[0]["FPROCINSTID"].ToString();
                 // The title is looked up through the resource key so it can be localised.
                 string title = Resource.ResManager.LoadKDString("审批路线测试", "0021004030025488", SubSystemType.FAP, new object[0]);
 
