@@ -542,10 +542,10 @@ namespace Kingdee.BOS.Mobile.FormPlugIns
             UpDownloadService upDownloadService = new UpDownloadService();
 
             int beginIndex = 0;
-            int lstLength = 0;
+            int chunkLength = 0;
             string fileId = null;
 
-            byte[] lst = null;
+            byte[] chunk = null;
 
             // The file is sent in chunks of at most 3 MB. For example, 7 MB goes as 3, 3 and 1 MB,
             // with Last true only on the final chunk. An empty buffer sends nothing and returns
@@ -554,12 +554,12 @@ namespace Kingdee.BOS.Mobile.FormPlugIns
             {
                 // 大于3M则分片传输
                 int maxLength = 3 * 1024 * 1024;
-                lstLength = dataBuff.Length - beginIndex >= maxLength ? maxLength : dataBuff.Length - beginIndex;
-                lst = new byte[lstLength];
-                Array.Copy(dataBuff, beginIndex, lst, 0, lstLength);
-                beginIndex += lstLength;
+                chunkLength = dataBuff.Length - beginIndex >= maxLength ? maxLength : dataBuff.Length - beginIndex;
+                chunk = new byte[chunkLength];
+                Array.Copy(dataBuff, beginIndex, chunk, 0, chunkLength);
+                beginIndex += chunkLength;
 
-                using (Stream stream = new MemoryStream(lst))
+                using (Stream stream = new MemoryStream(chunk))
                 {
                     TFileInfo fileinfo = new TFileInfo()
                     {
@@ -716,8 +716,8 @@ namespace Kingdee.BOS.Mobile.FormPlugIns
                 _fileCount = otherFiles.Count;
                 // Each list row is given 54 units of height, plus 1; for example, three files give
                 // 163.
-                int nHeigth = otherFiles.Count * 54 + 1;
-                View.GetControl("FEntityFilesList").SetCustomPropertyValue("height", nHeigth);
+                int listHeight = otherFiles.Count * 54 + 1;
+                View.GetControl("FEntityFilesList").SetCustomPropertyValue("height", listHeight);
                 AccessoryData accessoryData = new AccessoryData { FormId = _formId, BillId = _interId, Data = otherFiles };
                 View.GetControl("FAttAddFileCtrl").SetValue(accessoryData.ToJsonString());
 
@@ -822,9 +822,9 @@ namespace Kingdee.BOS.Mobile.FormPlugIns
             // escaped again, so Base64 characters such as '+' and '/' survive the query string.
             realFileName = Uri.EscapeDataString(realFileName.GetUtf8Bytes().ToBase64());
 
-            string attprifix = "../xmobile/XMobileAttachmentHandler.ashx?method=getfile&attname=" + realFileName + "&attAliasName=" + attName + "&attSize=" + sizeDouble + "&attExist=" + downloadResult;
+            string downloadUrl = "../xmobile/XMobileAttachmentHandler.ashx?method=getfile&attname=" + realFileName + "&attAliasName=" + attName + "&attSize=" + sizeDouble + "&attExist=" + downloadResult;
 
-            View.DownLoadFile(attprifix, dyn["ExtName"].ToString());
+            View.DownLoadFile(downloadUrl, dyn["ExtName"].ToString());
         }
 
         private void DownloadFileByRowIndex(int rowIndex)
@@ -876,13 +876,13 @@ namespace Kingdee.BOS.Mobile.FormPlugIns
                 }
 
                 // 从本地文件系统读取字节数组
-                byte[] temp;
+                byte[] thumbnailBytes;
                 using (FileStream fs = new FileStream(thumbnailFilePath,
                     FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
                 {
                     using (BinaryReader br = new BinaryReader(fs))
                     {
-                        temp = br.ReadBytes(Convert.ToInt32(fs.Length));
+                        thumbnailBytes = br.ReadBytes(Convert.ToInt32(fs.Length));
                     }
                 }
 
@@ -890,7 +890,7 @@ namespace Kingdee.BOS.Mobile.FormPlugIns
                 NailFileInfo nailInfo = new NailFileInfo()
                 {
                     ThumbnailId = Guid.NewGuid().ToString(),
-                    ThumbnailContent = temp,
+                    ThumbnailContent = thumbnailBytes,
                     MasterWidth = masterWidth,
                     MasterHeight = masterHeight,
                     ThumbnailSizeArg = thumbnailSizeArg
