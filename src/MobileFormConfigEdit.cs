@@ -120,12 +120,12 @@ namespace Kingdee.BOS.Mobile.FormPlugIns
         {
             get
             {
-                DynamicObject obj = this.View.Model.GetValue(FBILL) as DynamicObject;
-                if (obj == null)
+                DynamicObject billType = this.View.Model.GetValue(FBILL) as DynamicObject;
+                if (billType == null)
                 {
                     return string.Empty;
                 }
-                return obj["Id"].ToString();
+                return billType["Id"].ToString();
             }
         }
 

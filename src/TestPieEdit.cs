@@ -30,8 +30,8 @@ namespace Kingdee.BOS.Mobile.FormPlugIns
         private void BindChart()
         {
             // Only the first stored record is charted; when none exists the chart is left empty.
-            var list = BusinessDataServiceHelper.Load(View.Context, "Test_MOB_ChartData");
-            var dy = list.FirstOrDefault();
+            var records = BusinessDataServiceHelper.Load(View.Context, "Test_MOB_ChartData");
+            var dy = records.FirstOrDefault();
             if (dy == null)
             {
                 return;

@@ -31,8 +31,8 @@ namespace Kingdee.BOS.Mobile.FormPlugIns
         {
             // Only the first stored record is used; with no record the method returns and the
             // chart stays unbound.
-            var list = BusinessDataServiceHelper.Load(View.Context, "Test_MOB_ChartData");
-            var dy = list.FirstOrDefault();
+            var records = BusinessDataServiceHelper.Load(View.Context, "Test_MOB_ChartData");
+            var dy = records.FirstOrDefault();
             if (dy == null)
             {
                 return;

@@ -23,8 +23,8 @@ namespace Kingdee.BOS.Mobile.FormPlugIns
         private void BindChart()
         {
             // Only the first record is charted; with none the method returns early.
-            var list = BusinessDataServiceHelper.Load(View.Context, "Test_MOB_ChartData");
-            var dy = list.FirstOrDefault();
+            var records = BusinessDataServiceHelper.Load(View.Context, "Test_MOB_ChartData");
+            var dy = records.FirstOrDefault();
             if (dy == null)
             {
                 return;
