@@ -281,7 +281,7 @@ namespace Kingdee.BOS.Mobile.FormPlugIns
         {
             // Phone groups are those not flagged as pad; Seq must parse as an integer, otherwise
             // the load throws.
-            var dcs = BusinessDataServiceHelper.Load(Context, "MOB_PublishFuncGroup", null, OQLFilter.CreateHeadEntityFilter("FIsPad <> '1'")) as DynamicObject[];
+            var dcs = BusinessDataServiceHelper.Load(Context, "MOB_PublishFuncGroup", null, OQLFilter.CreateHeadEntityFilter("FIsPad <> '1'"));
             var groups = dcs.Select(p => new PublishFuncGroup
             {
                 Id = p["Id"].ToString(),
@@ -302,7 +302,7 @@ namespace Kingdee.BOS.Mobile.FormPlugIns
             // Single quotes are doubled so a group id cannot break out of the filter literal; a
             // blank id loads every enabled detail.
             var strFilter = string.IsNullOrWhiteSpace(strFuncGroupId) ? "FStatus = '1'" : $"FFuncGroupID='{strFuncGroupId.Replace("'", "''")}' AND FStatus = '1'";
-            var dcs = BusinessDataServiceHelper.Load(Context, "MOB_PublishFuncDetail", null, OQLFilter.CreateHeadEntityFilter(strFilter)) as DynamicObject[];
+            var dcs = BusinessDataServiceHelper.Load(Context, "MOB_PublishFuncDetail", null, OQLFilter.CreateHeadEntityFilter(strFilter));
             var details = new List<PublishFuncDetail>();
             PublishFuncDetail detail;
             foreach (var dc in dcs)
@@ -342,23 +342,23 @@ namespace Kingdee.BOS.Mobile.FormPlugIns
             // id, which CorePadConsoleEdit supplies.
             var roleActions = MobileServiceHelper.GetAllowObjectPermissionActions(this.Context, this.MetroFormId == "MOB_CorePadMetroConsole");
 
-            HashSet<string> hsFiler = new HashSet<string>();
+            HashSet<string> permissionKeys = new HashSet<string>();
             foreach (var item in roleActions)
             {
                 // Key is object id plus trimmed permission item id, matched against ObjectTypeId +
                 // PermissionItemId below; for example "BD_X" and "101" give "BD_X101".
-                hsFiler.Add($"{item.Id}{item.InvName.Trim()}");
+                permissionKeys.Add($"{item.Id}{item.InvName.Trim()}");
             }
 
             // "**" is added whenever any permission exists; no detail matches it unless both of
             // its ids equal "*".
-            if (hsFiler.Count > 0)
-                hsFiler.Add($"**");//超级管理权限
+            if (permissionKeys.Count > 0)
+                permissionKeys.Add($"**");//超级管理权限
 
             // Details with no permission item are always visible.
             return details
                 .Where(w => string.IsNullOrWhiteSpace(w.PermissionItemId)
-                || hsFiler.Contains($"{w.ObjectTypeId}{w.PermissionItemId}"))
+                || permissionKeys.Contains($"{w.ObjectTypeId}{w.PermissionItemId}"))
                 .ToList();
         }
         #endregion
