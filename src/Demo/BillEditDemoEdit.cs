@@ -52,9 +52,9 @@ namespace Kingdee.BOS.Mobile.FormPlugIns.Demo
         private void DelRow(int row)
         {
             var entity = ((MobileProxyEntryEntity)this.View.BusinessInfo.GetEntity("FMobileProxyEntryEntity")).SourceEntryEntity;
-            var c = View.BillModel.GetEntryRowCount(entity.Key);
+            var rowCount = View.BillModel.GetEntryRowCount(entity.Key);
             // Guards against deleting from an empty entry.
-            if (c == 0) { return; }
+            if (rowCount == 0) { return; }
             View.BillModel.DeleteEntryRow(entity.Key, row);
 
             View.BillView.UpdateView(entity.Key);

@@ -39,17 +39,17 @@ namespace Kingdee.BOS.Mobile.FormPlugIns.Demo
         }
         private void OpenUrlWindow()
         {
-            var strContent = new JSONArray();
-            var strInfo = new JSONObject();
+            var actionArgs = new JSONArray();
+            var urlArgs = new JSONObject();
             string strUrl = KDConfiguration.Current.KingdeeUrl;
             // The last character of the configured URL is dropped because the address must not end
             // with a slash; this assumes the setting always ends with one.
             strUrl = strUrl.Substring(0, strUrl.Length - 1);
-            strInfo.Put("url", strUrl);//在线用户需配置域名列表 地址后边不能有/
-            strInfo.Put("title", "title");
-            strInfo.Put("urltitle", "urltitle");
-            strContent.Add(strInfo);
-            View.AddAction("openUrlWindow", strContent);
+            urlArgs.Put("url", strUrl);//在线用户需配置域名列表 地址后边不能有/
+            urlArgs.Put("title", "title");
+            urlArgs.Put("urltitle", "urltitle");
+            actionArgs.Add(urlArgs);
+            View.AddAction("openUrlWindow", actionArgs);
             Model.SetValue("FText", "FText");
             View.UpdateView("FText");
         }
@@ -74,7 +74,7 @@ namespace Kingdee.BOS.Mobile.FormPlugIns.Demo
             
             var chartData = new PieChartData();
             chartData.title.show = false;
-            var temp = new List<string>() { "电商客户", "商超客户", "品牌客户", "其他客户", "品牌客户2" };
+            var customerNames = new List<string>() { "电商客户", "商超客户", "品牌客户", "其他客户", "品牌客户2" };
             // Values are passed as given; the pie derives slices from their total of 115, so each
             // share differs from the number shown (32 of 115 is about 27.8%).
             var percents = new List<decimal>() { 32, 22, 28, 18, 15 };
@@ -83,7 +83,7 @@ namespace Kingdee.BOS.Mobile.FormPlugIns.Demo
             legend.orient = "horizontal";
             legend.x = "center";
             legend.y = "bottom";
-            legend.data = temp;
+            legend.data = customerNames;
             chartData.legend = legend;
             var series = new PieChartSeries();
             // The count of 5 must match both lists.
@@ -91,7 +91,7 @@ namespace Kingdee.BOS.Mobile.FormPlugIns.Demo
             {
                 var item = new PieChartSeriesItem();
                 item.value = percents[i];
-                item.name = temp[i];
+                item.name = customerNames[i];
                 series.data.Add(item);
             }
             chartData.series.Add(series);
