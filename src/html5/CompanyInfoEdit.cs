@@ -24,11 +24,11 @@ namespace Kingdee.BOS.Mobile.FormPlugIns.html5
             base.ButtonClick(e);
             if (StringUtils.EqualsIgnoreCase(e.Key, "FImgCall"))
             {
-                DynamicObject sender = this.GetDataObject();
-                DynamicObjectCollection con = sender["CompanyContact"] as DynamicObjectCollection;
+                DynamicObject company = this.GetDataObject();
+                DynamicObjectCollection contacts = company["CompanyContact"] as DynamicObjectCollection;
                 // With no contact rows the number is taken as blank.
-                DynamicObject contact = con.Count > 0 ? con[0] : null;
-                string phoneNo = Convert.ToString((object)contact?["ContactMobile"]);
+                DynamicObject contact = contacts.Count > 0 ? contacts[0] : null;
+                string phoneNo = Convert.ToString(contact?["ContactMobile"]);
                 // A blank number silently does nothing, unlike the list page, which shows a
                 // message.
                 if (!ObjectUtils.IsNullOrEmptyOrWhiteSpace(phoneNo))
@@ -47,9 +47,8 @@ namespace Kingdee.BOS.Mobile.FormPlugIns.html5
         {
             object pkValue = (this.View.OpenParameter as MobileOpenParameter).PkValue;
             FormMetadata meta = MetaDataServiceHelper.Load(base.Context, "SRM_CompanyInfo", true) as FormMetadata;
-            DynamicObject[] dataObject = BusinessDataServiceHelper.Load(base.Context, new object[] { pkValue }, meta.BusinessInfo.GetDynamicObjectType());
-            DynamicObject data = dataObject[0];
-            return data;
+            DynamicObject[] dataObjects = BusinessDataServiceHelper.Load(base.Context, new object[] { pkValue }, meta.BusinessInfo.GetDynamicObjectType());
+            return dataObjects[0];
         }
     }
 }

@@ -42,14 +42,14 @@ namespace Kingdee.BOS.Mobile.FormPlugIns.html5
                         FilterString = orgIdStr
                     });
                     // Only the contact mobile is selected, to keep the load small.
-                    DynamicObject[] obj = BusinessDataServiceHelper.Load(base.Context, "SRM_CompanyInfo", selectors, filter);
-                    if (obj != null && obj.Length > 0)
+                    DynamicObject[] companies = BusinessDataServiceHelper.Load(base.Context, "SRM_CompanyInfo", selectors, filter);
+                    if (companies != null && companies.Length > 0)
                     {
-                        DynamicObject sender = obj[0];
-                        DynamicObjectCollection con = sender["CompanyContact"] as DynamicObjectCollection;
+                        DynamicObject company = companies[0];
+                        DynamicObjectCollection contacts = company["CompanyContact"] as DynamicObjectCollection;
                         // With no contact rows the number is taken as blank.
-                        DynamicObject contact = con.Count > 0 ? con[0] : null;
-                        string phoneNo = Convert.ToString((object)contact?["ContactMobile"]);
+                        DynamicObject contact = contacts.Count > 0 ? contacts[0] : null;
+                        string phoneNo = Convert.ToString(contact?["ContactMobile"]);
                         if (!ObjectUtils.IsNullOrEmptyOrWhiteSpace(phoneNo))
                         {
                             JSONArray pArr = new JSONArray();

@@ -17,10 +17,10 @@ namespace Kingdee.BOS.Mobile.FormPlugIns.html5
     public class InquiryPricePlugIn : AbstractMobilePlugin
     {
         bool isExtend;
-        DynamicObject dy;
+        DynamicObject inquiry;
 
         /// <summary>
-        /// Loads the inquiry (SRM_InquiryBill) of the opened key into dy and fills the header texts
+        /// Loads the inquiry (SRM_InquiryBill) of the opened key into inquiry and fills the header texts
         /// and product rows from it; visibility, button state and deadline label are set always.
         /// </summary>
         public override void AfterCreateModelData(EventArgs e)
@@ -34,13 +34,13 @@ namespace Kingdee.BOS.Mobile.FormPlugIns.html5
             submitBtn.SetCustomPropertyValue("disabled", false);
             // This cast throws if the form was not opened with a MobileOpenParameter.
             long rowId = Convert.ToInt64((this.View.OpenParameter as MobileOpenParameter).PkValue);
-            this.dy = BusinessDataServiceHelper.LoadSingle(this.Context, rowId, MetaDataServiceHelper.GetFormMetaData(this.Context, "SRM_InquiryBill").BusinessInfo);
-            if (this.dy != null)
+            this.inquiry = BusinessDataServiceHelper.LoadSingle(this.Context, rowId, MetaDataServiceHelper.GetFormMetaData(this.Context, "SRM_InquiryBill").BusinessInfo);
+            if (this.inquiry != null)
             {
-                bool isNeedTx = Convert.ToBoolean(dy["IsNeedTaxPrice"]);
+                bool isNeedTx = Convert.ToBoolean(inquiry["IsNeedTaxPrice"]);
                 var needTax = isNeedTx ? "需要报含税价" : "不需要报含税价";
                 View.Model.SetValue("FQuoteRequest", needTax);
-                string InvoiceReqs = Convert.ToString(dy["InvoiceReqs"]);
+                string InvoiceReqs = Convert.ToString(inquiry["InvoiceReqs"]);
                 string invoice = null;
                 // Any invoice code other than the three listed shows as an empty string.
                 switch (InvoiceReqs)
@@ -59,7 +59,7 @@ namespace Kingdee.BOS.Mobile.FormPlugIns.html5
                         break;
                 }
                 View.Model.SetValue("FInvoiceRequest", invoice);
-                string TradeConditions = Convert.ToString(dy["TradeConditions"]);
+                string TradeConditions = Convert.ToString(inquiry["TradeConditions"]);
                 string mode = null;
                 // Any trade condition other than cash or credit shows as an empty string.
                 switch (TradeConditions)
@@ -75,24 +75,24 @@ namespace Kingdee.BOS.Mobile.FormPlugIns.html5
                         break;
                 }
                 View.Model.SetValue("FMode", mode);
-                DynamicObjectCollection pdtss =dy["SRM_INQUIRYPDT"] as DynamicObjectCollection;
-                if (pdtss!=null && pdtss.Count() > 0)
+                DynamicObjectCollection products =inquiry["SRM_INQUIRYPDT"] as DynamicObjectCollection;
+                if (products!=null && products.Count() > 0)
                 {
-                    var dycs = this.Model.DataObject["MobileListViewEntity"] 
+                    var rows = this.Model.DataObject["MobileListViewEntity"] 
                         as DynamicObjectCollection;
-                    // Clearing first means dycs[i] lines up with pdtss[i], because each
+                    // Clearing first means rows[i] lines up with products[i], because each
                     // CreateNewEntryRow appends one row to this same collection.
-                    dycs.Clear();
+                    rows.Clear();
                     View.Model.BeginIniti();
-                    for (int i = 0; i < pdtss.Count(); i++)
+                    for (int i = 0; i < products.Count(); i++)
                     {
                         View.Model.CreateNewEntryRow("FMobileListViewEntity");
-                        dycs[i]["id"] =pdtss[i]["id"];
-                        dycs[i]["Good"] = pdtss[i]["ProductName"];
-                        dycs[i]["GNotes"] = string.Format("备注:{0}", pdtss[i]["ProdDec"]);
+                        rows[i]["id"] =products[i]["id"];
+                        rows[i]["Good"] = products[i]["ProductName"];
+                        rows[i]["GNotes"] = string.Format("备注:{0}", products[i]["ProdDec"]);
                         // {0:F} formats the quantity with the default two decimals, for example
                         // 12.5 becomes "12.50", followed by the unit.
-                        dycs[i]["Weight"] = string.Format("{0:F} {1}", pdtss[i]["Qty"],pdtss[i]["UNIT"]);
+                        rows[i]["Weight"] = string.Format("{0:F} {1}", products[i]["Qty"],products[i]["UNIT"]);
                     }
                     View.Model.EndIniti();
                     View.UpdateView("FMobileListViewEntity");
@@ -129,8 +129,8 @@ namespace Kingdee.BOS.Mobile.FormPlugIns.html5
             }
             if (StringUtils.EqualsIgnoreCase(e.Key, "FImgCall"))
             {
-                string tel = dy == null ? null : Convert.ToString(dy["ContactTel"]);
-                // The call action is only sent when a contact number exists, so a missing dy or an
+                string tel = inquiry == null ? null : Convert.ToString(inquiry["ContactTel"]);
+                // The call action is only sent when a contact number exists, so a missing inquiry or an
                 // empty phone number does nothing.
                 if (!ObjectUtils.IsNullOrEmpty(tel))
                 {

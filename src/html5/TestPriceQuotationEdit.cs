@@ -58,15 +58,15 @@ namespace Kingdee.BOS.Mobile.FormPlugIns.html5
             public override void AfterBindData(EventArgs e)
             {
                 // The input panel starts hidden, which matches isExtend starting false.
-                var lt = View.GetControl("FFlowLayout_inputList");
-                lt.Visible = false;
+                var inputList = View.GetControl("FFlowLayout_inputList");
+                inputList.Visible = false;
                 // Loads FQty and FProductName of the inquiry bill whose FID comes from the Fid
                 // open parameter.
                 Kingdee.BOS.Orm.DataEntity.DynamicObject[] objs = this.GetBusinessDataObject(new string[] { "FQty", "FProductName" });
                 if (!objs.Equals("") && objs.Length > 1)
                 {
-                    var obj1 = objs[0];
-                    var ss1 = objs[1];
+                    var firstBill = objs[0];
+                    var secondBill = objs[1];
                 }
                 this.View.Model.SetValue("FText_time", "10");
                 this.View.Model.SetValue("FText_noteEdit", "一定要现金");
@@ -112,15 +112,15 @@ namespace Kingdee.BOS.Mobile.FormPlugIns.html5
                     case "FEXTENDBTN":
                         if (isExtend == true)
                         {
-                            var t = View.GetControl("FFlowLayout_inputList");
-                            t.Visible = false;
+                            var inputList = View.GetControl("FFlowLayout_inputList");
+                            inputList.Visible = false;
                             View.GetControl("FExtendBtn").SetValue("btn_down.png");
                             isExtend = false;
                         }
                         else
                         {
-                            var lt = View.GetControl("FFlowLayout_inputList");
-                            lt.Visible = true;
+                            var inputList = View.GetControl("FFlowLayout_inputList");
+                            inputList.Visible = true;
                             View.GetControl("FExtendBtn").SetValue("btn_up.png");
                             isExtend = true;
                         }
@@ -128,18 +128,18 @@ namespace Kingdee.BOS.Mobile.FormPlugIns.html5
                         View.UpdateView("FFlowLayout_inputList");
                         break;
                     case "FBUTTON_COUNTADD":
-                        int NumE;
+                        int addRowIndex;
                         // MenuKey carries the row index. If it does not parse as an integer,
                         // nothing changes and nothing is redrawn.
-                        if (Int32.TryParse(e.MenuKey, out NumE))
+                        if (Int32.TryParse(e.MenuKey, out addRowIndex))
                         {
                             var mobileViewEntitys = this.Model.DataObject["MobileListViewEntity"] as DynamicObjectCollection;
-                            decimal countE = Convert.ToDecimal(mobileViewEntitys[NumE]["count"]) + 1;
+                            decimal newCount = Convert.ToDecimal(mobileViewEntitys[addRowIndex]["count"]) + 1;
                             // The count stays within 0 to 100. At 100 a further add leaves it
                             // unchanged, and the grid is still redrawn.
-                            if (countE >= (decimal)0 && countE <= (decimal)100)
+                            if (newCount >= 0 && newCount <= 100)
                             {
-                                mobileViewEntitys[NumE]["count"] = countE;
+                                mobileViewEntitys[addRowIndex]["count"] = newCount;
                             }
 
 
@@ -148,16 +148,16 @@ namespace Kingdee.BOS.Mobile.FormPlugIns.html5
                         }
                         break;
                     case "FBUTTON_COUNTREDUCE":
-                        int Num;
-                        if (Int32.TryParse(e.MenuKey, out Num))
+                        int reduceRowIndex;
+                        if (Int32.TryParse(e.MenuKey, out reduceRowIndex))
                         {
                             var mobileViewEntitys = this.Model.DataObject["MobileListViewEntity"] as DynamicObjectCollection;
-                            decimal count = Convert.ToDecimal(mobileViewEntitys[Num]["count"]) - 1;
+                            decimal newCount = Convert.ToDecimal(mobileViewEntitys[reduceRowIndex]["count"]) - 1;
                             // Same 0 to 100 range as adding. At 0 a further reduce leaves the
                             // count at 0.
-                            if (count >= (decimal)0 && count <= (decimal)100)
+                            if (newCount >= 0 && newCount <= 100)
                             {
-                                mobileViewEntitys[Num]["count"] = count;
+                                mobileViewEntitys[reduceRowIndex]["count"] = newCount;
                             }
 
                             this.View.UpdateView("FMobileListViewEntity");
@@ -183,8 +183,7 @@ namespace Kingdee.BOS.Mobile.FormPlugIns.html5
                 {
                         pkValue
                 }, meta.BusinessInfo.GetDynamicObjectType());
-                DynamicObject data = objs[0];
-                return data;
+                return objs[0];
             }
 
 
