@@ -68,8 +68,7 @@ namespace Kingdee.BOS.Mobile.FormPlugIns.LightApps
                     {
                         param = new MobileShowParameter();
                     }
-                    string FormId = app["FMainForm_Id"].ToString();
-                    param.FormId = FormId;
+                    param.FormId = app["FMainForm_Id"].ToString();
                     this.View.ShowForm(param);
                 }
             }
@@ -82,7 +81,7 @@ namespace Kingdee.BOS.Mobile.FormPlugIns.LightApps
         {
             _gridItems = new List<GridItem>();
             //加载允许使用、已审核的轻应用列表
-            OQLFilter orgFilter = new OQLFilter();
+            OQLFilter statusFilter = new OQLFilter();
             List<SelectorItemInfo> selectorItem = new List<SelectorItemInfo>();
             selectorItem.Add(new SelectorItemInfo("FId"));
             selectorItem.Add(new SelectorItemInfo("FNumber"));
@@ -92,12 +91,12 @@ namespace Kingdee.BOS.Mobile.FormPlugIns.LightApps
             selectorItem.Add(new SelectorItemInfo("FAppIcon"));
             selectorItem.Add(new SelectorItemInfo("FIsSys"));//系统标识
 
-            orgFilter.Add(new OQLFilterHeadEntityItem()
+            statusFilter.Add(new OQLFilterHeadEntityItem()
             {
                 FilterString = " FDocumentStatus ='C' AND FForbidStatus = 'A' " //审核状态、禁用状态
             });
 
-            _lightApps = BusinessDataServiceHelper.Load(this.Context, "MOB_CloudLightApp", selectorItem, orgFilter);
+            _lightApps = BusinessDataServiceHelper.Load(this.Context, "MOB_CloudLightApp", selectorItem, statusFilter);
             foreach (DynamicObject app in _lightApps)
             {
                 // Only apps whose FIsSys flag is present and false get a tile; system apps and
@@ -107,8 +106,7 @@ namespace Kingdee.BOS.Mobile.FormPlugIns.LightApps
                     GridItem item = new GridItem();//有app
                     item.FKey = app["Number"].ToString();//number
                     item.FCaption = (LocaleValue)app["Name"];
-                    string icon = DownloadAppIcon(app);
-                    item.FIcon = icon;
+                    item.FIcon = DownloadAppIcon(app);
                     _gridItems.Add(item);
                 }
             }
