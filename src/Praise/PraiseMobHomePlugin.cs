@@ -31,14 +31,14 @@ namespace Kingdee.BOS.Mobile.FormPlugIns.Praise
         public override void AfterCreateNewData(EventArgs e)
         {
             base.AfterCreateNewData(e);
-            GetOrderDatas();
+            GetPraiseDatas();
             // Clearing the entry first keeps rows from a previous fill from staying in front of
             // the new ones.
             Model.DeleteEntryData("FMobileListViewEntity");
             if (this.praiseInfos != null)
             {
                 DynamicObjectCollection dataRowItems = this.Model.DataObject["MobileListViewEntity"] as DynamicObjectCollection;
-                var entryEntity = ((IDynamicFormView)View).Model.BusinessInfo.GetEntity("FMobileListViewEntity");
+                var entryEntity = View.Model.BusinessInfo.GetEntity("FMobileListViewEntity");
                 DynamicObjectType type = entryEntity.DynamicObjectType;
                 var pkField = string.Empty;
                 // The key field name is read from the first loaded record, so it is only looked up
@@ -52,7 +52,7 @@ namespace Kingdee.BOS.Mobile.FormPlugIns.Praise
                 this.Model.BeginIniti();
                 for (int i = 0; i < this.praiseInfos.Count(); i++)
                 {
-                    ((IDynamicFormView)View).Model.CreateNewEntryRow("FMobileListViewEntity");
+                    View.Model.CreateNewEntryRow("FMobileListViewEntity");
 				    // The row at index i exists only because CreateNewEntryRow just appended it to
 				    // the cleared collection; the two must stay in step.
 				    dataRowItems[i][type.PrimaryKey.Name] = Convert.ToInt64(this.praiseInfos[i][pkField]);
@@ -73,12 +73,11 @@ namespace Kingdee.BOS.Mobile.FormPlugIns.Praise
             View.UpdateView("FMobileListViewEntity");
 
         }
-        private void GetOrderDatas()
+        private void GetPraiseDatas()
         {
             // A null filter loads every record of the praise form.
-            this.praiseInfos = BusinessDataServiceHelper.Load(Context, formId, null) as DynamicObject[];
-            var form1 = MetaDataServiceHelper.Load(Context, formId, true) as FormMetadata;
-            this._businessInfo = form1.BusinessInfo;
+            this.praiseInfos = BusinessDataServiceHelper.Load(Context, formId, null);
+            this._businessInfo = (MetaDataServiceHelper.Load(Context, formId, true) as FormMetadata).BusinessInfo;
         }
         #endregion 结束
 

@@ -70,15 +70,15 @@ namespace Kingdee.BOS.Mobile.FormPlugIns.Praise
         {
             // The person being praised must be chosen; the primary key of the selected object is
             // stored as the reference.
-            DynamicObject objBy = Model.GetValue("FByPraiseUser") as DynamicObject;
-            if (objBy == null)
+            DynamicObject byPraiseUser = Model.GetValue("FByPraiseUser") as DynamicObject;
+            if (byPraiseUser == null)
             {
                 base.View.ShowMessage("请选择被点赞人！", MessageBoxType.Notice);
                 return;
             }
 
-            var _FByPraiseUser = _info.GetField("FByPraiseUser") as Kingdee.BOS.Core.Metadata.FieldElement.BaseDataField;
-            _FByPraiseUser.RefIDDynamicProperty.SetValue(_currentSaveObj, objBy[objBy.DynamicObjectType.PrimaryKey.Name]);
+            var byPraiseUserField = _info.GetField("FByPraiseUser") as Kingdee.BOS.Core.Metadata.FieldElement.BaseDataField;
+            byPraiseUserField.RefIDDynamicProperty.SetValue(_currentSaveObj, byPraiseUser[byPraiseUser.DynamicObjectType.PrimaryKey.Name]);
 
             // The praise time is the local clock at save time.
             _info.GetField("FDatetime").DynamicProperty.SetValue(_currentSaveObj, DateTime.Now);
@@ -90,31 +90,31 @@ namespace Kingdee.BOS.Mobile.FormPlugIns.Praise
                 var sql = "select * from T_SEC_XTuserMap where FOPENID=@FOPENID";
                 // The open ID is passed as a parameter, not joined into the SQL text. Only the
                 // first matching row is used.
-                var dyns = DBServiceHelper.ExecuteDynamicObject(this.Context, sql, null, null, CommandType.Text, new SqlParam("@FOPENID", KDDbType.String, openID));
-                if (dyns != null && dyns.Count > 0)
+                var userMaps = DBServiceHelper.ExecuteDynamicObject(this.Context, sql, null, null, CommandType.Text, new SqlParam("@FOPENID", KDDbType.String, openID));
+                if (userMaps != null && userMaps.Count > 0)
                 {
-                    var dyn = dyns[0];
-                    var _FPraiseUser = _info.GetField("FPraiseUser") as Kingdee.BOS.Core.Metadata.FieldElement.BaseDataField;
-                    _FPraiseUser.RefIDDynamicProperty.SetValue(_currentSaveObj, dyn["FID"]);
+                    var userMap = userMaps[0];
+                    var praiseUserField = _info.GetField("FPraiseUser") as Kingdee.BOS.Core.Metadata.FieldElement.BaseDataField;
+                    praiseUserField.RefIDDynamicProperty.SetValue(_currentSaveObj, userMap["FID"]);
 
                 }
             }
             //调用保存接口
-            IOperationResult isSucceed = BusinessDataServiceHelper.Save(this.Context, _info, new DynamicObject[] { _currentSaveObj }, null, "Save");
+            IOperationResult saveResult = BusinessDataServiceHelper.Save(this.Context, _info, new DynamicObject[] { _currentSaveObj }, null, "Save");
             #region 保存结果
             //保存成功
-            if (isSucceed.IsSuccess == true)
+            if (saveResult.IsSuccess == true)
             {
-                if (isSucceed.SuccessDataEnity != null && isSucceed.SuccessDataEnity.Count() > 0)
+                if (saveResult.SuccessDataEnity != null && saveResult.SuccessDataEnity.Count() > 0)
                 {
-                    var dyn = isSucceed.SuccessDataEnity.FirstOrDefault();
-                    var pkField = dyn.DynamicObjectType.PrimaryKey.Name;
-                    var Id = Convert.ToInt32(dyn[pkField]);
+                    var savedObj = saveResult.SuccessDataEnity.FirstOrDefault();
+                    var pkField = savedObj.DynamicObjectType.PrimaryKey.Name;
+                    var Id = Convert.ToInt32(savedObj[pkField]);
                 }
 
                 StringBuilder builder = new StringBuilder();
                 // On success, every operation message is shown joined by ";".
-                foreach (OperateResult operateResult in isSucceed.OperateResult)
+                foreach (OperateResult operateResult in saveResult.OperateResult)
                 {
                     builder.Append(operateResult.Message).Append(";");
                 }
@@ -124,7 +124,7 @@ namespace Kingdee.BOS.Mobile.FormPlugIns.Praise
             else
             {
                 StringBuilder sb = new StringBuilder();
-                foreach (var opResult in isSucceed.OperateResult)
+                foreach (var opResult in saveResult.OperateResult)
                 {
                     // On failure, only the messages of failed operations are listed.
                     if (!opResult.SuccessStatus)
