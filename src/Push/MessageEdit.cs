@@ -25,8 +25,8 @@ namespace Kingdee.BOS.Mobile.FormPlugIns.Push
         /// </summary>
         private void BillSave()
         {
-            MessageEdit.AsyncBillSave asyncAddData = new MessageEdit.AsyncBillSave(DoBillSave);
-            asyncAddData.Invoke();
+            MessageEdit.AsyncBillSave asyncBillSave = new MessageEdit.AsyncBillSave(DoBillSave);
+            asyncBillSave.Invoke();
         }
 
         private void DoBillSave()
@@ -40,17 +40,17 @@ namespace Kingdee.BOS.Mobile.FormPlugIns.Push
         /// </summary>
         private void SendToMiPush()
         {
-            MiMessage mm = GetMiMessage();
+            MiMessage message = GetMiMessage();
             string appSecret = GetAppSecret();
             Sender sender = new Sender(appSecret);
-            string referenceData = this.Model.GetValue("FRegIds").ToString();
+            string regIds = this.Model.GetValue("FRegIds").ToString();
             int pushApiType = Convert.ToInt32(this.Model.GetValue("FAPIType"));
             Result result = null;
             switch (pushApiType)
             {
                 case (int)PushAPIType.SendToAlias:
                     // FRegIds is passed to SendToAlias as the alias text, with a retry count of 1.
-                    result = sender.SendToAlias(mm, referenceData, 1);
+                    result = sender.SendToAlias(message, regIds, 1);
                     break;
             }
             View.ShowMessage(result.ErrorCode.Description, MessageBoxType.Notice);

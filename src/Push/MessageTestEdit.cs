@@ -45,8 +45,8 @@ namespace Kingdee.BOS.Mobile.FormPlugIns.Push
             // given, with no trimming, so "a, b" yields "a" and " b".
             if (!ObjectUtils.IsNullOrEmptyOrWhiteSpace(Model.GetValue("FRegIds")))
             {
-                var str = Model.GetValue("FRegIds").ToString();
-                pm.UserNames = str.Split(',').ToArray();
+                var regIds = Model.GetValue("FRegIds").ToString();
+                pm.UserNames = regIds.Split(',').ToArray();
             }
             return pm;
         }
