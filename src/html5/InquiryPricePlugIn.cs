@@ -118,8 +118,8 @@ namespace Kingdee.BOS.Mobile.FormPlugIns.html5
                 }
                 else
                 {
-                    Control extendPanel2 = View.GetControl("FEXTENDPANEL");
-                    extendPanel2.Visible = true;
+                    Control extendPanel = View.GetControl("FEXTENDPANEL");
+                    extendPanel.Visible = true;
                     View.GetControl("FExtendBtn").SetValue("btn_up.png");
 
                     isExtend = true;
