@@ -44,14 +44,14 @@ namespace Kingdee.BOS.Mobile.FormPlugIns.Tools
             {
                 // Clicking a row copies that row's app main form and form type into the header and
                 // rebuilds the link; a row with no app clears the form and the link.
-                DynamicObject dynamicObject = base.Model.GetValue("FCloudAppId", e.Row) as DynamicObject;
-                if (dynamicObject != null)
+                DynamicObject cloudApp = base.Model.GetValue("FCloudAppId", e.Row) as DynamicObject;
+                if (cloudApp != null)
                 {
-                    if (dynamicObject["FMainForm_Id"] != null)
+                    if (cloudApp["FMainForm_Id"] != null)
                     {
-                        base.Model.SetItemValueByID("FFormId", dynamicObject["FMainForm_Id"], -1);
+                        base.Model.SetItemValueByID("FFormId", cloudApp["FMainForm_Id"], -1);
                     }
-                    base.Model.SetValue("FFormType", dynamicObject["FFormType"]);
+                    base.Model.SetValue("FFormType", cloudApp["FFormType"]);
                     this.CreateIntegrationLink();
                     return;
                 }
@@ -64,10 +64,10 @@ namespace Kingdee.BOS.Mobile.FormPlugIns.Tools
         {
             if (StringUtils.EqualsIgnoreCase(e.Field.Key, "FFormId"))
             {
-                DynamicObject dynamicObject = base.Model.GetValue("FFormId") as DynamicObject;
+                DynamicObject form = base.Model.GetValue("FFormId") as DynamicObject;
                 // A form whose ModelTypeSubId is 1400 is forced to form type 1 and the choice is
                 // locked; any other form unlocks it again.
-                if (dynamicObject != null && dynamicObject["ModelTypeSubId"] != null && Convert.ToInt32(dynamicObject["ModelTypeSubId"]) == 1400)
+                if (form != null && form["ModelTypeSubId"] != null && Convert.ToInt32(form["ModelTypeSubId"]) == 1400)
                 {
                     base.Model.SetValue("FFormType", 1);
                     base.View.GetControl("FFormType").Enabled = false;
@@ -106,53 +106,52 @@ namespace Kingdee.BOS.Mobile.FormPlugIns.Tools
         {
             // Falls back to MOB_CoreConsole when no business form is chosen, so a link is always
             // produced even if the host is empty.
-            string text = "MOB_CoreConsole";
+            string formId = "MOB_CoreConsole";
             if (base.Model.GetValue("FFormId") != null)
             {
-                DynamicObject dynamicObject = base.Model.GetValue("FFormId") as DynamicObject;
-                text = Convert.ToString(dynamicObject[0]);
+                DynamicObject form = base.Model.GetValue("FFormId") as DynamicObject;
+                formId = Convert.ToString(form[0]);
             }
-            string text2 = "mobile";
+            string formType = "mobile";
             // Form type "2" maps to the list entry page and every other value, including none,
             // maps to the single-form page.
             if (base.Model.GetValue("FFormType") != null && Convert.ToString(base.Model.GetValue("FFormType")) == "2")
             {
-                text2 = "mobilelist";
+                formType = "mobilelist";
             }
             string dbid = this.Context.DBId;
-            string text5 = "";
-            DynamicObject dynamicObject2 = SystemParameterServiceHelper.Load(base.Context, 0L, 0L, "BOS_XunTongConfig", 0L, true);
-            if (dynamicObject2 != null && dynamicObject2.DynamicObjectType.Properties.Contains("FCloudServiceHost") && dynamicObject2["FCloudServiceHost"] != null)
+            string cloudServiceHost = "";
+            DynamicObject xunTongConfig = SystemParameterServiceHelper.Load(base.Context, 0L, 0L, "BOS_XunTongConfig", 0L, true);
+            if (xunTongConfig != null && xunTongConfig.DynamicObjectType.Properties.Contains("FCloudServiceHost") && xunTongConfig["FCloudServiceHost"] != null)
             {
-                text5 = dynamicObject2["FCloudServiceHost"].ToString().Trim();
+                cloudServiceHost = xunTongConfig["FCloudServiceHost"].ToString().Trim();
             }
-            if (text5.Length > 0)
+            if (cloudServiceHost.Length > 0)
             {
-                char c = '/';
-                if (!c.Equals(text5[text5.Length - 1]))
+                if (!'/'.Equals(cloudServiceHost[cloudServiceHost.Length - 1]))
                 {
-                    text5 += "/";
+                    cloudServiceHost += "/";
                 }
             }
             // APPID, SIGN and TIMESTAMP stay as literal placeholders in the link; only formId,
             // formType and the account id are filled in.
-            string text7 = string.Format(text5 + "xmobile/cloud.html?entryRole=oo&formId={0}&formType={1}&acctid={2}&appid=APPID&sign=SIGN&timestamp=TIMESTAMP", new object[]
+            string link = string.Format(cloudServiceHost + "xmobile/cloud.html?entryRole=oo&formId={0}&formType={1}&acctid={2}&appid=APPID&sign=SIGN&timestamp=TIMESTAMP", new object[]
             {
-                text,
-                text2,
+                formId,
+                formType,
                 dbid
             });
-            base.Model.SetValue("FRemark", text7);
+            base.Model.SetValue("FRemark", link);
         }
 
         private bool IsIntegrationInfoExits()
         {
-            QueryBuilderParemeter queryBuilderParemeter = new QueryBuilderParemeter();
-            queryBuilderParemeter.FormId = "MOB_IntegrationInfo";
-            queryBuilderParemeter.SelectItems.Add(new SelectorItemInfo("FID"));
-            queryBuilderParemeter.FilterClauseWihtKey = string.Format("FID = {0}", PKVALUE);
-            DynamicObjectCollection dynamicObjectCollection = QueryServiceHelper.GetDynamicObjectCollection(base.Context, queryBuilderParemeter, null);
-            return dynamicObjectCollection.Count > 0;
+            QueryBuilderParemeter queryParameter = new QueryBuilderParemeter();
+            queryParameter.FormId = "MOB_IntegrationInfo";
+            queryParameter.SelectItems.Add(new SelectorItemInfo("FID"));
+            queryParameter.FilterClauseWihtKey = string.Format("FID = {0}", PKVALUE);
+            DynamicObjectCollection rows = QueryServiceHelper.GetDynamicObjectCollection(base.Context, queryParameter, null);
+            return rows.Count > 0;
         }
     }
 }

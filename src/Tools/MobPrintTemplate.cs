@@ -37,26 +37,26 @@ namespace Kingdee.BOS.Mobile.FormPlugIns.Tools
             base.EntityRowDoubleClick(e);
             // The row index in the event is taken as one-based, so one is subtracted to read the
             // entry row; the template id is returned to the caller.
-            string text = System.Convert.ToString(this.View.Model.GetValue("FTemplateId", e.Row - 1));
-            base.View.ReturnToParentWindow(text);
+            string templateId = Convert.ToString(this.View.Model.GetValue("FTemplateId", e.Row - 1));
+            base.View.ReturnToParentWindow(templateId);
             base.View.Close();
         }
 
         public override void AfterBindData(EventArgs e)
         {
             base.AfterBindData(e);
-            int num = 0;
-            // One entry row is created per template in list order, so num matches the new row's
+            int row = 0;
+            // One entry row is created per template in list order, so row matches the new row's
             // index; an empty list leaves the grid empty.
-            foreach (KeyValuePair<string, string> keyValuePair in this._templates)
+            foreach (KeyValuePair<string, string> template in this._templates)
             {
                 this.View.Model.CreateNewEntryRow("FTemplates");
-                this.View.Model.SetValue("FTemplateText", keyValuePair.Value, num);
-                this.View.Model.SetValue("FTemplateId", keyValuePair.Key, num);
-                num++;
+                this.View.Model.SetValue("FTemplateText", template.Value, row);
+                this.View.Model.SetValue("FTemplateId", template.Key, row);
+                row++;
             }
             this.View.UpdateView("FTemplates");
-            this.Model.SetValue("FTitle", ResManager.LoadKDString("请选择套打模板", "00215424030045641", SubSystemType.BOS, Array.Empty<object>()));
+            this.Model.SetValue("FTitle", ResManager.LoadKDString("请选择套打模板", "00215424030045641", SubSystemType.BOS));
             base.View.UpdateView("FTitle");
         }
 

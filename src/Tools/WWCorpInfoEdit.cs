@@ -24,10 +24,10 @@ namespace Kingdee.BOS.Mobile.FormPlugIns.Tools
             int wwCorpInfoCount = this.GetWWCorpInfoCount();
             if (wwCorpInfoCount > 1)
             {
-                string text = ResManager.LoadKDString("存在多个企业微信，请进入微信公众列表页面，删除并仅保留一个！", "00215424000005547", SubSystemType.BOS, Array.Empty<object>());
+                string message = ResManager.LoadKDString("存在多个企业微信，请进入微信公众列表页面，删除并仅保留一个！", "00215424000005547", SubSystemType.BOS);
                 // The form is closed from the message callback, so the user must acknowledge the
                 // error before the view goes away.
-                base.View.ShowMessage(text, MessageBoxOptions.OK, delegate (MessageBoxResult result)
+                base.View.ShowMessage(message, MessageBoxOptions.OK, delegate (MessageBoxResult result)
                 {
                     base.View.Close();
                 }, string.Empty, MessageBoxType.Error);
@@ -51,18 +51,18 @@ namespace Kingdee.BOS.Mobile.FormPlugIns.Tools
 
         private int GetWWCorpInfoCount()
         {
-            QueryBuilderParemeter queryBuilderParemeter = new QueryBuilderParemeter();
-            queryBuilderParemeter.FormId = "MOB_WWCorpInfo";
-            queryBuilderParemeter.SelectItems.Add(new SelectorItemInfo("FID"));
-            queryBuilderParemeter.FilterClauseWihtKey = "FOfficialAccType = '" + WeiXinOfficialAccountType.WeChatWork.ToString() + "'";
-            DynamicObjectCollection dynamicObjectCollection = QueryServiceHelper.GetDynamicObjectCollection(base.Context, queryBuilderParemeter, null);
+            QueryBuilderParemeter queryParameter = new QueryBuilderParemeter();
+            queryParameter.FormId = "MOB_WWCorpInfo";
+            queryParameter.SelectItems.Add(new SelectorItemInfo("FID"));
+            queryParameter.FilterClauseWihtKey = "FOfficialAccType = '" + WeiXinOfficialAccountType.WeChatWork.ToString() + "'";
+            DynamicObjectCollection rows = QueryServiceHelper.GetDynamicObjectCollection(base.Context, queryParameter, null);
             // _pk is only set when exactly one row comes back, so with zero or several rows it
             // keeps its default of 0.
-            if (dynamicObjectCollection.Count == 1)
+            if (rows.Count == 1)
             {
-                this._pk = Convert.ToInt32(dynamicObjectCollection[0]["FID"]);
+                this._pk = Convert.ToInt32(rows[0]["FID"]);
             }
-            return dynamicObjectCollection.Count;
+            return rows.Count;
         }
 
         private int _pk;
