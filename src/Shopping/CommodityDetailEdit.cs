@@ -67,7 +67,7 @@ namespace Kingdee.BOS.Mobile.FormPlugIns.Shopping
                 // If the price parses, it is shown with two decimals, for example 12.5 becomes
                 // "12.50"; otherwise the raw text is kept. Parsing through float can round prices
                 // that have many digits.
-                if (float.TryParse(priceStr, out var priceslt)) priceStr = string.Format("{0:f2}", priceslt);//小数保留2位
+                if (float.TryParse(priceStr, out var price)) priceStr = string.Format("{0:f2}", price);//小数保留2位
                 // The currency symbol comes first and is left out when no currency is set.
                 View.Model.DataObject["FPrice"] = (dataObj["FCurrency"] != null ? (dataObj["FCurrency"] as DynamicObject)["Sysmbol"].ToString() : "") + priceStr;
             }
@@ -122,7 +122,7 @@ namespace Kingdee.BOS.Mobile.FormPlugIns.Shopping
                     if (Convert.ToInt32(count) > 0)
                     {
                         View.Model.SetValue("FCount", Convert.ToInt32(count) - 1);
-                        ((IDynamicFormView)this.View).GetControl("FCount").SetCustomPropertyValue("value", Convert.ToInt32(count) - 1);
+                        this.View.GetControl("FCount").SetCustomPropertyValue("value", Convert.ToInt32(count) - 1);
                         View.UpdateView("FCount");
                     }
                     break;

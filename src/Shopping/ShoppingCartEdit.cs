@@ -78,11 +78,11 @@ namespace Kingdee.BOS.Mobile.FormPlugIns.Shopping
         public override void ButtonClick(Kingdee.BOS.Core.DynamicForm.PlugIn.Args.ButtonClickEventArgs e)
         {
             base.ButtonClick(e);
-            int result;
-            if (e.MenuKey != null && int.TryParse(e.MenuKey, out result))
+            int rowIndex;
+            if (e.MenuKey != null && int.TryParse(e.MenuKey, out rowIndex))
             {
                 Entity entity = this.View.BusinessInfo.GetEntity("FMobileListViewEntity");
-                DynamicObject srcObj = this.View.Model.GetEntityDataObject(entity, result);
+                DynamicObject srcObj = this.View.Model.GetEntityDataObject(entity, rowIndex);
 
                 switch (e.Key.ToUpper())
                 {
@@ -90,8 +90,8 @@ namespace Kingdee.BOS.Mobile.FormPlugIns.Shopping
                         this.SelectAllRows(entity);
                         break;
                     case "FDELETE":
-                        List<object> id = new List<object>();
-                        bool flag2 = false;
+                        List<object> ids = new List<object>();
+                        bool deleted = false;
                         int entryRowCount = this.View.Model.GetEntryRowCount(entity.Key);
                         // Walks from the last row to the first so that deleting row i does not
                         // shift the indexes of rows still to be checked.
@@ -102,14 +102,14 @@ namespace Kingdee.BOS.Mobile.FormPlugIns.Shopping
                                 DynamicObject tmpObj = this.View.Model.GetEntityDataObject(entity, i);
                                 if (rowDic.ContainsKey(tmpObj))
                                 {
-                                    id.Add(rowDic[tmpObj]["Id"]);
+                                    ids.Add(rowDic[tmpObj]["Id"]);
                                     rowDic.Remove(tmpObj);
                                 }
                                 this.View.Model.DeleteEntryRow(entity.Key, i);
-                                flag2 = true;
+                                deleted = true;
                             }
                         }
-                        if (flag2)
+                        if (deleted)
                         {
                             // The stored indexes no longer match the rows after a delete. Every
                             // selected row was deleted, so the rows left are all unselected.
@@ -118,14 +118,14 @@ namespace Kingdee.BOS.Mobile.FormPlugIns.Shopping
                             UpdateSelectCountAndCosts();
                             this.View.UpdateView(entity.Key);
                         }
-                        if (!ListUtils.IsEmpty(id))
+                        if (!ListUtils.IsEmpty(ids))
                         {
                             try
                             {
                                 // The list rows are already gone at this point, so a failed delete
                                 // leaves the screen and the stored cart out of step until the next
                                 // load.
-                                BusinessDataServiceHelper.Delete(this.Context, this.ShoppingCartDataMetadata.BusinessInfo, id.ToArray());
+                                BusinessDataServiceHelper.Delete(this.Context, this.ShoppingCartDataMetadata.BusinessInfo, ids.ToArray());
                             }
                             catch (Exception ex)
                             {
