@@ -64,22 +64,22 @@ namespace Kingdee.BOS.Mobile.FormPlugIns.Tools
             }
             else if (StringUtils.EqualsIgnoreCase(handlerParam, "BOS_MDCStart"))
             {
-                var withErrorMessage = string.Empty;
-                var list = DataCenterService.GetMobileDataCenterList("");
+                var message = string.Empty;
+                var dataCenters = DataCenterService.GetMobileDataCenterList("");
                 // With no mobile data center yet, the user is asked to set one; otherwise the
                 // prompt names the first existing center, since confirming switches the role to
                 // the current one.
-                if (list.IsNullOrEmpty() || list.Count() == 0)
+                if (dataCenters.IsNullOrEmpty() || dataCenters.Count() == 0)
                 {
-                    withErrorMessage = ResManager.LoadKDString("是否设置当前数据中心为移动数据中心？", "002014000004264", SubSystemType.MOBILE);
+                    message = ResManager.LoadKDString("是否设置当前数据中心为移动数据中心？", "002014000004264", SubSystemType.MOBILE);
                 }
                 else
                 {
-                    var center = list.First();
-                    withErrorMessage = string.Format(ResManager.LoadKDString("数据中心【{0}】已被启用为移动数据中心，是否要切换当前数据中心为移动数据中心？", "002014000004265", SubSystemType.MOBILE), center.Name);
+                    var center = dataCenters.First();
+                    message = string.Format(ResManager.LoadKDString("数据中心【{0}】已被启用为移动数据中心，是否要切换当前数据中心为移动数据中心？", "002014000004265", SubSystemType.MOBILE), center.Name);
                 }
                 view.ShowMessage(
-                    withErrorMessage,
+                    message,
                     Kingdee.BOS.Core.DynamicForm.MessageBoxOptions.YesNo,
                     result =>
                     {
