@@ -26,7 +26,7 @@ namespace Kingdee.BOS.Mobile.FormPlugIns.Stat
         /// Every average cost is divided by this before display, e.g. 150 / 60 = 2.5 when shown to
         /// one decimal.
         /// </summary>
-        int _divider = 60;
+        int _divider = StatConst.Divider;
 
         public override void AfterBindData(EventArgs e)
         {
@@ -65,26 +65,26 @@ namespace Kingdee.BOS.Mobile.FormPlugIns.Stat
         {
             // Defaults to "1", so a key outside the list opens the detail list for the processing
             // average.
-            string statType = "1";
+            string statType = StatTypeConst.Proc;
             // Both the value control key and its caption label key (FLB prefix) map to the same
             // statistic, so tapping either opens the same list.
             switch (e.Key.ToUpper())
             {
                 case "FPROCAVGCOST":
                 case "FLBPROCAVGCOST":
-                    statType = "1";
+                    statType = StatTypeConst.Proc;
                     break;
                 case "FASSIGNAVGCOST":
                 case "FLBASSIGNAVGCOST":
-                    statType = "2";
+                    statType = StatTypeConst.Assign;
                     break;
                 case "FMOBAVGCOST":
                 case "FLBMOBAVGCOST":
-                    statType = "3";
+                    statType = StatTypeConst.Mob;
                     break;
                 case "FPCAVGCOST":
                 case "FLBPCAVGCOST":
-                    statType = "4";
+                    statType = StatTypeConst.PC;
                     break;
             }
             MobileShowParameter pageparam = new MobileShowParameter();

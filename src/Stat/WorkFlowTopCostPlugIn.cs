@@ -127,8 +127,8 @@ namespace Kingdee.BOS.Mobile.FormPlugIns.Stat
             barData.title.subtext = "";
             barData.title.show = true;
 
-            List<string> li = new List<string>();
-            List<decimal> li2 = new List<decimal>();
+            List<string> names = new List<string>();
+            List<decimal> costs = new List<decimal>();
             // If _statType matches none of the cases on the first bind, _colMaxCost is still null
             // and this loop throws.
             foreach (DynamicObject item in _colMaxCost)
@@ -142,19 +142,19 @@ namespace Kingdee.BOS.Mobile.FormPlugIns.Stat
                 }
                 // Inserting at 0 reverses the order, so the first item returned is drawn last on
                 // the y-axis.
-                li.Insert(0, data);
+                names.Insert(0, data);
                 // The value is converted to hours and rounded to one decimal, for example 95 / 60
                 // gives 1.6.
-                li2.Insert(0, Math.Round((Convert.ToDecimal(item[1]) / _divider), 1));
+                costs.Insert(0, Math.Round((Convert.ToDecimal(item[1]) / _divider), 1));
             }
 
             BarChartSeries series = new BarChartSeries();
             series.itemStyle.normal.label.position = "inside";
             series.itemStyle.normal.color = new List<string>() { "#c23531", "#2f4554", "#61a0a8", "#d48265", "#91c7ae", "#749f83", "#ca8622", "#bda29a" };
-            series.data = li2;
+            series.data = costs;
             barData.series.Add(series);
 
-            barData.yAxis.data = li;
+            barData.yAxis.data = names;
 
             this.Model.SetValue("FBarChartField", barData);
         }
@@ -172,8 +172,8 @@ namespace Kingdee.BOS.Mobile.FormPlugIns.Stat
                 var index = Convert.ToInt32(value["dataIndex"]);
                 // dataIndex follows the axis lists, which were built reversed, so it is counted
                 // from the end of _colMaxCost.
-                var userName = _colMaxCost[_colMaxCost.Count - 1 - index][0].ToString();
-                this.Model.SetValue("FProcName", userName);
+                var procName = _colMaxCost[_colMaxCost.Count - 1 - index][0].ToString();
+                this.Model.SetValue("FProcName", procName);
 
             }
         }
