@@ -95,57 +95,57 @@ namespace Kingdee.BOS.Mobile.FormPlugIns.Test
 			// The four rows created here match Row 1 to 4 in the conditions below; a condition
 			// whose Row has no matching row has nothing to apply to.
 			base.View.Model.BatchCreateNewEntryRow("FMobileListViewEntity", 4);
-			List<MobileFormatCondition> list = new List<MobileFormatCondition>();
-			list.Add(new MobileFormatCondition
+			List<MobileFormatCondition> formats = new List<MobileFormatCondition>();
+			formats.Add(new MobileFormatCondition
 			{
 				Key = "FImg",
 				Value = "bas_CloudReport.png",
 				Row = 1
 			});
 			// Each row gets a pair of conditions, one for the image and one for the caption.
-			list.Add(new MobileFormatCondition
+			formats.Add(new MobileFormatCondition
 			{
 				Key = "FLable",
 				Value = "主页",
 				Row = 1
 			});
-			list.Add(new MobileFormatCondition
+			formats.Add(new MobileFormatCondition
 			{
 				Key = "FImg",
 				Value = "bas_ProcessReport.png",
 				Row = 2
 			});
-			list.Add(new MobileFormatCondition
+			formats.Add(new MobileFormatCondition
 			{
 				Key = "FLable",
 				Value = "业绩",
 				Row = 2
 			});
-			list.Add(new MobileFormatCondition
+			formats.Add(new MobileFormatCondition
 			{
 				Key = "FImg",
 				Value = "bas_PeriodServcie.png",
 				Row = 3
 			});
-			list.Add(new MobileFormatCondition
+			formats.Add(new MobileFormatCondition
 			{
 				Key = "FLable",
 				Value = "收藏",
 				Row = 3
 			});
-			list.Add(new MobileFormatCondition
+			formats.Add(new MobileFormatCondition
 			{
 				Key = "FImg",
 				Value = "bas_Set.png",
 				Row = 4
 			});
-			list.Add(new MobileFormatCondition
+			formats.Add(new MobileFormatCondition
 			{
 				Key = "FLable",
 				Value = "设置",
 				Row = 4
 			});
-			base.View.GetControl<MobileListViewControl>("FMobileListViewEntity").setFormat(list);
+			base.View.GetControl<MobileListViewControl>("FMobileListViewEntity").setFormat(formats);
 			// listEditable is set after the formats and before the refresh, so both reach the
 			// client in one update.
 			base.View.GetControl("FMobileListViewEntity").SetCustomPropertyValue("listEditable", true);
@@ -162,50 +162,50 @@ namespace Kingdee.BOS.Mobile.FormPlugIns.Test
 			this.Model.DeleteEntryData("FMobileGridListEntity");
 			// Nine rows are created to match the nine Row values, 1 to 9, in the conditions below.
 			base.View.Model.BatchCreateNewEntryRow("FMobileGridListEntity", 9);
-			List<MobileFormatCondition> list = new List<MobileFormatCondition>();
-			list.Add(new MobileFormatCondition
+			List<MobileFormatCondition> formats = new List<MobileFormatCondition>();
+			formats.Add(new MobileFormatCondition
 			{
 				Key = "FImg1",
 				Value = "bas_CloudReport.png",
 				Row = 1
 			});
-			list.Add(new MobileFormatCondition
+			formats.Add(new MobileFormatCondition
 			{
 				Key = "FLable1",
 				Value = "主页",
 				Row = 1
 			});
-			list.Add(new MobileFormatCondition
+			formats.Add(new MobileFormatCondition
 			{
 				Key = "FImg1",
 				Value = "bas_ProcessReport.png",
 				Row = 2
 			});
-			list.Add(new MobileFormatCondition
+			formats.Add(new MobileFormatCondition
 			{
 				Key = "FLable1",
 				Value = "业绩",
 				Row = 2
 			});
-			list.Add(new MobileFormatCondition
+			formats.Add(new MobileFormatCondition
 			{
 				Key = "FImg1",
 				Value = "bas_PeriodServcie.png",
 				Row = 3
 			});
-			list.Add(new MobileFormatCondition
+			formats.Add(new MobileFormatCondition
 			{
 				Key = "FLable1",
 				Value = "收藏",
 				Row = 3
 			});
-			list.Add(new MobileFormatCondition
+			formats.Add(new MobileFormatCondition
 			{
 				Key = "FImg1",
 				Value = "bas_Set.png",
 				Row = 4
 			});
-			list.Add(new MobileFormatCondition
+			formats.Add(new MobileFormatCondition
 			{
 				Key = "FLable1",
 				Value = "设置",
@@ -213,67 +213,67 @@ namespace Kingdee.BOS.Mobile.FormPlugIns.Test
 			});
 			// Rows 5 to 8 repeat the icon and caption pairs of rows 1 to 4, and row 9 repeats row
 			// 2.
-			list.Add(new MobileFormatCondition
+			formats.Add(new MobileFormatCondition
 			{
 				Key = "FImg1",
 				Value = "bas_CloudReport.png",
 				Row = 5
 			});
-			list.Add(new MobileFormatCondition
+			formats.Add(new MobileFormatCondition
 			{
 				Key = "FLable1",
 				Value = "主页",
 				Row = 5
 			});
-			list.Add(new MobileFormatCondition
+			formats.Add(new MobileFormatCondition
 			{
 				Key = "FImg1",
 				Value = "bas_ProcessReport.png",
 				Row = 6
 			});
-			list.Add(new MobileFormatCondition
+			formats.Add(new MobileFormatCondition
 			{
 				Key = "FLable1",
 				Value = "业绩",
 				Row = 6
 			});
-			list.Add(new MobileFormatCondition
+			formats.Add(new MobileFormatCondition
 			{
 				Key = "FImg1",
 				Value = "bas_PeriodServcie.png",
 				Row = 7
 			});
-			list.Add(new MobileFormatCondition
+			formats.Add(new MobileFormatCondition
 			{
 				Key = "FLable1",
 				Value = "收藏",
 				Row = 7
 			});
-			list.Add(new MobileFormatCondition
+			formats.Add(new MobileFormatCondition
 			{
 				Key = "FImg1",
 				Value = "bas_Set.png",
 				Row = 8
 			});
-			list.Add(new MobileFormatCondition
+			formats.Add(new MobileFormatCondition
 			{
 				Key = "FLable1",
 				Value = "设置",
 				Row = 8
 			});
-			list.Add(new MobileFormatCondition
+			formats.Add(new MobileFormatCondition
 			{
 				Key = "FImg1",
 				Value = "bas_ProcessReport.png",
 				Row = 9
 			});
-			list.Add(new MobileFormatCondition
+			formats.Add(new MobileFormatCondition
 			{
 				Key = "FLable1",
 				Value = "业绩",
 				Row = 9
 			});
-			base.View.GetControl<MobileListViewControl>("FMobileGridListEntity").setFormat(list);
+			base.View.GetControl<MobileListViewControl>("FMobileGridListEntity").setFormat(formats);
 			base.View.UpdateView("FMobileGridListEntity");
 		}
 
@@ -284,10 +284,10 @@ namespace Kingdee.BOS.Mobile.FormPlugIns.Test
 			{
 				return;
 			}
-			List<GridItem> list = new List<GridItem>();
+			List<GridItem> items = new List<GridItem>();
 			// Only the first tile shows a badge; BadgeBackColor is a comma-separated RGB triple
 			// and BadgeType is passed through as given.
-			list.Add(new GridItem
+			items.Add(new GridItem
 			{
 				FKey = "yingwu",
 				FIcon = "bas_CloudReport.png",
@@ -297,44 +297,44 @@ namespace Kingdee.BOS.Mobile.FormPlugIns.Test
 				BadgeBackColor = "134,186,235",
 				BadgeType = 3
 			});
-			list.Add(new GridItem
+			items.Add(new GridItem
 			{
 				FKey = "xique",
 				FIcon = "bas_ProcessReport.png",
 				FCaption = new LocaleValue("喜鹊")
 			});
-			list.Add(new GridItem
+			items.Add(new GridItem
 			{
 				FKey = "wuya",
 				FIcon = "bas_PeriodServcie.png",
 				FCaption = new LocaleValue("乌鸦")
 			});
-			list.Add(new GridItem
+			items.Add(new GridItem
 			{
 				FKey = "yuanyang",
 				FIcon = "bas_Set.png",
 				FCaption = new LocaleValue("鸳鸯")
 			});
 			// FKey values must differ from each other, so the repeated icons get keys ending in 2.
-			list.Add(new GridItem
+			items.Add(new GridItem
 			{
 				FKey = "yingwu2",
 				FIcon = "bas_CloudReport.png",
 				FCaption = new LocaleValue("鹦鹉2")
 			});
-			list.Add(new GridItem
+			items.Add(new GridItem
 			{
 				FKey = "xique2",
 				FIcon = "bas_ProcessReport.png",
 				FCaption = new LocaleValue("喜鹊2")
 			});
-			list.Add(new GridItem
+			items.Add(new GridItem
 			{
 				FKey = "wuya2",
 				FIcon = "bas_PeriodServcie.png",
 				FCaption = new LocaleValue("乌鸦2")
 			});
-			list.Add(new GridItem
+			items.Add(new GridItem
 			{
 				FKey = "yuanyang2",
 				FIcon = "bas_Set.png",
@@ -342,7 +342,7 @@ namespace Kingdee.BOS.Mobile.FormPlugIns.Test
 			});
 			MetroView control = base.View.GetControl<MetroView>("FMetroView1");
 			// Items go to the control directly, with no entry data and no UpdateView call.
-			control.SetItems(list);
+			control.SetItems(items);
 		}
 
 		public override void MetroViewItemClick(MetroViewItemClickEventArgs e)
@@ -352,9 +352,9 @@ namespace Kingdee.BOS.Mobile.FormPlugIns.Test
 			// the form are ignored.
 			if (StringUtils.EqualsIgnoreCase(e.Key, "FMetroView1"))
 			{
-				MobileShowParameter mobileShowParameter = new MobileShowParameter();
-				mobileShowParameter.FormId = "MOB_CoreConsole";
-				base.View.ShowForm(mobileShowParameter);
+				MobileShowParameter parameter = new MobileShowParameter();
+				parameter.FormId = "MOB_CoreConsole";
+				base.View.ShowForm(parameter);
 			}
 		}
 
@@ -362,9 +362,9 @@ namespace Kingdee.BOS.Mobile.FormPlugIns.Test
 		{
 			base.EntityRowDoubleClick(e);
 			// Every row double-click opens the console, whichever entity or row raised it.
-			MobileShowParameter mobileShowParameter = new MobileShowParameter();
-			mobileShowParameter.FormId = "MOB_CoreConsole";
-			base.View.ShowForm(mobileShowParameter);
+			MobileShowParameter parameter = new MobileShowParameter();
+			parameter.FormId = "MOB_CoreConsole";
+			base.View.ShowForm(parameter);
 		}
 
 		public override void AfterButtonClick(AfterButtonClickEventArgs e)
