@@ -90,7 +90,7 @@ namespace Kingdee.BOS.Mobile.FormPlugIns.Test
                 // lowest sellers.
                 if (!isFirst5)
                 {
-                    int checkFirst5 = 0;
+                    int checkCount = 0;
                     // Sorting is stable, so equal values keep their stored order; for values
                     // 9,3,7,3 the bottom list is 3,3,7,9.
                     var asc = entryEntity.OrderBy(p => (decimal)p["yValue"]);
@@ -101,10 +101,10 @@ namespace Kingdee.BOS.Mobile.FormPlugIns.Test
                             categoryName = item["xValue"].ToString(),
                             categoryvalue = (decimal)item["yValue"]
                         });
-                        checkFirst5++;
+                        checkCount++;
                         // The loop stops after five rows, and fewer rows are simply all shown; for
                         // example eight rows give five bars and three rows give three.
-                        if (checkFirst5 == 5)
+                        if (checkCount == 5)
                         {
                             break;
                         }
@@ -113,9 +113,8 @@ namespace Kingdee.BOS.Mobile.FormPlugIns.Test
                 }
                 else
                 {
-                    // The counter names are swapped: this branch takes the top five in descending
-                    // order.
-                    int checkLast5 = 0;
+                    // This branch takes the top five in descending order.
+                    int checkCount = 0;
                     var desc = entryEntity.OrderByDescending(p => (decimal)p["yValue"]);
                     foreach (var item in desc)
                     {
@@ -124,8 +123,8 @@ namespace Kingdee.BOS.Mobile.FormPlugIns.Test
                             categoryName = item["xValue"].ToString(),
                             categoryvalue = (decimal)item["yValue"]
                         });
-                        checkLast5++;
-                        if (checkLast5 == 5)
+                        checkCount++;
+                        if (checkCount == 5)
                         {
                             break;
                         }
