@@ -52,13 +52,13 @@ namespace Kingdee.BOS.Mobile.FormPlugIns.Test
                     FormId = "MOB_YDWL_LZK",
                     ParentPageId = this.View.PageId   //调用小表或列表时,传当前表单PageId
                 };
-                View.ShowForm(showParam, (V) =>
+                View.ShowForm(showParam, (result) =>
                 {
                     // The callback also runs when the list closes without a selection, so a null
                     // or non-object result is ignored.
-                    if (V != null && V.ReturnData is JSONObject)
+                    if (result != null && result.ReturnData is JSONObject)
                     {
-                        JSONObject obj = V.ReturnData as JSONObject;
+                        JSONObject obj = result.ReturnData as JSONObject;
                         // 获取返回数据
                         Model.SetValue("FText", obj["MaterialId"]);
                     }

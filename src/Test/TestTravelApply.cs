@@ -20,20 +20,20 @@ namespace Kingdee.BOS.Mobile.FormPlugIns.Test
         /// Maps each weekday to the label shown in FLblWeek; it must hold all seven days, or the
         /// lookup in OnFormatRowConditions throws for a missing day.
         /// </summary>
-        Dictionary<DayOfWeek, string> dir = new Dictionary<DayOfWeek, string>();
+        Dictionary<DayOfWeek, string> weekNames = new Dictionary<DayOfWeek, string>();
        
         public override void AfterBindData(EventArgs e)
         {
             base.AfterBindData(e);
             // Cleared first so that binding data again does not make Add throw on duplicate keys.
-            dir.Clear();
-            dir.Add(DayOfWeek.Monday, "周一");
-            dir.Add(DayOfWeek.Tuesday, "周二");
-            dir.Add(DayOfWeek.Wednesday, "周三");
-            dir.Add(DayOfWeek.Thursday, "周四");
-            dir.Add(DayOfWeek.Friday, "周五");
-            dir.Add(DayOfWeek.Saturday, "周六");
-            dir.Add(DayOfWeek.Sunday, "周日");
+            weekNames.Clear();
+            weekNames.Add(DayOfWeek.Monday, "周一");
+            weekNames.Add(DayOfWeek.Tuesday, "周二");
+            weekNames.Add(DayOfWeek.Wednesday, "周三");
+            weekNames.Add(DayOfWeek.Thursday, "周四");
+            weekNames.Add(DayOfWeek.Friday, "周五");
+            weekNames.Add(DayOfWeek.Saturday, "周六");
+            weekNames.Add(DayOfWeek.Sunday, "周日");
         }
        
 
@@ -43,13 +43,13 @@ namespace Kingdee.BOS.Mobile.FormPlugIns.Test
 
             // Assumes every row is a DynamicObjectDataRow; any other row type makes this cast
             // throw.
-            DynamicObject dynamicObject = ((DynamicObjectDataRow)args.DataRow).DynamicObject;
+            DynamicObject rowData = ((DynamicObjectDataRow)args.DataRow).DynamicObject;
             // 根据字段值设置前景色
-            int fidentityid = Convert.ToInt32(dynamicObject["fidentityid"]);
+            int fidentityid = Convert.ToInt32(rowData["fidentityid"]);
 
             // A null FDATE converts to DateTime.MinValue and still formats; text that cannot be
             // parsed as a date throws.
-            DateTime fdate = Convert.ToDateTime(dynamicObject["FDATE"]);
+            DateTime fdate = Convert.ToDateTime(rowData["FDATE"]);
             // Month and day without zero padding, e.g. 5 March gives "3.5".
             string date = fdate.Month + "." + fdate.Day;
             args.FormatConditions.Add(new MobileFormatCondition()
@@ -59,16 +59,16 @@ namespace Kingdee.BOS.Mobile.FormPlugIns.Test
             });
             //周一 周二 周三 周四 周五 周六 周日
             DayOfWeek week = fdate.DayOfWeek;
-            string getweek = dir[week];
+            string weekName = weekNames[week];
             args.FormatConditions.Add(new MobileFormatCondition
             {
                 Key = "FLblWeek",
-                Value = getweek
+                Value = weekName
             });
          
             // Only status "C" takes the red/YesBtn branch; every other status, including an empty
             // one, gets green/NoBtn. A null status throws on ToString.
-            if (dynamicObject["FDOCUMENTSTATUS"].ToString()== "C")
+            if (rowData["FDOCUMENTSTATUS"].ToString()== "C")
             {
                 args.FormatConditions.Add(new MobileFormatCondition
                 {
