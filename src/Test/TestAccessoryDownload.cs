@@ -31,47 +31,47 @@ namespace Kingdee.BOS.Mobile.FormPlugIns.Test
                 string billID = "D00001";
                 OQLFilter filter = OQLFilter.CreateHeadEntityFilter(string.Format("FInterID = '{0}'", billID));
                 // Loads every attachment row recorded against this fixed bill id.
-                DynamicObject[] objs = BusinessDataServiceHelper.Load(this.Context, "BOS_Attachment", null, filter);
+                DynamicObject[] attachments = BusinessDataServiceHelper.Load(this.Context, "BOS_Attachment", null, filter);
                 List<File> results = new List<File>();
                 StringBuilder builder = new StringBuilder();
-                foreach (var obj in objs)
+                foreach (var attachment in attachments)
                 {
                     byte[] bytData = null;
                     // Storage flag 1 means the bytes live on the file server. If the server is not
                     // in use, bytData stays null and the row is only logged as failed.
-                    if (Convert.ToInt16(obj["FileStorage"]) == 1)
+                    if (Convert.ToInt16(attachment["FileStorage"]) == 1)
                     {
                         if (FileServerHelper.UsedFileServer(this.Context))
                         {
                             UpDownloadService srv = new UpDownloadService();
                             TFileInfo fileInfo = new TFileInfo()
                             {
-                                FileId = obj["FileId"].ToString(),
+                                FileId = attachment["FileId"].ToString(),
                                 CTX = this.Context,
                             };
                             bytData = srv.GetFileData(fileInfo);
                         }
                     }
-                    else if (obj["Attachment"] != null)
+                    else if (attachment["Attachment"] != null)
                     {
-                        bytData = (byte[])obj["Attachment"];
+                        bytData = (byte[])attachment["Attachment"];
                     }
                     // Rows with no retrievable data are reported and skipped, so one bad
                     // attachment does not stop the rest.
                     if (bytData == null)
                     {
-                        builder.AppendLine("未能下载附件：" + obj["AttachmentName"]);
+                        builder.AppendLine("未能下载附件：" + attachment["AttachmentName"]);
                         continue;
                     }
                     // Path.GetFileName drops any directory part of the stored name so the file
                     // lands inside the temp folder. The database id and row id prefix keeps
                     // same-named attachments apart, and an existing file is overwritten.
-                    string path = Path.Combine(savedPath, string.Format("{0}_{1}_{2}", this.Context.DBId, obj["Id"], Path.GetFileName(Convert.ToString(obj["AttachmentName"]))));
+                    string path = Path.Combine(savedPath, string.Format("{0}_{1}_{2}", this.Context.DBId, attachment["Id"], Path.GetFileName(Convert.ToString(attachment["AttachmentName"]))));
                     System.IO.File.WriteAllBytes(path, bytData);
                     results.Add(new File()
                     {
-                        Name = obj["AttachmentName"].ToString(),
-                        Type = obj["ExtName"].ToString(),
+                        Name = attachment["AttachmentName"].ToString(),
+                        Type = attachment["ExtName"].ToString(),
                     });
                 }
                 var accessoryValue = new AccessoryData()

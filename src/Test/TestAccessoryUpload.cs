@@ -55,7 +55,7 @@ namespace Kingdee.BOS.Mobile.FormPlugIns.Test
             //文件临时目录
             string savedPath = HttpContext.Current.Request.PhysicalApplicationPath + KeyConst.TEMPFILEPATH;
             FormMetadata meta = (FormMetadata)MetaDataServiceHelper.Load(this.Context, "BOS_Attachment", true);
-            List<DynamicObject> objs = new List<DynamicObject>();
+            List<DynamicObject> attachments = new List<DynamicObject>();
             StringBuilder builder = new StringBuilder();
             // Only successful client uploads are processed; failed ones are skipped silently.
             foreach (var uInfo in e.FileNameArray)
@@ -68,7 +68,7 @@ namespace Kingdee.BOS.Mobile.FormPlugIns.Test
                     if (IsInFolder(savedPath, path) && File.Exists(path))
                     {
                         byte[] fileData = File.ReadAllBytes(path);
-                        DynamicObject obj = new DynamicObject(meta.BusinessInfo.GetDynamicObjectType());
+                        DynamicObject attachment = new DynamicObject(meta.BusinessInfo.GetDynamicObjectType());
                         if (this.submitType == SubmitType.FileServer)
                         {
                             FileUploadResult result = this.UploadAttachment(uInfo.FileName, fileData);
@@ -78,37 +78,37 @@ namespace Kingdee.BOS.Mobile.FormPlugIns.Test
                                 // A failed server upload skips that file; nothing is saved for it.
                                 continue;
                             }
-                            obj["FileId"] = result.FileId;
+                            attachment["FileId"] = result.FileId;
                             // The storage flag is stored as a char, '1' for file server and '0'
                             // for database, matching the value the download side converts and
                             // compares to 1.
-                            obj["FileStorage"] = '1';
+                            attachment["FileStorage"] = '1';
                         }
                         else
                         {
-                            obj["Attachment"] = fileData;
-                            obj["FileStorage"] = '0';
+                            attachment["Attachment"] = fileData;
+                            attachment["FileStorage"] = '0';
                         }
-                        obj["AttachmentName"] = uInfo.FileName;
+                        attachment["AttachmentName"] = uInfo.FileName;
                         // Size in KB rounded to two places, e.g. 1536 bytes gives 1.5.
-                        obj["AttachmentSize"] = Math.Round(fileData.Length / 1024.0, 2);
-                        obj["EntryInterID"] = -1;
-                        obj["BillType"] = "Test_MOB_Accessory";
-                        obj["BillNo"] = "A00001";
-                        obj["InterID"] = "D00001";
-                        obj["CreateMen_Id"] = Convert.ToInt32(this.Context.UserId);
-                        obj["ModifyTime"] = obj["CreateTime"] = TimeServiceHelper.GetSystemDateTime(this.Context);
-                        obj["ExtName"] = Path.GetExtension(uInfo.FileName);
-                        objs.Add(obj);
+                        attachment["AttachmentSize"] = Math.Round(fileData.Length / 1024.0, 2);
+                        attachment["EntryInterID"] = -1;
+                        attachment["BillType"] = "Test_MOB_Accessory";
+                        attachment["BillNo"] = "A00001";
+                        attachment["InterID"] = "D00001";
+                        attachment["CreateMen_Id"] = Convert.ToInt32(this.Context.UserId);
+                        attachment["ModifyTime"] = attachment["CreateTime"] = TimeServiceHelper.GetSystemDateTime(this.Context);
+                        attachment["ExtName"] = Path.GetExtension(uInfo.FileName);
+                        attachments.Add(attachment);
                     }
                 }
             }
             // Save runs once for all rows and only when at least one file succeeded.
-            if (objs.Count > 0)
+            if (attachments.Count > 0)
             {
-                BusinessDataServiceHelper.Save(this.Context, objs.ToArray());
+                BusinessDataServiceHelper.Save(this.Context, attachments.ToArray());
                 builder.AppendLine();
-                builder.AppendLine(string.Join(",", objs.Select(dyn => Convert.ToString(dyn["AttachmentName"])).ToArray()) + ",上传成功");
+                builder.AppendLine(string.Join(",", attachments.Select(dyn => Convert.ToString(dyn["AttachmentName"])).ToArray()) + ",上传成功");
             }
             this.Model.SetValue("FLog", builder.ToString());
             base.AfterMobileUpload(e);
