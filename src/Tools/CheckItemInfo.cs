@@ -195,9 +195,9 @@ namespace Kingdee.BOS.Mobile.FormPlugIns.Tools
         /// </summary>
         private static Dictionary<int, CheckItemInfo> RegisterItems()
         {
-            Dictionary<int, CheckItemInfo> dictionary = new Dictionary<int, CheckItemInfo>();
+            Dictionary<int, CheckItemInfo> registeredItems = new Dictionary<int, CheckItemInfo>();
             // Type 0 is an automatic repair; its parameter is an identifier, not display text.
-            dictionary[10001] = new CheckItemInfo
+            registeredItems[10001] = new CheckItemInfo
             {
                 Key = 10001,
                 Name = new LocaleValue(ResManager.LoadKDString("数据中心启用移动", "0021179000003031", SubSystemType.MOB)),
@@ -210,7 +210,7 @@ namespace Kingdee.BOS.Mobile.FormPlugIns.Tools
 
             // Type 3 is a manual repair, so the parameter is the navigation path shown to the
             // user.
-            dictionary[10002] = new CheckItemInfo
+            registeredItems[10002] = new CheckItemInfo
             {
                 Key = 10002,
                 Name = new LocaleValue(ResManager.LoadKDString("企业号配置", "0021179000003035", SubSystemType.MOB)),
@@ -221,7 +221,7 @@ namespace Kingdee.BOS.Mobile.FormPlugIns.Tools
                 HandlerParameter = ResManager.LoadKDString("打开“公共设置-参数设置”界面 -> 点击“基础管理-移动平台”菜单 -> 输入“企业号”", "0021179000003037", SubSystemType.MOB)
             };
 
-            dictionary[10003] = new CheckItemInfo
+            registeredItems[10003] = new CheckItemInfo
             {
                 Key = 10003,
                 Name = new LocaleValue(ResManager.LoadKDString("私钥上传", "0021179030046079", SubSystemType.MOB)),
@@ -234,7 +234,7 @@ namespace Kingdee.BOS.Mobile.FormPlugIns.Tools
 
             // Type 1: the parameter names the entry in the registration file that the automatic
             // repair writes.
-            dictionary[10004] = new CheckItemInfo
+            registeredItems[10004] = new CheckItemInfo
             {
                 Key = 10004,
                 Name = new LocaleValue(ResManager.LoadKDString("公共号连接地址", "0021179030046082", SubSystemType.MOB)),
@@ -245,7 +245,7 @@ namespace Kingdee.BOS.Mobile.FormPlugIns.Tools
                 HandlerParameter = "FConnectServerURL"
             };
 
-            dictionary[10005] = new CheckItemInfo
+            registeredItems[10005] = new CheckItemInfo
             {
                 Key = 10005,
                 Name = new LocaleValue(ResManager.LoadKDString("公共号正文头格式", "0021179030046083", SubSystemType.MOB)),
@@ -256,7 +256,7 @@ namespace Kingdee.BOS.Mobile.FormPlugIns.Tools
                 HandlerParameter = "FConnectContentType"
             };
 
-            dictionary[10006] = new CheckItemInfo
+            registeredItems[10006] = new CheckItemInfo
             {
                 Key = 10006,
                 Name = new LocaleValue(ResManager.LoadKDString("访问公共号连接地址", "0021179030046084", SubSystemType.MOB)),
@@ -267,7 +267,7 @@ namespace Kingdee.BOS.Mobile.FormPlugIns.Tools
                 HandlerParameter = ResManager.LoadKDString("检查是否可以访问连接地址", "0021179030038523", SubSystemType.MOB) + "“https://kingdee.yunzhijia.com/pubacc”。"
             };
 
-            dictionary[10007] = new CheckItemInfo
+            registeredItems[10007] = new CheckItemInfo
             {
                 Key = 10007,
                 Name = new LocaleValue(ResManager.LoadKDString("访问mcloud连接地址", "0021179000003047", SubSystemType.MOB)),
@@ -278,7 +278,7 @@ namespace Kingdee.BOS.Mobile.FormPlugIns.Tools
                 HandlerParameter = ResManager.LoadKDString("检查是否可以访问连接地址", "0021179030038523", SubSystemType.MOB) + "“http://mcloud.kingdee.com”。"
             };
 
-            dictionary[10008] = new CheckItemInfo
+            registeredItems[10008] = new CheckItemInfo
             {
                 Key = 10008,
                 Name = new LocaleValue(string.Format(ResManager.LoadKDString("{0} 服务器公网地址", "0021179000006644", SubSystemType.MOB), BrandResourceHelper.GetDefaultBrandName())),
@@ -289,7 +289,7 @@ namespace Kingdee.BOS.Mobile.FormPlugIns.Tools
                 HandlerParameter = string.Format(ResManager.LoadKDString("打开“公共设置-参数设置”界面 -> 点击“基础管理-移动平台”菜单 -> 输入“{0}服务器公网地址”。", "0021179000006645", SubSystemType.MOB), BrandResourceHelper.GetDefaultBrandName())
             };
 
-            dictionary[10009] = new CheckItemInfo
+            registeredItems[10009] = new CheckItemInfo
             {
                 Key = 10009,
                 Name = new LocaleValue(ResManager.LoadKDString("启用消息推送", "0021179030046085", SubSystemType.MOB)),
@@ -301,7 +301,7 @@ namespace Kingdee.BOS.Mobile.FormPlugIns.Tools
             };
 
             // Type 2: the parameter is the form id the user is sent to for a manual repair.
-            dictionary[10010] = new CheckItemInfo
+            registeredItems[10010] = new CheckItemInfo
             {
                 Key = 10010,
                 Name = new LocaleValue(string.Format(ResManager.LoadKDString("用户与{0}用户映射", "0021179030046087", SubSystemType.MOB), BrandResourceHelper.GetDefaultBrandName())),
@@ -312,7 +312,7 @@ namespace Kingdee.BOS.Mobile.FormPlugIns.Tools
                 HandlerParameter = "SEC_XTUser"
             };
 
-            dictionary[10011] = new CheckItemInfo
+            registeredItems[10011] = new CheckItemInfo
             {
                 Key = 10011,
                 Name = new LocaleValue(string.Format(ResManager.LoadKDString("{0}用户配置移动电话字段", "0021179000006668", SubSystemType.MOB), BrandResourceHelper.GetDefaultBrandName())),
@@ -323,7 +323,7 @@ namespace Kingdee.BOS.Mobile.FormPlugIns.Tools
                 HandlerParameter = "SEC_User"
             };
 
-            dictionary[10012] = new CheckItemInfo
+            registeredItems[10012] = new CheckItemInfo
             {
                 Key = 10012,
                 Name = new LocaleValue(ResManager.LoadKDString("业务审批公共号映射配置", "0021179000003058", SubSystemType.MOB)),
@@ -334,7 +334,7 @@ namespace Kingdee.BOS.Mobile.FormPlugIns.Tools
                 HandlerParameter = "BOS_PublicAccount"
             };
 
-            dictionary[10013] = new CheckItemInfo
+            registeredItems[10013] = new CheckItemInfo
             {
                 Key = 10013,
                 Name = new LocaleValue(ResManager.LoadKDString("创建移动平台单据模版", "0021179000003060", SubSystemType.MOB)),
@@ -347,7 +347,7 @@ namespace Kingdee.BOS.Mobile.FormPlugIns.Tools
 
             // Shares the form id BAS_MobileFormConfig with 10013 but is repaired automatically
             // (type 0).
-            dictionary[10014] = new CheckItemInfo
+            registeredItems[10014] = new CheckItemInfo
             {
                 Key = 10014,
                 Name = new LocaleValue(ResManager.LoadKDString("单据启用移动审批", "0021179000003026", SubSystemType.MOB)),
@@ -361,7 +361,7 @@ namespace Kingdee.BOS.Mobile.FormPlugIns.Tools
             // Has no case in SetName, so its texts are the ones loaded here and are passed through
             // by Clone unchanged. The description text starts with a space and ends with a Chinese
             // semicolon, exactly as it appears in the resource.
-            dictionary[10015] = new CheckItemInfo
+            registeredItems[10015] = new CheckItemInfo
             {
                 Key = 10015,
                 Name = new LocaleValue(ResManager.LoadKDString("轻应用消息重新发送", "0021179030048153", SubSystemType.MOB)),
@@ -372,7 +372,7 @@ namespace Kingdee.BOS.Mobile.FormPlugIns.Tools
                 HandlerParameter = "startYZJMessageResendScheduleFlg"
             };
 
-            return dictionary;
+            return registeredItems;
         }
 
         /// <summary>
@@ -381,9 +381,9 @@ namespace Kingdee.BOS.Mobile.FormPlugIns.Tools
         /// </summary>
         public static CheckItemInfo GetCheckItem(int key)
         {
-            Dictionary<int, CheckItemInfo> dictionary = RegisterItems();
+            Dictionary<int, CheckItemInfo> registeredItems = RegisterItems();
             CheckItemInfo item;
-            if (dictionary.TryGetValue(key, out item))
+            if (registeredItems.TryGetValue(key, out item))
             {
                 return item.Clone();
             }
@@ -398,20 +398,20 @@ namespace Kingdee.BOS.Mobile.FormPlugIns.Tools
         /// </summary>
         public static List<CheckItemInfo> GetCheckItems(params int[] keys)
         {
-            Dictionary<int, CheckItemInfo> dictionary = RegisterItems();
-            List<CheckItemInfo> list = new List<CheckItemInfo>();
+            Dictionary<int, CheckItemInfo> registeredItems = RegisterItems();
+            List<CheckItemInfo> items = new List<CheckItemInfo>();
 
             foreach (int key in keys)
             {
                 CheckItemInfo item;
 
-                if (dictionary.TryGetValue(key, out item))
+                if (registeredItems.TryGetValue(key, out item))
                 {
-                    list.Add(item.Clone());
+                    items.Add(item.Clone());
                 }
             }
 
-            return list;
+            return items;
         }
     }
 }

@@ -26,8 +26,8 @@ namespace Kingdee.BOS.Mobile.FormPlugIns.Tools
                 string agentid = this.Model.GetValue("FAgentId").ToString();
                 // An empty task id converts to 0 and is still sent to the service.
                 long taskId = Convert.ToInt64(this.Model.GetValue("FTaskId"));
-                string re = DingDingServiceHelper.GetSendProgress(this.Context, agentid, taskId);
-                this.Model.SetValue("FQueryResult", re);
+                string result = DingDingServiceHelper.GetSendProgress(this.Context, agentid, taskId);
+                this.Model.SetValue("FQueryResult", result);
             }
             else if (StringUtils.EqualsIgnoreCase(e.Key, "FGetSendResult"))
             {
@@ -36,8 +36,8 @@ namespace Kingdee.BOS.Mobile.FormPlugIns.Tools
                 long taskId = Convert.ToInt64(this.Model.GetValue("FTaskId"));
                 // The send-result query uses the same agent id and task id as the progress query
                 // and overwrites the same result field.
-                string re = DingDingServiceHelper.GetSendResult(this.Context, agentid, taskId);
-                this.Model.SetValue("FQueryResult", re);
+                string result = DingDingServiceHelper.GetSendResult(this.Context, agentid, taskId);
+                this.Model.SetValue("FQueryResult", result);
             }
         }
     }
