@@ -339,7 +339,7 @@ namespace Kingdee.BOS.Mobile.FormPlugIns
             // folder under item.FileName. A file that is missing there is reported as failed, not
             // saved.
             string tempFilePath = HttpContext.Current.Request.PhysicalApplicationPath + KeyConst.TEMPFILEPATH;
-            var formMeta = MetaDataServiceHelper.Load(Context, "BOS_Attachment", true);
+            var formMeta = (FormMetadata)MetaDataServiceHelper.Load(Context, "BOS_Attachment", true);
             var dynObjType = formMeta.BusinessInfo.GetDynamicObjectType();
             int fileStorgaeType = FileServerHelper.GetFileStorgaeType(Context);
 
@@ -1086,7 +1086,7 @@ namespace Kingdee.BOS.Mobile.FormPlugIns
         {
             if (_delIds != null && _delIds.Count > 0)
             {
-                var formMeta = MetaDataServiceHelper.Load(Context, "BOS_Attachment", true);
+                var formMeta = (FormMetadata)MetaDataServiceHelper.Load(Context, "BOS_Attachment", true);
                 var dynObjType = formMeta.BusinessInfo.GetDynamicObjectType();
                 // Records are deleted from the database first. Stored files are then removed one
                 // by one.

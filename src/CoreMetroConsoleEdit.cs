@@ -194,7 +194,7 @@ namespace Kingdee.BOS.Mobile.FormPlugIns
         {
             if (_dynamicObjectType == null)
             {
-                var relateObjMetadata = MetaDataServiceHelper.Load(Context, "MOB_UserCommonFunction", true);
+                var relateObjMetadata = MetaDataServiceHelper.Load(Context, "MOB_UserCommonFunction", true) as FormMetadata;
                 _dynamicObjectType = relateObjMetadata.BusinessInfo.GetDynamicObjectType();
             }
             return _dynamicObjectType;

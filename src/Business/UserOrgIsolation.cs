@@ -34,7 +34,7 @@ namespace Kingdee.BOS.Mobile.FormPlugIns.Business
 			var allOrg = string.Empty;
 			// Only a type-2 user outside lookup mode counts as a sub-administrator; in lookup mode
 			// such a user falls to the broader organization list.
-			bool isSubAdmin = (_lstUserTypes[0] == UserType.SubAdministrator) && (!this.ListView.OpenParameter.IsLookUp);
+			bool isSubAdmin = (_lstUserTypes[0] == (UserType)2) && (!this.ListView.OpenParameter.IsLookUp);
 			
 			// Lists opened from the organization-user mapping screen skip the posted organization
 			// filter.
@@ -42,7 +42,7 @@ namespace Kingdee.BOS.Mobile.FormPlugIns.Business
 			{
 				allOrg = e.CustomFilter["FOrgId"].ToString();
 				var lsSorg = new List<string>(allOrg.Split(','));
-				if (_lstUserTypes[0] == UserType.Administrator || _lstUserTypes[0] == UserType.User)
+				if (_lstUserTypes[0] == (UserType)1 || _lstUserTypes[0] == (UserType)0)
 				{
 					// The loop walks backwards so that RemoveAt does not shift the indexes still
 					// to be visited.
@@ -118,7 +118,7 @@ namespace Kingdee.BOS.Mobile.FormPlugIns.Business
 			}
 			var orgUserfilter = string.Format("FUserId IN(select distinct fuserid from t_sec_userorg where forgid in({0}))", allOrg);
 			// Type-1 users who select all organizations get no organization restriction at all.
-			if (_lstUserTypes[0] == UserType.Administrator && e.CustomFilter != null)
+			if (_lstUserTypes[0] == (UserType)1 && e.CustomFilter != null)
 			{
 				var selectAllOrg = Convert.ToBoolean(e.CustomFilter["FSelectAllOrg"]);
 				if (selectAllOrg)
