@@ -89,7 +89,7 @@ namespace Kingdee.BOS.Mobile.FormPlugIns
                 var location = poiItem.GetString("title");
                 // Records the chosen place's coordinates and title as the current user's sign-in.
                 // The form then closes, with result "OK" to the caller only when the save succeeded.
-                var result = PlunInHelper.SaveSignInInfo(this.Context, latitude, longitude, location);
+                var result = PlugInHelper.SaveSignInInfo(this.Context, latitude, longitude, location);
                 if (result.IsSuccess)
                 {
                     View.ReturnToParentWindow(new Core.DynamicForm.FormResult("OK"));
@@ -99,7 +99,7 @@ namespace Kingdee.BOS.Mobile.FormPlugIns
         }
     }
 
-    class PlunInHelper
+    class PlugInHelper
     {
         /// <summary>
         /// 我的位置：将当前用户、坐标、系统时间和位置保存为签到信息。

@@ -133,7 +133,7 @@ namespace Kingdee.BOS.Mobile.FormPlugIns
         {
             // The check-in is saved before the list is updated, so the row shown matches a stored
             // record; a failed save adds no row.
-            var result = PlunInHelper.SaveSignInInfo(Context, e.Latitude, e.Longitude, e.Desc);
+            var result = PlugInHelper.SaveSignInInfo(Context, e.Latitude, e.Longitude, e.Desc);
             if (!result.IsSuccess)
             {
                 return;
